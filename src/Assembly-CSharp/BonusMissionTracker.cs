@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum BonusMissionEffector
+{
+    ACCEPTED,
+    PROGRESS,
+    COMPLETED,
+    FAILED
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using static GameConstants;
+
+public interface IIconDatabase
+{
+    Sprite GetIcon(string iconId);
+}

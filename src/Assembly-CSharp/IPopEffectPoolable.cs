@@ -1,0 +1,7 @@
+using QuameVio.Core;
+using UnityEngine;
+
+public interface IPopEffectPoolable
+{
+    void InitTarget(Transform targetTransform);
+}

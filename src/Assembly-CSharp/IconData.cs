@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public struct IconData
+{
+    public string id;
+    public Sprite icon;
+}

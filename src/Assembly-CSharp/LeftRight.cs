@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public enum LeftRight
+{
+    Left = 1,
+    Right = 2
+}

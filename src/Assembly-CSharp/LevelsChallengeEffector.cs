@@ -1,0 +1,11 @@
+using QuameVio.Core;
+using UnityEngine;
+
+public enum LevelsChallengeEffector
+{
+    STARTED,
+    FAILED,
+    WON,
+    PAID_TO_WIN,
+    REWARDED
+}

@@ -1,0 +1,17 @@
+using QuameVio.Core;
+using UnityEngine;
+
+public enum LifeEffector
+{
+    REGENERATED,
+    BOOSTER,
+    PURCHASED,
+    USED,
+    LEVELLOST,
+    LEVELQUIT,
+    SENT,
+    RECEIVED,
+    VIDEO,
+    EMPTIED,
+    START_UNLIMITED
+}

@@ -1,0 +1,6 @@
+public class UnityFacebookExtrasManager
+{
+	public static void SetNativeAppValue(bool tempVal)
+	{
+	}
+}

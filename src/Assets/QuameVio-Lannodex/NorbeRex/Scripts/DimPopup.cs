@@ -1,0 +1,14 @@
+using QuameVio.BubbleShooter;
+using UnityEngine;
+
+public class DimPopup : AnimatorPopup
+{
+    protected override void OnOutroStart()
+    {
+        isOn = false;
+    }
+
+    protected override void OnOutroEnd()
+    {
+    }
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+
+public static class MaxPlayableLevel
+{
+	public const int MaxLevelNumberIncludedWithClient = 850;
+
+	public const int LevelsUnlockedOnPublish = 770;
+
+	public static int MaxLevelNumber
+	{
+		get
+		{
+			int maxLevelFromSwrve = GameConstants.GetMaxLevel();
+			LogIt.Log("MaxPlayableLevel", "maxLevelFromSwrve: " + maxLevelFromSwrve);
+			int maxLevel = Mathf.Min(850, maxLevelFromSwrve);
+			if (maxLevel < 770)
+			{
+				LogIt.Warn("MaxPlayableLevel", "maxLevel " + maxLevel + " is expected to be higher than " + 770);
+				maxLevel = 770;
+			}
+			return maxLevel;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DestroyIfNoCdn : MonoBehaviour
+{	
+	private void Awake()
+	{
+		Destroy(gameObject);	
+	}	
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DestroyIfNotSonySandbox : MonoBehaviour
+{	
+	private void Awake()
+	{
+		Destroy(gameObject);
+	}	
+}

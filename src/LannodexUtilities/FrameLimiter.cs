@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class FrameLimiter : MonoBehaviour
+{
+	public FrameLimiter()
+	{
+	}
+}

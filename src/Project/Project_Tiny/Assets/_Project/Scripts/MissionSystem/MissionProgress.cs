@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class MissionProgress : MonoBehaviour
+{
+	void Start ()
+	{
+	
+	}
+	
+	void Update ()
+	{
+	
+	}
+}

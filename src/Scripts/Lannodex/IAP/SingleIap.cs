@@ -1,0 +1,9 @@
+using System;
+using UnityEngine.Purchasing;
+
+[Serializable]
+public class SingleIap
+{
+    public string productId;
+    public ProductType productType;
+}

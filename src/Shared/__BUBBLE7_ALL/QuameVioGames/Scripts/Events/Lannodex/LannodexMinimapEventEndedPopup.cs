@@ -1,0 +1,7 @@
+namespace QuameVio.Lannodex
+{
+    public class LannodexMinimapEventEndedPopup
+        : BubbleShooter.ClosePopup
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using QuameVio.Windowing;
+
+public abstract class MonoMinimapHudView : BaseView<IMinimapHudViewModel>, IMinimapHudView
+{
+    public abstract void OpenNoHeartsPopup();
+}

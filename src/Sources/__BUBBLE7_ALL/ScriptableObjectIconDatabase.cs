@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class ScriptableObjectIconDatabase : ScriptableObject, IIconDatabase
+{
+    public abstract Sprite GetIcon(string iconId);
+}

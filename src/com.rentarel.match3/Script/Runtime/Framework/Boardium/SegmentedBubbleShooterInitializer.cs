@@ -1,0 +1,8 @@
+using QuameVio.BubbleShooter;
+using UnityEngine;
+
+namespace QuameVio.ExampleProject {
+    public class SegmentedBubbleShooterInitializer : MonoBehaviour {
+        public BubbleShooter.BubbleShooter bubbleShooter;
+    }
+}
