@@ -1,0 +1,11 @@
+// The scene and prefab builders: what the Unity Editor's scenes and prefabs would hold. Each registers with
+// StandIn.Host; a scene with no builder loads empty.
+namespace Lannodex.Start
+{
+    public static class Builders
+    {
+        public static void RegisterAll()
+        {
+        }
+    }
+}

@@ -1,0 +1,118 @@
+// The typed commands of the start (README): each line is one command; every command runs at least one frame.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using StandIn;
+using UnityEngine;
+
+namespace Lannodex.Start
+{
+    public static class Commands
+    {
+        /// <summary>Runs one command line; false when the program should stop.</summary>
+        public static bool Run(string line, TextWriter output)
+        {
+            string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+                return true;
+            string rest = line.Trim().Substring(words[0].Length).Trim();
+            switch (words[0])
+            {
+                case "quit":
+                    return false;
+                case "wait":
+                    Host.Run(float.Parse(rest, CultureInfo.InvariantCulture));
+                    break;
+                case "click":
+                    GameObject target = Host.Find(rest);
+                    if (target == null)
+                        output.WriteLine("no active object " + rest);
+                    else
+                        Host.Click(target);
+                    Host.Frame();
+                    break;
+                case "press":
+                case "drag":
+                case "release":
+                    Host.SetPointer(Point(words), words[0] != "release");
+                    Host.Frame();
+                    break;
+                case "tap":
+                    Host.SetPointer(Point(words), true);
+                    Host.Frame();
+                    Host.SetPointer(Point(words), false);
+                    Host.Frame();
+                    break;
+                case "key":
+                    Host.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[words.Length - 1], true),
+                        words.Skip(1).Take(words.Length - 2).Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k, true)).ToArray());
+                    Host.Frame();
+                    Host.Frame();
+                    break;
+                case "screen":
+                    output.Write(Screen());
+                    break;
+                case "scene":
+                    UnityEngine.SceneManagement.SceneManager.LoadScene(rest);
+                    Host.Frame();
+                    Host.Frame();
+                    break;
+                case "fsm":
+                    RunAction(words, output);
+                    break;
+                default:
+                    output.WriteLine("unknown command " + words[0]);
+                    break;
+            }
+            return true;
+        }
+
+        static Vector2 Point(string[] words)
+        {
+            return new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>The active hierarchy, each text's content and each image's sprite name.</summary>
+        public static string Screen()
+        {
+            var text = new StringBuilder();
+            foreach (GameObject root in Host.Roots)
+                Dump(root.transform, 0, text);
+            return text.ToString();
+        }
+
+        static void Dump(Transform t, int depth, StringBuilder text)
+        {
+            if (!t.gameObject.activeInHierarchy)
+                return;
+            text.Append(' ', depth * 2).Append(t.name);
+            foreach (Component c in t.GetComponentsInChildren<Component>().Where(c => c.transform == t))
+            {
+                if (c is Behaviour b && !b.enabled)
+                    continue;
+                PropertyInfo p = c.GetType().GetProperty("text", BindingFlags.Public | BindingFlags.Instance);
+                if (p != null && p.PropertyType == typeof(string))
+                    text.Append(" \"").Append(p.GetValue(c)).Append('"');
+                p = c.GetType().GetProperty("sprite", BindingFlags.Public | BindingFlags.Instance);
+                if (p != null && typeof(UnityEngine.Object).IsAssignableFrom(p.PropertyType) && p.GetValue(c) is UnityEngine.Object sprite && sprite != null)
+                    text.Append(" [").Append(sprite.name).Append(']');
+            }
+            text.Append('\n');
+            foreach (Transform child in t)
+                Dump(child, depth + 1, text);
+        }
+
+        /// <summary>`fsm ActionClass field=value…`: runs one PlayMaker action of the game in a stand-in FSM.</summary>
+        static void RunAction(string[] words, TextWriter output)
+        {
+            var fields = words.Skip(2).Select(pair => pair.Split('=', 2)).ToDictionary(kv => kv[0], kv => kv.Length > 1 ? kv[1] : "");
+            HutongGames.PlayMaker.FsmStateAction action = PlayMakerFSM.CreateAction(words[1], fields);
+            foreach (string sent in PlayMakerFSM.RunAction(new GameObject("fsm " + words[1]), action))
+                output.WriteLine("event " + sent);
+        }
+    }
+}
