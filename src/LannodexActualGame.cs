@@ -2,9 +2,9 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
-using QuameVio.Frameworks.Events;
+// using QuameVio.Frameworks.Events; (no such namespace in this game)
 using QuameVio.BubbleShooter;
-using QuameVio.Frameworks.AssetBundleLoader;
+// using QuameVio.Frameworks.AssetBundleLoader; (no such namespace in this game)
 using QuameVio.Popups;
 using QuameVio.Lannodex;
 using Sony;
@@ -731,7 +731,7 @@ namespace QuameVio.Lannodex
         {
             if (obj != -1)
             {
-                Analytics.Funnel_event(FunnelEvents.PRELEVELPOPUP_PLAYCLICKED);
+                Sony.Analytics.Funnel_event(FunnelEvents.PRELEVELPOPUP_PLAYCLICKED);
                 CloseLevelInfoPopup();
             }
             if (bubbleShooter == null)
@@ -814,7 +814,7 @@ namespace QuameVio.Lannodex
                 else
                 {
                     MivilinInventory.RemoveCoins(secondChanceCoinCost, CoinEffector.BUYSECONDCHANCE);
-                    Analytics.VirtualPurchase_Event("SecondChance", secondChanceCoinCost, -1);
+                    Sony.Analytics.VirtualPurchase_Event("SecondChance", secondChanceCoinCost, -1);
                     secondChancesBought += 1;
                     if (secondChancesBought == 1) // second chance gives rainbow
                     {
@@ -1131,7 +1131,7 @@ namespace QuameVio.Lannodex
                 heartService.RemoveHeart();
                 didDeductLife = true;
                 SaveService.Save(false);
-                Analytics.Lives_Event(LifeEffector.LEVELQUIT);
+                Sony.Analytics.Lives_Event(LifeEffector.LEVELQUIT);
             }
 
             didJustQuit = true;
@@ -1200,7 +1200,7 @@ namespace QuameVio.Lannodex
             {
                 bool removedHeart = heartService.RemoveHeart();
                 didDeductLife = true;
-                Analytics.Lives_Event(LifeEffector.LEVELLOST);
+                Sony.Analytics.Lives_Event(LifeEffector.LEVELLOST);
                 if (removedHeart == false)
                 {
                     LogIt.Error(this, "Why are we trying to remove a heart the player doesn't have?");
@@ -1357,13 +1357,13 @@ namespace QuameVio.Lannodex
                 if (isRewardingFreeItem)
                 {
                     heartService.AddHeart();
-                    Analytics.Lives_Event(LifeEffector.VIDEO);
+                    Sony.Analytics.Lives_Event(LifeEffector.VIDEO);
                     isRewardingFreeItem = false;
                 }
                 else
                 {
                     heartService.FillHearts();
-                    Analytics.Lives_Event(LifeEffector.PURCHASED);
+                    Sony.Analytics.Lives_Event(LifeEffector.PURCHASED);
                     MivilinInventory.RemoveCoins(m_refillHeartCoinPrice, CoinEffector.BUYHEARTS);
                 }
 
@@ -1483,14 +1483,14 @@ namespace QuameVio.Lannodex
             UserLevelStats.retryAmount = 0;
             LoadingScreen.LoadLevel(m_collectionSceneName);
 
-            Analytics.BeginTrackLoadTime(LoadTimeTrackType.GAME_COLLECTION);
+            Sony.Analytics.BeginTrackLoadTime(LoadTimeTrackType.GAME_COLLECTION);
         }
 
         void GoToLannodexMiniMapScene()
         {
             LoadingScreen.LoadLevel(m_minimapSceneName);
 
-            Analytics.BeginTrackLoadTime(LoadTimeTrackType.GAME_MINIMAP);
+            Sony.Analytics.BeginTrackLoadTime(LoadTimeTrackType.GAME_MINIMAP);
         }
 
         protected override void GoToWorldMap()
@@ -1539,7 +1539,7 @@ namespace QuameVio.Lannodex
             } else
             {
                 LogIt.Log("Want to make this not reload the scene.");
-                Analytics.BeginTrackLoadTime(LoadTimeTrackType.GAME_GAME);
+                Sony.Analytics.BeginTrackLoadTime(LoadTimeTrackType.GAME_GAME);
                 base.Replay();
             }
         }

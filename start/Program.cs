@@ -15,6 +15,15 @@ namespace Lannodex.Start
 
         public static int Main(string[] args)
         {
+            Settings();
+            try
+            {
+                GameServer.Program.Create().Start();
+            }
+            catch (System.Net.HttpListenerException e)
+            {
+                Console.WriteLine("game server not started: " + e.Message);
+            }
             Boot();
             string line;
             while ((line = Console.In.ReadLine()) != null)
@@ -30,6 +39,15 @@ namespace Lannodex.Start
                 }
             }
             return 0;
+        }
+
+        /// <summary>Points the game's server and CDN settings at the replacement on this machine unless set.</summary>
+        public static void Settings()
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("LANNODEX_LAMBDA_URL")))
+                Environment.SetEnvironmentVariable("LANNODEX_LAMBDA_URL", "http://127.0.0.1:8787");
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("LANNODEX_CDN_URL")))
+                Environment.SetEnvironmentVariable("LANNODEX_CDN_URL", Environment.GetEnvironmentVariable("LANNODEX_LAMBDA_URL").TrimEnd('/') + "/cdn/");
         }
 
         /// <summary>Registers every builder and boots the game into its first scene, as the phone did.</summary>

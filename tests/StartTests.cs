@@ -9,6 +9,7 @@ namespace Lannodex.Tests
         [Fact]
         public void StartRunsFramesAndAnswersScreenAndQuit()
         {
+            Program.Settings();
             Program.Boot();
             var output = new StringWriter();
             float before = UnityEngine.Time.time;

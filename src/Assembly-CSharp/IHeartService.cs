@@ -2,7 +2,7 @@ using System;
 
 using System;
 using JetBrains.Annotations;
-using QuameVio.Core;
+// using QuameVio.Core; (no such namespace in this game)
 using UnityEngine;
 using static GameConstants;
 

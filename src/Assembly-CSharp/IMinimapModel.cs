@@ -2,7 +2,7 @@ using System;
 using I2.Loc;
 using JetBrains.Annotations;
 using UnityEngine;
-using QuameVio.Core;
+// using QuameVio.Core; (no such namespace in this game)
 using UnityEngine;
 
 using MinimapSceneMap = MinimapSceneLocationMap.Map;

@@ -1,4 +1,4 @@
-using QuameVio.Core;
+// using QuameVio.Core; (no such namespace in this game)
 using UnityEngine;
 
 public enum LifeEffector

@@ -58,6 +58,10 @@ namespace QuameVio.Popups {
 
         public Camera PopupupCamera => m_popupCamera;
 
+        public string[] GetKeys() {
+            return m_popupConfigs.Select(config => config.Key).ToArray();
+        }
+
         private void Awake() {
             DontDestroyOnLoad(this.gameObject);
             m_instantiatedPopups = new Dictionary<string, IPopup>();

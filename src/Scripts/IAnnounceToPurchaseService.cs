@@ -1,4 +1,4 @@
-using BubbleShooter;
+// using BubbleShooter; (no such namespace in this game)
 
 public class IAnnounceToPurchaseService : UnityEngine.MonoBehaviour
 {

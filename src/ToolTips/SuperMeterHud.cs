@@ -173,27 +173,27 @@ namespace QuameVio.Lannodex
 		{
 			switch (meterColor)
 			{
-				case BubbleColorMask.BLUE: 
+				case BubbleColorMask.Blue: 
 					m_meterOrbImage.sprite = m_blueSprite;
 					m_meterIconImage.sprite = m_blueIcon;
 					break;
-				case BubbleColorMask.GREEN:
+				case BubbleColorMask.Green:
 					m_meterOrbImage.sprite = m_greenSprite;
 					m_meterIconImage.sprite = m_greenIcon;
 					break;
-				case BubbleColorMask.PURPLE:
+				case BubbleColorMask.Purple:
 					m_meterOrbImage.sprite = m_purpleSprite;
 					m_meterIconImage.sprite = m_purpleIcon;
 					break;
-				case BubbleColorMask.RED:
+				case BubbleColorMask.Red:
 					m_meterOrbImage.sprite = m_redSprite;
 					m_meterIconImage.sprite = m_redIcon;
 					break;
-				case BubbleColorMask.TEAL:
+				case BubbleColorMask.Teal:
 					m_meterOrbImage.sprite = m_tealSprite;
 					m_meterIconImage.sprite = m_tealIcon;
 					break;
-				case BubbleColorMask.YELLOW:
+				case BubbleColorMask.Yellow:
 					m_meterOrbImage.sprite = m_yellowSprite;
 					m_meterIconImage.sprite = m_yellowIcon;
 					break;
@@ -205,7 +205,7 @@ namespace QuameVio.Lannodex
 		
 		private bool IsValidSuperColor(BubbleColorMask value)
 		{
-			return (value == BubbleColorMask.BLUE || value == BubbleColorMask.GREEN || value == BubbleColorMask.PURPLE || value == BubbleColorMask.RED || value == BubbleColorMask.TEAL || value == BubbleColorMask.YELLOW);
+			return (value == BubbleColorMask.Blue || value == BubbleColorMask.Green || value == BubbleColorMask.Purple || value == BubbleColorMask.Red || value == BubbleColorMask.Teal || value == BubbleColorMask.Yellow);
 		}	
 		
 		//Use this to quickly hide super meter

@@ -13,6 +13,7 @@ namespace QuameVio.BubbleShooter
 		{
 			m_implementations.Add(new FlatBuffersLoader());
 			m_implementations.Add(new LannodexLevelLoader());
+			m_implementations.Add(new LannodexTextLevelLoader());
 		}
 
 		public override bool TryLoadFromResources(string filename, out ILevelData levelData)

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using QuameVio.Lannodex;
 
 namespace QuameVio.BubbleShooter
 {

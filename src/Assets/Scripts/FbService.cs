@@ -174,7 +174,7 @@ public class FbService : BaseFacebookService
             Debug.Log(this.GetType() + "::AskFriends() returned - " + result.RawResult);
             if (result.To != null)
             {
-                QuameVio.Lannodex.TransactionalManager.instance.SendNotifications(QuameVio.Lannodex.TransactionalManager.NotificationType.HeartRequested, new List<string>(result.To), null);
+                TransactionalManager.instance.SendNotifications(TransactionalManager.NotificationType.HeartRequested, new List<string>(result.To), null);
             }
         });
     }

@@ -1,6 +1,14 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+[System.Serializable]
+public class LocationData
+{
+    public string locationId;
+    public string BackgroundResourcesPath;
+    public string serverFileName;
+}
+
 public class LocationDataContainer : ScriptableObject
 {
     public LocationData[] locations;

@@ -161,6 +161,11 @@ namespace QuameVio.Lannodex
             }
         }
 
+        // This manager keeps no bubbles of its own.
+        public void RemoveManagedBubbles()
+        {
+        }
+
         public void OnUpdate(IBoard board)
         {
             if (!m_activelyPopping)

@@ -339,7 +339,7 @@ namespace QuameVio.BubbleShooter
 
 		public BubbleColorMask GetBubbleColorsOnBoard()
 		{
-			var bubbleColorMask = BubbleColorMask.NONE;
+			var bubbleColorMask = BubbleColorMask.None;
 			foreach (var keyValuePair2 in m_grids) {
 				var item = keyValuePair2.Value;
 				foreach (var keyValuePair in item) {

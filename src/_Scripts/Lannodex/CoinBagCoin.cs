@@ -4,7 +4,7 @@ using System;
 
 namespace QuameVio.Lannodex
 {
-    public class CoinBagCoin : BubbleShooter.BasePoolable, IPlacematRepositionable
+    public class CoinBagCoin : BasePoolable, IPlacematRepositionable
     {
         // Properties
         public int BagId { get; private set; }

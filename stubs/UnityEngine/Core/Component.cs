@@ -20,7 +20,7 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_gameObject; } }
         public Transform transform { get { return m_gameObject?.m_transform; } }
 
-        internal override string GetName() { return m_gameObject != null ? m_gameObject.name : base.GetName(); }
+        internal override string NameOfObject() { return m_gameObject != null ? m_gameObject.name : base.NameOfObject(); }
 
         internal override void SetName(string value)
         {

@@ -14,11 +14,11 @@ namespace UnityEngine
 
         public string name
         {
-            get { return GetName(); }
+            get { return NameOfObject(); }
             set { SetName(value); }
         }
 
-        internal virtual string GetName() { return m_name ?? ""; }
+        internal virtual string NameOfObject() { return m_name ?? ""; }
         internal virtual void SetName(string value) { m_name = value; }
 
         public HideFlags hideFlags { get; set; }

@@ -3,6 +3,11 @@ using System;
 
 namespace UnityEngine
 {
+    public enum AudioType
+    {
+        MPEG = 13,
+    }
+
     public class AudioClip : Object
     {
         public float length { get; set; } = 1f;

@@ -266,6 +266,11 @@ namespace UnityEngine
         public string text { get { return done ? Encoding.UTF8.GetString(m_result.body) : ""; } }
         public int bytesDownloaded { get { return done ? m_result.body.Length : 0; } }
 
+        public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType)
+        {
+            return done && m_result.body.Length > 0 ? new AudioClip { name = System.IO.Path.GetFileNameWithoutExtension(m_url) } : null;
+        }
+
         public string error
         {
             get

@@ -133,6 +133,9 @@ namespace UnityEngine.UI
             set { m_FontSize = value; }
         }
 
+        /// <summary>No font metrics here: half the font size a character.</summary>
+        public float preferredWidth { get { return m_Text.Length * m_FontSize * 0.5f; } }
+
         public TextAnchor alignment
         {
             get { return m_Alignment; }

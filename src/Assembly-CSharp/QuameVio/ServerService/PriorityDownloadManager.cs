@@ -25,6 +25,8 @@ namespace QuameVio.ServerService
         {
             get
             {
+                // the CDN's address is a setting: the start points it at the CDN replacement on this machine
+                if (!String.IsNullOrEmpty(Environment.GetEnvironmentVariable("LANNODEX_CDN_URL"))) return Environment.GetEnvironmentVariable("LANNODEX_CDN_URL");
                 string applicationId = Application.identifier;
 
                 if (applicationId != null)

@@ -115,7 +115,7 @@ namespace QuameVio.Lannodex
 
         public override void SetWorldSpacePoints(Vector2[] points)
         {
-            if (m_bubbleLauncher.aimLineMode == AimLineMode.Static)
+            if (m_bubbleLauncher.aimLineMode == BubbleLauncher.AimLineMode.Static)
             {
                 base.SetWorldSpacePoints(points);
                 return;

@@ -6,6 +6,8 @@ using UnityEngine;
 
 namespace QuameVio.Lannodex
 {
+    using BubbleShooter = QuameVio.BubbleShooter.BubbleShooter;
+
     public class MivilinGameInitializer : BaseGameInitializer, IInstaniateBubbleShooter
     {
         #region Events

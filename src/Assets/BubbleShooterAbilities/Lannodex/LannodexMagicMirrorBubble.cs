@@ -66,7 +66,7 @@ namespace QuameVio.Lannodex
 				{
 					return affectedBubble.bubbleColorMask;
 				}
-				return BubbleColorMask.NoColor;
+				return BubbleColorMask.None;
 			}
 			set
 			{
@@ -140,7 +140,7 @@ namespace QuameVio.Lannodex
 		{
 			switch (bubbleColorMask)
 			{
-				case BubbleColorMask.NoColor:
+				case BubbleColorMask.None:
 					return AnimatorDefault;
 				case BubbleColorMask.Blue:
 					return AnimatorBlue;

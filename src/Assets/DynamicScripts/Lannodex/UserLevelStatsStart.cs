@@ -173,7 +173,7 @@ public class UserLevelStats : MonoBehaviour
         isMinimapLevel = false;
 
         //* Persist the retries on the level *//
-        if (levelOutcome != LevelOutcome.WIN && !isHeftyLevel && !isMinimapLevel)
+        if (levelOutcome != LevelOutcome.WON && !isHeftyLevel && !isMinimapLevel)
         {
             attempts++;
 			PlayerPrefs.SetInt("currentLevelAttempts", attempts);

@@ -10,7 +10,8 @@ namespace QuameVio.BubbleShooter {
         public enum AimLineMode {
             basic,
             bounces2,
-            infinite
+            infinite,
+            Static
         }
 
         [SerializeField] private AimLineMode m_aimLineMode;

@@ -1,7 +1,7 @@
 using QuameVio.Lannodex;
 using UnityEngine;
 using System.Collections.Generic;
-using LogIt = global::LogIt;
+// using LogIt = global::LogIt; (CS0576: an alias may not share the name of the global LogIt it points at)
 
 namespace QuameVio.BubbleShooter
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using LogIt = global::LogIt;
+// using LogIt = global::LogIt; (CS0576: an alias may not share the name of the global LogIt it points at)
 
 namespace QuameVio.BubbleShooter
 {

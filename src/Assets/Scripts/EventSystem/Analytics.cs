@@ -123,7 +123,7 @@ namespace Sony
             return data;
         }
 
-        public static void Iap_Event(Product p)
+        public static void Iap_Event(UnityEngine.Purchasing.Product p)
         {
             SonyLog.Log(instance, "Received an analytics event to send for product purchased: " + p.definition.id);
             RewardData rewardData = GetRewardDataForIAP(p.definition.id);

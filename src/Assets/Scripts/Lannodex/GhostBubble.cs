@@ -335,22 +335,22 @@ namespace QuameVio.Lannodex
             {
                 switch (underBubble.bubbleColorMask)
                 {
-                    case BubbleColorMask.MultiBlue:
+                    case BubbleColorMask.Blue:
                         blue = true;
                         break;
-                    case BubbleColorMask.MultiGreen:
+                    case BubbleColorMask.Green:
                         green = true;
                         break;
-                    case BubbleColorMask.MultiPurple:
+                    case BubbleColorMask.Purple:
                         purple = true;
                         break;
-                    case BubbleColorMask.MultiRed:
+                    case BubbleColorMask.Red:
                         red = true;
                         break;
-                    case BubbleColorMask.MultiTeal:
+                    case BubbleColorMask.Teal:
                         teal = true;
                         break;
-                    case BubbleColorMask.MultiYellow:
+                    case BubbleColorMask.Yellow:
                         yellow = true;
                         break;
                     default:

@@ -23,17 +23,17 @@ namespace QuameVio.Lannodex
                     int colorOrdinal = 0;
                     if (BubbleColorMaskExtensions.IsEverything(bubbleColorMask))
                         colorOrdinal = (int)ColorState.Stat_Etc;
-                    else if (bubbleColorMask == BubbleColorMask.RED)
+                    else if (bubbleColorMask == BubbleColorMask.Red)
                         colorOrdinal = (int)ColorState.Stat_Red;
-                    else if (bubbleColorMask == BubbleColorMask.BLUE)
+                    else if (bubbleColorMask == BubbleColorMask.Blue)
                         colorOrdinal = (int)ColorState.Stat_Blue;
-                    else if (bubbleColorMask == BubbleColorMask.YELLOW)
+                    else if (bubbleColorMask == BubbleColorMask.Yellow)
                         colorOrdinal = (int)ColorState.Stat_Yellow;
-                    else if (bubbleColorMask == BubbleColorMask.VIOLET)
+                    else if (bubbleColorMask == BubbleColorMask.Purple)
                         colorOrdinal = (int)ColorState.Stat_Violet;
-                    else if (bubbleColorMask == BubbleColorMask.ORANGE)
+                    else if (bubbleColorMask == BubbleColorMask.Teal)
                         colorOrdinal = (int)ColorState.Stat_Orange;
-                    else if (bubbleColorMask == BubbleColorMask.GREEN)
+                    else if (bubbleColorMask == BubbleColorMask.Green)
                         colorOrdinal = (int)ColorState.Stat_Green;
                     animator.SetInteger("Color", colorOrdinal);
                     animator.SetTrigger("Reset");
@@ -127,7 +127,7 @@ namespace QuameVio.Lannodex
                     bubbleColorMask = mirrorHitColor.Value;
                 }
             }else{
-	            bubbleColorMask = BubbleColorMask.NONE;
+	            bubbleColorMask = BubbleColorMask.None;
 	        }
         }
 

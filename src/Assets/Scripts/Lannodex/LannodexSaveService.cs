@@ -5,6 +5,7 @@ using System.Linq;
 using Newtonsoft.Json.Utilities;
 using QuameVio.BubbleShooter;
 using QuameVio.Frameworks.Localization;
+using QuameVio.MultiData;
 using UnityEngine;
 
 namespace QuameVio.Lannodex

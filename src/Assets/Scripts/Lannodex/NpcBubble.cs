@@ -65,7 +65,7 @@ namespace QuameVio.Lannodex
         {
             get
             {
-                return BubbleColorMask.NONE;
+                return BubbleColorMask.None;
             }
             set
             {

@@ -100,7 +100,7 @@ namespace QuameVio.Lannodex
                     }
                 }
 
-                NpcItemViewModel tempItemViewModel = new NpcItemViewModel(tempLannodexItemData.mivilinData, tempLannodexItemData.mivilinData.price, tempLannodexItemData.isStored, tempLannodexItemData.isUnlocked, false, isRecentlyUnlocked, tempLannodexItemData.isSeenByPlayer, npcPlaceAction);
+                NpcItemViewModel tempItemViewModel = new NpcItemViewModel(tempLannodexItemData.mivilinData, tempLannodexItemData.mivilinData.price, tempLannodexItemData.isStored, tempLannodexItemData.isUnlocked, false, isRecentlyUnlocked, tempLannodexItemData.isSeenByPlayer, npcPlaceAction, null);
 
                 tempItemView.ViewModel = tempItemViewModel;
 

@@ -63,7 +63,7 @@ public class BoosterTouple : IComparer<BoosterTouple>
     {
     }
 
-    public BoosterTouple(BoosterType _booster, int _quantity, string _npcId, string _iconOverride)
+    public BoosterTouple(BoosterType _booster, int _quantity, string _npcId = null, string _iconOverride = null)
     {
         booster = _booster;
         quantity = _quantity;

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using QuameVio.ExampleProject;
 using QuameVio.Frameworks;
-using QuameVio.Music;
+// using QuameVio.Music; (no such namespace in this game)
 using QuameVio.Popups;
-using QuameVio.Services;
+// using QuameVio.Services; (no such namespace in this game)
 using QuameVio.Lannodex;
-using QuameVio.Utils;
+// using QuameVio.Utils; (no such namespace in this game)
 using QuameVio.Windowing;
 using UnityEngine;
 

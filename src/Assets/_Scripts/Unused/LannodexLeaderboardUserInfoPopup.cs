@@ -66,7 +66,7 @@ namespace QuameVio.Lannodex {
                 if (TransactionalManager.instance == null) {
                     LogIt.Error(this, "null TransactionalManager");
                 } else {
-                    TransactionalManager.instance.SendNotifications(TransactionalManager.NotificationType.FBSendLivesToFriends, new System.Collections.Generic.List<string>() { PlayerData.FacebookId }, null);
+                    TransactionalManager.instance.SendNotifications(TransactionalManager.NotificationType.HeartSent, new System.Collections.Generic.List<string>() { PlayerData.FacebookId }, null);
                 }
             }
         }

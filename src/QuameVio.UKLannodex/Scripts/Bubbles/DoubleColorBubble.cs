@@ -334,7 +334,7 @@ namespace QuameVio.Lannodex.Bubbles
             {
                 var popOrDrop = isDropped ?
                     SuperManager.PopOrDrop.Drop : isPopped ?
-                    SuperManager.PopOrDrop.Pop : SuperManager.PopOrDrop.None;
+                    SuperManager.PopOrDrop.Pop : SuperManager.PopOrDrop.Unknown;
                 var canFillSuperMeter = superManager.CanFillSuperMeter(this, popOrDrop);
 
                 if (canFillSuperMeter && superMeterHud != null)

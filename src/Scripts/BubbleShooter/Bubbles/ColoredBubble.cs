@@ -17,7 +17,7 @@ namespace QuameVio.BubbleShooter {
 
 		public ColorGameObjectPlacement()
 		{
-			color = BubbleColorMask.NONE;
+			color = BubbleColorMask.None;
 			gameObject = null;
 			placement = null;
 		}
@@ -39,7 +39,7 @@ namespace QuameVio.BubbleShooter {
 
 		public ColorUnityColorPair()
 		{
-			m_colorMask = BubbleColorMask.NONE;
+			m_colorMask = BubbleColorMask.None;
 			m_unityColor = Color.black;
 		}
 
@@ -66,7 +66,7 @@ namespace QuameVio.BubbleShooter {
 		
 		public ColorGameObjectPair()
 		{
-			color = BubbleColorMask.NONE;
+			color = BubbleColorMask.None;
 			gameObject = null;
 		}
 		

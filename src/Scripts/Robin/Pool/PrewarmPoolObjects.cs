@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using QuameVio.BubbleShooter;
 
 public class PrewarmPoolObjects : MonoBehaviour {
     public PrefabCountPair[] prewarmedPrefabs;

@@ -2,12 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Eccentric;
-using Functunatic;
+// using Eccentric; (no such namespace in this game)
+// using Functunatic; (no such namespace in this game)
 using QuameVio.Analytics;
-using QuameVio.AssetBundleManagement;
-using QuameVio.Commerce;
-using QuameVio.Frameworks.Audio;
+// using QuameVio.AssetBundleManagement; (no such namespace in this game)
+// using QuameVio.Commerce; (no such namespace in this game)
+// using QuameVio.Frameworks.Audio; (no such namespace in this game)
 using QuameVio.Frameworks.Localization;
 using QuameVio.Lannodex.Collection;
 using QuameVio.ToolTips;
@@ -15,7 +15,7 @@ using QuameVio.Windowing;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using AudioManager = global::AudioManager;
+// using AudioManager = global::AudioManager; (the alias clashes with the global class it names)
 using DecorationItemData = DecorationsPaneViewModel.DecorationItemData;
 
 namespace QuameVio.Lannodex

@@ -23,7 +23,7 @@ public class ChangeCollectionLocationBackgroundAction : CollectionAction
 
 	private IEnumerator BackgroundChangeRoutine()
 	{
-		hud.ModifyScrollInput(toggle: false);
+		hud.ModifyScrollInput(isEnabled: false);
 		yield return StartCoroutine(CollectionViewModel.FadeToBlackRoutine());
 		AssetBundleSystem.Instance.UnloadAllLoadedBundles();
 		Caching.CleanCache();
@@ -42,7 +42,7 @@ public class ChangeCollectionLocationBackgroundAction : CollectionAction
 
 	private void BackgroundChange()
 	{
-		hud.ModifyScrollInput(toggle: false);
+		hud.ModifyScrollInput(isEnabled: false);
 		AssetBundleSystem.Instance.UnloadAllLoadedBundles();
 		Caching.CleanCache();
 		Resources.UnloadUnusedAssets();

@@ -35,7 +35,7 @@ namespace QuameVio.Lannodex
 
 		private event Action RewardSequenceDone;
 
-		public void PopRewards(RewardData rewardData, RewardSequenceType sequenceType, string rewardIconId, bool paidToWin, Action rewardSequenceDoneCallback = null)
+		public void PopRewards(RewardData rewardData, RewardSequenceType sequenceType, string rewardIconId = "", bool paidToWin = false, Action rewardSequenceDoneCallback = null)
 		{
 			m_rewardData = rewardData;
 			if (m_popupService == null || m_rewardData == null)

@@ -420,7 +420,7 @@ namespace QuameVio.Lannodex
 
             ftue.shown = true;
             ftue.shownCount++;
-            Analytics.Tutorial_Event(ftue.name);
+            Sony.Analytics.Tutorial_Event(ftue.name);
 
             InputLocker.allowedInputs = InputLocker.Inputs.NONE;
             StartCoroutine(WaitThenOpen(ftue));

@@ -93,7 +93,7 @@ namespace QuameVio.Lannodex
         
         void OnButtonClicked()
         {
-            if (mailMessageType == Inbox.MessageType.heartGift)
+            if (mailMessageType == Inbox.MessageType.heart)
             {
                 if (AcceptClickEvent != null)
                 {
@@ -118,7 +118,7 @@ namespace QuameVio.Lannodex
         {
             string message = string.Empty;
             
-            if (mailMessageType == Inbox.MessageType.heartGift)
+            if (mailMessageType == Inbox.MessageType.heart)
             {
                 UpdateButtonText(Localization.GetText("Accept"));
             }

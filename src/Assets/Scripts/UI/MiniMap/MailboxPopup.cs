@@ -145,7 +145,7 @@ namespace QuameVio.Lannodex
             var inbox = m_inbox.GetMessages();
             foreach (var message in inbox)
             {
-                if (m_heartGiftfriendIds.Contains(message.senderId) && message.messageType == Inbox.MessageType.heartGift)
+                if (m_heartGiftfriendIds.Contains(message.senderId) && message.messageType == Inbox.MessageType.heart)
                 {
                     continue;
                 }
@@ -162,7 +162,7 @@ namespace QuameVio.Lannodex
 
                 m_heartGiftfriendIds.Add(message.senderId);
 
-                if (mailItem.mailMessageType == Inbox.MessageType.heartGift)
+                if (mailItem.mailMessageType == Inbox.MessageType.heart)
                 {
                     HeartsInMailbox++;
                 }

@@ -79,6 +79,6 @@ public class RewardedAdFreeCoins : MonoBehaviour
 
 	private void RewardSequenceDoneCallback()
 	{
-		LannodexSaveService.Instance.Save(save: true);
+		LannodexSaveService.Instance.Save(shouldSync: true);
 	}
 }

@@ -96,7 +96,7 @@ namespace QuameVio.BubbleShooter
 		{
 			if(!isRandomizable) return;
 
-			bubbleColorMask = BubbleColorMask.NONE;
+			bubbleColorMask = BubbleColorMask.None;
 
 
 			string randomType = colorRandomizer.randomType.ToString().ToUpper();
@@ -208,6 +208,11 @@ namespace QuameVio.BubbleShooter
 		}
 
 		#endregion
+
+		static string GetName<TBubble, TValue>(Expression<System.Func<TBubble, TValue>> property)
+		{
+			return PropertyHelper<TBubble>.GetProperty(property).Name;
+		}
 
 		protected override Dictionary<string, string> KeyAndPropertyNameMapping()
 		{

@@ -211,9 +211,9 @@ namespace QuameVio.Lannodex
             IPopEffectPoolable effectPoolable = popEffect.GetComponent<IPopEffectPoolable>();
             if (effectPoolable != null) {
                 SuperManager.PopOrDrop action =
-                    isDropped ? SuperManager.PopOrDrop.DROP :
-                    isPopped ? SuperManager.PopOrDrop.POP :
-                    SuperManager.PopOrDrop.NONE;
+                    isDropped ? SuperManager.PopOrDrop.Drop :
+                    isPopped ? SuperManager.PopOrDrop.Pop :
+                    SuperManager.PopOrDrop.Unknown;
                 bool canFillSuperMeter = superManager.CanFillSuperMeter(this, action);
                 if (canFillSuperMeter && superMeterHud != null) {
                     effectPoolable.InitTarget(superMeterHud.MeterOrbLocationTransform);

@@ -6,7 +6,7 @@ namespace QuameVio.Lannodex
 {
     public class FreezeBallPaintable : BubblePaintable {
 
-        public override void OnClick(LevelEditor levelEditor, VectorHex gridPosition) {
+        public override void OnClick(QuameVio.BubbleShooter.LevelEditor.LevelEditor levelEditor, VectorHex gridPosition) {
             Debug.Log("FreezeBallPaintable.OnClick(" + levelEditor + ", " + gridPosition + ") is running.");
 
             IBubble bubbleAtGridPosition = levelEditor.board.GetCell(gridPosition, 0);

@@ -46,7 +46,7 @@ namespace QuameVio.BubbleShooter.LevelEditor {
                         Debug.LogError("Unable to find icon for " + activeColorMask);
                     }
 
-                    colorName.text = m_activeColorMask == BubbleColorMask.NONE ? "RANDOM"
+                    colorName.text = m_activeColorMask == BubbleColorMask.None ? "RANDOM"
                         : m_activeColorMask.ToString().ToUpper();
 
                     var index = 0;
@@ -72,7 +72,7 @@ namespace QuameVio.BubbleShooter.LevelEditor {
                 colors.Add(mask);
             }
 
-            activeColorMask = BubbleColorMask.BLACK;
+            activeColorMask = BubbleColorMask.None;
         }
 
         private void OnLeftClick(PointerEventData eventData) {

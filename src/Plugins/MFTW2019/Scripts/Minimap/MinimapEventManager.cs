@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-using QuameVio.Game;
+// using QuameVio.Game; (no such namespace in this game)
 using UnityEngine.Networking;
 
 namespace QuameVio.MinimapEvent

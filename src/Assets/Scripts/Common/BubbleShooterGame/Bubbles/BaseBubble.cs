@@ -167,7 +167,7 @@ namespace QuameVio.BubbleShooter
         /// </summary>
         /// <param name="delay">Delay.</param>
         /// <param name="activateUponPop">If set to <c>true</c> activate upon pop.</param>
-        public virtual void SchedulePop(float delay, bool activateUponPop)
+        public virtual void SchedulePop(float delay = 0f, bool activateUponPop = false)
         {
             if (isPopped || isDropped)
             {
@@ -473,7 +473,7 @@ namespace QuameVio.BubbleShooter
                 if (popEffectPoolable != null)
                 {
                     var popOrDrop = isDropped ? Lannodex.SuperManager.PopOrDrop.Drop : 
-                        (isPopped ? Lannodex.SuperManager.PopOrDrop.Pop : Lannodex.SuperManager.PopOrDrop.Ignore);
+                        (isPopped ? Lannodex.SuperManager.PopOrDrop.Pop : Lannodex.SuperManager.PopOrDrop.Unknown);
                     var canFillSuperMeter = superManager.CanFillSuperMeter(this, popOrDrop);
                     if (canFillSuperMeter && superMeterHud != null)
                     {

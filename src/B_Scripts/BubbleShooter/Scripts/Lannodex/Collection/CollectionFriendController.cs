@@ -1,6 +1,6 @@
 namespace QuameVio.Lannodex.Collection
 {
-    using Frameworks.Analytics;
+    // using Frameworks.Analytics; (no such namespace in this game)
     using UnityEngine;
     using UnityEngine.Serialization;
     using UnityEngine.UI;
@@ -129,7 +129,7 @@ namespace QuameVio.Lannodex.Collection
                 }
             }
 
-            IPlacematModel placematModel = new CachedPlacematModel(data, isMainLocation: false);
+            IPlacematModel placematModel = new CachedPlacematModel(data, allowPickingUpAndStoring: false);
             m_placematViewModel.Model = placematModel;
         }
 

@@ -723,7 +723,7 @@ namespace QuameVio.Lannodex
                 return;
             }
 
-            if(Sony.IAM.InAppMessageStatus != Sony.IAMState.UNKNOWN)
+            if(Sony.IAM.InAppMessageStatus != Sony.IAMState.IDLE)
             {
                 return;
             }

@@ -592,7 +592,7 @@ namespace QuameVio.Social
         public void CallAPI(  string path,
                             HttpMethod method, 
                             FacebookDelegate<IGraphResult> callback, 
-                            IDictionary<string, string> data)
+                            IDictionary<string, string> data = null)
         {
             if (IsLoggedIn)
             {
@@ -668,7 +668,7 @@ namespace QuameVio.Social
             CallAPI("/me/apprequests", HttpMethod.GET, callback, null);
         }
 
-        public void DeleteMessageId(string messageId, FacebookDelegate<IGraphResult> callback)
+        public void DeleteMessageId(string messageId, FacebookDelegate<IGraphResult> callback = null)
         {
             CallAPI("/" + messageId, HttpMethod.DELETE, callback, null);
         }

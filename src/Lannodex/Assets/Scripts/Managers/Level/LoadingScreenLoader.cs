@@ -3,6 +3,7 @@ using System.Collections;
 using System.Diagnostics;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using QuameVio.BubbleShooter;
 using QuameVio.MinimapEvent;
 using QuameVio.Popups;
 using QuameVio.ServerService;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using QuameVio.BubbleShooter;
 using System.Collections;
 
 public class ParticleEffectPoolable : BasePoolable {

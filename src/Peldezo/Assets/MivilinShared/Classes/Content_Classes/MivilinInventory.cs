@@ -67,7 +67,7 @@ namespace QuameVio.Lannodex
             saveService.playerData.AddCoinTransaction(id, amountToAdd);
             int newCoinCount = saveService.playerData.GetCoins();
             DispatchCoinCountChanged(newCoinCount);
-            if(effector != CoinEffector.INVALID)
+            if(effector != CoinEffector.IGNORE)
                 Sony.Analytics.Coins_Event(effector, amountToAdd, string.Empty);
             return newCoinCount;
         }
@@ -94,7 +94,7 @@ namespace QuameVio.Lannodex
             int after = saveService.playerData.GetCoins();
 
             DispatchCoinCountChanged(after);
-            if (effector != CoinEffector.INVALID)
+            if (effector != CoinEffector.IGNORE)
                 Sony.Analytics.Coins_Event(effector, -amountToRemove, details);
             if (before >= 1000 && after < 1000)
                 Sony.Analytics.Coins_Event(CoinEffector.BELOW_1000, after, effector.ToString());

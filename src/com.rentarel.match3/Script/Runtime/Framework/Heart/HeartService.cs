@@ -1,4 +1,5 @@
 using QuameVio.BubbleShooter;
+using QuameVio.MultiData;
 using UnityEngine;
 
 namespace QuameVio.ExampleProject {

@@ -49,13 +49,13 @@ namespace QuameVio.Lannodex
                 foreach (BubbleColorMask mask in BubbleColorMaskExtensions.GetValues())
                 {
                     // BubbleColorMask.none corresponds to the null or invalid color
-                    if (mask == BubbleColorMask.none)
+                    if (mask == BubbleColorMask.None)
                         continue;
 
                     ColorWeightPair weightPair = new ColorWeightPair(mask);
                     colorWeights.Add(weightPair);
 
-                    if(mask == BubbleColorMask.teal)
+                    if(mask == BubbleColorMask.Teal)
                     {
                         foundTeal = true;
                     }
@@ -69,7 +69,7 @@ namespace QuameVio.Lannodex
                 startingBubbles = new ObservedList<BubbleColorMask>();
                 for (int i = 0; i < 3; i++)
                 {
-                    startingBubbles.Add(BubbleColorMask.none);
+                    startingBubbles.Add(BubbleColorMask.None);
                 }
             }
         }

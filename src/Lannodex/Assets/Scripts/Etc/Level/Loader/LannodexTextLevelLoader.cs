@@ -117,8 +117,8 @@ namespace QuameVio.BubbleShooter {
 
         public override bool TryToBytes(ILevelData level, out byte[] bytes) {
             try {
-                var mivilinLevel = level as LannodexLevelData;
-                var levelString = SerializationHelpers.SerializeToContent<LannodexLevelData, JsonNetSerializer>(mivilinLevel);
+                var mivilinLevel = level as QuameVio.Lannodex.LannodexLevelData;
+                var levelString = SerializationHelpers.SerializeToContent<QuameVio.Lannodex.LannodexLevelData, JsonNetSerializer>(mivilinLevel);
                 var compressedBytes = StringCompression.Zip(levelString);
                 bytes = Encryption.Encrypt(compressedBytes);
                 return true;
@@ -136,7 +136,7 @@ namespace QuameVio.BubbleShooter {
 
         private static bool TryLoadFromDecryptedString(string json, out ILevelData levelData) {
             try {
-                levelData = SerializationHelpers.DeserializeFromContent<LannodexLevelData, JsonNetSerializer>(json);
+                levelData = SerializationHelpers.DeserializeFromContent<QuameVio.Lannodex.LannodexLevelData, JsonNetSerializer>(json);
                 return true;
             } catch (Exception e) {
                 LogIt.Error("LocalLevelLoader", "Received " + e + ": " + e.Message);

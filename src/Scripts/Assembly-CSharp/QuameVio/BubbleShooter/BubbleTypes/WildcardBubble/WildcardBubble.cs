@@ -88,7 +88,7 @@ namespace QuameVio.BubbleShooter
                 return;
             }
 
-            if (bubble.bubbleColorMask == BubbleColorMask.NONE || bubble.bubbleColorMask.HasMultipleColors())
+            if (bubble.bubbleColorMask == BubbleColorMask.None || bubble.bubbleColorMask.HasMultipleColors())
             {
                 return;
             }
@@ -146,7 +146,7 @@ namespace QuameVio.BubbleShooter
 
         public override void OnSpawn()
         {
-            bubbleColorMask = BubbleColorMask.NONE;
+            bubbleColorMask = BubbleColorMask.None;
             base.OnSpawn();
         }
         #endregion

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using FlatBuffers;
-using LogIt;
+using LogItExtensions;
 using QuameVio.ServerService;
 using UnityEngine;
 
@@ -214,7 +214,7 @@ namespace QuameVio.BubbleShooter
             }
 
             List<Offset<FlatBuffers.BubbleData>> bubbleData = new List<Offset<FlatBuffers.BubbleData>>();
-            for (int i = wheelLevelBubbles.Count - 1; i >= 0; i--)
+            for (int i = 0; i < wheelLevelBubbles.Count; i++)
             {
                 BubbleTypeBubbleDataPair bubblePair = wheelLevelBubbles[i];
                 short bubbleType = 0;
@@ -506,7 +506,7 @@ namespace QuameVio.BubbleShooter
                         continue;
                     }
                     case "amount":
-                        FlatBuffers.BubbleData.AddAmount(builder, (short)kvp.Value);
+                        FlatBuffers.BubbleData.AddAmount(builder, Convert.ToInt16(kvp.Value));
                         continue;
                     case "isOn":
                     case "isCauldronActive":

@@ -19,6 +19,9 @@ namespace QuameVio.Lannodex
 
         public static int playerRank;
 
+        // Rows of the leaderboard's top list (the server's getchallengetopnplayers answers at most this many).
+        public const int maxNumberOfItemsRequestedByClient = 100;
+
         //get the challenge time remaining
         public static TimeSpan? timeRemaining
         {

@@ -1,0 +1,6 @@
+// What the minimap event HUD shows.
+using QuameVio.Windowing;
+
+public interface IMinimapHudViewModel : IViewModel
+{
+}

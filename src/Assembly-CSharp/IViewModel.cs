@@ -1,0 +1,7 @@
+// Marker for a view model: what a view shows and the actions it can ask for.
+namespace QuameVio.Windowing
+{
+    public interface IViewModel
+    {
+    }
+}

@@ -1,0 +1,5 @@
+// The level's score meter.
+namespace QuameVio.BubbleShooter {
+	public interface IScoreMeter {
+	}
+}

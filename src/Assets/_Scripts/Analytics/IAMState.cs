@@ -1,0 +1,11 @@
+namespace Sony
+{
+    // Where the in-app message request stands (IAM.InAppMessageStatus).
+    public enum IAMState
+    {
+        UNKNOWN,
+        IDLE,
+        CHECKING,
+        DISPLAYED
+    }
+}
