@@ -1,11 +1,15 @@
 // The scene and prefab builders: what the Unity Editor's scenes and prefabs would hold. Each registers with
-// StandIn.Host; a scene with no builder loads empty.
+// StandIn.Host; a scene with no builder loads empty. One file per scene; popups register with Popups.
 namespace Lannodex.Start
 {
     public static class Builders
     {
         public static void RegisterAll()
         {
+            TitleScene.Register();
+            GameplayScene.Register();
+            CollectionScene.Register();
+            LevelEditorScene.Register();
         }
     }
 }

@@ -1,0 +1,10 @@
+// The "CollectionScene" builders (see Builders).
+namespace Lannodex.Start
+{
+    public static class CollectionScene
+    {
+        public static void Register()
+        {
+        }
+    }
+}

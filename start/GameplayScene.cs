@@ -1,0 +1,10 @@
+// The "GameplayScene" builders (see Builders).
+namespace Lannodex.Start
+{
+    public static class GameplayScene
+    {
+        public static void Register()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+// The "LevelEditorScene" builders (see Builders).
+namespace Lannodex.Start
+{
+    public static class LevelEditorScene
+    {
+        public static void Register()
+        {
+        }
+    }
+}

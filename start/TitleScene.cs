@@ -1,0 +1,10 @@
+// The "TitleScene" builders (see Builders).
+namespace Lannodex.Start
+{
+    public static class TitleScene
+    {
+        public static void Register()
+        {
+        }
+    }
+}
