@@ -6,6 +6,7 @@ namespace Lannodex.Start
     {
         public static void RegisterAll()
         {
+            Popups.RegisterService();
             TitleScene.Register();
             GameplayScene.Register();
             CollectionScene.Register();

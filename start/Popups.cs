@@ -12,6 +12,20 @@ namespace Lannodex.Start
     {
         public static readonly List<PopupConfig> Configs = new List<PopupConfig>();
 
+        /// <summary>The PopupService prefab (Resources "PopupService"): the list, the dim popup, the loading indicator.</summary>
+        public static void RegisterService()
+        {
+            Host.RegisterPrefab("PopupService", () =>
+            {
+                GameObject go = Make.Object("PopupService");
+                NewPopupService service = go.AddComponent<NewPopupService>();
+                Make.Set(service, "m_popupConfigs", new List<PopupConfig>(Configs));
+                Make.Set(service, "m_dimPopupPrefab", Make.Object("DimPopup", null, typeof(CanvasGroup), typeof(Animator), typeof(DimPopup)));
+                Make.Set(service, "m_loadingIndicatorObject", Make.Object("LoadingIndicator", null, typeof(Animator)));
+                return go;
+            });
+        }
+
         /// <summary>Registers popup `key` with its prefab builder under Resources path "Popups/key".</summary>
         public static void Register(string key, Func<GameObject> build, bool cache = true, bool hideDim = false)
         {
