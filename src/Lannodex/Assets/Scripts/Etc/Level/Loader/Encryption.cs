@@ -59,6 +59,12 @@ namespace QuameVio
 
         public static string Decrypt(string encrypted)
         {
+            // Text this class did not encrypt (a placeholder left where a secret was) decrypts to nothing.
+            if (encrypted == null || encrypted.Length % 4 != 0 || !Convert.TryFromBase64String(encrypted, new byte[encrypted.Length], out int length) || length <= IvLength)
+            {
+                LogIt.Error("Encryption", "Not an encrypted text: " + encrypted);
+                return null;
+            }
             return Encoding.UTF8.GetString(Decrypt(Convert.FromBase64String(encrypted)));
         }
     }
