@@ -75,7 +75,7 @@ namespace QuameVio.Lannodex
         public static void DispatchCoinCountChanged(int newCoinCount)
         {
             var smurfyInventory = UnityEngine.Object.FindObjectOfType<MivilinInventory>();
-            if (smurfyInventory.CoinCountChanged != null)
+            if (smurfyInventory != null && smurfyInventory.CoinCountChanged != null)
             {
                 smurfyInventory.CoinCountChanged(newCoinCount);   
             }
