@@ -15,14 +15,16 @@ namespace QuameVio.Minimap
     {
         private const string DefaultCohortName = "CONTROL";
         private const string RogueLikeCohortName = "A";
-        private readonly LannodexSaveService _mSaveService;
+        private readonly LannodexSaveService m_saveService;
+        // Created by an AfterSceneLoad method that may run before the save service's own: then the service is found later.
+        private LannodexSaveService _mSaveService { get { return m_saveService != null ? m_saveService : LannodexSaveService.Instance; } }
 
         public LannodexMinimapModel(LannodexSaveService saveService)
         {
             if (saveService == null)
                 LogIt.Error(this, "null saveService!");
 
-            _mSaveService = saveService;
+            m_saveService = saveService;
         }
 
         public override int HeartsRemaining
