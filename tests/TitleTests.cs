@@ -242,6 +242,27 @@ namespace Lannodex.Tests
             }
         }
 
+        [Fact]
+        public void MusicAndEffectsPlayAndTheirVolumesAreRemembered()
+        {
+            var (server, settings) = Server();
+            using (settings)
+            {
+                BootToPlay();
+                AudioClip music = Resources.Load<AudioClip>("Audio/TitleMusic"), pop = Resources.Load<AudioClip>("Audio/Pop");
+                AudioManager.instance.PlayBackgroundMusic(music);
+                Assert.True(AudioManager.instance.PlaySoundEffect(pop, out int id));
+                Assert.True(AudioManager.instance.IsSoundEffectPlaying(id));
+                Assert.Same(music, AudioManager.instance.GetActiveBackgroundMusic());
+                AudioManager.instance.SetSoundEffectsVolume(0f);
+                AudioManager.instance.SetBackgroundMusicVolume(0.5f);
+                Restart();
+                Assert.Equal(0f, AudioManager.instance.sfxVolume);
+                Assert.Equal(0.5f, AudioManager.instance.bgmVolume);
+                server.Stop();
+            }
+        }
+
         // ---- rules ----
 
         [Fact]
@@ -287,6 +308,43 @@ namespace Lannodex.Tests
             {
                 Host.Log -= log.Add;
                 listener.Close();
+            }
+        }
+
+        [Fact]
+        public void TheServerAnswersEachOfLannodexDynamoDBsEndpointsAsTheGameReadsThem()
+        {
+            var (server, settings) = Server();
+            using (settings)
+            {
+                BootToPlay();
+                LannodexDynamoDB dynamo = LannodexDynamoDB.Instance;
+                var results = new List<object>();
+
+                LannodexPlayerData friend = Save.GetNewSave();
+                friend.playerId = friend.facebookId = "fb-friend";
+                friend.highestLevelCompletedIndex = 12;
+                dynamo.SavePlayer(ok => results.Add(ok), friend);
+                dynamo.GiveGiftsToPlayer("p1", new PlayerGift { type = PlayerGiftType.COINS, amount = 10 }, ok => { });
+                dynamo.SetChallengeScoreForPlayer("c1", "p1", "Ann", "", 30, ok => results.Add(ok));
+                dynamo.SetChallengeScoreForPlayer("c1", "p2", "Bob", "fb2", 50, ok => results.Add(ok));
+                Host.Run(0.5f);
+                Assert.Equal(new object[] { true, true, true }, results);
+
+                var byFacebook = new LoadPlayerYieldable(dynamo, "fb-friend", true);
+                PlayerGift[] gifts = null;
+                dynamo.GetGiftsForPlayer("p1", (ok, g) => gifts = g);
+                List<LeaderboardData> top = null;
+                dynamo.GetChallengeTopNPlayers("c1", (ok, list) => top = list);
+                LeaderboardData rank = null;
+                dynamo.GetChallengeRankForPlayer("c1", "p1", (ok, r) => rank = r);
+                Assert.True(Host.RunUntil(() => byFacebook.isDone && gifts != null && top != null && rank != null, 5f));
+                Assert.Equal(12, byFacebook.playerData.highestLevelCompletedIndex);
+                Assert.Equal(10, gifts.Single().amount);
+                Assert.Equal(new[] { "Bob", "Ann" }, top.Select(p => p.playerName));
+                Assert.Equal(2, rank.playerRank);
+                Assert.Equal(30, rank.playerScore);
+                server.Stop();
             }
         }
 
