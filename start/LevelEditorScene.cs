@@ -56,9 +56,12 @@ namespace Lannodex.Start
                 Type bubbleType = bubble;
                 Host.RegisterPrefab(BubblePath(bubbleType), () => Bubble(bubbleType));
             }
+            foreach (var (type, bubble) in EditorBubbles)
+                RegisterArt(bubble.Name);
             foreach (BubbleColorMask color in Colors)
                 RegisterArt(color.ToString());
             RegisterArt("Random");
+            Host.RegisterPrefab("LevelEditor/NpcArt", () => Make.Object("NpcArt", null, typeof(SpriteRenderer)));
             Host.RegisterPrefab("LevelEditor/Board", () => Make.Object("Board", null, typeof(Board)));
             Host.RegisterPrefab("LevelEditor/GhostBoard", () => Make.Object("GhostBoard", null, typeof(Board)));
             Host.RegisterPrefab("LevelEditor/GridCircle1", () => Make.Object("GridCircle1", null, typeof(SpriteRenderer)));
@@ -92,6 +95,7 @@ namespace Lannodex.Start
             GameObject go = Make.Object(bubbleType.Name, null, typeof(CircleCollider2D));
             Transform placement = Make.Object("Art", go.transform).transform;
             Component bubble = go.AddComponent(bubbleType);
+            ((BaseBubble)bubble).artPlacement = placement;
             if (bubble is ColoredBubble)
             {
                 var pairs = new List<ColorGameObjectPlacement>();
@@ -100,6 +104,18 @@ namespace Lannodex.Start
                 Make.Set(bubble, "artPrefabPairs", pairs.ToArray());
                 Make.Set(bubble, "randomBubbleArtPrefab", Resources.Load<GameObject>("LevelEditor/BubbleArt/Random"));
             }
+            if (bubble is NpcBubble)
+            {
+                Make.Set(bubble, "m_mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
+                NPCBubbleArt npcArt = placement.gameObject.AddComponent<NPCBubbleArt>();
+                Make.Set(npcArt, "m_mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
+                Make.Set(npcArt, "m_artPrefabs", new[] { new NPCBubbleArt.ArtData { id = "default", resourcePath = "LevelEditor/NpcArt" } });
+            }
+            // its own art prefab fields (artPrefab, m_artPrefab, m_bubbleArtPrefab): the art named after its class
+            for (Type t = bubbleType; t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var field in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                    if (field.FieldType == typeof(GameObject) && field.Name.EndsWith("rtPrefab") && field.Name != "randomBubbleArtPrefab")
+                        field.SetValue(bubble, Resources.Load<GameObject>("LevelEditor/BubbleArt/" + bubbleType.Name));
             return go;
         }
 
