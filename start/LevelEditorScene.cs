@@ -111,10 +111,10 @@ namespace Lannodex.Start
                 Make.Set(npcArt, "m_mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
                 Make.Set(npcArt, "m_artPrefabs", new[] { new NPCBubbleArt.ArtData { id = "default", resourcePath = "LevelEditor/NpcArt" } });
             }
-            // its own art prefab fields (artPrefab, m_artPrefab, m_bubbleArtPrefab): the art named after its class
+            // its own prefab fields (artPrefab, m_artPrefab, m_bubbleArtPrefab, effects): the art named after its class
             for (Type t = bubbleType; t != typeof(MonoBehaviour); t = t.BaseType)
                 foreach (var field in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-                    if (field.FieldType == typeof(GameObject) && field.Name.EndsWith("rtPrefab") && field.Name != "randomBubbleArtPrefab")
+                    if (field.FieldType == typeof(GameObject) && field.Name.EndsWith("Prefab") && field.Name != "randomBubbleArtPrefab")
                         field.SetValue(bubble, Resources.Load<GameObject>("LevelEditor/BubbleArt/" + bubbleType.Name));
             return go;
         }
@@ -123,7 +123,7 @@ namespace Lannodex.Start
         {
             Host.RegisterPrefab("LevelEditor/BubbleArt/" + name, () =>
             {
-                GameObject art = Make.Object(name + "Art", null, typeof(BasePoolable));
+                GameObject art = Make.Object(name + "Art", null, typeof(BasePoolable), typeof(Animator), typeof(Spine.Unity.SkeletonAnimation));
                 art.AddComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("Bubbles/" + name);
                 return art;
             });

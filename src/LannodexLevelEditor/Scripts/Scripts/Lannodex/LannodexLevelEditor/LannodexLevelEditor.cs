@@ -232,7 +232,7 @@ namespace QuameVio.Lannodex
             if (loading == null)
             {
                 Debug.LogError("Error converting levelData to type LannodexLevelData. " +
-                    $"levelData type is {iLevelData.GetType()}");
+                    $"levelData type is {iLevelData?.GetType()}");
                 return false;
             }
             else

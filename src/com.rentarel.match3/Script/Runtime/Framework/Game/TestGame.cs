@@ -22,6 +22,7 @@ namespace QuameVio.ExampleProject {
 
         protected override BubbleShooter.BubbleShooter InitializeBubbleShooter(ILevelData lData) {
             var bs = Instantiate(bubbleShooterPrefab);
+            AnnounceBubbleShooterInstantiated(bs);
             bs.Init();
             bs.Load(lData, 0, true);
             return bs;
