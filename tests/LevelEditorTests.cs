@@ -60,9 +60,13 @@ namespace Lannodex.Tests
         public void PaintablesPaintTheCellUnderTheMouse()
         {
             LannodexLevelEditor editor = OpenEditor();
-            Run("click BluePaint", "tap " + Cell00);
+            Run("click BluePaint", "release 5 1757");
+            Assert.False(editor.activePaint1.isHovering);
+            Run("release " + Cell00);
+            Assert.True(editor.activePaint1.isHovering);
+            Run("tap " + Cell00);
             Assert.Equal(BubbleColorMask.Blue, At(editor, 0, 0).bubbleColorMask);
-            Assert.NotNull(editor.inkSlots.slot1Image.sprite);
+            Assert.Equal("blue", editor.inkSlots.slot1Image.sprite.name);
 
             Run("click RemoveBubblePaint", "tap " + Cell00);
             Assert.Null(At(editor, 0, 0));
@@ -108,6 +112,8 @@ namespace Lannodex.Tests
 
             Host.Find("GameModeDropdown").GetComponent<Dropdown>().value = 2;
             Assert.Equal("BossOnly", data.GameMode);
+            Run("wait 0.2");
+            Assert.Contains("SegmentLine(Clone)", Commands.Screen());
             Host.Find("SuperDropdown").GetComponent<Dropdown>().value = 3;
             Assert.Equal("North", data.LannodexData.SuperType);
             Run("click BossOptionsTab");
@@ -154,12 +160,18 @@ namespace Lannodex.Tests
         [Fact]
         public void PlayLogsThatSavingNeedsTheEditorAndStartsTheTestGame()
         {
-            OpenEditor();
+            OpenEditor("level_902");
             Run("click playButton");
             Assert.Contains(m_log, l => l.Contains("Only supported in the Editor"));
             Assert.True(BaseGameInitializer.GetLevelConfiguration("isTesting", false));
-            Assert.Equal("level_901", BaseGameInitializer.GetLevelConfiguration<string>("levelFileName"));
+            Assert.Equal("level_902", BaseGameInitializer.GetLevelConfiguration<string>("levelFileName"));
             Assert.Contains(m_log, l => l.Contains("Loading levelName LannodexGameplay"));
+
+            // back in the editor, the level played is loaded again
+            Run("scene LannodexLevelEditor");
+            LannodexLevelEditor editor = Object.FindObjectOfType<LannodexLevelEditor>();
+            Assert.Equal("level_902", editor.levelName.text);
+            Assert.Equal(63, editor.board.cells.Length);
         }
 
         [Fact]
@@ -203,6 +215,39 @@ namespace Lannodex.Tests
             Assert.Equal(BubbleColorMask.Green, At(editor, 0, 0).bubbleColorMask);
             editor.Undo();
             Assert.Equal(BubbleColorMask.Blue, At(editor, 0, 0).bubbleColorMask);
+        }
+
+        [Fact]
+        public void RandomizeDrawsBySlotWeightsAndTrimKeepsRowParity()
+        {
+            LannodexLevelEditor editor = OpenEditor();
+            Run("click clearButton", "click RandomsTab", "click Random1", "tap " + Cell55, "tap 396 1341");
+            ColorRandomizer slot = editor.levelData.colorRandomizers[0];
+            slot.blueRandomWeight = slot.redRandomWeight = 0f;
+            slot.greenRandomWeight = slot.yellowRandomWeight = 1f;
+
+            // PER_LEVEL: one colour for the whole slot, from the colours with a weight
+            slot.randomMethod = RandomMethod.PER_LEVEL;
+            for (int i = 0; i < 5; i++)
+            {
+                editor.Randomize();
+                Assert.Equal(At(editor, 3, 5).bubbleColorMask, At(editor, 5, 5).bubbleColorMask);
+                Assert.Contains(At(editor, 5, 5).bubbleColorMask, new[] { BubbleColorMask.Green, BubbleColorMask.Yellow });
+            }
+            // PER_DRAW: each bubble draws; the complement is never the active colour
+            slot.randomMethod = RandomMethod.PER_DRAW;
+            slot.greenRandomWeight = 0f;
+            slot.purpleRandomWeight = 1f;
+            editor.Randomize();
+            Assert.Contains(At(editor, 3, 5).bubbleColorMask, new[] { BubbleColorMask.Yellow, BubbleColorMask.Purple });
+            for (int i = 0; i < 5; i++)
+                Assert.NotEqual(slot.GetRandomColor(), slot.GetRandomComplementEach());
+
+            // trim removes an even number of empty rows above (odd rows stay odd) and every empty row below
+            editor.Trim();
+            Assert.NotNull(At(editor, 5, 1));
+            Assert.NotNull(At(editor, 3, 1));
+            Assert.Equal(2, editor.board.rowCount);
         }
 
         static BubbleTypeBubbleDataPair Pair(int type, int col, int row)
