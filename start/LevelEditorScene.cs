@@ -265,7 +265,6 @@ namespace Lannodex.Start
             Make.Set(editor, "boardPrefab", Resources.Load<Board>("LevelEditor/Board"));
             Make.Set(editor, "boardPlacement", boardPlacement.transform);
             Make.Set(editor, "boardGridDrawerPrefab", Resources.Load<BoardGridDrawer>("LevelEditor/BoardGridDrawer"));
-            Make.Set(editor, "m_backgroundCamera", camera.GetComponent<Camera>());
             foreach (string button in new[] { "saveButton", "saveAsButton", "loadButton", "newButton", "clearButton", "topButton", "bottomButton", "randomizeButton", "redrawButton", "trimButton", "playButton" })
                 Make.Set(editor, button, Make.Object(button, canvas.transform).AddComponent<Button>());
             editor.inkSlots = inkSlots;
