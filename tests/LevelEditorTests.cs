@@ -24,7 +24,11 @@ namespace Lannodex.Tests
 
         LannodexLevelEditor OpenEditor(string level = "level_901")
         {
-            Host.Log += m_log.Add;
+            System.Action<string> add = m_log.Add;
+            System.Action off = null;
+            off = () => { Host.Log -= add; Host.OnReset -= off; };
+            Host.Log += add;
+            Host.OnReset += off;
             Program.Settings();
             Program.Boot();
             if (level != null)
@@ -161,17 +165,25 @@ namespace Lannodex.Tests
         public void PlayLogsThatSavingNeedsTheEditorAndStartsTheTestGame()
         {
             OpenEditor("level_902");
-            Run("click playButton");
-            Assert.Contains(m_log, l => l.Contains("Only supported in the Editor"));
-            Assert.True(BaseGameInitializer.GetLevelConfiguration("isTesting", false));
-            Assert.Equal("level_902", BaseGameInitializer.GetLevelConfiguration<string>("levelFileName"));
-            Assert.Contains(m_log, l => l.Contains("Loading levelName LannodexGameplay"));
+            try
+            {
+                Run("click playButton");
+                Assert.Contains(m_log, l => l.Contains("Only supported in the Editor"));
+                Assert.True(BaseGameInitializer.GetLevelConfiguration("isTesting", false));
+                Assert.Equal("level_902", BaseGameInitializer.GetLevelConfiguration<string>("levelFileName"));
+                Assert.Contains(m_log, l => l.Contains("Loading levelName LannodexGameplay"));
 
-            // back in the editor, the level played is loaded again
-            Run("scene LannodexLevelEditor");
-            LannodexLevelEditor editor = Object.FindObjectOfType<LannodexLevelEditor>();
-            Assert.Equal("level_902", editor.levelName.text);
-            Assert.Equal(63, editor.board.cells.Length);
+                // back in the editor, the level played is loaded again
+                Run("scene LannodexLevelEditor");
+                LannodexLevelEditor editor = Object.FindObjectOfType<LannodexLevelEditor>();
+                Assert.Equal("level_902", editor.levelName.text);
+                Assert.Equal(63, editor.board.cells.Length);
+            }
+            finally
+            {
+                // the editor never clears its test flag (the game's own slip); later tests start from a plain game
+                BaseGameInitializer.SetLevelConfiguration("isTesting", false);
+            }
         }
 
         [Fact]
