@@ -28,23 +28,24 @@ namespace Lannodex.Start
                     Host.Run(float.Parse(rest, CultureInfo.InvariantCulture));
                     break;
                 case "click":
+                case "rightclick":
                     GameObject target = Host.Find(rest);
                     if (target == null)
                         output.WriteLine("no active object " + rest);
                     else
-                        Host.Click(target);
+                        Host.Click(target, words[0] == "click" ? UnityEngine.EventSystems.PointerEventData.InputButton.Left : UnityEngine.EventSystems.PointerEventData.InputButton.Right);
                     Host.Frame();
                     break;
                 case "press":
                 case "drag":
                 case "release":
-                    Host.SetPointer(Point(words), words[0] != "release");
+                    Host.SetPointer(Point(words), words[0] != "release", Button(words));
                     Host.Frame();
                     break;
                 case "tap":
-                    Host.SetPointer(Point(words), true);
+                    Host.SetPointer(Point(words), true, Button(words));
                     Host.Frame();
-                    Host.SetPointer(Point(words), false);
+                    Host.SetPointer(Point(words), false, Button(words));
                     Host.Frame();
                     break;
                 case "key":
@@ -69,6 +70,12 @@ namespace Lannodex.Start
                     break;
             }
             return true;
+        }
+
+        // A pointer command ending in "right" presses the right mouse button.
+        static int Button(string[] words)
+        {
+            return words.Length > 3 && words[3] == "right" ? 1 : 0;
         }
 
         static Vector2 Point(string[] words)

@@ -86,10 +86,10 @@ namespace Lannodex.Tests
             Run("click NpcBubblesTab", "click NpcPaintables/NpcBubblePaintable(Clone)", "tap " + Cell55);
             Assert.Equal(7, editor.board.cells.Count(b => b is NpcBubble));
 
-            // right ink slot: a right click on an ink button
-            var data = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Right };
-            Host.Find("GreenPaint").GetComponent<ColoredBubblePaintable>().OnPointerClick(data);
-            Assert.IsType<ColoredBubblePaintable>(editor.activePaint2);
+            // the right ink slot: a right click picks it, the right mouse button paints with it
+            Run("click BluePaint", "rightclick GreenPaint", "tap " + Cell00 + " right");
+            Assert.Equal("green", editor.inkSlots.slot2Image.sprite.name);
+            Assert.Equal(BubbleColorMask.Green, At(editor, 0, 0).bubbleColorMask);
         }
 
         [Fact]

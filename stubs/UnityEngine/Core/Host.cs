@@ -151,7 +151,14 @@ namespace StandIn
         public static IReadOnlyList<GameObject> Roots { get { return World.OrderedRoots(); } }
 
         // Pointer state for the next frame (queued: each Frame takes one); down/up transitions give one-frame ButtonDown/Up and a touch.
-        public static void SetPointer(Vector2 screenPos, bool down) { UnityEngine.Input.QueuePointer(screenPos, down); }
+        public static void SetPointer(Vector2 screenPos, bool down) { SetPointer(screenPos, down, 0); }
+
+        // The same with mouse button 1 (right) pressed instead of the left one.
+        public static void SetPointer(Vector2 screenPos, bool down, int button)
+        {
+            UnityEngine.Input.PointerButton = button;
+            UnityEngine.Input.QueuePointer(screenPos, down);
+        }
 
         // key is down for one frame (GetKeyDown) with the held keys (GetKey), and released the next frame (GetKeyUp).
         public static void PressKey(KeyCode key, params KeyCode[] held)
@@ -164,13 +171,15 @@ namespace StandIn
         }
 
         // Pointer down, up and click on the object's enabled handlers, at the pointer position; false if the object is not active.
-        public static bool Click(GameObject go)
+        public static bool Click(GameObject go) { return Click(go, PointerEventData.InputButton.Left); }
+
+        public static bool Click(GameObject go, PointerEventData.InputButton button)
         {
             if (go == null || !go.activeInHierarchy)
             {
                 return false;
             }
-            PointerEventData data = new PointerEventData(EventSystem.current) { position = UnityEngine.Input.Pointer, button = PointerEventData.InputButton.Left };
+            PointerEventData data = new PointerEventData(EventSystem.current) { position = UnityEngine.Input.Pointer, button = button };
             Touch[] saved = UnityEngine.Input.s_touches;
             try
             {

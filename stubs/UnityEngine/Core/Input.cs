@@ -56,9 +56,12 @@ namespace UnityEngine
         public static Vector3 mousePosition { get { return new Vector3(s_pointer.x, s_pointer.y, 0f); } }
         public static bool mousePresent { get { return true; } }
         public static bool multiTouchEnabled { get; set; } = true;
-        public static bool GetMouseButton(int button) { return button == 0 && s_held; }
-        public static bool GetMouseButtonDown(int button) { return button == 0 && s_down; }
-        public static bool GetMouseButtonUp(int button) { return button == 0 && s_up; }
+        public static bool GetMouseButton(int button) { return button == PointerButton && s_held; }
+        public static bool GetMouseButtonDown(int button) { return button == PointerButton && s_down; }
+        public static bool GetMouseButtonUp(int button) { return button == PointerButton && s_up; }
+
+        // The mouse button the pointer presses (0 left, 1 right); only the left one touches.
+        internal static int PointerButton { get; set; }
         public static int touchCount { get { return s_touches.Length; } }
         public static Touch GetTouch(int index) { return s_touches[index]; }
         public static Touch[] touches { get { return (Touch[])s_touches.Clone(); } }
@@ -87,14 +90,14 @@ namespace UnityEngine
             (Vector2 pos, bool down) = s_pointerQueue.Count > 0 ? s_pointerQueue.Dequeue() : (s_pointer, s_held);
             s_down = down && !s_held;
             s_up = !down && s_held;
-            if (down)
+            if (down && PointerButton == 0)
             {
                 TouchPhase phase = s_down ? TouchPhase.Began : pos != s_pointer ? TouchPhase.Moved : TouchPhase.Stationary;
                 s_touches = new[] { new Touch { phase = phase, position = pos } };
             }
             else
             {
-                s_touches = s_up ? new[] { new Touch { phase = TouchPhase.Ended, position = pos } } : new Touch[0];
+                s_touches = s_up && PointerButton == 0 ? new[] { new Touch { phase = TouchPhase.Ended, position = pos } } : new Touch[0];
             }
             s_pointer = pos;
             s_held = down;
@@ -117,6 +120,7 @@ namespace UnityEngine
             s_keyQueue.Clear();
             s_pointer = Vector2.zero;
             s_held = s_down = s_up = false;
+            PointerButton = 0;
             s_touches = new Touch[0];
             s_keys = new HashSet<KeyCode>();
             s_keysDown = new HashSet<KeyCode>();
