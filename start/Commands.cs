@@ -36,6 +36,19 @@ namespace Lannodex.Start
                         Host.Click(target, words[0] == "click" ? UnityEngine.EventSystems.PointerEventData.InputButton.Left : UnityEngine.EventSystems.PointerEventData.InputButton.Right);
                     Host.Frame();
                     break;
+                case "type":
+                case "choose":
+                    // type <field> <text>: types into an input field; choose <dropdown> <option>: picks an option
+                    string what = words.Length > 2 ? rest.Substring(words[1].Length).Trim() : "";
+                    GameObject control = Host.Find(words[1]);
+                    if (control == null)
+                        output.WriteLine("no active object " + words[1]);
+                    else if (words[0] == "type")
+                        control.GetComponent<UnityEngine.UI.InputField>().StandInType(what);
+                    else
+                        control.GetComponent<UnityEngine.UI.Dropdown>().value = control.GetComponent<UnityEngine.UI.Dropdown>().options.FindIndex(o => o.text == what);
+                    Host.Frame();
+                    break;
                 case "press":
                 case "drag":
                 case "release":

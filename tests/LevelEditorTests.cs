@@ -107,25 +107,28 @@ namespace Lannodex.Tests
             short count = data.bubbleCount;
             Run("click BubbleCounter/plusButton");
             Assert.Equal(count + 1, data.bubbleCount);
-            Host.Find("purpleWeight").GetComponent<InputField>().StandInType("3");
+            Run("type purpleWeight 3");
             Assert.Equal(3f, data.colorWeights.First(w => w.color == BubbleColorMask.Purple).weight);
 
             Run("click RandomsTab", "click Random2/randomMethodButton");
             Assert.Equal(RandomMethod.PER_DRAW, data.colorRandomizers[1].randomMethod);
             Assert.True(Host.Find("Random2ComplementOnce").activeInHierarchy);
+            Run("type Random2/blueInputField 5");
+            Assert.Equal(5f, data.colorRandomizers[1].blueRandomWeight);
 
-            Host.Find("GameModeDropdown").GetComponent<Dropdown>().value = 2;
+            Run("choose GameModeDropdown BossOnly");
             Assert.Equal("BossOnly", data.GameMode);
             Run("wait 0.2");
             Assert.Contains("SegmentLine(Clone)", Commands.Screen());
-            Host.Find("SuperDropdown").GetComponent<Dropdown>().value = 3;
-            Assert.Equal("North", data.LannodexData.SuperType);
+            Run("choose SuperDropdown V Split", "type SuperQuantity 12");
+            Assert.Equal("V Split", data.LannodexData.SuperType);
+            Assert.Equal(12, data.LannodexData.SuperBubblesRequired);
             Run("click BossOptionsTab");
-            Host.Find("FreezeBallsRequired").GetComponent<InputField>().StandInType("4");
+            Run("type FreezeBallsRequired 4");
             Assert.Equal(4, data.LannodexData.FreezeBallsRequired);
-            Host.Find("LocationDropdown").GetComponent<Dropdown>().value = 2;
+            Run("choose LocationDropdown Azrael's Lair");
             Assert.Equal("Azrael's Lair", data.LannodexData.Location);
-            Host.Find("BossOptionsPanel/CounterAttackTwo/m_numberOfAttacksInputField").GetComponent<InputField>().StandInType("5");
+            Run("type CounterAttackTwo/m_numberOfAttacksInputField 5");
             Assert.Equal(5, data.LannodexData.BossCounterAttacks[2].numberOfAttacks);
         }
 
