@@ -79,14 +79,9 @@ namespace Lannodex.Tests
             Assert.True(Host.RunUntil(() => Shown("PlayButton"), 30f));
         }
 
-        /// <summary>Boots as the start does. A phone boots once per process: after a reset, the popup service's static
-        /// Instance (an interface, so no Unity null rule) is forgotten and Facebook initialized again, as in a new process.</summary>
         static void Boot()
         {
-            typeof(QuameVio.Popups.NewPopupService).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { null });
-            FbService.instance.InitService();
-            Program.Settings();
-            Program.Boot();
+            BootGame();
         }
 
         static void Restart()
