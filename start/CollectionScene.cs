@@ -1,10 +1,301 @@
-// The "CollectionScene" builders (see Builders).
+// The "Collection" scene (the collection map): what the Editor's scene held. The services and databases, the
+// background and placemat, the HUD, the panes, the coin bags, the collection controller and its two PlayMaker FSMs
+// ("FSM" and "Npc Unlock Dialogue FSM", each with CollectionFsmReferences), graphs built from the game's own
+// collection actions in the order the code implies (jobs-meta.md §3). Its popups: CollectionPopups.
+using System;
+using HutongGames.PlayMaker;
+using QuameVio.BubbleShooter;
+using QuameVio.ExampleProject;
+using QuameVio.Lannodex;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
 namespace Lannodex.Start
 {
     public static class CollectionScene
     {
+        public const string Name = "Collection";
+
         public static void Register()
         {
+            StandIn.Host.RegisterScene(Name, Build);
+            StandIn.Host.RegisterPrefab("Collection/CoinCountHud", () => Make.Object("CoinCountHud", null, typeof(CoinCountHud)));
+            StandIn.Host.RegisterPrefab("Collection/CoinBag", () => Make.Object("CoinBag", null, typeof(RectTransform), typeof(CoinBag)));
+            StandIn.Host.RegisterPrefab("Collection/BagCoin", () => Make.Object("BagCoin", null, typeof(RectTransform)));
+            StandIn.Host.RegisterPrefab("Collection/FtueDownArrow", () => Make.Object("FtueDownArrow", null, typeof(RectTransform)));
+            CollectionPopups.Register();
+        }
+
+        static void Build()
+        {
+            MissionDatabase missions = Resources.Load<MissionDatabase>("MissionDatabase");
+            MivilinDatabase npcs = Resources.Load<MivilinDatabase>("NpcDatabase");
+            CinematicDatabase cinematics = Resources.Load<CinematicDatabase>("CinematicDatabase");
+            IconDatabase icons = Resources.Load<IconDatabase>("IconDatabase");
+            BoosterDatabase boosters = Resources.Load<BoosterDatabase>("BoosterDatabase");
+
+            Make.Object("Main Camera", null, typeof(Camera));
+            Make.Object("EventSystem", null, typeof(EventSystem));
+
+            // services
+            GameObject services = Make.Object("Services");
+            var missionService = Make.Object("MissionService", services.transform).AddComponent<MissionService>();
+            Make.Set(missionService, "m_missionDatabase", missions);
+            var heartService = Make.Object("HeartService", services.transform).AddComponent<HeartService>();
+            var inventory = Make.Object("MivilinInventory", services.transform).AddComponent<MivilinInventory>();
+            var papaQuestService = Make.Object("PapaQuestService", services.transform).AddComponent<PapaQuestService>();
+            Make.Set(papaQuestService, "m_iconDatabase", icons);
+            Make.Set(papaQuestService, "m_coinInventory", inventory);
+            var dailyGiftReloader = Make.Object("ReloadOnNewDailyGift", services.transform).AddComponent<ReloadOnNewDailyGift>();
+            Make.Object("ZDKUI", services.transform, typeof(RectTransform), typeof(ZDKUI));
+            Make.Object("LannodexSpineBuilder", services.transform, typeof(LannodexSpineBuilder));
+
+            GameObject canvas = Make.Object("Canvas", null, typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
+
+            // background and placemat
+            GameObject background = Make.Object("Background", canvas.transform, typeof(RectTransform));
+            var collectionViewModel = background.AddComponent<CollectionViewModel>();
+            var collectionView = background.AddComponent<CollectionView>();
+            Make.Set(collectionView, "m_viewModel", collectionViewModel);
+            Make.Set(collectionView, "m_backgroundRawImage", Make.Object("BackgroundImage", background.transform, typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>());
+            Make.Set(collectionView, "m_blackoutImage", Make.Object("Blackout", canvas.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+
+            GameObject placemat = Make.Object("Placemat", canvas.transform, typeof(RectTransform), typeof(ScrollRect));
+            ScrollRect placematScroll = placemat.GetComponent<ScrollRect>();
+            GameObject scaler = Make.Object("Scaler", placemat.transform, typeof(RectTransform));
+            GameObject npcsParent = Make.Object("Npcs", scaler.transform, typeof(RectTransform));
+            placematScroll.content = scaler.GetComponent<RectTransform>();
+            var placematViewModel = placemat.AddComponent<PlacematViewModel>();
+            Make.Set(placematViewModel, "m_scaler", scaler.GetComponent<RectTransform>());
+            Make.Set(placematViewModel, "m_scrollRect", placematScroll);
+            Make.Set(placematViewModel, "m_npcsParent", npcsParent.transform);
+            Make.Set(collectionViewModel, "m_placematViewModel", placematViewModel);
+
+            // HUD
+            GameObject hudObject = Make.Object("Hud", canvas.transform, typeof(RectTransform));
+            var hud = hudObject.AddComponent<CollectionHudManager>();
+            GameObject coins = Make.Object("Coins", hudObject.transform, typeof(RectTransform));
+            var heartCounter = Make.Object("HeartCounter", hudObject.transform, typeof(RectTransform)).AddComponent<HeartCounter>();
+            Make.Set(heartCounter, "m_heartService", heartService);
+            var playButtonHud = Make.Object("PlayButtonHud", hudObject.transform, typeof(RectTransform)).AddComponent<PlayButtonHud>();
+            Make.Set(playButtonHud, "m_isPlayOkComponents", new MonoBehaviour[0]);
+            var missionGoalHud = Make.Object("MissionGoalHud", hudObject.transform, typeof(RectTransform)).AddComponent<MissionGoalHud>();
+            var missionCompleteHud = Make.Object("MissionCompleteHud", hudObject.transform, typeof(RectTransform)).AddComponent<MissionCompleteHud>();
+            var papaQuestHud = Make.Object("PapaQuestHud", hudObject.transform, typeof(RectTransform)).AddComponent<PapaQuestHUD>();
+            Make.Set(papaQuestHud, "m_papaQuestService", papaQuestService);
+            Make.Set(papaQuestHud, "m_hudManager", hud);
+            var seasonalEventHud = Make.Object("SeasonalEventHud", hudObject.transform, typeof(RectTransform)).AddComponent<SeasonalEventHUD>();
+            Make.Set(seasonalEventHud, "m_coinInventory", inventory);
+            Make.Set(seasonalEventHud, "m_hudManager", hud);
+            Make.Set(seasonalEventHud, "m_progressMeter", Make.Object("m_progressMeter", seasonalEventHud.transform, typeof(RectTransform), typeof(Image), typeof(ImageFillMeter)).GetComponent<ImageFillMeter>());
+            var challengeModeHud = Make.Object("ChallengeModeHud", hudObject.transform, typeof(RectTransform)).AddComponent<ChallengeModeHUD>();
+            Make.Set(challengeModeHud, "m_collectionHud", hud);
+            var minimapHud = Make.Object("MinimapEventHud", hudObject.transform, typeof(RectTransform)).AddComponent<LannodexMinimapEventHUD>();
+            Make.Set(minimapHud, "m_hudManager", hud);
+            var rewardsSequenceHud = Make.Object("RewardsSequenceHud", hudObject.transform, typeof(RectTransform)).AddComponent<RewardsSequenceHud>();
+            Make.Set(rewardsSequenceHud, "m_coinTarget", coins.transform);
+            Make.Set(rewardsSequenceHud, "m_heartTarget", heartCounter.transform);
+            Make.Set(rewardsSequenceHud, "m_hudManager", hud);
+            var saleButton = Make.Object("IamLocationSaleButton", hudObject.transform, typeof(RectTransform)).AddComponent<IamLocationSaleButton>();
+            GameObject leftArrow = Make.Object("LeftArrow", hudObject.transform, typeof(RectTransform), typeof(Image), typeof(Button));
+            GameObject rightArrow = Make.Object("RightArrow", hudObject.transform, typeof(RectTransform), typeof(Image), typeof(Button));
+
+            Make.Set(hud, "m_inventory", inventory);
+            Make.Set(hud, "m_heartService", heartService);
+            Make.Set(hud, "m_coinCountPrefab", Resources.Load<CoinCountHud>("Collection/CoinCountHud"));
+            Make.Set(hud, "m_coinCountParent", coins.transform);
+            Make.Set(hud, "m_heartCounter", heartCounter);
+            Make.Set(hud, "m_playButtonHud", playButtonHud);
+            Make.Set(hud, "m_papapQuestHud", papaQuestHud);
+            Make.Set(hud, "m_missionGoalHud", missionGoalHud);
+            Make.Set(hud, "m_missionCompleteHud", missionCompleteHud);
+            Make.Set(hud, "m_missionService", missionService);
+            Make.Set(hud, "m_seasonalEventHud", seasonalEventHud);
+            Make.Set(hud, "m_challengeModeHud", challengeModeHud);
+            Make.Set(hud, "m_minimapHud", minimapHud);
+            Make.Set(hud, "m_rewardSequenceHud", rewardsSequenceHud);
+            Make.Set(hud, "m_iconDatabase", icons);
+            Make.Set(hud, "m_mivilinDatabase", npcs);
+            Make.Set(hud, "m_placematViewModel", placematViewModel);
+            Make.Set(hud, "m_placematScrollView", placematScroll);
+            Make.Set(hud, "m_graphicRaycaster", canvas.GetComponent<GraphicRaycaster>());
+
+            // panes (the journal): LocationsPaneView starts active, its Start hides it
+            GameObject panesObject = Make.Object("Panes", canvas.transform, typeof(RectTransform), typeof(Animator));
+            var panes = panesObject.AddComponent<CollectionPanesController>();
+            var lannodexPane = Make.Object("LannodexPane", panesObject.transform, typeof(RectTransform)).AddComponent<LannodexPaneView>();
+            var decorationsPane = Make.Object("DecorationsPane", panesObject.transform, typeof(RectTransform)).AddComponent<DecorationsPaneView>();
+            var locationsPane = Make.Object("LocationsPane", panesObject.transform, typeof(RectTransform)).AddComponent<LocationsPaneView>();
+            var missionPane = Make.Object("MissionPane", panesObject.transform, typeof(RectTransform)).AddComponent<MissionPaneView>();
+            Make.Set(panes, "m_lannodexPaneView", lannodexPane);
+            Make.Set(panes, "m_decorationsPaneView", decorationsPane);
+            Make.Set(panes, "m_locationsPaneView", locationsPane);
+            Make.Set(panes, "m_missionPaneView", missionPane);
+            Make.Set(panes, "m_paneAnimator", panesObject.GetComponent<Animator>());
+            Make.Set(panes, "m_collectionHudManager", hud);
+            Make.Set(hud, "m_panesController", panes);
+
+            // coin bags
+            var coinBags = Make.Object("CoinBagController", canvas.transform, typeof(RectTransform)).AddComponent<CoinBagController>();
+            Make.Set(coinBags, "m_coinHudLocation", coins.transform);
+            Make.Set(coinBags, "m_inventory", inventory);
+            Make.Set(coinBags, "m_hudManager", hud);
+            Make.Set(coinBags, "m_mivilinDatabase", npcs);
+            Make.Set(coinBags, "m_bagPrefab", Resources.Load<GameObject>("Collection/CoinBag"));
+            Make.Set(coinBags, "m_bagCoinPrefab", Resources.Load<GameObject>("Collection/BagCoin"));
+            Make.Set(coinBags, "m_placematViewModel", placematViewModel);
+
+            // the controller and its FSMs
+            GameObject controllerObject = Make.Object("CollectionController");
+            var controller = controllerObject.AddComponent<CollectionController>();
+            PlayMakerFSM fsm = Fsm(Make.Object("FSM", controllerObject.transform), "FSM");
+            PlayMakerFSM npcFsm = Fsm(Make.Object("Npc Unlock Dialogue FSM", controllerObject.transform), "Npc Unlock Dialogue FSM");
+            foreach (PlayMakerFSM f in new[] { fsm, npcFsm })
+            {
+                var refs = f.gameObject.AddComponent<CollectionFsmReferences>();
+                Make.Set(refs, "m_missionService", missionService);
+                Make.Set(refs, "m_hud", hud);
+                Make.Set(refs, "m_cinematicDatabase", cinematics);
+                Make.Set(refs, "m_mivilinDatabase", npcs);
+                Make.Set(refs, "m_collectionController", controller);
+                Make.Set(refs, "m_heartService", heartService);
+                Make.Set(refs, "m_boosterDatabase", boosters);
+                Make.Set(refs, "m_coinMineController", coinBags);
+                Make.Set(refs, "_mIconDatabase", icons);
+                Make.Set(refs, "m_collectionViewModel", collectionViewModel);
+                Make.Set(refs, "_mDailyGiftReloader", dailyGiftReloader);
+                Make.Set(refs, "m_collectionPanesController", panes);
+                Make.Set(refs, "m_placematGrid", placematViewModel);
+                Make.Set(refs, "m_iamLocationSaleButtonObject", saleButton);
+            }
+            Make.Set(controller, "m_papaQuestService", papaQuestService);
+            Make.Set(controller, "m_hud", hud);
+            Make.Set(controller, "m_collectionFSM", fsm);
+            Make.Set(controller, "m_npcUnlockDialogueFSM", npcFsm);
+            Make.Set(controller, "m_challengeModeHUD", challengeModeHud);
+            Make.Set(challengeModeHud, "m_collectionFSM", fsm);
+            leftArrow.GetComponent<Button>().onClick.AddListener(controller.HandleLeftArrowLocationClick);
+            rightArrow.GetComponent<Button>().onClick.AddListener(controller.HandleRightArrowLocationClick);
+
+            BuildMainGraph(fsm);
+            BuildNpcUnlockGraph(npcFsm);
+        }
+
+        static PlayMakerFSM Fsm(GameObject go, string name)
+        {
+            PlayMakerFSM fsm = go.AddComponent<PlayMakerFSM>();
+            fsm.FsmName = name;
+            return fsm;
+        }
+
+        static readonly FsmEvent Yes = FsmEvent.GetFsmEvent("yes");
+        static readonly FsmEvent No = FsmEvent.GetFsmEvent("no");
+
+        static T YesNo<T>(T action) where T : FsmStateAction
+        {
+            Make.Set(action, "yesEvent", Yes);
+            Make.Set(action, "noEvent", No);
+            return action;
+        }
+
+        /// <summary>The main "FSM": start-up steps, one state each, FINISHED (or yes/no) to the next (jobs-meta.md §3).</summary>
+        static void BuildMainGraph(PlayMakerFSM fsm)
+        {
+            fsm.FsmVariables.Add(new FsmString("unlockNPCDialog"));
+            fsm.FsmVariables.Add(new FsmBool("ShowAllLevelsCompletedPopup"));
+            var playButtonFtue = new PlayButtonFTUEAction();
+            Make.Set(playButtonFtue, "downArrow", Resources.Load<GameObject>("Collection/FtueDownArrow"));
+            var steps = new (string name, FsmStateAction action)[]
+            {
+                ("Change Background", new ChangeCollectionLocationBackgroundAction { isInstant = false }),
+                ("New Player Coins", new AddNewPlayerCoinsMaybeAction()),
+                ("Credit Discontinued Boosters", new CreditDiscontinuedBoostersAction()),
+                ("Fulfill Unfulfilled", new FulfillUnfulfilledAction()),
+                ("Initial FTUE", YesNo(new InitialFTUEAction())),
+                ("Facebook Connect", new FacebookConnectAction()),
+                ("Unlimited Hearts Event", new UnlimitedHeartsEventFirstTimeAction()),
+                ("Seasonal Events", new InitializeSeasonalEventsAction()),
+                ("Seasonal Event HUD", new InitializeSeasonalEventHUDAction()),
+                ("Papa Quest HUD", new InitializePapaQuestHUDAction()),
+                ("Papa Quest Starter", new PopPapaQuestStarterAction()),
+                ("Minimap Event HUD", new InitializeMinimapEventHUDAction()),
+                ("Minimap Reward", new PopMinimapRewardIfCompletedAction()),
+                ("Heftys Challenge Mode", new InitializeHeftysChallengeModeAction()),
+                ("Heftys Challenge HUD", new InitializeHeftysChallengeHUD()),
+                ("Is There A Heftys Challenge", YesNo(new IsThereAHeftysChallengeAction())),
+                ("Heftys Leaderboard First Time", new PopHeftysLeaderboardFirstTimeAction()),
+                ("Was Mivilin Collected", YesNo(new WasMivilinCollectedAction())),
+                ("Is There Dialogue", YesNo(new IsThereDialogueAction())),
+                ("Do Dialogue", new DoDialogueAction()),
+                ("Tap Mystery Mivilin", new TapMysteryMivilinAction()),
+                ("Complete Mission", new CompleteMissionAction()),
+                ("Has Next Mission", YesNo(new HasNextMissionAction())),
+                ("Is Mission In Progress", YesNo(new IsMissionInProgressAction())),
+                ("Accept Current Mission", new AcceptCurrentMissionAction()),
+                ("Mission Goal HUD", new UpdateMissionGoalHudAction()),
+                ("Is Location Ready For Unlock", YesNo(new IsLocationReadyForUnlock())),
+                ("Unlock Location", new UnlockLocationAction()),
+                ("Is Location FTUE Shown", YesNo(new IsLocationFTUEShownAction())),
+                ("Open Locations Tab For FTUE", new OpenLocationsTabJournalForFTUEAction()),
+                ("Location FTUE Shown", new LocationFTUEShownAction()),
+                ("Unlock Booster Popup", new UnlockBoosterPopupAction()),
+                ("Daily Gift", new DailyGiftAction()),
+                ("Coin Mine", new CoinMineAction()),
+                ("Placemat Save", new PlacematSaveAction()),
+                ("Allow Input", new AllowInputInInputLockerAction()),
+                ("Is All Levels Completed Popup Due", YesNo(new IsAllLevelsCompletedPopupDueAction())),
+                ("Open All Levels Completed", new OpenAllLevelsCompletedAction()),
+                ("Play Button FTUE", playButtonFtue),
+                ("Idle", null),
+            };
+            for (int i = 0; i < steps.Length; i++)
+            {
+                if (steps[i].action == null)
+                    fsm.AddState(steps[i].name);
+                else
+                    fsm.AddState(steps[i].name, steps[i].action);
+                if (i + 1 < steps.Length)
+                {
+                    fsm.AddTransition(steps[i].name, "FINISHED", steps[i + 1].name);
+                    fsm.AddTransition(steps[i].name, "yes", steps[i + 1].name);
+                    fsm.AddTransition(steps[i].name, "no", steps[i + 1].name);
+                }
+            }
+            // the branches
+            fsm.AddTransition("Initial FTUE", "yes", "Facebook Connect");
+            fsm.AddTransition("Is There A Heftys Challenge", "no", "Was Mivilin Collected");
+            fsm.AddTransition("Was Mivilin Collected", "no", "Has Next Mission");
+            fsm.AddTransition("Is There Dialogue", "no", "Tap Mystery Mivilin");
+            fsm.AddTransition("Has Next Mission", "no", "Mission Goal HUD");
+            fsm.AddTransition("Is Mission In Progress", "yes", "Mission Goal HUD");
+            fsm.AddTransition("Is Location Ready For Unlock", "no", "Is Location FTUE Shown");
+            fsm.AddTransition("Is Location FTUE Shown", "yes", "Unlock Booster Popup");
+            fsm.AddTransition("Is All Levels Completed Popup Due", "no", "Play Button FTUE");
+            fsm.SetStartState("Change Background");
+
+            // a location picked from the pane or the arrows
+            fsm.AddState("Location Change", new ChangeCollectionLocationBackgroundAction { isInstant = false });
+            fsm.AddState("Location Change Save", new PlacematSaveAction());
+            fsm.AddGlobalTransition("LocationBackgroundChange", "Location Change");
+            fsm.AddTransition("Location Change", "FINISHED", "Location Change Save");
+            fsm.AddTransition("Location Change Save", "FINISHED", "Idle");
+        }
+
+        /// <summary>"Npc Unlock Dialogue FSM": a character given by a reward box, its dialogue, then onto the placemat.</summary>
+        static void BuildNpcUnlockGraph(PlayMakerFSM fsm)
+        {
+            fsm.FsmVariables.Add(new FsmString("unlockNPC"));
+            fsm.FsmVariables.Add(new FsmString("unlockNPCDialog"));
+            fsm.AddState("Idle");
+            fsm.AddState("Dialogue", new DoDialogueAction { m_forceDialogueAction = true });
+            fsm.AddState("Unlock", new TapMysteryMivilinAction { m_forceToUnlockMivilin = true });
+            fsm.AddState("Done", new ArbitraryNpcUnlockDoneAction());
+            fsm.AddGlobalTransition("UnlockArbitraryNPC", "Dialogue");
+            fsm.AddTransition("Dialogue", "FINISHED", "Unlock");
+            fsm.AddTransition("Unlock", "FINISHED", "Done");
+            fsm.AddTransition("Done", "FINISHED", "Idle");
+            fsm.SetStartState("Idle");
         }
     }
 }

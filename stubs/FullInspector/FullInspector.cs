@@ -33,10 +33,23 @@ namespace FullInspector
         internal abstract object Deserialize(Type storageType, string serializedState);
     }
 
-    // Json.NET with FullInspector's settings: "$type" written where the runtime type differs from the declared one.
+    // Json.NET with FullInspector's settings: "$type" written where the runtime type differs from the declared one;
+    // Unity's value types (Vector2, Vector3, Color…) by their fields only, as FullInspector's Unity converters write them.
     public class JsonNetSerializer : BaseSerializer
     {
-        static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
+        static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, ContractResolver = new UnityFieldsResolver() };
+
+        class UnityFieldsResolver : Newtonsoft.Json.Serialization.DefaultContractResolver
+        {
+            protected override System.Collections.Generic.List<System.Reflection.MemberInfo> GetSerializableMembers(Type objectType)
+            {
+                if (objectType.IsValueType && objectType.Namespace == "UnityEngine")
+                {
+                    return new System.Collections.Generic.List<System.Reflection.MemberInfo>(objectType.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance));
+                }
+                return base.GetSerializableMembers(objectType);
+            }
+        }
 
         internal override string Serialize(Type storageType, object value)
         {

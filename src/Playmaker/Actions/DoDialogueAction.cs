@@ -55,7 +55,7 @@ namespace QuameVio.Lannodex
 			} else {
 
                 if ( string.IsNullOrEmpty( m_forcedDialogueId ) ) {
-                    m_forcedDialogueId = collectionController.CollectionFSM.FsmVariables.FindFsmString( "unlockNPCDialog" ).Value;
+                    m_forcedDialogueId = collectionController.NpcUnlockDialogueFSM.FsmVariables.FindFsmString( "unlockNPCDialog" ).Value;
                 }
 
                 if ( string.IsNullOrEmpty( m_forcedDialogueId ) ) {

@@ -193,6 +193,10 @@ namespace QuameVio.Lannodex {
 			if (!GameConstants.ConstantsLoaded) {
 				LogIt.Error (this, "Picking Papas Quest without a cohort.");
 			}
+			if (m_PapaQuestDatabase == null) {
+				LogIt.Error (this, "Papas Quest database not downloaded yet.");
+				return;
+			}
 			List<PapaQuestData> eligibleQuests = m_PapaQuestDatabase.GetPapaQuestsForCohort (specificCohort).ToArray ().ToList ();
 
 			// remove the currently active quest and any ineligible quests

@@ -37,6 +37,7 @@ public class ChangeCollectionLocationBackgroundAction : CollectionAction
 		yield return StartCoroutine(CollectionViewModel.ChangeBackgroundRoutine(collectionLocationId));
 		yield return StartCoroutine(CollectionViewModel.FadeFromBlackRoutine());
 		yield return null;
+		hud.ModifyScrollInput(isEnabled: true);
 		Finish();
 	}
 
@@ -49,6 +50,7 @@ public class ChangeCollectionLocationBackgroundAction : CollectionAction
 		string collectionLocationId = saveService.playerData.CurrentCollectionLocationId;
 		collectionController.CacheSkeletonData();
 		CollectionViewModel.ChangeBackground(collectionLocationId);
+		hud.ModifyScrollInput(isEnabled: true);
 		Finish();
 	}
 }

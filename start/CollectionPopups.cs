@@ -1,0 +1,73 @@
+// The collection map's popups (their PopupConfig entries and prefabs, as the PopupService prefab held them). Each
+// prefab is the popup's component on an object with its Animator and CanvasGroup; empty UI fields get blank children.
+using System;
+using QuameVio.BubbleShooter;
+using QuameVio.Lannodex;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Lannodex.Start
+{
+    public static class CollectionPopups
+    {
+        public static void Register()
+        {
+            Popups.Register("CinematicPopup", () =>
+            {
+                CinematicPopup popup = Popup<CinematicPopup>("CinematicPopup");
+                Make.Set(popup, "m_mivilinDb", Resources.Load<MivilinDatabase>("NpcDatabase"));
+                return popup.gameObject;
+            }, cache: false);
+            Popups.Register("MivilinUnlockPopup", () =>
+            {
+                MivilinUnlockPopup popup = Popup<MivilinUnlockPopup>("MivilinUnlockPopup");
+                Make.Set(popup, "m_mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
+                Make.Set(popup, "m_iconDatabase", Resources.Load<IconDatabase>("IconDatabase"));
+                return popup.gameObject;
+            }, cache: false);
+            Popups.Register("DailyGiftAwardPopup", () =>
+            {
+                DailyGiftAwardPopup popup = Popup<DailyGiftAwardPopup>("DailyGiftAwardPopup");
+                Make.Set(popup, "m_mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
+                Make.Set(popup, "m_iconDatabase", Resources.Load<IconDatabase>("IconDatabase"));
+                return popup.gameObject;
+            }, cache: false);
+            Popups.Register("DailyGiftCalendarPopup", () =>
+            {
+                DailyGiftCalendarPopup popup = Popup<DailyGiftCalendarPopup>("DailyGiftCalendarPopup");
+                string[] days = { "m_dayOneImages", "m_dayTwoImages", "m_dayThreeImages", "m_dayFourImages", "m_dayFiveImages", "m_daySixImages", "m_daySevenImages" };
+                for (int d = 0; d < days.Length; d++)
+                {
+                    var images = new Image[2];
+                    for (int i = 0; i < images.Length; i++)
+                        images[i] = Make.Object("Day" + (d + 1) + (i == 0 ? "Gift" : "Check"), popup.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+                    Make.Set(popup, days[d], images);
+                }
+                return popup.gameObject;
+            }, cache: false);
+            Simple<MissionGoalPopup>("MissionGoalPopup");
+            Simple<NoHeartsPopup>("NoHeartsPopup");
+            Simple<LannodexComingSoonPopup>("ComingSoonPopup");
+            Simple<NewBoosterUnlockedPopup>("NewBoosterPopup");
+            Simple<ConfirmPopup>("BoostersUpdatedPopup");
+            Simple<ConfirmPopup>("PressPlayFTUE");
+            Simple<AllLevelsCompletedPopup>("AllLevelsCompletedPopup");
+            Simple<NewLocationPopupView>("NewLocationPopup");
+            Simple<FtueStoreMivilinPopUp>("FtueStoreMivilinPopUp");
+            Simple<FtuePlaceMivilinPopup>("FtuePlaceMivilinPopUp");
+            Simple<MivilinSettingsPopup>("SettingsPopup");
+            Simple<AboutPopup>("AboutPopup");
+            Simple<BuyHeartRefillPopup>("BuyHeartRefillPopup");
+        }
+
+        static void Simple<T>(string key) where T : Component
+        {
+            Popups.Register(key, () => Popup<T>(key).gameObject, cache: false);
+        }
+
+        static T Popup<T>(string key) where T : Component
+        {
+            return Make.Object(key, null, typeof(RectTransform), typeof(CanvasGroup), typeof(Animator), typeof(T)).GetComponent<T>();
+        }
+    }
+}
