@@ -52,7 +52,12 @@ namespace Lannodex.Start
             Simple<ConfirmPopup>("BoostersUpdatedPopup");
             Simple<ConfirmPopup>("PressPlayFTUE");
             Simple<AllLevelsCompletedPopup>("AllLevelsCompletedPopup");
-            Simple<NewLocationPopupView>("NewLocationPopup");
+            Popups.Register("NewLocationPopup", () =>
+            {
+                NewLocationPopupView popup = Popup<NewLocationPopupView>("NewLocationPopup");
+                Make.Set(popup, "m_closeButtons", new[] { Make.Object("OkButton", popup.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>() });
+                return popup.gameObject;
+            }, cache: false);
             Simple<FtueStoreMivilinPopUp>("FtueStoreMivilinPopUp");
             Simple<FtuePlaceMivilinPopup>("FtuePlaceMivilinPopUp");
             Simple<MivilinSettingsPopup>("SettingsPopup");

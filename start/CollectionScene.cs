@@ -20,7 +20,26 @@ namespace Lannodex.Start
         public static void Register()
         {
             StandIn.Host.RegisterScene(Name, Build);
-            StandIn.Host.RegisterPrefab("Collection/CoinCountHud", () => Make.Object("CoinCountHud", null, typeof(CoinCountHud)));
+            StandIn.Host.RegisterPrefab("Collection/CoinCountHud", () =>
+            {
+                GameObject go = Make.Object("CoinCountHud", null, typeof(RectTransform), typeof(UITextInteger), typeof(CoinCountHud));
+                Make.Set(go.GetComponent<CoinCountHud>(), "m_coinCountText", go.GetComponent<UITextInteger>());
+                return go;
+            });
+            StandIn.Host.RegisterPrefab("SpineFiles/CollectionMivilinPrefab", () =>
+            {
+                GameObject go = Make.Object("CollectionMivilin", null, typeof(RectTransform), typeof(CollectNpcAnimController));
+                Make.Set(go.GetComponent<CollectNpcAnimController>(), "m_skeletonAnimator", Make.Object("Skeleton", go.transform, typeof(MeshRenderer), typeof(Spine.Unity.SkeletonAnimator)).GetComponent<Spine.Unity.SkeletonAnimator>());
+                Make.Set(go.GetComponent<CollectNpcAnimController>(), "m_clickTarget", Make.Object("ClickTarget", go.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+                return go;
+            });
+            StandIn.Host.RegisterPrefab("Collection/PlacematNpcView", () =>
+            {
+                GameObject go = Make.Object("PlacematNpcView", null, typeof(RectTransform), typeof(Image), typeof(PlacematNpcView));
+                Make.Set(go.GetComponent<PlacematNpcView>(), "m_coinBagPrefab", Resources.Load<CoinBag>("Collection/CoinBag"));
+                Make.Set(go.GetComponent<PlacematNpcView>(), "m_mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
+                return go;
+            });
             StandIn.Host.RegisterPrefab("Collection/CoinBag", () => Make.Object("CoinBag", null, typeof(RectTransform), typeof(CoinBag)));
             StandIn.Host.RegisterPrefab("Collection/BagCoin", () => Make.Object("BagCoin", null, typeof(RectTransform)));
             StandIn.Host.RegisterPrefab("Collection/FtueDownArrow", () => Make.Object("FtueDownArrow", null, typeof(RectTransform)));
@@ -50,6 +69,7 @@ namespace Lannodex.Start
             var dailyGiftReloader = Make.Object("ReloadOnNewDailyGift", services.transform).AddComponent<ReloadOnNewDailyGift>();
             Make.Object("ZDKUI", services.transform, typeof(RectTransform), typeof(ZDKUI));
             Make.Object("LannodexSpineBuilder", services.transform, typeof(LannodexSpineBuilder));
+            Make.Object("TransactionalManager", services.transform, typeof(TransactionalManager));
 
             GameObject canvas = Make.Object("Canvas", null, typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
 
@@ -71,6 +91,10 @@ namespace Lannodex.Start
             Make.Set(placematViewModel, "m_scrollRect", placematScroll);
             Make.Set(placematViewModel, "m_npcsParent", npcsParent.transform);
             Make.Set(collectionViewModel, "m_placematViewModel", placematViewModel);
+            var placematView = placemat.AddComponent<PlacematView>();
+            Make.Set(placematView, "m_placematViewModel", placematViewModel);
+            Make.Set(placematView, "m_placematNpcViewPrefab", Resources.Load<PlacematNpcView>("Collection/PlacematNpcView"));
+            Make.Set(placematView, "m_npcsParent", npcsParent.transform);
 
             // HUD
             GameObject hudObject = Make.Object("Hud", canvas.transform, typeof(RectTransform));
@@ -81,6 +105,7 @@ namespace Lannodex.Start
             var playButtonHud = Make.Object("PlayButtonHud", hudObject.transform, typeof(RectTransform)).AddComponent<PlayButtonHud>();
             Make.Set(playButtonHud, "m_isPlayOkComponents", new MonoBehaviour[0]);
             var missionGoalHud = Make.Object("MissionGoalHud", hudObject.transform, typeof(RectTransform)).AddComponent<MissionGoalHud>();
+            Make.Set(missionGoalHud, "m_stringFormattedLocalizer", Make.Object("Level", missionGoalHud.transform, typeof(RectTransform), typeof(Text), typeof(QuameVio.Frameworks.Localization.StringFormattedUITextLocalizer)).GetComponent<QuameVio.Frameworks.Localization.StringFormattedUITextLocalizer>());
             var missionCompleteHud = Make.Object("MissionCompleteHud", hudObject.transform, typeof(RectTransform)).AddComponent<MissionCompleteHud>();
             var papaQuestHud = Make.Object("PapaQuestHud", hudObject.transform, typeof(RectTransform)).AddComponent<PapaQuestHUD>();
             Make.Set(papaQuestHud, "m_papaQuestService", papaQuestService);
@@ -243,7 +268,7 @@ namespace Lannodex.Start
                 ("Daily Gift", new DailyGiftAction()),
                 ("Coin Mine", new CoinMineAction()),
                 ("Placemat Save", new PlacematSaveAction()),
-                ("Allow Input", new AllowInputInInputLockerAction()),
+                ("Allow Input", new AllowInputInInputLockerAction { inputToAllow = (QuameVio.BubbleShooter.InputLocker.Inputs)(-1) }),
                 ("Is All Levels Completed Popup Due", YesNo(new IsAllLevelsCompletedPopupDueAction())),
                 ("Open All Levels Completed", new OpenAllLevelsCompletedAction()),
                 ("Play Button FTUE", playButtonFtue),
