@@ -63,13 +63,79 @@ namespace Lannodex.Tests
             return m_output.ToString();
         }
 
+        /// <summary>A returning player who has completed level `levelIndex + 1` and seen the first-time steps.</summary>
+        static Action<LannodexPlayerData> Returning(int levelIndex, Action<LannodexPlayerData> more = null)
+        {
+            return p =>
+            {
+                p.highestLevelCompletedIndex = levelIndex;
+                p.smurfetteFtueLevelPlayed = true;
+                p.completedFtues.Add("lannodex_initial_ftue_play_button");
+                more?.Invoke(p);
+            };
+        }
+
+        void Click(string name)
+        {
+            Assert.NotNull(Host.Find(name));
+            Run("click " + name);
+            Run("wait 3");
+        }
+
+        static LannodexPlayerData Player { get { return LannodexSaveService.Instance.playerData; } }
+
         [Fact]
         public void ReachTheMap()
         {
-            ReachMap(p => p.highestLevelCompletedIndex = 2);
+            ReachMap(Returning(2));
             string screen = Screen();
-            File.WriteAllText("/tmp/lx/coll-screen.txt", screen + "\n----\n" + string.Join("\n", m_log));
+            Assert.Contains("PlacematNpc-PapaMivilin", screen);
             Assert.Contains("m_levelText \"4\"", screen);
+            Assert.Contains("m_countText \"5\"", screen);
+            Assert.Contains("m_rewardImage [brainy_bubble]", screen);
+            Assert.Contains("NewBoosterPopup", screen);
+        }
+
+        [Fact]
+        public void PlayFromTheMap()
+        {
+            ReachMap(Returning(2));
+            Click("confirmButton");
+            Click("m_playButton");
+            Assert.Contains("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
+            Assert.Equal(3, QuameVio.BubbleShooter.BaseGameInitializer.GetLevelConfiguration<int>("levelIndex"));
+        }
+
+        [Fact]
+        public void PlayWithoutHeartsOpensNoHeartsPopup()
+        {
+            ReachMap(Returning(2, p => { p.hearts = 0; p.heartReplenishStartTime = DateTimeOffset.UtcNow; }));
+            Click("confirmButton");
+            Click("m_playButton");
+            Assert.Contains("NoHeartsPopup", Screen());
+            Assert.DoesNotContain("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
+        }
+
+        [Fact]
+        public void CollectCharacterAfterItsMissionLevel()
+        {
+            ReachMap(Returning(4, p => { p.missionNpcNotYetAwarded = "brainy"; p.MissionNpcDialogNotYetSpoken = "brainy"; p.currentMissionId = "FindBrainy"; }));
+            Click("confirmButton");
+            Assert.Contains("CinematicPopup", Screen());
+            Run("tap 540 960");
+            Run("wait 2");
+            Assert.Contains("m_mivilinBubbleImage [brainy_bubble]", Screen());
+            Click("m_unlockButton");
+            Run("wait 3");
+            string screen = Screen();
+            Assert.Contains("PlacematNpc-brainy", screen);
+            Assert.Contains("brainy", Player.unlockedNPCs);
+            Assert.Contains(Player.placematPositions.npcs, n => n.npcId == "brainy" && n.location == "villageLocation");
+            // the next mission's goal, and the new location its level reached
+            Assert.Contains("m_rewardImage [clumsy_bubble]", screen);
+            Assert.Contains("NewLocationPopup", screen);
+            Click("OkButton");
+            Assert.Contains("forestLocation", Player.UnlockedCollectionLocations);
         }
     }
 }
