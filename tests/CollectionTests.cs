@@ -137,5 +137,39 @@ namespace Lannodex.Tests
             Click("OkButton");
             Assert.Contains("forestLocation", Player.UnlockedCollectionLocations);
         }
+
+        [Fact]
+        public void ClaimDailyGift()
+        {
+            ReachMap(Returning(2, p => { p.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-1); p.dailyGiftStreak = 2; }));
+            int coins = Player.GetCoins();
+            Click("confirmButton");
+            Assert.Contains("m_boosterQuantityText \"50\"", Screen());
+            Click("m_openButton");
+            Click("m_confirmButton");
+            Assert.Contains("DailyGiftCalendarPopup", Screen());
+            Click("closeButton");
+            Assert.Equal(3, Player.dailyGiftStreak);
+            Assert.Equal(coins + 50, Player.GetCoins());
+            Assert.Null(Player.GetDailyGiftDay());
+        }
+
+        [Fact]
+        public void DailyGiftStreakByDay()
+        {
+            var p = new LannodexPlayerData();
+            Assert.Equal(0, p.GetDailyGiftDay());
+            p.dailyGiftStreak = 4;
+            p.dailyGiftLastTimeAwarded = DateTimeOffset.Now;
+            Assert.Null(p.GetDailyGiftDay());
+            p.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-1);
+            Assert.Equal(5, p.GetDailyGiftDay());
+            p.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-3);
+            Assert.Equal(1, p.GetDailyGiftDay());
+            Assert.Equal(PrizeBoxType.Bronze, RewardSystem.GetBoxTypeForDay(4));
+            Assert.Equal(PrizeBoxType.Silver, RewardSystem.GetBoxTypeForDay(5));
+            Assert.Equal(PrizeBoxType.Gold, RewardSystem.GetBoxTypeForDay(7));
+            Assert.Equal(PrizeBoxType.Bronze, RewardSystem.GetBoxTypeForDay(8));
+        }
     }
 }
