@@ -40,8 +40,13 @@ namespace Lannodex.Start
                 Make.Set(go.GetComponent<PlacematNpcView>(), "m_mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
                 return go;
             });
-            StandIn.Host.RegisterPrefab("Collection/CoinBag", () => Make.Object("CoinBag", null, typeof(RectTransform), typeof(CoinBag)));
-            StandIn.Host.RegisterPrefab("Collection/BagCoin", () => Make.Object("BagCoin", null, typeof(RectTransform)));
+            StandIn.Host.RegisterPrefab("Collection/CoinBag", () =>
+            {
+                GameObject go = Make.Object("CoinBag", null, typeof(RectTransform), typeof(Image), typeof(Button), typeof(CoinBag));
+                go.GetComponent<Button>().onClick.AddListener(go.GetComponent<CoinBag>().CallTapEvent);
+                return go;
+            });
+            StandIn.Host.RegisterPrefab("Collection/BagCoin", () => Make.Object("BagCoin", null, typeof(RectTransform), typeof(Image), typeof(CoinBagCoin)));
             StandIn.Host.RegisterPrefab("Collection/FtueDownArrow", () => Make.Object("FtueDownArrow", null, typeof(RectTransform)));
             // the rewards (daily gift boxes, reward sequences): a boot prefab the daily gift reads
             StandIn.Host.RegisterPrefab("RewardSystemService", () =>

@@ -171,5 +171,25 @@ namespace Lannodex.Tests
             Assert.Equal(PrizeBoxType.Gold, RewardSystem.GetBoxTypeForDay(7));
             Assert.Equal(PrizeBoxType.Bronze, RewardSystem.GetBoxTypeForDay(8));
         }
+
+        [Fact]
+        public void OpenCoinBags()
+        {
+            ReachMap(Returning(2, p =>
+            {
+                SecurePlayerPrefs.SetString("SingleCoinsLastSpawned", DateTimeOffset.Now.AddDays(-2).ToString());
+                SecurePlayerPrefs.SetInt("ExtraBagCoins", 20);
+            }));
+            Click("confirmButton");
+            NpcPlacematData papa = Array.Find(Player.placematPositions.npcs, n => n.npcId == "PapaMivilin");
+            Assert.True(papa.HasCoinBag);
+            Assert.InRange(papa.CoinsInBag, 10, 40);
+            int coins = Player.GetCoins();
+            Click("CoinBag(Clone)");
+            Assert.Contains("m_coinBagCountText \"+" + papa.CoinsInBag + "\"", Screen());
+            Run("wait 6");
+            Assert.Equal(coins + papa.CoinsInBag, Player.GetCoins());
+            Assert.False(Array.Find(Player.placematPositions.npcs, n => n.npcId == "PapaMivilin").HasCoinBag);
+        }
     }
 }
