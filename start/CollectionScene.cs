@@ -33,6 +33,18 @@ namespace Lannodex.Start
                 Make.Set(go.GetComponent<CollectNpcAnimController>(), "m_clickTarget", Make.Object("ClickTarget", go.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
                 return go;
             });
+            StandIn.Host.RegisterPrefab("Collection/NpcItemView", () =>
+            {
+                GameObject go = Make.Object("NpcItemView", null, typeof(RectTransform), typeof(NpcItemView));
+                Make.Set(go.GetComponent<NpcItemView>(), "m_rectTransform", go.GetComponent<RectTransform>());
+                return go;
+            });
+            StandIn.Host.RegisterPrefab("Collection/MaxMivilinText", () =>
+            {
+                GameObject go = Make.Object("MaxMivilinText", null, typeof(RectTransform), typeof(QuameVio.ToolTips.ToolTipText));
+                go.GetComponent<QuameVio.ToolTips.ToolTipText>().toolTipText = Make.Object("Text", go.transform, typeof(RectTransform), typeof(Text), typeof(QuameVio.Frameworks.Localization.TextWithFieldLocalizer)).GetComponent<QuameVio.Frameworks.Localization.TextWithFieldLocalizer>();
+                return go;
+            });
             StandIn.Host.RegisterPrefab("Collection/PlacematNpcView", () =>
             {
                 GameObject go = Make.Object("PlacematNpcView", null, typeof(RectTransform), typeof(Image), typeof(PlacematNpcView));
@@ -82,6 +94,9 @@ namespace Lannodex.Start
             Make.Object("ZDKUI", services.transform, typeof(RectTransform), typeof(ZDKUI));
             Make.Object("LannodexSpineBuilder", services.transform, typeof(LannodexSpineBuilder));
             Make.Object("TransactionalManager", services.transform, typeof(TransactionalManager));
+            Make.Object("CoroutineRunner", services.transform, typeof(CoroutineRunner));
+            var toolTips = Make.Object("ToolTipService", services.transform, typeof(RectTransform)).AddComponent<QuameVio.ToolTips.ToolTipService>();
+            Make.Set(toolTips, "m_toolTipPrefabs", new System.Collections.Generic.List<QuameVio.ToolTips.ToolTipBase> { Resources.Load<QuameVio.ToolTips.ToolTipText>("Collection/MaxMivilinText") });
 
             GameObject canvas = Make.Object("Canvas", null, typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
 
@@ -165,6 +180,16 @@ namespace Lannodex.Start
             var decorationsPane = Make.Object("DecorationsPane", panesObject.transform, typeof(RectTransform)).AddComponent<DecorationsPaneView>();
             var locationsPane = Make.Object("LocationsPane", panesObject.transform, typeof(RectTransform)).AddComponent<LocationsPaneView>();
             var missionPane = Make.Object("MissionPane", panesObject.transform, typeof(RectTransform)).AddComponent<MissionPaneView>();
+            foreach (Component pane in new Component[] { lannodexPane, decorationsPane })
+            {
+                GameObject scroll = Make.Object("ScrollView", pane.transform, typeof(RectTransform), typeof(ScrollRect));
+                GameObject grid = Make.Object("Grid", scroll.transform, typeof(RectTransform));
+                scroll.GetComponent<ScrollRect>().content = grid.GetComponent<RectTransform>();
+                Make.Set(pane, "scrollRect", scroll.GetComponent<ScrollRect>());
+                Make.Set(pane, "m_gridParent", grid.GetComponent<RectTransform>());
+            }
+            Make.Set(lannodexPane, "m_npcItemView", Resources.Load<NpcItemView>("Collection/NpcItemView"));
+            Make.Set(decorationsPane, "m_npcItemView", Resources.Load<NpcItemView>("Collection/NpcItemView"));
             Make.Set(panes, "m_lannodexPaneView", lannodexPane);
             Make.Set(panes, "m_decorationsPaneView", decorationsPane);
             Make.Set(panes, "m_locationsPaneView", locationsPane);
@@ -208,6 +233,7 @@ namespace Lannodex.Start
             }
             Make.Set(controller, "m_papaQuestService", papaQuestService);
             Make.Set(controller, "m_hud", hud);
+            Make.Set(controller, "m_defaultMusic", Resources.Load<AudioClip>("Music/CollectionMusic"));
             Make.Set(controller, "m_collectionFSM", fsm);
             Make.Set(controller, "m_npcUnlockDialogueFSM", npcFsm);
             Make.Set(controller, "m_challengeModeHUD", challengeModeHud);

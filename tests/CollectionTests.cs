@@ -191,5 +191,40 @@ namespace Lannodex.Tests
             Assert.Equal(coins + papa.CoinsInBag, Player.GetCoins());
             Assert.False(Array.Find(Player.placematPositions.npcs, n => n.npcId == "PapaMivilin").HasCoinBag);
         }
+
+        static void AddToInventory(LannodexPlayerData p, string npcId)
+        {
+            var npcs = new List<NpcPlacematData>(p.placematPositions.npcs);
+            npcs.Add(new NpcPlacematData(npcId, npcId, "INVENTORY", new int2(0)));
+            p.placematPositions.npcs = npcs.ToArray();
+            p.unlockedNPCs.Add(npcId);
+        }
+
+        static NpcPlacematData Placed(string npcId)
+        {
+            return Array.Find(Player.placematPositions.npcs, n => n.uniqueNpcId == npcId);
+        }
+
+        [Fact]
+        public void PlaceAndStoreCharacter()
+        {
+            ReachMap(Returning(4, p => AddToInventory(p, "hefty")));
+            Click("confirmButton");
+            Click("m_lannodexTabButton");
+            Assert.Contains("NpcItemView(Clone)", Screen());
+            Click("m_placeButton");
+            Assert.Contains("PlacematNpc-hefty", Screen());
+            Assert.Equal("villageLocation", Placed("hefty").location);
+
+            // kept when the map is loaded again
+            Run("scene " + CollectionScene.Name);
+            Run("wait 6");
+            Assert.Contains("PlacematNpc-hefty", Screen());
+
+            Click("PlacematNpc-hefty");
+            Click("PlacematNpc-hefty/m_storeButton");
+            Assert.DoesNotContain("PlacematNpc-hefty", Screen());
+            Assert.Equal("INVENTORY", Placed("hefty").location);
+        }
     }
 }

@@ -241,7 +241,7 @@ namespace QuameVio.Lannodex
 
             int npcsAlreadyOnGrid = PlacematViewModel.GetNpcsCountOnGrid() + 1;
 
-			if (npcsAlreadyOnGrid < 30) {
+			if (npcsAlreadyOnGrid <= 30) {
 				Vector3 startScale = m_mivilinAnim.transform.localScale;
 				Vector3 targetScale = .57f * startScale;
 				Vector3 maxScale = startScale + targetScale;

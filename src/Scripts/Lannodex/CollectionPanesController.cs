@@ -560,7 +560,7 @@ namespace QuameVio.Lannodex
 
             int numNpcs = m_collectionHudManager.PlacematViewModel.GetNpcsCountOnGrid();
             numNpcs++;
-            if (numNpcs >= 30)
+            if (numNpcs > 30)
             {
                 ToolTipText textTip = ToolTipService.instance.GetToolTip<ToolTipText>("MaxMivilinText");
                 if (textTip == null || textTip.toolTipText == null)

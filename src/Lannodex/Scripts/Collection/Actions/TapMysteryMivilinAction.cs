@@ -190,7 +190,7 @@ namespace QuameVio.Lannodex
             int npcsAlreadyOnGrid = PlacematViewModel.GetNpcsCountOnGrid();
             npcsAlreadyOnGrid++;
 
-            if (npcsAlreadyOnGrid < MaxNpcsOnGrid)
+            if (npcsAlreadyOnGrid <= MaxNpcsOnGrid)
             {
                 MivilinData tempMivilinData;
                 if (mivilinDatabase.TryGetData(unlockedMivilinId, out tempMivilinData))
