@@ -45,7 +45,12 @@ namespace Lannodex.Start
                 }
                 return popup.gameObject;
             }, cache: false);
-            Simple<MissionGoalPopup>("MissionGoalPopup");
+            Popups.Register("MissionGoalPopup", () =>
+            {
+                MissionGoalPopup popup = Popup<MissionGoalPopup>("MissionGoalPopup");
+                Make.Set(popup, "m_missionTextLocalizer", Make.Object("MissionText", popup.transform, typeof(RectTransform), typeof(Text), typeof(QuameVio.Frameworks.Localization.UITextLocalizer)).GetComponent<QuameVio.Frameworks.Localization.UITextLocalizer>());
+                return popup.gameObject;
+            }, cache: false);
             Simple<NoHeartsPopup>("NoHeartsPopup");
             Simple<LannodexComingSoonPopup>("ComingSoonPopup");
             Simple<NewBoosterUnlockedPopup>("NewBoosterPopup");

@@ -226,5 +226,41 @@ namespace Lannodex.Tests
             Assert.DoesNotContain("PlacematNpc-hefty", Screen());
             Assert.Equal("INVENTORY", Placed("hefty").location);
         }
+
+        [Fact]
+        public void MissionGoalPopupAndPane()
+        {
+            ReachMap(Returning(2));
+            Click("confirmButton");
+            Click("MissionGoalHud/m_button");
+            Assert.Contains("m_rewardImage [brainy_bubble]", Screen());
+            Click("m_missionTabButton");
+            string screen = Screen();
+            Assert.Contains("m_objectiveImage [brainy_bubble]", screen);
+            Assert.Contains("m_playButtonText \"4\"", screen);
+            Click("MissionGoalPopup(Clone)/confirmButton");
+            Assert.Contains("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
+            Assert.Equal("FindBrainy", Player.currentMissionId);
+        }
+
+        [Fact]
+        public void MissionsFollowLevels()
+        {
+            ReachMap(Returning(0));
+            MissionService missions = UnityEngine.Object.FindObjectOfType<MissionService>();
+            var current = new List<string>();
+            var ending = new List<string>();
+            for (int index = 0; index < 9; index++)
+            {
+                Player.highestLevelCompletedIndex = index;
+                current.Add(missions.GetCurrentMissionInfo()?.missionId);
+                ending.Add(missions.GetMissionJustEnding()?.missionId);
+            }
+            Assert.Equal(new[] { "FindHefty", "FindHefty", "FindBrainy", "FindBrainy", "FindClumsy", "FindClumsy", "FindClumsy", "FindClumsy", null }, current);
+            Assert.Equal(new[] { "FindSmurfette", null, "FindHefty", null, "FindBrainy", null, null, "FindClumsy", null }, ending);
+            Assert.False(missions.HasMoreMissions());
+            Player.highestLevelCompletedIndex = 3;
+            Assert.True(missions.HasMoreMissions());
+        }
     }
 }
