@@ -68,6 +68,7 @@ namespace Lannodex.Start
             Simple<MivilinSettingsPopup>("SettingsPopup");
             Simple<AboutPopup>("AboutPopup");
             Simple<BuyHeartRefillPopup>("BuyHeartRefillPopup");
+            Simple<CoinStorePopup>("CoinStorePopup");
         }
 
         static void Simple<T>(string key) where T : Component

@@ -39,12 +39,16 @@ namespace Lannodex.Start
                 Make.Set(go.GetComponent<NpcItemView>(), "m_rectTransform", go.GetComponent<RectTransform>());
                 return go;
             });
-            StandIn.Host.RegisterPrefab("Collection/MaxMivilinText", () =>
+            foreach (string toolTip in new[] { "MaxMivilinText", "DecorationTabLockedText" })
             {
-                GameObject go = Make.Object("MaxMivilinText", null, typeof(RectTransform), typeof(QuameVio.ToolTips.ToolTipText));
-                go.GetComponent<QuameVio.ToolTips.ToolTipText>().toolTipText = Make.Object("Text", go.transform, typeof(RectTransform), typeof(Text), typeof(QuameVio.Frameworks.Localization.TextWithFieldLocalizer)).GetComponent<QuameVio.Frameworks.Localization.TextWithFieldLocalizer>();
-                return go;
-            });
+                string name = toolTip;
+                StandIn.Host.RegisterPrefab("Collection/" + name, () =>
+                {
+                    GameObject go = Make.Object(name, null, typeof(RectTransform), typeof(QuameVio.ToolTips.ToolTipText));
+                    go.GetComponent<QuameVio.ToolTips.ToolTipText>().toolTipText = Make.Object("Text", go.transform, typeof(RectTransform), typeof(Text), typeof(QuameVio.Frameworks.Localization.TextWithFieldLocalizer)).GetComponent<QuameVio.Frameworks.Localization.TextWithFieldLocalizer>();
+                    return go;
+                });
+            }
             StandIn.Host.RegisterPrefab("Collection/PlacematNpcView", () =>
             {
                 GameObject go = Make.Object("PlacematNpcView", null, typeof(RectTransform), typeof(Image), typeof(PlacematNpcView));
@@ -96,7 +100,7 @@ namespace Lannodex.Start
             Make.Object("TransactionalManager", services.transform, typeof(TransactionalManager));
             Make.Object("CoroutineRunner", services.transform, typeof(CoroutineRunner));
             var toolTips = Make.Object("ToolTipService", services.transform, typeof(RectTransform)).AddComponent<QuameVio.ToolTips.ToolTipService>();
-            Make.Set(toolTips, "m_toolTipPrefabs", new System.Collections.Generic.List<QuameVio.ToolTips.ToolTipBase> { Resources.Load<QuameVio.ToolTips.ToolTipText>("Collection/MaxMivilinText") });
+            Make.Set(toolTips, "m_toolTipPrefabs", new System.Collections.Generic.List<QuameVio.ToolTips.ToolTipBase> { Resources.Load<QuameVio.ToolTips.ToolTipText>("Collection/MaxMivilinText"), Resources.Load<QuameVio.ToolTips.ToolTipText>("Collection/DecorationTabLockedText") });
 
             GameObject canvas = Make.Object("Canvas", null, typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
 
@@ -188,6 +192,12 @@ namespace Lannodex.Start
                 Make.Set(pane, "scrollRect", scroll.GetComponent<ScrollRect>());
                 Make.Set(pane, "m_gridParent", grid.GetComponent<RectTransform>());
             }
+            Make.Set(decorationsPane, "m_decorationDetailView", Make.Object("DecorationDetail", decorationsPane.transform, typeof(RectTransform), typeof(DecorationDetailView)).GetComponent<DecorationDetailView>());
+            GameObject tabsScroll = Make.Object("TabsScrollView", decorationsPane.transform, typeof(RectTransform), typeof(ScrollRect));
+            tabsScroll.GetComponent<ScrollRect>().viewport = Make.Object("Viewport", tabsScroll.transform, typeof(RectTransform)).GetComponent<RectTransform>();
+            tabsScroll.GetComponent<ScrollRect>().content = Make.Object("Content", tabsScroll.GetComponent<ScrollRect>().viewport, typeof(RectTransform)).GetComponent<RectTransform>();
+            Make.Set(decorationsPane, "m_bottomScrollRect", tabsScroll.GetComponent<ScrollRect>());
+            Make.Set(decorationsPane, "m_locationDecorationUIObjects", DecorationTabs(decorationsPane, "villageLocation", "forestLocation", "winterLocation"));
             Make.Set(lannodexPane, "m_npcItemView", Resources.Load<NpcItemView>("Collection/NpcItemView"));
             Make.Set(decorationsPane, "m_npcItemView", Resources.Load<NpcItemView>("Collection/NpcItemView"));
             Make.Set(panes, "m_lannodexPaneView", lannodexPane);
@@ -243,6 +253,27 @@ namespace Lannodex.Start
 
             BuildMainGraph(fsm);
             BuildNpcUnlockGraph(npcFsm);
+        }
+
+        /// <summary>The decorations pane's location sub-tabs (its private serializable struct LocationDecorationUIObject).</summary>
+        static Array DecorationTabs(DecorationsPaneView pane, params string[] locationIds)
+        {
+            Type type = typeof(DecorationsPaneView).GetNestedType("LocationDecorationUIObject", System.Reflection.BindingFlags.NonPublic);
+            Array tabs = Array.CreateInstance(type, locationIds.Length);
+            for (int i = 0; i < locationIds.Length; i++)
+            {
+                GameObject tab = Make.Object("DecorationTab-" + locationIds[i], pane.transform, typeof(RectTransform), typeof(Image), typeof(Button), typeof(Animator));
+                object value = Activator.CreateInstance(type);
+                type.GetField("locationId").SetValue(value, locationIds[i]);
+                type.GetField("activeTabObject").SetValue(value, Make.Object("Active", tab.transform, typeof(RectTransform)));
+                type.GetField("tabButton").SetValue(value, tab.GetComponent<Button>());
+                type.GetField("badgeObject").SetValue(value, Make.Object("Badge", tab.transform, typeof(RectTransform)));
+                type.GetField("badgeNumberText").SetValue(value, Make.Object("BadgeNumber", tab.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+                type.GetField("lockAnimator").SetValue(value, tab.GetComponent<Animator>());
+                type.GetField("rectTransform").SetValue(value, tab.GetComponent<RectTransform>());
+                tabs.SetValue(value, i);
+            }
+            return tabs;
         }
 
         static PlayMakerFSM Fsm(GameObject go, string name)

@@ -202,7 +202,7 @@ namespace Lannodex.Tests
 
         static NpcPlacematData Placed(string npcId)
         {
-            return Array.Find(Player.placematPositions.npcs, n => n.uniqueNpcId == npcId);
+            return Array.Find(Player.placematPositions.npcs, n => n.npcId == npcId);
         }
 
         [Fact]
@@ -261,6 +261,44 @@ namespace Lannodex.Tests
             Assert.False(missions.HasMoreMissions());
             Player.highestLevelCompletedIndex = 3;
             Assert.True(missions.HasMoreMissions());
+        }
+
+        [Fact]
+        public void BuyAndPlaceDecoration()
+        {
+            ReachMap(Returning(2));
+            Click("confirmButton");
+            Click("m_decorationsTabButton");
+            Assert.Contains("DecorationTabLockedText", Screen());
+            Assert.DoesNotContain("DecorationsPane", Screen());
+
+            Player.shopFTUEPopupShown = true;
+            Click("m_decorationsTabButton");
+            int coins = Player.GetCoins();
+            Assert.Equal(3000, coins);
+            Click("m_buyButton");
+            Click("DecorationDetail/m_buyButton");
+            Assert.Equal(coins - 40, Player.GetCoins());
+            Assert.Contains("PlacematNpc-flowerBed", Screen());
+            Assert.Equal("villageLocation", Placed("flowerBed").location);
+        }
+
+        [Fact]
+        public void TooFewCoinsForDecorationOpensCoinStore()
+        {
+            ReachMap(Returning(2, p =>
+            {
+                p.shopFTUEPopupShown = true;
+                p.coinTransactions.Clear();
+                p.AddCoinTransaction("NewGame", 10);
+            }));
+            Click("confirmButton");
+            Click("m_decorationsTabButton");
+            Click("m_buyButton");
+            Click("DecorationDetail/m_buyButton");
+            Assert.Contains("CoinStorePopup", Screen());
+            Assert.Equal(10, Player.GetCoins());
+            Assert.DoesNotContain("PlacematNpc-flowerBed", Screen());
         }
     }
 }
