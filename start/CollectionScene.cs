@@ -49,6 +49,13 @@ namespace Lannodex.Start
                     return go;
                 });
             }
+            StandIn.Host.RegisterPrefab("Collection/LocationItemView", () =>
+            {
+                GameObject go = Make.Object("LocationItemView", null, typeof(RectTransform), typeof(LocationItemView));
+                Make.Set(go.GetComponent<LocationItemView>(), "m_thumbnailImages", new[] { Make.Object("Thumbnail", go.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>() });
+                Make.Set(go.GetComponent<LocationItemView>(), "m_prettyNameLocalizer", Make.Object("Name", go.transform, typeof(RectTransform), typeof(Text), typeof(QuameVio.Frameworks.Localization.UITextLocalizer)).GetComponent<QuameVio.Frameworks.Localization.UITextLocalizer>());
+                return go;
+            });
             StandIn.Host.RegisterPrefab("Collection/PlacematNpcView", () =>
             {
                 GameObject go = Make.Object("PlacematNpcView", null, typeof(RectTransform), typeof(Image), typeof(PlacematNpcView));
@@ -200,6 +207,7 @@ namespace Lannodex.Start
             Make.Set(decorationsPane, "m_locationDecorationUIObjects", DecorationTabs(decorationsPane, "villageLocation", "forestLocation", "winterLocation"));
             Make.Set(lannodexPane, "m_npcItemView", Resources.Load<NpcItemView>("Collection/NpcItemView"));
             Make.Set(decorationsPane, "m_npcItemView", Resources.Load<NpcItemView>("Collection/NpcItemView"));
+            Make.Set(locationsPane, "m_LocationItemViewPrefab", Resources.Load<LocationItemView>("Collection/LocationItemView"));
             Make.Set(panes, "m_lannodexPaneView", lannodexPane);
             Make.Set(panes, "m_decorationsPaneView", decorationsPane);
             Make.Set(panes, "m_locationsPaneView", locationsPane);

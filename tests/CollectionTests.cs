@@ -300,5 +300,28 @@ namespace Lannodex.Tests
             Assert.Equal(10, Player.GetCoins());
             Assert.DoesNotContain("PlacematNpc-flowerBed", Screen());
         }
+
+        [Fact]
+        public void SwitchLocations()
+        {
+            ReachMap(Returning(4, p => p.UnlockedCollectionLocations.AddRange(new[] { "villageLocation", "forestLocation" })));
+            Click("confirmButton");
+            Click("RightArrow");
+            Assert.Equal("forestLocation", Player.CurrentCollectionLocationId);
+            Assert.DoesNotContain("PlacematNpc-PapaMivilin", Screen());
+
+            // the pane: the locations and the coming-soon item; back to the village
+            Click("m_locationsTabButton");
+            Transform items = Host.Find("m_listItemParent").transform;
+            Assert.Equal(4, items.childCount);
+            Host.Click(items.GetChild(0).Find("m_button").gameObject);
+            Run("wait 4");
+            Assert.Equal("villageLocation", Player.CurrentCollectionLocationId);
+            Assert.Contains("PlacematNpc-PapaMivilin", Screen());
+
+            // play still answers after a location change
+            Click("m_playButton");
+            Assert.Contains("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
+        }
     }
 }

@@ -78,7 +78,7 @@ namespace QuameVio.Lannodex
 
 				var locationItemViewModel = new LocationItemViewModel(locations[i], ViewModel.CollectionFSM, false);
 				locationViewInstance.ViewModel = locationItemViewModel as ILocationItemViewModel;
-				ViewModel.LocationItemViewModels.Add(locationId, locationItemViewModel);
+				ViewModel.LocationItemViewModels[locationId] = locationItemViewModel;
 
 				if(!locationItemViewModel.IsLocationSeen && !locationItemViewModel.LocationIsLocked)
 				{
