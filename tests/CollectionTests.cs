@@ -323,5 +323,55 @@ namespace Lannodex.Tests
             Click("m_playButton");
             Assert.Contains("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
         }
+
+        [Fact]
+        public void OneTimeStepsRunOnce()
+        {
+            ReachMap(p =>
+            {
+                p.highestLevelCompletedIndex = 2;
+                p.smurfetteFtueLevelPlayed = true;
+                p.boosterInventory.Add(BoosterType.Aimline, 3);
+            });
+            Assert.Equal(3000, Player.GetCoins());
+            Assert.Contains("BoostersUpdatedPopup", Screen());
+            Assert.Equal(3, Player.boosterInventory.GetQuantity(BoosterType.VerticalZap));
+            Assert.Equal(0, Player.boosterInventory.GetQuantity(BoosterType.Aimline));
+            Click("confirmButton");
+            Assert.Contains("NewBoosterPopup", Screen());
+            Click("confirmButton");
+            string screen = Screen();
+            Assert.Contains("PressPlayFTUE", screen);
+            Assert.Contains("FtueDownArrow", screen);
+            Click("PressPlayFTUE(Clone)/confirmButton");
+            Assert.Contains("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
+
+            Run("scene " + CollectionScene.Name);
+            Run("wait 6");
+            screen = Screen();
+            Assert.DoesNotContain("BoostersUpdatedPopup", screen);
+            Assert.DoesNotContain("NewBoosterPopup", screen);
+            Assert.DoesNotContain("PressPlayFTUE", screen);
+            Assert.Equal(3000, Player.GetCoins());
+            Assert.Equal(3, Player.boosterInventory.GetQuantity(BoosterType.VerticalZap));
+        }
+
+        [Fact]
+        public void AllLevelsCompleted()
+        {
+            ReachMap(Returning(MaxPlayableLevel.MaxLevelNumber - 1, p =>
+            {
+                p.discontinuedBoostersCreditGiven = true;
+                p.UnlockedCollectionLocations.AddRange(new[] { "villageLocation", "forestLocation", "winterLocation" });
+                p.completedFtues.Add(IsLocationFTUEShownAction.INITIAL_LOCATION_FTUE);
+            }));
+            Assert.Contains("AllLevelsCompletedPopup", Screen());
+            Assert.False(Host.Find("m_playButton").GetComponent<UnityEngine.UI.Button>().interactable);
+            Click("closeButton");
+            Click("m_missionTabButton");
+            Click("m_missionPlayButton");
+            Assert.Contains("ComingSoonPopup", Screen());
+            Assert.DoesNotContain("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
+        }
     }
 }
