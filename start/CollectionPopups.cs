@@ -65,7 +65,17 @@ namespace Lannodex.Start
             }, cache: false);
             Simple<FtueStoreMivilinPopUp>("FtueStoreMivilinPopUp");
             Simple<FtuePlaceMivilinPopup>("FtuePlaceMivilinPopUp");
-            Simple<MivilinSettingsPopup>("SettingsPopup");
+            Popups.Register("SettingsPopup", () =>
+            {
+                MivilinSettingsPopup popup = Popup<MivilinSettingsPopup>("SettingsPopup");
+                foreach (string toggle in new[] { "sfxToggle", "bgmToggle" })
+                {
+                    Toggle on = Make.Object(toggle, popup.transform, typeof(RectTransform), typeof(Toggle)).GetComponent<Toggle>();
+                    on.isOn = true;
+                    Make.Set(popup, toggle, on);
+                }
+                return popup.gameObject;
+            }, cache: false);
             Simple<AboutPopup>("AboutPopup");
             Simple<BuyHeartRefillPopup>("BuyHeartRefillPopup");
             Simple<CoinStorePopup>("CoinStorePopup");

@@ -164,6 +164,8 @@ namespace Lannodex.Start
             GameObject leftArrow = Make.Object("LeftArrow", hudObject.transform, typeof(RectTransform), typeof(Image), typeof(Button));
             GameObject rightArrow = Make.Object("RightArrow", hudObject.transform, typeof(RectTransform), typeof(Image), typeof(Button));
 
+            GameObject settingsButton = Make.Object("SettingsButton", hudObject.transform, typeof(RectTransform), typeof(Image), typeof(Button));
+            settingsButton.GetComponent<Button>().onClick.AddListener(hud.OpenSettingsPopup);
             Make.Set(hud, "m_inventory", inventory);
             Make.Set(hud, "m_heartService", heartService);
             Make.Set(hud, "m_coinCountPrefab", Resources.Load<CoinCountHud>("Collection/CoinCountHud"));

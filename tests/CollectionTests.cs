@@ -373,5 +373,20 @@ namespace Lannodex.Tests
             Assert.Contains("ComingSoonPopup", Screen());
             Assert.DoesNotContain("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
         }
+
+        [Fact]
+        public void SettingsTogglesAndAbout()
+        {
+            ReachMap(Returning(2));
+            Click("confirmButton");
+            Click("SettingsButton");
+            Assert.Contains("SettingsPopup", Screen());
+            Click("bgmToggle");
+            Click("sfxToggle");
+            Assert.Equal(0f, AudioManager.instance.bgmVolume);
+            Assert.Equal(0f, PlayerPrefs.GetFloat("sfxVolume", 1f));
+            Click("aboutButton");
+            Assert.Contains("AboutPopup", Screen());
+        }
     }
 }
