@@ -388,5 +388,60 @@ namespace Lannodex.Tests
             Click("aboutButton");
             Assert.Contains("AboutPopup", Screen());
         }
+
+        [Fact]
+        public void OpeningThePanesLeavesUnboughtItemsOutOfTheSave()
+        {
+            ReachMap(Returning(2, p => p.shopFTUEPopupShown = true));
+            Click("confirmButton");
+            Click("m_lannodexTabButton");
+            Click("m_decorationsTabButton");
+            Assert.DoesNotContain("flowerBed", Player.unlockedNPCs);
+            Assert.DoesNotContain("mushroomHouse", Player.unlockedNPCs);
+        }
+
+        [Fact]
+        public void ThirtyCharactersPerLocation()
+        {
+            ReachMap(Returning(8, p =>
+            {
+                var npcs = new List<NpcPlacematData>(p.placematPositions.npcs);
+                for (int i = 0; npcs.Count < 29; i++)
+                    npcs.Add(new NpcPlacematData("flowerBed-" + i, "flowerBed", "villageLocation", new int2(2 * (i % 18), 2 * (i / 18))));
+                p.placematPositions.npcs = npcs.ToArray();
+                p.discontinuedBoostersCreditGiven = true;
+                p.UnlockedCollectionLocations.AddRange(new[] { "villageLocation", "forestLocation" });
+                AddToInventory(p, "hefty");
+                AddToInventory(p, "brainy");
+            }));
+            Assert.Equal(29, UnityEngine.Object.FindObjectOfType<PlacematViewModel>().GetNpcsCountOnGrid());
+            Click("m_lannodexTabButton");
+            Click("m_placeButton");
+            Assert.Equal(30, UnityEngine.Object.FindObjectOfType<PlacematViewModel>().GetNpcsCountOnGrid());
+            string placed = Array.Find(Player.placematPositions.npcs, n => n.location == "villageLocation" && (n.npcId == "hefty" || n.npcId == "brainy")).npcId;
+            Click("m_lannodexTabButton");
+            Click("m_placeButton");
+            Assert.Contains("MaxMivilinText", Screen());
+            Assert.Equal(30, UnityEngine.Object.FindObjectOfType<PlacematViewModel>().GetNpcsCountOnGrid());
+            Assert.Equal("INVENTORY", Placed(placed == "hefty" ? "brainy" : "hefty").location);
+        }
+
+        [Fact]
+        public void LocationsUnlockByLevel()
+        {
+            ReachMap(Returning(0));
+            var db = QuameVio.Lannodex.Collection.CollectionLocationDatabase.Instance;
+            var unlocked = new List<int>();
+            for (int index = 0; index < 40; index++)
+            {
+                Player.highestLevelCompletedIndex = index;
+                unlocked.Add(db.GetAllUnlockedLocationIds(Player).Count);
+            }
+            Assert.Equal(3, unlocked.IndexOf(2));
+            Assert.Equal(34, unlocked.IndexOf(3));
+            Player.highestLevelCompletedIndex = 3;
+            Assert.Equal("forestLocation", db.GetNextLocation("villageLocation", Player));
+            Assert.Equal("villageLocation", db.GetNextLocation("forestLocation", Player));
+        }
     }
 }

@@ -369,7 +369,7 @@ namespace QuameVio.Lannodex
 
             for (int i = 0; i < npcs.Length; ++i)
 			{
-				if (npcs[i].npcId == idToCheck)
+				if (npcs[i].uniqueNpcId == idToCheck)
 				{
 					return true;
 				}

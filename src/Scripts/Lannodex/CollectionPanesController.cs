@@ -276,7 +276,7 @@ namespace QuameVio.Lannodex
 
         private void InitBadges()
         {
-            List<string> unlockedNPCs = LannodexSaveService.Instance.playerData.unlockedNPCs;
+            List<string> unlockedNPCs = new List<string>(LannodexSaveService.Instance.playerData.unlockedNPCs);
             unlockedNPCs.AddRangeDistinct(MivilinDatabase.Instance.GetCollectedNpcIds(LannodexSaveService.Instance.playerData.highestLevelCompletedIndex + 1));
 
             List<string> unlockedLocations = CollectionLocationDatabase.Instance.GetAllUnlockedLocationIds(LannodexSaveService.Instance.playerData);

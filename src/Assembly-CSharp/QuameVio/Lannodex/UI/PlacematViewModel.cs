@@ -211,7 +211,9 @@ namespace QuameVio.Lannodex
                 return;
             }
 
-            if (GetNpcsCountOnGrid() >= 30)
+            // the others on this location: the npc itself may already be in the model here
+            int npcsOnGrid = GetNpcsCountOnGrid() - (Array.Exists(Model.Npcs, n => n.uniqueNpcId == uniqueNpcId && n.location == Model.LocationId) ? 1 : 0);
+            if (npcsOnGrid >= 30)
             {
                 LogIt.Warn(this, "Cannot create new npcs since we have reached limit on this location. So putting npc:" + npcPlacematData.uniqueNpcId + " back in inventory");
                 SetNpcLocationInData(uniqueNpcId, "INVENTORY", new int2(0));

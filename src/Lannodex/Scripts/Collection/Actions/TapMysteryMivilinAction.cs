@@ -27,8 +27,8 @@ namespace QuameVio.Lannodex
         public override void OnEnter()
         {
             base.OnEnter();
-            HandleProgressbarCompletedEvent();
             collectionController.hud.isInteractable = false;
+            HandleProgressbarCompletedEvent();
         }
 
         public override void OnExit()
@@ -63,6 +63,7 @@ namespace QuameVio.Lannodex
                 if (currentLevelNumber < mivilinData.requiredLevelNumberCompleted)
                 {
                     LogIt.Error(this, "Can't unlock " + unlockedMivilinId + " as the player has not reached the required level.");
+                    Finish();
                     return;
                 }
             }
@@ -297,7 +298,7 @@ namespace QuameVio.Lannodex
             }
             for (int i = 0; i < npcs.Length; i++)
             {
-                if (npcs[i].npcId == idToCheck)
+                if (npcs[i].uniqueNpcId == idToCheck)
                 {
                     return true;
                 }
