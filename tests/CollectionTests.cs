@@ -443,5 +443,25 @@ namespace Lannodex.Tests
             Assert.Equal("forestLocation", db.GetNextLocation("villageLocation", Player));
             Assert.Equal("villageLocation", db.GetNextLocation("forestLocation", Player));
         }
+
+        [Fact]
+        public void RewardBoxCharacterThroughNpcUnlockDialogueFsm()
+        {
+            ReachMap(Returning(2));
+            Click("confirmButton");
+            // as RewardsSequenceHud.HandleCloseRewardsWithNPC hands a character from a reward box to the map
+            PlayMakerFSM fsm = PlayMakerFSM.FsmList.Find(f => f.FsmName == "Npc Unlock Dialogue FSM");
+            fsm.FsmVariables.FindFsmString("unlockNPC").Value = "LilyMivilin";
+            fsm.FsmVariables.FindFsmString("unlockNPCDialog").Value = "FoundLilyMivilin";
+            fsm.SendEvent("UnlockArbitraryNPC");
+            Run("wait 2");
+            Assert.Contains("CinematicPopup", Screen());
+            Run("tap 540 960");
+            Run("wait 2");
+            Click("m_unlockButton");
+            Run("wait 3");
+            Assert.Contains("PlacematNpc-LilyMivilin", Screen());
+            Assert.Contains("LilyMivilin", Player.unlockedNPCs);
+        }
     }
 }
