@@ -293,6 +293,18 @@ namespace Lannodex.Start
             return fsm;
         }
 
+        /// <summary>Every input (the set InputLocker.Reset allows and AllInputAllowed expects).</summary>
+        static QuameVio.BubbleShooter.InputLocker.Inputs AllInputs
+        {
+            get
+            {
+                var all = QuameVio.BubbleShooter.InputLocker.Inputs.NONE;
+                foreach (QuameVio.BubbleShooter.InputLocker.Inputs input in Enum.GetValues(typeof(QuameVio.BubbleShooter.InputLocker.Inputs)))
+                    all |= input;
+                return all;
+            }
+        }
+
         static readonly FsmEvent Yes = FsmEvent.GetFsmEvent("yes");
         static readonly FsmEvent No = FsmEvent.GetFsmEvent("no");
 
@@ -347,7 +359,7 @@ namespace Lannodex.Start
                 ("Daily Gift", new DailyGiftAction()),
                 ("Coin Mine", new CoinMineAction()),
                 ("Placemat Save", new PlacematSaveAction()),
-                ("Allow Input", new AllowInputInInputLockerAction { inputToAllow = (QuameVio.BubbleShooter.InputLocker.Inputs)(-1) }),
+                ("Allow Input", new AllowInputInInputLockerAction { inputToAllow = AllInputs }),
                 ("Is All Levels Completed Popup Due", YesNo(new IsAllLevelsCompletedPopupDueAction())),
                 ("Open All Levels Completed", new OpenAllLevelsCompletedAction()),
                 ("Play Button FTUE", playButtonFtue),

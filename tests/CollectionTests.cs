@@ -463,5 +463,20 @@ namespace Lannodex.Tests
             Assert.Contains("PlacematNpc-LilyMivilin", Screen());
             Assert.Contains("LilyMivilin", Player.unlockedNPCs);
         }
+
+        [Fact]
+        public void CharactersWalk()
+        {
+            ReachMap(Returning(2));
+            Click("confirmButton");
+            Transform papa = Host.Find("PlacematNpc-PapaMivilin").transform;
+            var seen = new HashSet<Vector3>();
+            for (int i = 0; i < 20; i++)
+            {
+                seen.Add(papa.localPosition);
+                Run("wait 1");
+            }
+            Assert.True(seen.Count > 2);
+        }
     }
 }
