@@ -136,6 +136,14 @@ namespace Lannodex.Tests
             Assert.Contains("NewLocationPopup", screen);
             Click("OkButton");
             Assert.Contains("forestLocation", Player.UnlockedCollectionLocations);
+
+            // kept after a restart
+            Host.Reset();
+            ReachMap();
+            screen = Screen();
+            Assert.Contains("PlacematNpc-brainy", screen);
+            Assert.Contains("m_rewardImage [clumsy_bubble]", screen);
+            Assert.DoesNotContain("MivilinUnlockPopup", screen);
         }
 
         [Fact]
