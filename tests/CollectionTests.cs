@@ -119,6 +119,23 @@ namespace Lannodex.Tests
         [Fact]
         public void CollectCharacterAfterItsMissionLevel()
         {
+            // the remote constant that starts a new location's sale (Swrve resources)
+            string resources = Path.Combine(DataFolder, "SwrveResources.json");
+            File.WriteAllText(resources, "{\"LOCATION_SALE_TIME\": {\"LOCATION_SALE_TIME\": \"48\"}}");
+            string before = Environment.GetEnvironmentVariable("LANNODEX_SWRVE_RESOURCES");
+            Environment.SetEnvironmentVariable("LANNODEX_SWRVE_RESOURCES", resources);
+            try
+            {
+                CollectCharacter();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LANNODEX_SWRVE_RESOURCES", before);
+            }
+        }
+
+        void CollectCharacter()
+        {
             ReachMap(Returning(4, p => { p.missionNpcNotYetAwarded = "brainy"; p.MissionNpcDialogNotYetSpoken = "brainy"; p.currentMissionId = "FindBrainy"; }));
             Click("confirmButton");
             Assert.Contains("CinematicPopup", Screen());
@@ -136,6 +153,8 @@ namespace Lannodex.Tests
             Assert.Contains("NewLocationPopup", screen);
             Click("OkButton");
             Assert.Contains("forestLocation", Player.UnlockedCollectionLocations);
+            Assert.Equal("forestLocation", Player.NewLocationIdForSale);
+            Assert.True(new DateTime(Player.NewLocationSaleEndTime) > DateTime.UtcNow);
 
             // kept after a restart
             Host.Reset();
