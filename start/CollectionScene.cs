@@ -89,7 +89,7 @@ namespace Lannodex.Start
             IconDatabase icons = Resources.Load<IconDatabase>("IconDatabase");
             BoosterDatabase boosters = Resources.Load<BoosterDatabase>("BoosterDatabase");
 
-            Make.Object("Main Camera", null, typeof(Camera));
+            Camera camera = Make.Object("Main Camera", null, typeof(Camera)).GetComponent<Camera>();
             Make.Object("EventSystem", null, typeof(EventSystem));
 
             // services
@@ -110,6 +110,7 @@ namespace Lannodex.Start
             Make.Set(toolTips, "m_toolTipPrefabs", new System.Collections.Generic.List<QuameVio.ToolTips.ToolTipBase> { Resources.Load<QuameVio.ToolTips.ToolTipText>("Collection/MaxMivilinText"), Resources.Load<QuameVio.ToolTips.ToolTipText>("Collection/DecorationTabLockedText") });
 
             GameObject canvas = Make.Object("Canvas", null, typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
+            canvas.GetComponent<Canvas>().worldCamera = camera;
 
             // background and placemat
             GameObject background = Make.Object("Background", canvas.transform, typeof(RectTransform));

@@ -505,5 +505,22 @@ namespace Lannodex.Tests
             }
             Assert.True(seen.Count > 2);
         }
+
+        [Fact]
+        public void MoveCharacter()
+        {
+            ReachMap(Returning(2));
+            Click("confirmButton");
+            // no walking meanwhile: only some inputs allowed
+            QuameVio.BubbleShooter.InputLocker.allowedInputs = QuameVio.BubbleShooter.InputLocker.Inputs.PLAY_LEVEL;
+            Run("wait 3");
+            int2 before = Placed("PapaMivilin").tilePosition;
+            Run("wait 3");
+            Assert.Equal(before, Placed("PapaMivilin").tilePosition);
+            Host.Drag(Host.Find("PlacematNpc-PapaMivilin"), new Vector2(540, 960), new Vector2(200, 700));
+            Run("wait 3");
+            Assert.NotEqual(before, Placed("PapaMivilin").tilePosition);
+            QuameVio.BubbleShooter.InputLocker.Reset();
+        }
     }
 }
