@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Lannodex.Tests
 {
-    public class CollectionTests : World
+    public class CollectionTests : World, IDisposable
     {
         readonly List<string> m_log = new List<string>();
         readonly StringWriter m_output = new StringWriter();
@@ -18,6 +18,12 @@ namespace Lannodex.Tests
         public CollectionTests()
         {
             Host.Log += m_log.Add;
+        }
+
+        void IDisposable.Dispose()
+        {
+            Host.Log -= m_log.Add;
+            Dispose();
         }
 
         /// <summary>Boots, makes the SonyInitializer boot object if the title scene did not, loads the map.</summary>
