@@ -71,13 +71,6 @@ namespace Lannodex.Start
             });
             StandIn.Host.RegisterPrefab("Collection/BagCoin", () => Make.Object("BagCoin", null, typeof(RectTransform), typeof(Image), typeof(CoinBagCoin)));
             StandIn.Host.RegisterPrefab("Collection/FtueDownArrow", () => Make.Object("FtueDownArrow", null, typeof(RectTransform)));
-            // the rewards (daily gift boxes, reward sequences): a boot prefab the daily gift reads
-            StandIn.Host.RegisterPrefab("RewardSystemService", () =>
-            {
-                GameObject go = Make.Object("RewardSystemService", null, typeof(RewardSystemService));
-                Make.Set(go.GetComponent<RewardSystemService>(), "m_rewardDatabase", Resources.Load<RewardDatabase>("RewardDatabase"));
-                return go;
-            });
             CollectionPopups.Register();
         }
 
