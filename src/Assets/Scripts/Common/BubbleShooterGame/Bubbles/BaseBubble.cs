@@ -296,7 +296,7 @@ namespace QuameVio.BubbleShooter
                 var pi = GetType().GetProperty(propertyName);
                 if (pi != null)
                 {
-                    var propertyType = pi.GetValue(this, null).GetType();
+                    var propertyType = pi.PropertyType;
                     if (propertyType.IsEnum)
                     {
                         var enumValue = Enum.ToObject(propertyType, value);

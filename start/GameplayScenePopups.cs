@@ -1,0 +1,48 @@
+// The popups the "LannodexGameplay" scene opens (see GameplayScene), registered with the popup service's list.
+using System;
+using QuameVio.BubbleShooter;
+using QuameVio.Lannodex;
+using QuameVio.Popups;
+using UnityEngine;
+
+namespace Lannodex.Start
+{
+    public static class GameplayPopups
+    {
+        public static void Register()
+        {
+            Popups.Register("LevelInfoPopup", BuildLevelInfoPopup);
+            Popups.Register("PausePopup", () => Popup("PausePopup", typeof(QuameVio.ExampleProject.PausePopup)));
+            Popups.Register("SecondChancePopup", () => Popup("SecondChancePopup", typeof(MivilinSecondChancePopup)));
+            Popups.Register("LosePopup", () => Popup("LosePopup", typeof(MivilinLosePopup)));
+            Popups.Register("NoHeartsPopup", () => Popup("NoHeartsPopup", typeof(NoHeartsPopup)));
+            Popups.Register("MissionTallyPopup", () => Popup("MissionTallyPopup", typeof(MissionTallyPopupView)));
+            Popups.Register("CoinStorePopup", () => Popup("CoinStorePopup", typeof(CoinStorePopup)));
+            Popups.Register("LoseHeartWarningPopup", () => Popup("LoseHeartWarningPopup", typeof(ConfirmCancelPopup)));
+            Popups.Register("WontLoseHeartWarningPopup", () => Popup("WontLoseHeartWarningPopup", typeof(ConfirmCancelPopup)));
+        }
+
+        static GameObject BuildLevelInfoPopup()
+        {
+            GameObject go = Popup("LevelInfoPopup", typeof(MivilinLevelInfoPopup));
+            MivilinLevelInfoPopup popup = go.GetComponent<MivilinLevelInfoPopup>();
+            GameObject boosters = Make.Object("m_boosterHud", go.transform);
+            LevelInfoBoosterHud boosterHud = boosters.AddComponent<LevelInfoBoosterHud>();
+            Make.Set(boosterHud, "m_boosterDatabase", GameplayScene.Database<BoosterDatabase>());
+            foreach (string button in new[] { "m_starShowerButton", "m_superFillButton", "m_moreBubblesButton" })
+            {
+                Make.Set(boosterHud, button, Make.Object(button, boosters.transform, typeof(BoosterButton)).GetComponent<BoosterButton>());
+            }
+            Make.Set(popup, "m_boosterHud", boosterHud);
+            Make.Set(popup, "m_iconDatabase", GameplayScene.Database<IconDatabase>());
+            return go;
+        }
+
+        static GameObject Popup(string name, Type type)
+        {
+            GameObject go = Make.Object(name, null, typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(Animator));
+            go.AddComponent(type);
+            return go;
+        }
+    }
+}

@@ -1,0 +1,73 @@
+// The gameplay jobs from the start's commands (a level played as a player plays it), then the rules they rest on.
+using System;
+using System.IO;
+using System.Linq;
+using Lannodex.Start;
+using QuameVio.BubbleShooter;
+using QuameVio.Lannodex;
+using StandIn;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Lannodex.Tests
+{
+    public class GameplayTests : World
+    {
+        readonly ITestOutputHelper m_out;
+        readonly StringWriter m_log = new StringWriter();
+
+        public GameplayTests(ITestOutputHelper output)
+        {
+            m_out = output;
+            Host.Log += OnLog;
+        }
+
+        void OnLog(string line) { m_log.WriteLine(line); }
+
+        public new void Dispose()
+        {
+            Host.Log -= OnLog;
+            base.Dispose();
+        }
+
+        /// <summary>Boots, sets the level configuration as the title (level 0: index -1) or the map does, loads the scene.</summary>
+        LannodexBubbleShooter Play(int levelIndex)
+        {
+            Program.Settings();
+            Program.Boot();
+            BaseGameInitializer.SetLevelConfiguration("levelIndex", levelIndex);
+            BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
+            BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
+            Run("scene " + GameplayScene.SceneName);
+            Run("wait 1");
+            return UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+        }
+
+        string Run(string line)
+        {
+            var output = new StringWriter();
+            Commands.Run(line, output);
+            return output.ToString();
+        }
+
+        static string Fsm(BubbleShooter shooter) { return shooter.GetComponent<PlayMakerFSM>().ActiveStateName; }
+
+        [Fact]
+        public void Level0WinsWithOneShotStraightUp()
+        {
+            LannodexBubbleShooter shooter = Play(-1);
+            Assert.NotNull(shooter);
+            m_out.WriteLine(Run("screen"));
+            m_out.WriteLine(m_log.ToString());
+            Assert.Equal("Wait For Shot", Fsm(shooter));
+            Assert.Equal(21, shooter.Board.GetSize());
+            Run("press 540 288");
+            Run("drag 540 1500");
+            Run("release 540 1500");
+            Run("wait 3");
+            m_out.WriteLine(m_log.ToString());
+            Assert.Equal(0, shooter.Board.GetSize());
+        }
+    }
+}
