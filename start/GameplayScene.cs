@@ -44,6 +44,9 @@ namespace Lannodex.Start
             camera.GetComponent<Camera>().orthographicSize = 10f;
             camera.transform.position = new Vector3(0f, 0f, -10f);
             Make.Object("EventSystem", null, typeof(EventSystem), typeof(StandaloneInputModule));
+            // The win sequence flies the objective counters to "/PopupCamera/Canvas".
+            GameObject popupCamera = Make.Object("PopupCamera", null, typeof(Camera));
+            Make.Object("Canvas", popupCamera.transform, typeof(RectTransform), typeof(Canvas));
 
             GameObject services = Make.Object("GameplayServices");
             HeartService hearts = services.AddComponent<HeartService>();

@@ -36,12 +36,33 @@ namespace Lannodex.Tests
         {
             Program.Settings();
             Program.Boot();
+            EnsureBootObjects();
             BaseGameInitializer.SetLevelConfiguration("levelIndex", levelIndex);
             BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
             BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
             Run("scene " + GameplayScene.SceneName);
             Run("wait 1");
             return UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+        }
+
+        /// <summary>The title scene's boot objects (SonyInitializer and the services it reads), when the first scene made none.</summary>
+        static void EnsureBootObjects()
+        {
+            if (UnityEngine.Object.FindObjectOfType<Sony.SonyInitializer>() != null)
+            {
+                return;
+            }
+            GameObject sony = new GameObject("SonyInitializer");
+            foreach (Type type in new[] { typeof(Sony.SonyLog), typeof(GameConstants), typeof(Sony.Analytics), typeof(Sony.Advertising),
+                typeof(Sony.SonyUtility), typeof(Sony.Deeplinks), typeof(Sony.IapVerification), typeof(Sony.IAM), typeof(Sony.LocalNotifications) })
+            {
+                sony.AddComponent(type);
+            }
+            Make.Object("SwrveComponent", sony.transform, typeof(SwrveComponent));
+            Make.Object("LannodexDynamoDB", sony.transform, typeof(LannodexDynamoDB));
+            Make.Object("TransactionalManager", sony.transform, typeof(TransactionalManager));
+            sony.AddComponent<Sony.SonyInitializer>();
+            Host.Frame();
         }
 
         string Run(string line)
@@ -58,16 +79,16 @@ namespace Lannodex.Tests
         {
             LannodexBubbleShooter shooter = Play(-1);
             Assert.NotNull(shooter);
-            m_out.WriteLine(Run("screen"));
-            m_out.WriteLine(m_log.ToString());
             Assert.Equal("Wait For Shot", Fsm(shooter));
             Assert.Equal(21, shooter.Board.GetSize());
             Run("press 540 288");
             Run("drag 540 1500");
             Run("release 540 1500");
             Run("wait 3");
-            m_out.WriteLine(m_log.ToString());
             Assert.Equal(0, shooter.Board.GetSize());
+            Run("wait 5");
+            m_out.WriteLine(m_log.ToString());
+            m_out.WriteLine(Run("screen"));
         }
     }
 }

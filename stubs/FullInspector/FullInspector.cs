@@ -1,7 +1,11 @@
 // Stand-in for FullInspector (FullInspector: BaseBehavior, BaseScriptableObject, fiSettings, fiSettingsProcessor,
 // JsonNetSerializer, SerializationHelpers): no inspector; the serialization helpers hand on to Newtonsoft.Json.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using UnityEngine;
 
 namespace FullInspector
@@ -36,7 +40,22 @@ namespace FullInspector
     // Json.NET with FullInspector's settings: "$type" written where the runtime type differs from the declared one.
     public class JsonNetSerializer : BaseSerializer
     {
-        static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
+        static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, ContractResolver = new UnityValueResolver() };
+
+        // Unity's value types (Vector2, Vector3, Color…) as Unity serializes them: their public fields only, not computed
+        // properties such as Vector2.normalized (which would loop).
+        class UnityValueResolver : DefaultContractResolver
+        {
+            protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
+            {
+                IList<JsonProperty> properties = base.CreateProperties(type, memberSerialization);
+                if (type.IsValueType && type.Namespace == "UnityEngine")
+                {
+                    return properties.Where(p => type.GetField(p.UnderlyingName, BindingFlags.Public | BindingFlags.Instance) != null).ToList();
+                }
+                return properties;
+            }
+        }
 
         internal override string Serialize(Type storageType, object value)
         {
