@@ -16,7 +16,9 @@ namespace Lannodex.Start
             hud.canvas = go.GetComponent<Canvas>();
             hud.canvasGroup = go.GetComponent<CanvasGroup>();
             hud.animatorPopup = animatorPopup;
-            Make.Set(hud, "m_superMeter", Child<QuameVio.Lannodex.SuperMeterHud>("SuperMeterHud", go));
+            QuameVio.Lannodex.SuperMeterHud super = Child<QuameVio.Lannodex.SuperMeterHud>("SuperMeterHud", go);
+            Make.Set(super, "m_fillMeter", Child<ImageFillMeter>("m_fillMeter", super.gameObject));
+            Make.Set(hud, "m_superMeter", super);
             Make.Set(hud, "m_inGameBoosterHud", Child<InGameBoosterHud>("InGameBoosterHud", go));
             Make.Set(hud, "m_boosterDatabase", GameplayScene.Database<BoosterDatabase>());
             Make.Set(hud, "m_iconDatabase", GameplayScene.Database<IconDatabase>());

@@ -13,7 +13,7 @@ namespace Lannodex.Start
         {
             Popups.Register("LevelInfoPopup", BuildLevelInfoPopup);
             Popups.Register("PausePopup", () => Popup("PausePopup", typeof(QuameVio.ExampleProject.PausePopup)));
-            Popups.Register("SecondChancePopup", () => Popup("SecondChancePopup", typeof(MivilinSecondChancePopup)));
+            Popups.Register("SecondChancePopup", BuildSecondChancePopup);
             Popups.Register("LosePopup", () => Popup("LosePopup", typeof(MivilinLosePopup)));
             Popups.Register("NoHeartsPopup", () => Popup("NoHeartsPopup", typeof(NoHeartsPopup)));
             Popups.Register("MissionTallyPopup", () => Popup("MissionTallyPopup", typeof(MissionTallyPopupView)));
@@ -35,6 +35,27 @@ namespace Lannodex.Start
             }
             Make.Set(popup, "m_boosterHud", boosterHud);
             Make.Set(popup, "m_iconDatabase", GameplayScene.Database<IconDatabase>());
+            return go;
+        }
+
+        /// <summary>One block of text a second-chance purchase (SECOND_CHANCE_COST_1..4), with and without a Papa quest.</summary>
+        static GameObject BuildSecondChancePopup()
+        {
+            GameObject go = Popup("SecondChancePopup", typeof(MivilinSecondChancePopup));
+            MivilinSecondChancePopup popup = go.GetComponent<MivilinSecondChancePopup>();
+            GameObject quest = Make.Object("m_questParent", go.transform);
+            GameObject noQuest = Make.Object("m_noQuestParent", go.transform);
+            var questBlocks = new GameObject[4];
+            var noQuestBlocks = new GameObject[4];
+            for (int i = 0; i < 4; i++)
+            {
+                questBlocks[i] = Make.Object("QuestBlock" + (i + 1), quest.transform);
+                noQuestBlocks[i] = Make.Object("NoQuestBlock" + (i + 1), noQuest.transform);
+            }
+            Make.Set(popup, "m_questParent", quest);
+            Make.Set(popup, "m_noQuestParent", noQuest);
+            Make.Set(popup, "m_questBlocks", questBlocks);
+            Make.Set(popup, "m_noQuestBlocks", noQuestBlocks);
             return go;
         }
 

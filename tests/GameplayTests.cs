@@ -72,6 +72,16 @@ namespace Lannodex.Tests
             return output.ToString();
         }
 
+        void Shoot(int x, int y)
+        {
+            Run("press 540 288");
+            Run("drag " + x + " " + y);
+            Run("release " + x + " " + y);
+            LannodexBubbleShooter shooter = UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+            Host.RunUntil(() => Fsm(shooter) != "Wait For Shot", 1f);
+            Host.RunUntil(() => Fsm(shooter) == "Wait For Shot" || shooter.GameIsOver || Fsm(shooter) == "Win" || Fsm(shooter) == "Lose", 10f);
+        }
+
         static string Fsm(BubbleShooter shooter) { return shooter.GetComponent<PlayMakerFSM>().ActiveStateName; }
 
         [Fact]
@@ -89,6 +99,27 @@ namespace Lannodex.Tests
             Run("wait 5");
             m_out.WriteLine(m_log.ToString());
             m_out.WriteLine(Run("screen"));
+        }
+    
+        [Fact]
+        public void Level1FromTheMapLosesWhenBubblesRunOut()
+        {
+            Play(0);
+            Assert.Contains("levelText \" Level 1\"", Run("screen"));
+            Run("click LevelInfoPopup(Clone)/confirmButton");
+            Run("wait 1");
+            LannodexBubbleShooter shooter = UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+            Assert.Equal(3, shooter.BubbleQueue.bubbleCount);
+            for (int shot = 0; shot < 3; shot++)
+            {
+                Assert.Equal("Wait For Shot", Fsm(shooter));
+                m_out.WriteLine("size " + shooter.Board.GetSize() + " active " + shooter.BubbleQueue.activeBubble?.bubbleColorMask + " count " + shooter.BubbleQueue.bubbleCount);
+                Shoot(540, 1500);
+            }
+            Run("wait 3");
+            Assert.Equal("Lose", Fsm(shooter));
+            m_out.WriteLine(Run("screen"));
+            m_out.WriteLine(m_log.ToString());
         }
     }
 }

@@ -870,7 +870,7 @@ namespace QuameVio.Lannodex
             }
 
             MivilinBoard mivilinBoard = Board as MivilinBoard;
-            bool isAnimationFinished = false;
+            bool isAnimationFinished = mivilinBoard == null || mivilinBoard.mivilinAnim == null;
             if (mivilinBoard != null && mivilinBoard.mivilinAnim != null)
             {
                 mivilinBoard.mivilinAnim.PlaySuperMivilinAnim("Lose", () =>
