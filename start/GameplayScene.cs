@@ -53,6 +53,8 @@ namespace Lannodex.Start
             PapaQuestService papaQuests = services.AddComponent<PapaQuestService>();
             MivilinInventory inventory = services.AddComponent<MivilinInventory>();
             services.AddComponent<CoroutineRunner>();
+            GameObject video = Make.Object("RewardedVideoAttachment", services.transform, typeof(RewardedVideoAttachment));
+            Make.Set(video.GetComponent<RewardedVideoAttachment>(), "defaultParent", services.transform);
 
             LannodexGameplayHud hud = GameplayHud.Build();
 

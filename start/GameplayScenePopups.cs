@@ -14,7 +14,7 @@ namespace Lannodex.Start
             Popups.Register("LevelInfoPopup", BuildLevelInfoPopup);
             Popups.Register("PausePopup", () => Popup("PausePopup", typeof(QuameVio.ExampleProject.PausePopup)));
             Popups.Register("SecondChancePopup", BuildSecondChancePopup);
-            Popups.Register("LosePopup", () => Popup("LosePopup", typeof(MivilinLosePopup)));
+            Popups.Register("LosePopup", BuildLosePopup);
             Popups.Register("NoHeartsPopup", () => Popup("NoHeartsPopup", typeof(NoHeartsPopup)));
             Popups.Register("MissionTallyPopup", () => Popup("MissionTallyPopup", typeof(MissionTallyPopupView)));
             Popups.Register("CoinStorePopup", () => Popup("CoinStorePopup", typeof(CoinStorePopup)));
@@ -56,6 +56,19 @@ namespace Lannodex.Start
             Make.Set(popup, "m_noQuestParent", noQuest);
             Make.Set(popup, "m_questBlocks", questBlocks);
             Make.Set(popup, "m_noQuestBlocks", noQuestBlocks);
+            return go;
+        }
+
+        /// <summary>The lose popup shows the hearts left, one image a heart (HEART_LIMIT 5).</summary>
+        static GameObject BuildLosePopup()
+        {
+            GameObject go = Popup("LosePopup", typeof(MivilinLosePopup));
+            var hearts = new UnityEngine.UI.Image[5];
+            for (int i = 0; i < hearts.Length; i++)
+            {
+                hearts[i] = Make.Object("Heart" + (i + 1), go.transform, typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+            }
+            go.GetComponent<MivilinLosePopup>().m_heartSprites = hearts;
             return go;
         }
 

@@ -12,7 +12,7 @@ using Xunit.Abstractions;
 
 namespace Lannodex.Tests
 {
-    public class GameplayTests : World
+    public class GameplayTests : World, IDisposable
     {
         readonly ITestOutputHelper m_out;
         readonly StringWriter m_log = new StringWriter();
@@ -25,7 +25,7 @@ namespace Lannodex.Tests
 
         void OnLog(string line) { m_log.WriteLine(line); }
 
-        public new void Dispose()
+        void IDisposable.Dispose()
         {
             Host.Log -= OnLog;
             base.Dispose();
@@ -101,8 +101,8 @@ namespace Lannodex.Tests
             m_out.WriteLine(Run("screen"));
         }
     
-        [Fact]
-        public void Level1FromTheMapLosesWhenBubblesRunOut()
+        /// <summary>Level 1 from the map: Play on the level info popup, then its three bubbles shot straight up; no shot matches.</summary>
+        LannodexBubbleShooter LoseLevel1()
         {
             Play(0);
             Assert.Contains("levelText \" Level 1\"", Run("screen"));
@@ -113,13 +113,36 @@ namespace Lannodex.Tests
             for (int shot = 0; shot < 3; shot++)
             {
                 Assert.Equal("Wait For Shot", Fsm(shooter));
-                m_out.WriteLine("size " + shooter.Board.GetSize() + " active " + shooter.BubbleQueue.activeBubble?.bubbleColorMask + " count " + shooter.BubbleQueue.bubbleCount);
                 Shoot(540, 1500);
             }
-            Run("wait 3");
+            Run("wait 2");
             Assert.Equal("Lose", Fsm(shooter));
-            m_out.WriteLine(Run("screen"));
-            m_out.WriteLine(m_log.ToString());
+            Assert.Contains("SecondChancePopup(Clone)", Run("screen"));
+            return shooter;
+        }
+
+        [Fact]
+        public void LossClosedCostsAHeartThenQuitGoesToTheMap()
+        {
+            LoseLevel1();
+            IHeartService hearts = UnityEngine.Object.FindObjectOfType<QuameVio.ExampleProject.HeartService>();
+            int before = hearts.heartsRemaining;
+            Run("click SecondChancePopup(Clone)/closeButton");
+            Run("wait 1");
+            Assert.Equal(before - 1, hearts.heartsRemaining);
+            Assert.Contains("LosePopup(Clone)", Run("screen"));
+            Run("click LosePopup(Clone)/closeButton");
+            Assert.Contains("Loading levelName Collection", m_log.ToString());
+        }
+
+        [Fact]
+        public void FreeSecondChanceGivesBubblesAndPlayGoesOn()
+        {
+            LannodexBubbleShooter shooter = LoseLevel1();
+            Run("click SecondChancePopup(Clone)/m_freebeeButton");
+            Run("wait 2");
+            Assert.Equal("Wait For Shot", Fsm(shooter));
+            Assert.Equal(5, shooter.BubbleQueue.bubbleCount);
         }
     }
 }
