@@ -27,8 +27,8 @@ namespace Lannodex.Start
         {
             Host.RegisterScene(SceneName, BuildScene);
             Host.RegisterPrefab(Prefabs + "ColoredBubble", BuildColoredBubble);
-            Host.RegisterPrefab(Prefabs + "ItemBubble", () => BuildBubble("ItemBubble", typeof(ItemBubble)));
-            Host.RegisterPrefab(Prefabs + "NpcBubble", () => BuildBubble("NpcBubble", typeof(NpcBubble)));
+            Host.RegisterPrefab(Prefabs + "ItemBubble", () => BuildArtBubble("ItemBubble", typeof(ItemBubble)));
+            Host.RegisterPrefab(Prefabs + "NpcBubble", BuildNpcBubble);
             Host.RegisterPrefab(Prefabs + "PopEffect", () => Make.Object("PopEffect", null, typeof(ParticleSystem), typeof(BasePoolable)));
             Host.RegisterPrefab(Prefabs + "FireworksVFX", () => Make.Object("FireworksVFX", null, typeof(BasePoolable)));
             Host.RegisterPrefab(Prefabs + "BubbleLauncher", BuildLauncher);
@@ -79,6 +79,25 @@ namespace Lannodex.Start
             BaseBubble bubble = (BaseBubble)go.AddComponent(type);
             bubble.artPlacement = go.transform;
             Make.Set(bubble, "popEffectPrefab", Resources.Load<GameObject>(Prefabs + "PopEffect"));
+            return go;
+        }
+
+        /// <summary>A bubble whose look is one art prefab (m_bubbleArtPrefab).</summary>
+        static GameObject BuildArtBubble(string name, Type type)
+        {
+            GameObject go = BuildBubble(name, type);
+            GameObject art = Make.Object(name + "Art", null, typeof(SpriteRenderer), typeof(BasePoolable));
+            art.GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("BubbleArt/" + name);
+            Make.Set((BaseBubble)go.GetComponent<BaseBubble>(), "m_bubbleArtPrefab", art);
+            return go;
+        }
+
+        static GameObject BuildNpcBubble()
+        {
+            GameObject go = BuildArtBubble("NpcBubble", typeof(NpcBubble));
+            NpcBubble npc = go.GetComponent<NpcBubble>();
+            Make.Set(npc, "popEffectPrefabPairs", new ColorGameObjectPair[0]);
+            Make.Set(npc, "m_mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
             return go;
         }
 

@@ -97,18 +97,28 @@ namespace Lannodex.Tests
             Run("wait 3");
             Assert.Equal(0, shooter.Board.GetSize());
             Run("wait 5");
-            m_out.WriteLine(m_log.ToString());
-            m_out.WriteLine(Run("screen"));
+            Assert.Equal(0, LannodexSaveService.Instance.playerData.lastLevelCompleted);
+            Assert.Contains("MissionTallyPopup(Clone)", Run("screen"));
+            Run("click MissionTallyPopup(Clone)/m_playButton");
+            Run("wait 1");
+            Assert.Equal(0, BaseGameInitializer.GetLevelConfiguration("levelIndex", -5));
+            Assert.Contains("Loading levelName " + GameplayScene.SceneName, m_log.ToString());
         }
     
+        /// <summary>A level from the map: its level info popup, then Play.</summary>
+        LannodexBubbleShooter PlayFromTheMap(int levelIndex)
+        {
+            Play(levelIndex);
+            Assert.Contains("levelText \" Level " + (levelIndex + 1) + "\"", Run("screen"));
+            Run("click LevelInfoPopup(Clone)/confirmButton");
+            Run("wait 1");
+            return UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+        }
+
         /// <summary>Level 1 from the map: Play on the level info popup, then its three bubbles shot straight up; no shot matches.</summary>
         LannodexBubbleShooter LoseLevel1()
         {
-            Play(0);
-            Assert.Contains("levelText \" Level 1\"", Run("screen"));
-            Run("click LevelInfoPopup(Clone)/confirmButton");
-            Run("wait 1");
-            LannodexBubbleShooter shooter = UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+            LannodexBubbleShooter shooter = PlayFromTheMap(0);
             Assert.Equal(3, shooter.BubbleQueue.bubbleCount);
             for (int shot = 0; shot < 3; shot++)
             {
@@ -143,6 +153,71 @@ namespace Lannodex.Tests
             Run("wait 2");
             Assert.Equal("Wait For Shot", Fsm(shooter));
             Assert.Equal(5, shooter.BubbleQueue.bubbleCount);
+        }
+    
+        [Fact]
+        public void TappingTheQueueSwapsTheActiveAndNextBubble()
+        {
+            LannodexBubbleShooter shooter = Play(-1);
+            IBubble active = shooter.BubbleQueue.bubbles[0];
+            IBubble next = shooter.BubbleQueue.bubbles[1];
+            Run("tap 396 211");
+            Run("wait 1");
+            Assert.Same(next, shooter.BubbleQueue.activeBubble);
+            Assert.Same(active, shooter.BubbleQueue.bubbles[1]);
+            Assert.Equal(10, shooter.BubbleQueue.bubbleCount);
+        }
+
+        [Fact]
+        public void AShotBelowTheAllowedAngleIsNotFired()
+        {
+            LannodexBubbleShooter shooter = PlayFromTheMap(0);
+            Assert.Equal(3, shooter.BubbleQueue.bubbleCount);
+            Run("press 540 288");
+            Run("drag 1080 450");
+            Run("release 1080 450");
+            Run("wait 1");
+            Assert.Equal(3, shooter.BubbleQueue.bubbleCount);
+            Assert.Equal("Wait For Shot", Fsm(shooter));
+            Shoot(900, 1500);
+            Assert.Equal(2, shooter.BubbleQueue.bubbleCount);
+        }
+
+        [Fact]
+        public void RescueLevelIsWonWhenTheItemsAreCollected()
+        {
+            LannodexBubbleShooter shooter = PlayFromTheMap(1);
+            Assert.True(shooter.isCollectionLevel);
+            Assert.Contains("Acorn", shooter.collectionGoals.Select(g => g.itemName));
+            Shoot(540, 1500);
+            Run("wait 3");
+            Assert.Contains("m_objectiveText \"2 / 2\"", Run("screen"));
+            Assert.All(shooter.collectionGoals, g => Assert.Equal(g.totalQuantity, g.currentQuantity));
+            Assert.True(shooter.GameIsOver);
+        }
+
+        [Fact]
+        public void PauseAndQuitBeforeTheFirstShotKeepsTheHeart()
+        {
+            PlayFromTheMap(0);
+            IHeartService hearts = UnityEngine.Object.FindObjectOfType<QuameVio.ExampleProject.HeartService>();
+            int before = hearts.heartsRemaining;
+            Run("click LannodexGameplayHud/pauseButton");
+            Run("wait 1");
+            Assert.Contains("PausePopup(Clone)", Run("screen"));
+            Run("click PausePopup(Clone)/quitButton");
+            Run("wait 1");
+            Assert.Equal(before, hearts.heartsRemaining);
+            Assert.Contains("Loading levelName Collection", m_log.ToString());
+        }
+
+        [Fact]
+        public void SecondChanceWithoutEnoughCoinsOpensTheCoinStore()
+        {
+            LoseLevel1();
+            Run("click SecondChancePopup(Clone)/confirmButton");
+            Run("wait 1");
+            Assert.Contains("CoinStorePopup(Clone)", Run("screen"));
         }
     }
 }
