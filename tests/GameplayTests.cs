@@ -219,5 +219,133 @@ namespace Lannodex.Tests
             Run("wait 1");
             Assert.Contains("CoinStorePopup(Clone)", Run("screen"));
         }
+    
+        // ---- the rules the jobs rest on ----
+
+        /// <summary>A level built as the level files hold it: rows of R/B/Y/G cells and I (an "Acorn" item bubble), '.' empty.</summary>
+        static QuameVio.Lannodex.LannodexLevelData Level(string mode, short bubbleCount, params string[] rows)
+        {
+            var level = new QuameVio.Lannodex.LannodexLevelData { GameMode = mode, bubbleCount = bubbleCount, rowCount = rows.Length };
+            level.bubbles = new System.Collections.Generic.List<BubbleTypeBubbleDataPair>();
+            for (int row = 0; row < rows.Length; row++)
+            {
+                string[] cells = rows[row].Split(' ');
+                for (int col = 0; col < cells.Length; col++)
+                {
+                    var data = new System.Collections.Generic.Dictionary<string, object> { { "col", col }, { "row", row } };
+                    int type = 1;
+                    switch (cells[col])
+                    {
+                        case ".": continue;
+                        case "I": type = 2; data["item"] = "Acorn"; break;
+                        default: data["colorMask"] = (int)"RBYG".IndexOf(cells[col]) switch { 0 => BubbleColorMask.Red, 1 => BubbleColorMask.Blue, 2 => BubbleColorMask.Yellow, _ => BubbleColorMask.Green }; break;
+                    }
+                    level.bubbles.Add(new BubbleTypeBubbleDataPair { bubbleType = type, bubbleData = data });
+                }
+            }
+            level.startingBubbles = new ObservedList<BubbleColorMask> { BubbleColorMask.Red, BubbleColorMask.Red, BubbleColorMask.Red };
+            return level;
+        }
+
+        /// <summary>A level played through the gym path (GymLevelsPopup's configuration), then Play on its info popup.</summary>
+        LannodexBubbleShooter PlayGym(ILevelData level)
+        {
+            BaseGameInitializer.SetLevelConfiguration("isGymLevel", true);
+            BaseGameInitializer.SetLevelConfiguration("gymDataKey", level);
+            return PlayFromTheMap(65);
+        }
+
+        [Fact]
+        public void HexNeighboursDependOnRowParity()
+        {
+            var neighbours = new VectorHex[6];
+            VectorHex.GetNeighborsNonAlloc(VectorHex.FromColumnRowCoordinates(3, 2), neighbours);
+            Assert.Equal(new[] { "2,1", "2,2", "2,3", "3,1", "3,3", "4,2" }, neighbours.Select(n => n.col + "," + n.row).OrderBy(n => n));
+            VectorHex.GetNeighborsNonAlloc(VectorHex.FromColumnRowCoordinates(3, 1), neighbours);
+            Assert.Equal(new[] { "2,1", "3,0", "3,2", "4,0", "4,1", "4,2" }, neighbours.Select(n => n.col + "," + n.row).OrderBy(n => n));
+            Assert.Equal(VectorHex.FromColumnRowCoordinates(3, 1), VectorHex.FromColumnRowCoordinates(3, 1));
+        }
+
+        [Fact]
+        public void TwoOfAColourStayAndThreePop()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 5, ". . . . . R"));
+            Shoot(540, 1500);
+            Assert.Equal(2, shooter.Board.GetSize());
+            Shoot(540, 1500);
+            Assert.Equal(0, shooter.Board.GetSize());
+        }
+
+        [Fact]
+        public void BubblesLeftHangingDropWhenTheirAnchorPops()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 5, ". . . . R R", ". . . B", ". . . Y"));
+            IBubble blue = shooter.Board.GetCell(3, 1, 0);
+            IBubble yellow = shooter.Board.GetCell(3, 2, 0);
+            Shoot(540, 1500);
+            Assert.True(blue.isDropped);
+            Assert.True(yellow.isDropped);
+            Assert.Equal(0, shooter.Board.GetSize());
+        }
+
+        [Fact]
+        public void TrajectoryKeepsTheAngleRuleAndBouncesOffTheWalls()
+        {
+            LannodexBubbleShooter shooter = Play(-1);
+            BubbleLauncher launcher = shooter.BubbleLauncher;
+            Vector2 origin = new Vector2(0f, -7f);
+            BubbleLauncher.TrajectoryData trajectory;
+            Assert.False(launcher.GetTrajectory(origin, new Vector2(1f, 0.4f), false, out trajectory));
+            Assert.False(launcher.GetTrajectory(origin, new Vector2(-1f, -1f), false, out trajectory));
+            Assert.True(launcher.GetTrajectory(origin, new Vector2(0f, 1f), false, out trajectory));
+            Assert.Equal(2, trajectory.WayPoints.Count);
+            Assert.NotNull(trajectory.HitBubble);
+            Assert.True(launcher.GetTrajectory(origin, new Vector2(-1f, 1f), false, out trajectory));
+            Assert.True(trajectory.WayPoints.Count >= 3);
+            Assert.Equal(-5f, trajectory.WayPoints[1].x, 2);
+            Assert.True(trajectory.WayPoints[2].x > trajectory.WayPoints[1].x);
+        }
+
+        [Fact]
+        public void WinAndLoseChecks()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 5, ". I . . . R"));
+            Assert.False(shooter.IsGameWon());
+            shooter.Board.RemoveCell(5, 0, 0);
+            Assert.True(shooter.IsGameWon());
+            Assert.False(shooter.IsGameLost());
+            shooter.BubbleQueue.bubbleCount = 0;
+            Assert.True(shooter.IsGameLost());
+        }
+
+        [Fact]
+        public void HeartsRefillOverTheRegenTime()
+        {
+            Play(-1);
+            IHeartService hearts = UnityEngine.Object.FindObjectOfType<QuameVio.ExampleProject.HeartService>();
+            int full = hearts.heartsRemaining;
+            Assert.True(hearts.RemoveHeart());
+            Assert.True(hearts.RemoveHeart());
+            Assert.Equal(full - 2, hearts.heartsRemaining);
+            LannodexSaveService.Instance.playerData.heartReplenishStartTime -= hearts.totalHeartRegenTime;
+            Run("wait 0.1");
+            Assert.Equal(full - 1, hearts.heartsRemaining);
+        }
+
+        [Fact]
+        public void LevelFilesReadInBothFormats()
+        {
+            ILevelData flat;
+            Assert.True(LevelLoader.Instance.TryLoadFromResources("level_2", out flat));
+            string json = Path.Combine(DataFolder, "level_2.txt");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "Levels", "level_2.json"), json);
+            ILevelData text;
+            Assert.True(new LannodexLevelLoader().TryLoadFromAbsolutePath(json, out text));
+            Assert.Equal(text.GameMode, flat.GameMode);
+            Assert.Equal(text.bubbleCount, flat.bubbleCount);
+            Assert.Equal(text.bubbles.Select(b => b.bubbleType + ":" + b.bubbleData["col"] + "," + b.bubbleData["row"]),
+                flat.bubbles.Select(b => b.bubbleType + ":" + b.bubbleData["col"] + "," + b.bubbleData["row"]));
+            Assert.Equal(new[] { "Acorn", "Acorn" }, flat.bubbles.Where(b => b.bubbleType == 2).Select(b => ItemBubble.GetItemId(b.bubbleData)));
+        }
     }
 }
