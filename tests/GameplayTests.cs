@@ -220,6 +220,40 @@ namespace Lannodex.Tests
             Assert.Contains("CoinStorePopup(Clone)", Run("screen"));
         }
     
+        [Fact]
+        public void PauseTogglesSoundAndQuitAfterAShotCostsAHeart()
+        {
+            PlayFromTheMap(0);
+            IHeartService hearts = UnityEngine.Object.FindObjectOfType<QuameVio.ExampleProject.HeartService>();
+            int before = hearts.heartsRemaining;
+            Shoot(540, 1500);
+            Run("click LannodexGameplayHud/pauseButton");
+            Run("wait 1");
+            Run("click PausePopup(Clone)/sfxToggle");
+            Assert.Equal(0f, AudioManager.instance.sfxVolume);
+            Run("click PausePopup(Clone)/quitButton");
+            Run("wait 1");
+            Assert.Contains("LoseHeartWarningPopup(Clone)", Run("screen"));
+            Run("click LoseHeartWarningPopup(Clone)/confirmButton");
+            Run("wait 1");
+            Assert.Equal(before - 1, hearts.heartsRemaining);
+            Assert.Contains("LosePopup(Clone)", Run("screen"));
+        }
+
+        [Fact]
+        public void BuyingASecondChanceCostsCoinsAndGivesBubbles()
+        {
+            LannodexBubbleShooter shooter = LoseLevel1();
+            int cost = GameConstants.GetInt("SECOND_CHANCE_COST_1");
+            Assert.True(cost > 0);
+            int coins = MivilinInventory.AddCoins(cost + 100, CoinEffector.IGNORE);
+            Run("click SecondChancePopup(Clone)/confirmButton");
+            Run("wait 2");
+            Assert.Equal(coins - cost, LannodexSaveService.Instance.playerData.GetCoins());
+            Assert.Equal("Wait For Shot", Fsm(shooter));
+            Assert.True(shooter.BubbleQueue.bubbleCount > 0);
+        }
+
         // ---- the rules the jobs rest on ----
 
         /// <summary>A level built as the level files hold it: rows of R/B/Y/G cells and I (an "Acorn" item bubble), '.' empty.</summary>
