@@ -17,6 +17,7 @@ namespace Lannodex.Start
             Popups.Register("LosePopup", BuildLosePopup);
             Popups.Register("NoHeartsPopup", () => Popup("NoHeartsPopup", typeof(NoHeartsPopup)));
             Popups.Register("MissionTallyPopup", () => Popup("MissionTallyPopup", typeof(MissionTallyPopupView)));
+            Popups.Register("HeftysChallengeLeaderboardPopup", BuildHeftysPopup);
             Popups.Register("CoinStorePopup", () => Popup("CoinStorePopup", typeof(CoinStorePopup)));
             Popups.Register("LoseHeartWarningPopup", () => Popup("LoseHeartWarningPopup", typeof(ConfirmCancelPopup)));
             Popups.Register("WontLoseHeartWarningPopup", () => Popup("WontLoseHeartWarningPopup", typeof(ConfirmCancelPopup)));
@@ -69,6 +70,14 @@ namespace Lannodex.Start
                 hearts[i] = Make.Object("Heart" + (i + 1), go.transform, typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
             }
             go.GetComponent<MivilinLosePopup>().m_heartSprites = hearts;
+            return go;
+        }
+
+        static GameObject BuildHeftysPopup()
+        {
+            GameObject go = Popup("HeftysChallengeLeaderboardPopup", typeof(HeftysChallengeLeaderboardPopup));
+            Make.Set(go.GetComponent<HeftysChallengeLeaderboardPopup>(), "m_leaderboard",
+                Make.Object("m_leaderboard", go.transform, typeof(HeftysChallengeLeaderboard)).GetComponent<HeftysChallengeLeaderboard>());
             return go;
         }
 

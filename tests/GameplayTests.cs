@@ -254,6 +254,30 @@ namespace Lannodex.Tests
             Assert.True(shooter.BubbleQueue.bubbleCount > 0);
         }
 
+        [Fact]
+        public void InfinityLevelFromThePlaylistIsWonAndCounted()
+        {
+            Program.Settings();
+            Program.Boot();
+            EnsureBootObjects();
+            LannodexPlayerData player = LannodexSaveService.Instance.playerData;
+            ILevelData level = InfinityModeLevelDatabase.GetInfinityLevel(player.highestInfinityLevelCompleted, ref player.infinityLevelsPlayed, player.currentInfinityLevelInfo);
+            Assert.NotNull(level);
+            Assert.Equal("Easy,1", InfinityModeLevelDatabase.loadedInfinityLevelInfo);
+            player.currentInfinityLevelInfo = InfinityModeLevelDatabase.loadedInfinityLevelInfo;
+            BaseGameInitializer.SetLevelConfiguration("isInfinity", true);
+            BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
+            BaseGameInitializer.SetLevelConfiguration("levelIndex", player.highestLevelCompletedIndex);
+            Run("scene " + GameplayScene.SceneName);
+            Run("wait 1");
+            LannodexBubbleShooter shooter = UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+            Assert.Equal(level.bubbleCount, shooter.BubbleQueue.bubbleCount);
+            Shoot(540, 1500);
+            Run("wait 5");
+            Assert.Equal(1, player.highestInfinityLevelCompleted);
+            Assert.Equal("", player.currentInfinityLevelInfo);
+        }
+
         // ---- the rules the jobs rest on ----
 
         /// <summary>A level built as the level files hold it: rows of R/B/Y/G cells and I (an "Acorn" item bubble), '.' empty.</summary>
