@@ -92,12 +92,19 @@ namespace Lannodex.Start
             return go;
         }
 
+        /// <summary>The NPC bubble: its art (NPCBubbleArt) sits on a child that only the NPC's center cell shows.</summary>
         static GameObject BuildNpcBubble()
         {
             GameObject go = BuildArtBubble("NpcBubble", typeof(NpcBubble));
             NpcBubble npc = go.GetComponent<NpcBubble>();
+            npc.artPlacement = Make.Object("ArtPlacement", go.transform).transform;
+            MivilinDatabase npcs = Resources.Load<MivilinDatabase>("NpcDatabase") ?? ScriptableObject.CreateInstance<MivilinDatabase>();
+            GameObject art = (GameObject)Make.Get(npc, "m_bubbleArtPrefab");
+            NPCBubbleArt npcArt = art.AddComponent<NPCBubbleArt>();
+            Make.Set(npcArt, "m_artPrefabs", new[] { new NPCBubbleArt.ArtData { id = "default", resourcePath = "NpcBubbleArt/default" } });
+            Make.Set(npcArt, "m_mivilinDatabase", npcs);
             Make.Set(npc, "popEffectPrefabPairs", new ColorGameObjectPair[0]);
-            Make.Set(npc, "m_mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
+            Make.Set(npc, "m_mivilinDatabase", npcs);
             return go;
         }
 

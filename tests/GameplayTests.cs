@@ -197,6 +197,34 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void RescuedNpcIsSavedForTheMission()
+        {
+            LannodexBubbleShooter shooter = PlayFromTheMap(2);
+            Assert.Equal("Smurfette", shooter.npcIdToCollect);
+            Shoot(240, 1500);
+            Run("wait 3");
+            Assert.True(shooter.GameIsOver);
+            Assert.Equal("Smurfette", LannodexSaveService.Instance.playerData.missionNpcNotYetAwarded);
+        }
+
+        [Fact]
+        public void ReplayWithNoHeartsLeftOpensNoHearts()
+        {
+            LoseLevel1();
+            IHeartService hearts = UnityEngine.Object.FindObjectOfType<QuameVio.ExampleProject.HeartService>();
+            while (hearts.heartsRemaining > 1)
+            {
+                hearts.RemoveHeart();
+            }
+            Run("click SecondChancePopup(Clone)/closeButton");
+            Run("wait 1");
+            Assert.Equal(0, hearts.heartsRemaining);
+            Run("click LosePopup(Clone)/confirmButton");
+            Run("wait 1");
+            Assert.Contains("NoHeartsPopup(Clone)", Run("screen"));
+        }
+
+        [Fact]
         public void PauseAndQuitBeforeTheFirstShotKeepsTheHeart()
         {
             PlayFromTheMap(0);
