@@ -208,6 +208,17 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void ReplayAfterALossReloadsTheLevel()
+        {
+            LoseLevel1();
+            Run("click SecondChancePopup(Clone)/closeButton");
+            Run("wait 1");
+            Run("click LosePopup(Clone)/confirmButton");
+            Assert.Contains("Loading levelName " + GameplayScene.SceneName, m_log.ToString());
+            Assert.Equal(0, BaseGameInitializer.GetLevelConfiguration("levelIndex", -5));
+        }
+
+        [Fact]
         public void ReplayWithNoHeartsLeftOpensNoHearts()
         {
             LoseLevel1();
@@ -358,6 +369,9 @@ namespace Lannodex.Tests
             LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 5, ". . . . . R"));
             Shoot(540, 1500);
             Assert.Equal(2, shooter.Board.GetSize());
+            IBubble landed = shooter.BubbleLauncher.lastBubbleShot;
+            Assert.Equal(1, landed.row);
+            Assert.Equal((Vector3)shooter.Board.GetWorldPosition(landed.Position), landed.gameObject.transform.position);
             Shoot(540, 1500);
             Assert.Equal(0, shooter.Board.GetSize());
         }
