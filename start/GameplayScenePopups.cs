@@ -18,6 +18,7 @@ namespace Lannodex.Start
             Popups.Register("NoHeartsPopup", () => Popup("NoHeartsPopup", typeof(NoHeartsPopup)));
             Popups.Register("MissionTallyPopup", () => Popup("MissionTallyPopup", typeof(MissionTallyPopupView)));
             Popups.Register("HeftysChallengeLeaderboardPopup", BuildHeftysPopup);
+            Popups.Register("GymLevelsPopup", BuildGymLevelsPopup);
             Popups.Register("CoinStorePopup", () => Popup("CoinStorePopup", typeof(CoinStorePopup)));
             Popups.Register("LoseHeartWarningPopup", () => Popup("LoseHeartWarningPopup", typeof(ConfirmCancelPopup)));
             Popups.Register("WontLoseHeartWarningPopup", () => Popup("WontLoseHeartWarningPopup", typeof(ConfirmCancelPopup)));
@@ -78,6 +79,19 @@ namespace Lannodex.Start
             GameObject go = Popup("HeftysChallengeLeaderboardPopup", typeof(HeftysChallengeLeaderboardPopup));
             Make.Set(go.GetComponent<HeftysChallengeLeaderboardPopup>(), "m_leaderboard",
                 Make.Object("m_leaderboard", go.transform, typeof(HeftysChallengeLeaderboard)).GetComponent<HeftysChallengeLeaderboard>());
+            return go;
+        }
+
+        /// <summary>The gym (debug) list: one item a TextAsset under LevelData/GymLevels, a label and a button.</summary>
+        static GameObject BuildGymLevelsPopup()
+        {
+            GameObject go = Popup("GymLevelsPopup", typeof(GymLevelsPopup));
+            GameObject item = Make.Object("GymItem", null, typeof(RectTransform));
+            Make.Object("Label", item.transform, typeof(UnityEngine.UI.Text));
+            Make.Object("Button", item.transform, typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
+            GymLevelsPopup popup = go.GetComponent<GymLevelsPopup>();
+            Make.Set(popup, "m_gymItem", item);
+            Make.Set(popup, "m_gridParent", Make.Object("m_gridParent", go.transform, typeof(RectTransform)).GetComponent<RectTransform>());
             return go;
         }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using Lannodex.Start;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex;
+using QuameVio.Popups;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -109,6 +110,11 @@ namespace Lannodex.Tests
         LannodexBubbleShooter PlayFromTheMap(int levelIndex)
         {
             Play(levelIndex);
+            return PlayFromTheMapInfo(levelIndex);
+        }
+
+        LannodexBubbleShooter PlayFromTheMapInfo(int levelIndex)
+        {
             Assert.Contains("levelText \" Level " + (levelIndex + 1) + "\"", Run("screen"));
             Run("click LevelInfoPopup(Clone)/confirmButton");
             Run("wait 1");
@@ -315,6 +321,24 @@ namespace Lannodex.Tests
             Run("wait 5");
             Assert.Equal(1, player.highestInfinityLevelCompleted);
             Assert.Equal("", player.currentInfinityLevelInfo);
+        }
+
+        [Fact]
+        public void GymLevelChosenInTheGymListIsPlayed()
+        {
+            Play(-1);
+            IPopupService popups = NewPopupService.Instance;
+            popups.OpenAndCloseOthers(popups.GetPopup<GymLevelsPopup>("GymLevelsPopup"));
+            Run("wait 1");
+            Assert.Contains("Label \"gym_single_colour\"", Run("screen"));
+            Run("click GymLevelsPopup(Clone)/m_gridParent/GymItem(Clone)/Button");
+            Assert.True(BaseGameInitializer.GetLevelConfiguration("isGymLevel", false));
+            Assert.Contains("Loading levelName " + GameplayScene.SceneName, m_log.ToString());
+            Run("scene " + GameplayScene.SceneName);
+            Run("wait 1");
+            LannodexBubbleShooter shooter = PlayFromTheMapInfo(65);
+            Assert.Equal(21, shooter.Board.GetSize());
+            Assert.False(BaseGameInitializer.GetLevelConfiguration("isGymLevel", true));
         }
 
         // ---- the rules the jobs rest on ----
