@@ -19,7 +19,13 @@ namespace Lannodex.Start
             QuameVio.Lannodex.SuperMeterHud super = Child<QuameVio.Lannodex.SuperMeterHud>("SuperMeterHud", go);
             Make.Set(super, "m_fillMeter", Child<ImageFillMeter>("m_fillMeter", super.gameObject));
             Make.Set(hud, "m_superMeter", super);
-            Make.Set(hud, "m_inGameBoosterHud", Child<InGameBoosterHud>("InGameBoosterHud", go));
+            InGameBoosterHud boosters = Child<InGameBoosterHud>("InGameBoosterHud", go);
+            Make.Set(boosters, "m_boosterDatabase", GameplayScene.Database<BoosterDatabase>());
+            foreach (string button in new[] { "m_rainbowBubbleButton", "m_verticalZapButton", "m_horizontalZapButton", "m_colorClearButton" })
+            {
+                Make.Set(boosters, button, Child<BoosterButton>(button, boosters.gameObject));
+            }
+            Make.Set(hud, "m_inGameBoosterHud", boosters);
             Make.Set(hud, "m_boosterDatabase", GameplayScene.Database<BoosterDatabase>());
             Make.Set(hud, "m_iconDatabase", GameplayScene.Database<IconDatabase>());
             BossHud boss = Child<BossHud>("BossHud", go);
