@@ -334,8 +334,12 @@ namespace Lannodex.Tests
             Run("click GymLevelsPopup(Clone)/m_gridParent/GymItem(Clone)/Button");
             Assert.True(BaseGameInitializer.GetLevelConfiguration("isGymLevel", false));
             Assert.Contains("Loading levelName " + GameplayScene.SceneName, m_log.ToString());
-            Run("scene " + GameplayScene.SceneName);
-            Run("wait 1");
+            Run("wait 3");
+            if (BaseGameInitializer.GetLevelConfiguration("isGymLevel", false))
+            {
+                Run("scene " + GameplayScene.SceneName);   // no loading screen prefab (the title scene's) in this build
+                Run("wait 1");
+            }
             LannodexBubbleShooter shooter = PlayFromTheMapInfo(65);
             Assert.Equal(21, shooter.Board.GetSize());
             Assert.False(BaseGameInitializer.GetLevelConfiguration("isGymLevel", true));
