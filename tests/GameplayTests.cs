@@ -247,7 +247,7 @@ namespace Lannodex.Tests
             PlayFromTheMap(0);
             IHeartService hearts = UnityEngine.Object.FindObjectOfType<QuameVio.ExampleProject.HeartService>();
             int before = hearts.heartsRemaining;
-            Run("click LannodexGameplayHud/pauseButton");
+            Run("key Escape");
             Run("wait 1");
             Assert.Contains("PausePopup(Clone)", Run("screen"));
             Run("click PausePopup(Clone)/quitButton");
