@@ -266,6 +266,30 @@ namespace Lannodex.Tests
         }
     
         [Fact]
+        public void MoreBubblesBoosterAddsThreeAndQuittingBeforeAShotRefundsIt()
+        {
+            Program.Settings();
+            Program.Boot();
+            EnsureBootObjects();
+            LannodexPlayerData player = LannodexSaveService.Instance.playerData;
+            player.highestLevelCompletedIndex = 5;
+            player.boosterInventory.Add(BoosterType.MoreBubbles, 1);
+            BaseGameInitializer.SetLevelConfiguration("levelIndex", 0);
+            Run("scene " + GameplayScene.SceneName);
+            Run("wait 1");
+            Run("click LevelInfoPopup(Clone)/m_boosterHud/m_moreBubblesButton/m_button");
+            Run("click LevelInfoPopup(Clone)/confirmButton");
+            Run("wait 3");
+            LannodexBubbleShooter shooter = UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+            Assert.Equal(6, shooter.BubbleQueue.bubbleCount);
+            Assert.Equal(0, player.boosterInventory.GetQuantity(BoosterType.MoreBubbles));
+            Run("key Escape");
+            Run("wait 1");
+            Run("click PausePopup(Clone)/quitButton");
+            Assert.Equal(1, player.boosterInventory.GetQuantity(BoosterType.MoreBubbles));
+        }
+
+        [Fact]
         public void PauseTogglesSoundAndQuitAfterAShotCostsAHeart()
         {
             PlayFromTheMap(0);
