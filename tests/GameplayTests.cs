@@ -22,6 +22,11 @@ namespace Lannodex.Tests
         {
             m_out = output;
             Host.Log += OnLog;
+            // The level configuration is static game state: each test starts from none, as a fresh process does.
+            foreach (string key in new[] { "startBoosters", "isGymLevel", "gymDataKey", "isTesting", "isInfinity", "isMiniMapLevel", "levelIndex" })
+            {
+                BaseGameInitializer.SetLevelConfiguration(key, null);
+            }
         }
 
         void OnLog(string line) { m_log.WriteLine(line); }
