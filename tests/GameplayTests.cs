@@ -503,6 +503,10 @@ namespace Lannodex.Tests
             Assert.Equal(text.bubbles.Select(b => b.bubbleType + ":" + b.bubbleData["col"] + "," + b.bubbleData["row"]),
                 flat.bubbles.Select(b => b.bubbleType + ":" + b.bubbleData["col"] + "," + b.bubbleData["row"]));
             Assert.Equal(new[] { "Acorn", "Acorn" }, flat.bubbles.Where(b => b.bubbleType == 2).Select(b => ItemBubble.GetItemId(b.bubbleData)));
+            ILevelData zipped;   // the same level zipped and encrypted, as the infinity playlist holds it
+            Assert.True(new LannodexLevelLoader().TryLoadFromResourcesPath("LannodexLevelData/EndlessPlaylist/MediumLevels/level_1", out zipped));
+            Assert.Equal(text.bubbles.Count, zipped.bubbles.Count);
+            Assert.Equal(text.GameMode, zipped.GameMode);
         }
     }
 }
