@@ -40,8 +40,7 @@ namespace Lannodex.Tests
         /// <summary>Boots, sets the level configuration as the title (level 0: index -1) or the map does, loads the scene.</summary>
         LannodexBubbleShooter Play(int levelIndex)
         {
-            Program.Settings();
-            Program.Boot();
+            BootGame();
             EnsureBootObjects();
             BaseGameInitializer.SetLevelConfiguration("levelIndex", levelIndex);
             BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
@@ -273,8 +272,7 @@ namespace Lannodex.Tests
         [Fact]
         public void MoreBubblesBoosterAddsThreeAndQuittingBeforeAShotRefundsIt()
         {
-            Program.Settings();
-            Program.Boot();
+            BootGame();
             EnsureBootObjects();
             LannodexPlayerData player = LannodexSaveService.Instance.playerData;
             player.highestLevelCompletedIndex = 5;
@@ -331,8 +329,7 @@ namespace Lannodex.Tests
         [Fact]
         public void InfinityLevelFromThePlaylistIsWonAndCounted()
         {
-            Program.Settings();
-            Program.Boot();
+            BootGame();
             EnsureBootObjects();
             LannodexPlayerData player = LannodexSaveService.Instance.playerData;
             ILevelData level = InfinityModeLevelDatabase.GetInfinityLevel(player.highestInfinityLevelCompleted, ref player.infinityLevelsPlayed, player.currentInfinityLevelInfo);
