@@ -9,18 +9,15 @@ using QuameVio.Popups;
 using StandIn;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Lannodex.Tests
 {
     public class GameplayTests : World, IDisposable
     {
-        readonly ITestOutputHelper m_out;
         readonly StringWriter m_log = new StringWriter();
 
-        public GameplayTests(ITestOutputHelper output)
+        public GameplayTests()
         {
-            m_out = output;
             Host.Log += OnLog;
             // The level configuration is static game state: each test starts from none, as a fresh process does.
             foreach (string key in new[] { "startBoosters", "isGymLevel", "gymDataKey", "isTesting", "isInfinity", "isMiniMapLevel", "levelIndex" })
@@ -41,33 +38,12 @@ namespace Lannodex.Tests
         LannodexBubbleShooter Play(int levelIndex)
         {
             BootGame();
-            EnsureBootObjects();
             BaseGameInitializer.SetLevelConfiguration("levelIndex", levelIndex);
             BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
             BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
             Run("scene " + GameplayScene.SceneName);
             Run("wait 1");
             return UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
-        }
-
-        /// <summary>The title scene's boot objects (SonyInitializer and the services it reads), when the first scene made none.</summary>
-        static void EnsureBootObjects()
-        {
-            if (UnityEngine.Object.FindObjectOfType<Sony.SonyInitializer>() != null)
-            {
-                return;
-            }
-            GameObject sony = new GameObject("SonyInitializer");
-            foreach (Type type in new[] { typeof(Sony.SonyLog), typeof(GameConstants), typeof(Sony.Analytics), typeof(Sony.Advertising),
-                typeof(Sony.SonyUtility), typeof(Sony.Deeplinks), typeof(Sony.IapVerification), typeof(Sony.IAM), typeof(Sony.LocalNotifications) })
-            {
-                sony.AddComponent(type);
-            }
-            Make.Object("SwrveComponent", sony.transform, typeof(SwrveComponent));
-            Make.Object("LannodexDynamoDB", sony.transform, typeof(LannodexDynamoDB));
-            Make.Object("TransactionalManager", sony.transform, typeof(TransactionalManager));
-            sony.AddComponent<Sony.SonyInitializer>();
-            Host.Frame();
         }
 
         string Run(string line)
@@ -273,7 +249,6 @@ namespace Lannodex.Tests
         public void MoreBubblesBoosterAddsThreeAndQuittingBeforeAShotRefundsIt()
         {
             BootGame();
-            EnsureBootObjects();
             LannodexPlayerData player = LannodexSaveService.Instance.playerData;
             player.highestLevelCompletedIndex = 5;
             player.boosterInventory.Add(BoosterType.MoreBubbles, 1);
@@ -330,7 +305,6 @@ namespace Lannodex.Tests
         public void InfinityLevelFromThePlaylistIsWonAndCounted()
         {
             BootGame();
-            EnsureBootObjects();
             LannodexPlayerData player = LannodexSaveService.Instance.playerData;
             ILevelData level = InfinityModeLevelDatabase.GetInfinityLevel(player.highestInfinityLevelCompleted, ref player.infinityLevelsPlayed, player.currentInfinityLevelInfo);
             Assert.NotNull(level);
