@@ -51,7 +51,6 @@ namespace Lannodex.Start
                 Make.Set(popup, "m_missionTextLocalizer", Make.Object("MissionText", popup.transform, typeof(RectTransform), typeof(Text), typeof(QuameVio.Frameworks.Localization.UITextLocalizer)).GetComponent<QuameVio.Frameworks.Localization.UITextLocalizer>());
                 return popup.gameObject;
             }, cache: false);
-            Simple<NoHeartsPopup>("NoHeartsPopup");
             Simple<LannodexComingSoonPopup>("ComingSoonPopup");
             Simple<NewBoosterUnlockedPopup>("NewBoosterPopup");
             Simple<ConfirmPopup>("BoostersUpdatedPopup");
@@ -78,7 +77,6 @@ namespace Lannodex.Start
             }, cache: false);
             Simple<AboutPopup>("AboutPopup");
             Simple<BuyHeartRefillPopup>("BuyHeartRefillPopup");
-            Simple<CoinStorePopup>("CoinStorePopup");
         }
 
         static void Simple<T>(string key) where T : Component
