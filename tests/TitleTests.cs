@@ -323,7 +323,7 @@ namespace Lannodex.Tests
                 dynamo.GiveGiftsToPlayer("p1", new PlayerGift { type = PlayerGiftType.COINS, amount = 10 }, ok => { });
                 dynamo.SetChallengeScoreForPlayer("c1", "p1", "Ann", "", 30, ok => results.Add(ok));
                 dynamo.SetChallengeScoreForPlayer("c1", "p2", "Bob", "fb2", 50, ok => results.Add(ok));
-                Host.Run(0.5f);
+                Assert.True(Host.RunUntil(() => results.Count == 3, 5f));
                 Assert.Equal(new object[] { true, true, true }, results);
 
                 var byFacebook = new LoadPlayerYieldable(dynamo, "fb-friend", true);
