@@ -9,6 +9,7 @@ namespace Lannodex.Start
             Popups.RegisterService();
             TitleScene.Register();
             GameplayScene.Register();
+            GameplayTestGame.Register();
             CollectionScene.Register();
             LevelEditorScene.Register();
         }

@@ -62,6 +62,7 @@ namespace Lannodex.Start
             MivilinGameInitializer initializer = initializerObject.AddComponent<MivilinGameInitializer>();
             Make.Set(initializer, "m_hud", hud);
             Make.Set(initializer, "gamePrefab", Resources.Load<GameObject>(Prefabs + "LannodexActualGame").GetComponent<LannodexActualGame>());
+            Make.Set(initializer, "testPrefab", Resources.Load<GameObject>(GameplayTestGame.Prefab).GetComponent<LannodexTestGame>());
             Make.Set(initializer, "m_monoHeartService", hearts);
             Make.Set(initializer, "m_papaQuestService", papaQuests);
             Make.Set(initializer, "m_inventory", inventory);

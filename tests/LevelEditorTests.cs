@@ -8,6 +8,7 @@ using QuameVio.BubbleShooter.LevelEditor;
 using QuameVio.Lannodex;
 using StandIn;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -165,22 +166,22 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void PlayLogsThatSavingNeedsTheEditorAndStartsTheTestGame()
+        public void PlayLogsThatSavingNeedsTheEditorThenTestPlaysTheLevelAndComesBack()
         {
-            OpenEditor("level_902");
+            OpenEditor("level_0");
             try
             {
                 Run("click playButton");
                 Assert.Contains(m_log, l => l.Contains("Only supported in the Editor"));
                 Assert.True(BaseGameInitializer.GetLevelConfiguration("isTesting", false));
-                Assert.Equal("level_902", BaseGameInitializer.GetLevelConfiguration<string>("levelFileName"));
-                Assert.Contains(m_log, l => l.Contains("Loading levelName LannodexGameplay"));
+                Assert.Equal("level_0", BaseGameInitializer.GetLevelConfiguration<string>("levelFileName"));
+                Assert.True(Host.RunUntil(() => Object.FindObjectOfType<LannodexTestGame>() != null, 10f));
+                Run("wait 2", "press 540 288", "drag 540 1500", "release 540 1500");
 
-                // back in the editor, the level played is loaded again
-                Run("scene LannodexLevelEditor");
-                LannodexLevelEditor editor = Object.FindObjectOfType<LannodexLevelEditor>();
-                Assert.Equal("level_902", editor.levelName.text);
-                Assert.Equal(63, editor.board.cells.Length);
+                // the test game's win popup closes by itself and the editor loads the level played again
+                Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "LannodexLevelEditor" && Object.FindObjectOfType<LannodexLevelEditor>() != null, 30f));
+                Run("wait 1");
+                Assert.Equal("level_0", Object.FindObjectOfType<LannodexLevelEditor>().levelName.text);
             }
             finally
             {

@@ -46,7 +46,7 @@ namespace QuameVio.Lannodex
                 return;
             }
             WinProgressPopup winLannodexPopup = popupService.GetPopup<WinProgressPopup>("WinProgressPopup");
-            winLannodexPopup.NextEvent += OnMivilinWinPopupConfirmClicked;
+            winLannodexPopup.CloseEvent += OnMivilinWinPopupConfirmClicked;
             popupService.OpenAndCloseOthers(winLannodexPopup);
         }
 
@@ -59,7 +59,7 @@ namespace QuameVio.Lannodex
         private void CloseWinPopup()
         {
             WinProgressPopup winLannodexPopup = popupService.GetPopup<WinProgressPopup>("WinProgressPopup");
-            winLannodexPopup.NextEvent -= OnMivilinWinPopupConfirmClicked;
+            winLannodexPopup.CloseEvent -= OnMivilinWinPopupConfirmClicked;
             popupService.ClosePopup(winLannodexPopup);
         }
     }
