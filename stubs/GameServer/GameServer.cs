@@ -1,6 +1,7 @@
 // Replacement for the game's server and CDN (a plain stand-in, not the publisher's backend): a small HTTP server on
 // 127.0.0.1 that stores what the game sends in a folder of JSON files and serves the CDN files it holds.
-// Endpoints are LannodexDynamoDB's: player data (by player id or Facebook id), gifts, challenge scores and ranks.
+// Endpoints are LannodexDynamoDB's: player data (by player id or Facebook id), gifts, challenge scores and ranks;
+// and /push, the push service's, whose pushes to friends' phones are kept in pushes.txt.
 // Requests and replies are signed as the game signs them: md5(id + secret + time), the secret from a setting.
 using System;
 using System.Collections.Generic;
@@ -68,6 +69,16 @@ namespace Lannodex.GameServer
                     {
                         reply = Encoding.UTF8.GetBytes(Handle(path.Substring(6), JObject.Parse(body)).ToString(Newtonsoft.Json.Formatting.None));
                     }
+                }
+                else if (path == "/push")
+                {
+                    // the push service (Swrve's push API, which reaches friends' phones): each push is kept in a file
+                    string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                    lock (m_lock)
+                    {
+                        File.AppendAllText(Path.Combine(m_dataFolder, "pushes.txt"), body + "\n");
+                    }
+                    reply = Encoding.UTF8.GetBytes("{}");
                 }
                 else if (path.StartsWith("/cdn/"))
                 {
