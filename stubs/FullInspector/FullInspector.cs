@@ -1,7 +1,11 @@
 // Stand-in for FullInspector (FullInspector: BaseBehavior, BaseScriptableObject, fiSettings, fiSettingsProcessor,
 // JsonNetSerializer, SerializationHelpers): no inspector; the serialization helpers hand on to Newtonsoft.Json.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using UnityEngine;
 
 namespace FullInspector
@@ -33,21 +37,23 @@ namespace FullInspector
         internal abstract object Deserialize(Type storageType, string serializedState);
     }
 
-    // Json.NET with FullInspector's settings: "$type" written where the runtime type differs from the declared one;
-    // Unity's value types (Vector2, Vector3, Color…) by their fields only, as FullInspector's Unity converters write them.
+    // Json.NET with FullInspector's settings: "$type" written where the runtime type differs from the declared one.
     public class JsonNetSerializer : BaseSerializer
     {
-        static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, ContractResolver = new UnityFieldsResolver() };
+        static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto, ContractResolver = new UnityValueResolver() };
 
-        class UnityFieldsResolver : Newtonsoft.Json.Serialization.DefaultContractResolver
+        // Unity's value types (Vector2, Vector3, Color…) as Unity serializes them: their public fields only, not computed
+        // properties such as Vector2.normalized (which would loop).
+        class UnityValueResolver : DefaultContractResolver
         {
-            protected override System.Collections.Generic.List<System.Reflection.MemberInfo> GetSerializableMembers(Type objectType)
+            protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
             {
-                if (objectType.IsValueType && objectType.Namespace == "UnityEngine")
+                IList<JsonProperty> properties = base.CreateProperties(type, memberSerialization);
+                if (type.IsValueType && type.Namespace == "UnityEngine")
                 {
-                    return new System.Collections.Generic.List<System.Reflection.MemberInfo>(objectType.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance));
+                    return properties.Where(p => type.GetField(p.UnderlyingName, BindingFlags.Public | BindingFlags.Instance) != null).ToList();
                 }
-                return base.GetSerializableMembers(objectType);
+                return properties;
             }
         }
 
