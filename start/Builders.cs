@@ -11,6 +11,7 @@ namespace Lannodex.Start
             GameplayScene.Register();
             CollectionScene.Register();
             LevelEditorScene.Register();
+            MiniMapScene.Register();
         }
     }
 }

@@ -79,6 +79,7 @@ namespace Lannodex.Start
                 return go;
             });
             CollectionPopups.Register();
+            EventsPopups.Register();
         }
 
         static void Build()
@@ -263,6 +264,7 @@ namespace Lannodex.Start
 
             BuildMainGraph(fsm);
             BuildNpcUnlockGraph(npcFsm);
+            EventsHud.Wire(hud);
         }
 
         /// <summary>The decorations pane's location sub-tabs (its private serializable struct LocationDecorationUIObject).</summary>
@@ -321,8 +323,8 @@ namespace Lannodex.Start
                 ("Unlimited Hearts Event", new UnlimitedHeartsEventFirstTimeAction()),
                 ("Seasonal Events", new InitializeSeasonalEventsAction()),
                 ("Seasonal Event HUD", new InitializeSeasonalEventHUDAction()),
-                ("Papa Quest HUD", new InitializePapaQuestHUDAction()),
                 ("Papa Quest Starter", new PopPapaQuestStarterAction()),
+                ("Papa Quest HUD", new InitializePapaQuestHUDAction()),
                 ("Minimap Event HUD", new InitializeMinimapEventHUDAction()),
                 ("Minimap Reward", new PopMinimapRewardIfCompletedAction()),
                 ("Heftys Challenge Mode", new InitializeHeftysChallengeModeAction()),

@@ -18,6 +18,17 @@ namespace Lannodex.Tests
             Directory.CreateDirectory(DataFolder);
             Host.DataPath = DataFolder;
             Host.Reset();
+            ForgetEvents();
+        }
+
+        /// <summary>The timed events' managers keep their CDN databases and active event in statics, once per process: a
+        /// test that reached the CDN would leave them live for the next test, so every test starts without them.</summary>
+        static void ForgetEvents()
+        {
+            foreach ((Type type, string field) in new[] { (typeof(SeasonalEventManager), "m_seasonalEventDatabase"), (typeof(ActiveSeasonalEvent), "seasonalEventData"),
+                (typeof(ChallengeManager), "m_challengeModeDatabase"), (typeof(ActiveChallengeData), "challengeData"),
+                (typeof(QuameVio.MinimapEvent.MinimapEventManager), "m_minimapEventDatabase"), (typeof(UnlimitedHeartsEventManager), "s_unlimitedHeartsEventDatabase") })
+                type.GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         }
 
         /// <summary>Boots as the start does. A phone boots once per process: after a reset, the popup service's static

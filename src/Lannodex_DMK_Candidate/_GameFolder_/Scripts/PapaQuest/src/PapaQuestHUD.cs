@@ -131,6 +131,8 @@ namespace QuameVio.Lannodex
         instance.Init(doneCallback);
         instance.CheckIfComplete();
       }
+      else if (doneCallback != null)
+        doneCallback();
     }
 
     public static void PopQuestIntro(Action doneCallback)
@@ -139,6 +141,8 @@ namespace QuameVio.Lannodex
       {
         instance.PopQuestPopupIfReady(doneCallback);
       }
+      else if (doneCallback != null)
+        doneCallback();
     }
 
     public void Init(Action doneCallback = null)

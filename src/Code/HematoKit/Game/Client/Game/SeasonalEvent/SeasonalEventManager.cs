@@ -390,14 +390,15 @@ namespace QuameVio.Lannodex
                         if (SaveService.playerData.seasonalEventsPlayed.Contains(data.ID)) {
                             LogIt.Warn("Seasonal event: " + data.ID + " has already been played by the user");
                         } else {
-                            ActiveSeasonalEvent.seasonalEventData = data;
                             if (m_instance.IsSeasonalEventInProgress(data)) {
+                                ActiveSeasonalEvent.seasonalEventData = data;
                                 ActiveSeasonalEvent challenge = new ActiveSeasonalEvent(data.ID, SeasonalEventManager.currentCohort);
                                 //Set props ok, save the active seasonal event, and sync
                                 SetNewSeasonalEventData(challenge, true);
                                 PlayerPrefs.SetString("SeasonalEventGUID", Guid.NewGuid().ToString().Substring(0, 10));
                                 Sony.Analytics.LevelsChallenge_Event(QuestEffector.STARTED, challenge, string.Empty);
                                 SaveService.playerData.activeSeasonalEventPlayerStartTime = DateTime.UtcNow;
+                                break;
                             }
                         }
                     }
@@ -407,7 +408,7 @@ namespace QuameVio.Lannodex
 
         private static bool HaveSeasonalEventFilesDownloaded(SeasonalEventData seasonalEventData)
         {
-            bool hasDownloaded = false;
+            bool hasDownloaded = seasonalEventData.filesToDownload.Count == 0;
             for (int j = 0; j < seasonalEventData.filesToDownload.Count; j++) {
                 string file = seasonalEventData.filesToDownload[j];
                 var contentDownloadManager = DownloadManager.Instance;

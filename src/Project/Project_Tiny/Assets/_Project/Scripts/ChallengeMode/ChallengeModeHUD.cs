@@ -62,8 +62,8 @@ namespace QuameVio.Lannodex
 			m_heftysChallengeLeaderboardPopup.CloseEvent += CloseHeftysChallengeLeaderboard;
 			m_heftysChallengeLeaderboardPopup.PlayButtonClickedEvent -= HandlePlayHeftysChallengeLeaderboard;
 			m_heftysChallengeLeaderboardPopup.PlayButtonClickedEvent += HandlePlayHeftysChallengeLeaderboard;
-			m_heftysChallengeLeaderboardPopup.HomeButtonClickedEvent -= HandleCollectButtonHeftysChallengeLeaderboard;
-			m_heftysChallengeLeaderboardPopup.HomeButtonClickedEvent += HandleCollectButtonHeftysChallengeLeaderboard;
+			m_heftysChallengeLeaderboardPopup.HomeButtonClickedEvent -= CloseHeftysChallengeLeaderboard;
+			m_heftysChallengeLeaderboardPopup.HomeButtonClickedEvent += CloseHeftysChallengeLeaderboard;
 			m_heftysChallengeLeaderboardPopup.CollectButtonClickedEvent -= HandleCollectButtonHeftysChallengeLeaderboard;
 			m_heftysChallengeLeaderboardPopup.CollectButtonClickedEvent += HandleCollectButtonHeftysChallengeLeaderboard;
 
@@ -113,7 +113,7 @@ namespace QuameVio.Lannodex
 		{
 			m_heftysChallengeLeaderboardPopup.CloseEvent -= CloseHeftysChallengeLeaderboard;
 			m_heftysChallengeLeaderboardPopup.PlayButtonClickedEvent -= HandlePlayHeftysChallengeLeaderboard;
-			m_heftysChallengeLeaderboardPopup.HomeButtonClickedEvent -= HandleCollectButtonHeftysChallengeLeaderboard;
+			m_heftysChallengeLeaderboardPopup.HomeButtonClickedEvent -= CloseHeftysChallengeLeaderboard;
 			m_heftysChallengeLeaderboardPopup.CollectButtonClickedEvent -= HandleCollectButtonHeftysChallengeLeaderboard;
 
 			NewPopupService.Instance.ClosePopup(m_heftysChallengeLeaderboardPopup);

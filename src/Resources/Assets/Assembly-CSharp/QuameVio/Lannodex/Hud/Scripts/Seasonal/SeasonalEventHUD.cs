@@ -194,6 +194,8 @@ namespace QuameVio.Lannodex
                 instance.Init(doneCallback);
                 instance.CheckIfComplete(0);
             }
+            else if (doneCallback != null)
+                doneCallback();
         }
 
         public void Init(Action doneCallback = null)
@@ -335,7 +337,8 @@ namespace QuameVio.Lannodex
             if (reward == null)
             {
                 LogIt.Error("SeasonalEventHUD", "There are no rewards. Something went wrong");
-
+                if (closeCallback != null)
+                    closeCallback();
                 return;
             }
 

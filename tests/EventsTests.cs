@@ -1,0 +1,169 @@
+// The timed events on the collection map (Papa quest, seasonal event, minimap event, Hefty's challenge, unlimited
+// hearts) and their rewards: one test a job through the start's commands with the replacement server and its CDN,
+// then the rules they rest on.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Lannodex.Start;
+using QuameVio.Lannodex;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Lannodex.Tests
+{
+    public class EventsTests : World, IDisposable
+    {
+        readonly List<string> m_log = new List<string>();
+        readonly StringWriter m_output = new StringWriter();
+        readonly Dictionary<string, string> m_saved = new Dictionary<string, string>();
+        readonly GameServer.GameServer m_server;
+
+        public EventsTests()
+        {
+            Host.Log += m_log.Add;
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            m_server = new GameServer.GameServer(url, Path.Combine(DataFolder, "server"), Path.Combine(AppContext.BaseDirectory, "cdn"), "");
+            m_server.Start();
+            foreach ((string name, string value) in new[] { ("LANNODEX_LAMBDA_URL", url), ("LANNODEX_CDN_URL", url + "/cdn/") })
+            {
+                m_saved[name] = Environment.GetEnvironmentVariable(name);
+                Environment.SetEnvironmentVariable(name, value);
+            }
+        }
+
+        public new void Dispose()
+        {
+            foreach (KeyValuePair<string, string> kv in m_saved)
+                Environment.SetEnvironmentVariable(kv.Key, kv.Value);
+            m_server.Stop();
+            base.Dispose();
+        }
+
+        void ReachMap(int levelIndex, Action<LannodexPlayerData> more = null)
+        {
+            BootGame();
+            CollectionTests.MakeSonyInitializer();
+            Host.Run(2f);
+            LannodexPlayerData p = Player;
+            p.highestLevelCompletedIndex = levelIndex;
+            p.smurfetteFtueLevelPlayed = true;
+            p.completedFtues.Add("lannodex_initial_ftue_play_button");
+            more?.Invoke(p);
+            Run("scene " + CollectionScene.Name);
+            Run("wait 6");
+        }
+
+        /// <summary>Every live event but `keep` already seen or played, so one job's popups come alone.</summary>
+        static Action<LannodexPlayerData> Quiet(string keep)
+        {
+            return p =>
+            {
+                if (keep != "hearts")
+                { p.currentUnlimitedHeartsEvent = "hearts_live"; p.unlimitedHeartsEventTimeStamp = DateTimeOffset.UtcNow; }
+                if (keep != "seasonal")
+                    p.seasonalEventsPlayed.AddRange(new[] { "winter_live", "spring_live_a" });
+                if (keep != "minimap")
+                    p.minimapEventsPlayed.Add("minimap_live");
+            };
+        }
+
+        /// <summary>The popup in front, by its prefab name, or null.</summary>
+        static string Popup()
+        {
+            var popup = QuameVio.Popups.NewPopupService.Instance.activePopup as Component;
+            return popup == null ? null : popup.gameObject.name.Replace("(Clone)", "");
+        }
+
+        /// <summary>Clicks the popup in front's `button` (its first OK/confirm/close button if none named) and waits.</summary>
+        void Dismiss(string button = null)
+        {
+            var popup = QuameVio.Popups.NewPopupService.Instance.activePopup as Component;
+            if (popup != null)
+            {
+                foreach (string name in button != null ? new[] { button } : new[] { "confirmButton", "m_OKButton", "m_okButton", "closeButton", "m_closeButton" })
+                {
+                    Transform child = popup.transform.Find(name);
+                    if (child != null && child.gameObject.activeInHierarchy)
+                    {
+                        string path = child.name;
+                        for (Transform t = child.parent; t != null; t = t.parent)
+                            path = t.name + "/" + path;
+                        Run("click " + path);
+                        break;
+                    }
+                }
+            }
+            Run("wait 3");
+        }
+
+        void Run(string command)
+        {
+            Assert.True(Commands.Run(command, m_output));
+        }
+
+        string Screen()
+        {
+            m_output.GetStringBuilder().Clear();
+            Run("screen");
+            return m_output.ToString();
+        }
+
+        static LannodexPlayerData Player { get { return LannodexSaveService.Instance.playerData; } }
+
+        /// <summary>Dismisses the popups in front until `popup` is (false if it never comes).</summary>
+        bool Until(string popup, int tries = 8)
+        {
+            for (int i = 0; i < tries; i++)
+            {
+                m_log.Add("STEP " + PlayMakerFSM.FsmList[0].ActiveStateName + " / " + Popup());
+                if (Popup() == popup)
+                    return true;
+                Dismiss();
+            }
+            return false;
+        }
+
+        static int Coins { get { return UnityEngine.Object.FindObjectOfType<MivilinInventory>().coinCount; } }
+
+        void Dump()
+        {
+            File.WriteAllText("/tmp/ev/screen.txt", Screen());
+            File.WriteAllLines("/tmp/ev/log.txt", m_log);
+        }
+
+        [Fact]
+        public void PapaQuestCountsWinsAndPaysItsReward()
+        {
+            ReachMap(5, Quiet("papa"));
+            Assert.True(Until("FtuePapaQuests"));
+            Assert.True(Until("PapaQuestPopup"));
+            Assert.Equal("first_papas_quest", Player.activePapaQuestId);
+            Dismiss("m_OKButton");
+            Assert.Matches("m_timerText \"2[34]:", Screen());
+            // three won levels, as the gameplay's win (LannodexBubbleShooter.WinEventLannodex) counts them
+            for (int i = 0; i < 3; i++)
+            {
+                ActivePapaQuest quest = PapaQuestService.instance.GetCurrentQuestState();
+                quest.WinLevel(string.Empty);
+                PapaQuestService.instance.SetCurrentQuestState(quest, true);
+            }
+            int coins = Coins;
+            Run("scene " + CollectionScene.Name);
+            Run("wait 6");
+            Until("none");
+            Run("click PapaQuestHud");
+            Run("wait 2");
+            Assert.True(Until("RewardsSequencePopup"));
+            for (int i = 0; i < 3 && Popup() == "RewardsSequencePopup"; i++)
+                Dismiss("m_clickthroughButton");
+            Assert.True(Coins > coins);
+            Assert.NotEqual(3, Player.activePapaQuestProgress);
+        }
+    }
+}
