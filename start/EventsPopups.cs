@@ -89,21 +89,26 @@ namespace Lannodex.Start
             return Make.Object(key, null, typeof(RectTransform), typeof(CanvasGroup), typeof(Animator), typeof(T)).GetComponent<T>();
         }
 
-        /// <summary>Each empty serialized field of one of the game's own component types gets a child holding that component.</summary>
+        /// <summary>Each empty serialized field (or array, of three) of one of the game's own component types gets a child holding that component.</summary>
         internal static T Parts<T>(T component) where T : Component
         {
             for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    Type ft = field.FieldType;
+                    Type ft = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
                     bool serialized = field.IsPublic || field.GetCustomAttribute<SerializeField>() != null;
                     if (!serialized || !typeof(Component).IsAssignableFrom(ft) || ft.IsAbstract || ft.Assembly != typeof(PapaQuestService).Assembly || field.GetValue(component) != null)
                         continue;
-                    GameObject part = Make.Object(field.Name, component.transform, typeof(RectTransform));
-                    if (ft.Name.EndsWith("Localizer"))
-                        part.AddComponent<UnityEngine.UI.Text>();
-                    field.SetValue(component, part.AddComponent(ft));
+                    Array parts = Array.CreateInstance(ft, field.FieldType.IsArray ? 3 : 1);
+                    for (int i = 0; i < parts.Length; i++)
+                    {
+                        GameObject part = Make.Object(field.Name + (field.FieldType.IsArray ? i.ToString() : ""), component.transform, typeof(RectTransform));
+                        if (ft.Name.EndsWith("Localizer"))
+                            part.AddComponent<UnityEngine.UI.Text>();
+                        parts.SetValue(part.AddComponent(ft), i);
+                    }
+                    field.SetValue(component, field.FieldType.IsArray ? parts : parts.GetValue(0));
                 }
             }
             return component;

@@ -39,6 +39,7 @@ namespace Lannodex.Tests
 
         public new void Dispose()
         {
+            if (Directory.Exists("/tmp/ev")) Dump();
             foreach (KeyValuePair<string, string> kv in m_saved)
                 Environment.SetEnvironmentVariable(kv.Key, kv.Value);
             m_server.Stop();
@@ -121,7 +122,7 @@ namespace Lannodex.Tests
         {
             for (int i = 0; i < tries; i++)
             {
-                m_log.Add("STEP " + PlayMakerFSM.FsmList[0].ActiveStateName + " / " + Popup());
+                m_log.Add("STEP " + (PlayMakerFSM.FsmList.Count > 0 ? PlayMakerFSM.FsmList[0].ActiveStateName : "") + " / " + Popup());
                 if (Popup() == popup)
                     return true;
                 Dismiss();
@@ -129,7 +130,7 @@ namespace Lannodex.Tests
             return false;
         }
 
-        static int Coins { get { return UnityEngine.Object.FindObjectOfType<MivilinInventory>().coinCount; } }
+        static int Coins { get { return Player.GetCoins(); } }
 
         void Dump()
         {
@@ -164,6 +165,116 @@ namespace Lannodex.Tests
                 Dismiss("m_clickthroughButton");
             Assert.True(Coins > coins);
             Assert.NotEqual(3, Player.activePapaQuestProgress);
+        }
+
+        [Fact]
+        public void SeasonalEventStartsCountsWinsAndPaysItsReward()
+        {
+            ReachMap(5, Quiet("seasonal"));
+            Assert.True(Until("SeasonalEventFTUEPopup"));
+            Assert.Equal("winter_live", Player.activeSeasonalEventId);
+            Dismiss("m_OKButton");
+            Assert.True(Until("SeasonalEventPopup"));
+            Dismiss();
+            for (int i = 0; i < 3; i++)
+            {
+                ActiveSeasonalEvent season = SeasonalEventManager.GetCurrentSeasonalEventState();
+                season.WinLevel(string.Empty);
+                SeasonalEventManager.SetNewSeasonalEventData(season, true);
+            }
+            int coins = Coins;
+            Run("scene " + CollectionScene.Name);
+            Run("wait 6");
+            Until("none");
+            Run("click SeasonalEventHud");
+            Run("wait 2");
+            Assert.True(Until("RewardsSequencePopup"));
+            for (int i = 0; i < 3 && Popup() == "RewardsSequencePopup"; i++)
+                Dismiss("m_clickthroughButton");
+            Assert.Equal(coins + 500, Coins);
+            Assert.True(Until("SeasonalEventCompletedPopup"));
+        }
+
+        [Fact]
+        public void UnlimitedHeartsEventShowsItsPopupOncePerEventAndTheInfiniteHud()
+        {
+            ReachMap(5, Quiet("hearts"));
+            Assert.True(Until("UnlimitedHeartsEventPopup"));
+            Assert.Equal("hearts_live", Player.currentUnlimitedHeartsEvent);
+            Dismiss();
+            string screen = Screen();
+            Assert.Contains("m_unlimitedIcon", screen);
+            Assert.Contains("m_countText \"\"", screen);
+            Run("click HeartCounter/m_plusButton");
+            Assert.Equal("UnlimitedHeartsEventPopup", Popup());
+            Dismiss();
+            Run("scene " + CollectionScene.Name);
+            Run("wait 6");
+            Assert.False(Until("UnlimitedHeartsEventPopup"));
+        }
+
+        [Fact]
+        public void UnlimitedHeartsBoosterPopupWhileTheBoosterLasts()
+        {
+            ReachMap(5, Quiet("none"));
+            Until("none");
+            UnityEngine.Object.FindObjectOfType<QuameVio.ExampleProject.HeartService>().GrantUnlimitedHeartsBooster(TimeSpan.FromHours(2));
+            Run("wait 1");
+            Run("click HeartCounter/m_plusButton");
+            Assert.Equal("UnlimitedHeartsBoosterPopup", Popup());
+            Assert.Contains("m_timerText \"1:59:", Screen());
+            Assert.Contains("m_unlimitedIcon", Screen());
+        }
+
+        /// <summary>Back from a minimap level as the gameplay does (LannodexActualGame records the outcome, then the
+        /// loading screen returns to the minimap scene).</summary>
+        void BackFromMinimapLevel(bool won)
+        {
+            if (won)
+                LannodexMinimapEventService.Instance.RecordLevelWin(LannodexMinimapEventService.Instance.GetCurrentEventProgress() + 1);
+            else
+                LannodexMinimapEventService.Instance.RecordLevelLoss();
+            QuameVio.BubbleShooter.LoadingScreen.LoadLevel(MiniMapScene.Name);
+            Run("wait 6");
+        }
+
+        [Fact]
+        public void MinimapEventTrackWonAndLostThenItsPrize()
+        {
+            ReachMap(5, Quiet("minimap"));
+            Until("none");
+            // the event's levels download once the player has the level it needs: the HUD shows on the next visit
+            Run("scene " + CollectionScene.Name);
+            Run("wait 6");
+            Until("none");
+            Assert.Contains("m_timerText \"", Screen());
+            Run("click MinimapEventHud");
+            Run("wait 2");
+            Assert.Equal("LannodexMinimapEventFTUEPopup", Popup());
+            Dismiss("m_playButton");
+            Run("wait 4");
+            Assert.Equal(MiniMapScene.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal("minimap_live", Player.activeMinimapEventId);
+            Run("click Level1");
+            Run("wait 2");
+            Assert.Contains("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
+            Assert.True(QuameVio.BubbleShooter.BaseGameInitializer.GetLevelConfiguration<bool>("isMiniMapLevel"));
+            BackFromMinimapLevel(true);
+            Assert.Equal(1, Player.activeMinimapEventProgress);
+            BackFromMinimapLevel(false);
+            Assert.Equal(0, Player.activeMinimapEventProgress);
+            int coins = Coins;
+            for (int i = 0; i < MiniMapScene.Levels; i++)
+                BackFromMinimapLevel(true);
+            Assert.True(Until("LannodexMinimapEventCollectPrizePopup"));
+            Dismiss();
+            Run("wait 6");
+            Assert.Equal(CollectionScene.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.True(Until("RewardsSequencePopup"));
+            for (int i = 0; i < 3 && Popup() == "RewardsSequencePopup"; i++)
+                Dismiss("m_clickthroughButton");
+            Assert.Equal(coins + 400, Coins);
+            Assert.True(Until("LannodexMinimapEventCompletedPopup"));
         }
     }
 }

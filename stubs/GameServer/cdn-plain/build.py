@@ -1,7 +1,7 @@
 # Writes the CDN files of the timed events from these plain sources: the game's encrypted databases (AES-256-CBC,
 # key SHA-256 of the passphrase in src/.../Encryption.cs, IV in front, Base64), ChallengeList.json as it is, the
-# minimap levels (copies of a Resources level), and their TOC.json entries, sorted by fileName.
-import base64, hashlib, json, os, shutil
+# minimap levels (Resources levels, gzipped and encrypted), and their TOC.json entries, sorted by fileName.
+import base64, gzip, hashlib, json, os, shutil
 from cryptography.hazmat.primitives import padding
 from cryptography.hazmat.primitives.ciphers import Cipher, algorithms, modes
 
@@ -9,12 +9,15 @@ here = os.path.dirname(os.path.abspath(__file__))
 cdn = os.path.join(here, "..", "cdn")
 key = hashlib.sha256(b"QuameVio.Lannodex.Encryption").digest()
 
-def encrypt(text):
+def encrypt_bytes(plain):
     iv = os.urandom(16)
     padder = padding.PKCS7(128).padder()
-    data = padder.update(text.encode("utf-8")) + padder.finalize()
+    data = padder.update(plain) + padder.finalize()
     enc = Cipher(algorithms.AES(key), modes.CBC(iv)).encryptor()
-    return base64.b64encode(iv + enc.update(data) + enc.finalize()).decode("ascii")
+    return iv + enc.update(data) + enc.finalize()
+
+def encrypt(text):
+    return base64.b64encode(encrypt_bytes(text.encode("utf-8"))).decode("ascii")
 
 written = []
 for name in ["PapaQuestDatabase.json", "SeasonalEventDatabase.json", "MinimapEventDatabase.json", "UnlimitedHeartsEventDatabase.json", "RewardDatabaseVersioned.json"]:
@@ -26,8 +29,12 @@ for name in ["PapaQuestDatabase.json", "SeasonalEventDatabase.json", "MinimapEve
 shutil.copy(os.path.join(here, "ChallengeList.json"), os.path.join(cdn, "ChallengeList.json"))
 written.append("ChallengeList.json")
 for i in (1, 2, 3):
-    name = "minimap_level_%d.json" % i
-    shutil.copy(os.path.join(here, "..", "..", "..", "src", "Assets", "Resources", "LevelData", "level_90%d.json" % (1 + (i + 1) % 2)), os.path.join(cdn, name))
+    # a level file as LannodexLevelLoader reads it: the level's JSON, gzipped, then encrypted (IV in front, raw bytes)
+    name = "minimap_level_%d.bytes" % i
+    with open(os.path.join(here, "..", "..", "..", "src", "Assets", "Resources", "LevelData", "level_90%d.json" % (1 + (i + 1) % 2)), "rb") as f:
+        data = gzip.compress(f.read())
+    with open(os.path.join(cdn, name), "wb") as f:
+        f.write(encrypt_bytes(data))
     written.append(name)
 
 toc_path = os.path.join(cdn, "TOC.json")
