@@ -276,5 +276,30 @@ namespace Lannodex.Tests
             Assert.Equal(coins + 400, Coins);
             Assert.True(Until("LannodexMinimapEventCompletedPopup"));
         }
+
+        [Fact]
+        public void HeftysChallengeAfterTheLastLevelScoresRanksAndPlaysInfinityLevels()
+        {
+            ReachMap(MaxPlayableLevel.MaxLevelNumber - 1, Quiet("none"));
+            Assert.True(Until("HeftysChallengeLeaderboardPopup"));
+            Assert.Equal("heftys_live", Player.activeChallengeId);
+            Dismiss();
+            // bubbles popped in a challenge level, as LannodexBubbleShooter counts them, then the level's end saves the score
+            ActiveChallengeData challenge = ChallengeManager.GetCurrentChallengeState();
+            for (int i = 0; i < 42; i++)
+                challenge.BubblePopped(new GameObject("Bubble").AddComponent<QuameVio.BubbleShooter.ColoredBubble>());
+            ChallengeManager.SaveChallengeProgress(challenge);
+            Run("scene " + CollectionScene.Name);
+            Run("wait 6");
+            Until("none");
+            Run("click ChallengeModeHud");
+            Run("wait 3");
+            Assert.Equal("HeftysChallengeLeaderboardPopup", Popup());
+            Assert.Equal(1, ActiveChallengeData.playerRank);
+            Assert.Contains("m_scoreText \"42\"", Screen());
+            Dismiss("m_playButton");
+            Assert.Contains("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
+            Assert.True(QuameVio.BubbleShooter.BaseGameInitializer.GetLevelConfiguration<bool>("isInfinity"));
+        }
     }
 }

@@ -1,6 +1,7 @@
 # Writes the CDN files of the timed events from these plain sources: the game's encrypted databases (AES-256-CBC,
 # key SHA-256 of the passphrase in src/.../Encryption.cs, IV in front, Base64), ChallengeList.json as it is, the
-# minimap levels (Resources levels, gzipped and encrypted), and their TOC.json entries, sorted by fileName.
+# minimap levels (Resources levels, gzipped and encrypted), and their TOC.json entries, sorted by fileName;
+# also the infinity playlist levels under src/Assets/Resources/LannodexLevelData/EndlessPlaylist.
 import base64, gzip, hashlib, json, os, shutil
 from cryptography.hazmat.primitives import padding
 from cryptography.hazmat.primitives.ciphers import Cipher, algorithms, modes
@@ -10,7 +11,7 @@ cdn = os.path.join(here, "..", "cdn")
 key = hashlib.sha256(b"QuameVio.Lannodex.Encryption").digest()
 
 def encrypt_bytes(plain):
-    iv = os.urandom(16)
+    iv = hashlib.sha256(plain).digest()[:16]  # stable output for the same source
     padder = padding.PKCS7(128).padder()
     data = padder.update(plain) + padder.finalize()
     enc = Cipher(algorithms.AES(key), modes.CBC(iv)).encryptor()
@@ -32,10 +33,22 @@ for i in (1, 2, 3):
     # a level file as LannodexLevelLoader reads it: the level's JSON, gzipped, then encrypted (IV in front, raw bytes)
     name = "minimap_level_%d.bytes" % i
     with open(os.path.join(here, "..", "..", "..", "src", "Assets", "Resources", "LevelData", "level_90%d.json" % (1 + (i + 1) % 2)), "rb") as f:
-        data = gzip.compress(f.read())
+        data = gzip.compress(f.read(), mtime=0)
     with open(os.path.join(cdn, name), "wb") as f:
         f.write(encrypt_bytes(data))
     written.append(name)
+
+# the infinity levels Hefty's challenge plays (Resources, as the build shipped them): one per difficulty, same form
+resources = os.path.join(here, "..", "..", "..", "src", "Assets", "Resources")
+playlist = os.path.join(resources, "LannodexLevelData", "EndlessPlaylist")
+for i, difficulty in enumerate(("EasyLevels", "MediumLevels", "HardLevels")):
+    os.makedirs(os.path.join(playlist, difficulty), exist_ok=True)
+    with open(os.path.join(resources, "LevelData", "level_90%d.json" % (1 + i % 2)), "rb") as f:
+        data = gzip.compress(f.read(), mtime=0)
+    with open(os.path.join(playlist, difficulty, "level_1.bytes"), "wb") as f:
+        f.write(encrypt_bytes(data))
+with open(os.path.join(playlist, "InfinityLevelsInfo.json"), "w") as f:
+    f.write('{"easyLevelsCount":1,"mediumLevelsCount":1,"hardLevelsCount":1}\n')
 
 toc_path = os.path.join(cdn, "TOC.json")
 with open(toc_path) as f:
