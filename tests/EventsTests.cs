@@ -61,10 +61,11 @@ namespace Lannodex.Tests
         }
 
         /// <summary>Every live event but `keep` already seen or played, so one job's popups come alone.</summary>
-        static Action<LannodexPlayerData> Quiet(string keep)
+        static Action<LannodexPlayerData> Quiet(string keep, Action<LannodexPlayerData> more = null)
         {
             return p =>
             {
+                more?.Invoke(p);
                 if (keep != "hearts")
                 { p.currentUnlimitedHeartsEvent = "hearts_live"; p.unlimitedHeartsEventTimeStamp = DateTimeOffset.UtcNow; }
                 if (keep != "seasonal")
@@ -165,6 +166,40 @@ namespace Lannodex.Tests
                 Dismiss("m_clickthroughButton");
             Assert.True(Coins > coins);
             Assert.NotEqual(3, Player.activePapaQuestProgress);
+        }
+
+        [Fact]
+        public void PapaQuestFailedIsExtendedForCoinsThenPaidToWin()
+        {
+            ReachMap(5, Quiet("papa", p =>
+            {
+                p.discontinuedBoostersCreditGiven = true;
+                p.papaQuestFtueSeen = true;
+                p.activePapaQuestId = "first_papas_quest";
+                p.activePapaQuestCohortName = "CONTROL";
+                p.activePapaQuestExpiration = DateTimeOffset.UtcNow.AddHours(-1);
+                p.activePapaQuestProgress = 1;
+                p.activePapaQuestPlayerHasSeen = true;
+            }));
+            // the map's own start-up popups close the failed popup the quest starter opened: the HUD opens it again
+            Until("none");
+            Run("click PapaQuestHud");
+            Run("wait 2");
+            Assert.Equal("PapaQuestPopupFailed", Popup());
+            int coins = Coins;
+            Dismiss("m_extendTimerButton");
+            Assert.Equal(coins - 100, Coins);
+            Assert.InRange((Player.activePapaQuestExpiration - DateTimeOffset.UtcNow).TotalHours, 11, 12);
+            Until("none");
+            Run("click PapaQuestHud");
+            Run("wait 2");
+            Assert.Equal("PapaQuestPopup", Popup());
+            Dismiss("m_PayToWinButton");
+            Assert.True(Until("PapaQuestPaytoAdvancePopup"));
+            Dismiss("m_PayToWinButton");
+            Assert.Equal(coins - 100 - 250, Coins);
+            Assert.True(Player.activePapaQuestPaidToWin);
+            Assert.True(Until("RewardsSequencePopup"));
         }
 
         [Fact]
