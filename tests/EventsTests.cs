@@ -39,7 +39,6 @@ namespace Lannodex.Tests
 
         public new void Dispose()
         {
-            if (Directory.Exists("/tmp/ev")) Dump();
             foreach (KeyValuePair<string, string> kv in m_saved)
                 Environment.SetEnvironmentVariable(kv.Key, kv.Value);
             m_server.Stop();
@@ -132,12 +131,6 @@ namespace Lannodex.Tests
         }
 
         static int Coins { get { return Player.GetCoins(); } }
-
-        void Dump()
-        {
-            File.WriteAllText("/tmp/ev/screen.txt", Screen());
-            File.WriteAllLines("/tmp/ev/log.txt", m_log);
-        }
 
         [Fact]
         public void PapaQuestCountsWinsAndPaysItsReward()
@@ -335,6 +328,89 @@ namespace Lannodex.Tests
             Dismiss("m_playButton");
             Assert.Contains("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
             Assert.True(QuameVio.BubbleShooter.BaseGameInitializer.GetLevelConfiguration<bool>("isInfinity"));
+        }
+
+        // ---- rules ----
+
+        [Fact]
+        public void CohortsPickTheSeasonalEventAndWhetherAMinimapLossSendsBack()
+        {
+            string file = Path.Combine(DataFolder, "swrve.json");
+            File.WriteAllText(file, "{\"SEASONAL_DATA_GROUP\":{\"SEASONAL_DATA_GROUP\":\"A\"},\"MINIMAP_EVENT_ISROGUELIKE_GROUP\":{\"MINIMAP_EVENT_ISROGUELIKE_GROUP\":\"B\"}}");
+            m_saved["LANNODEX_SWRVE_RESOURCES"] = Environment.GetEnvironmentVariable("LANNODEX_SWRVE_RESOURCES");
+            Environment.SetEnvironmentVariable("LANNODEX_SWRVE_RESOURCES", file);
+            ReachMap(5, Quiet("seasonal", p => p.activeMinimapEventId = "minimap_live"));
+            Assert.True(Until("SeasonalEventFTUEPopup"));
+            Assert.Equal("spring_live_a", Player.activeSeasonalEventId);
+            Assert.Equal("A", Player.activeSeasonalEventCohortName);
+            // cohort B is not rogue-like: a lost level keeps the track's progress
+            BackFromMinimapLevel(true);
+            BackFromMinimapLevel(false);
+            Assert.Equal(1, Player.activeMinimapEventProgress);
+        }
+
+        [Fact]
+        public void QuestProgressCountsOnlyItsMissionTypeAndColours()
+        {
+            var quest = new ActivePapaQuest("q", "CONTROL", DateTimeOffset.UtcNow.AddHours(-1));
+            var red = new GameObject("Red").AddComponent<QuameVio.BubbleShooter.ColoredBubbleBase>();
+            red.bubbleColorMask = QuameVio.BubbleShooter.BubbleColorMask.Red;
+            var blue = new GameObject("Blue").AddComponent<QuameVio.BubbleShooter.ColoredBubbleBase>();
+            blue.bubbleColorMask = QuameVio.BubbleShooter.BubbleColorMask.Blue;
+            void All() { quest.BubblePopped(red); quest.BubblePopped(blue); quest.SuperActivated("fire"); quest.SuperActivated("ice"); quest.WinLevel("fire"); }
+
+            ActivePapaQuest.quest = new PapaQuestData { missionType = PapaMissionType.PopBubbles, color = { QuameVio.BubbleShooter.BubbleColorMask.Red } };
+            All();
+            Assert.Equal(1, quest.progress);
+            ActivePapaQuest.quest = new PapaQuestData { missionType = PapaMissionType.UseSuper, superType = { "ice" } };
+            All();
+            Assert.Equal(2, quest.progress);
+            ActivePapaQuest.quest = new PapaQuestData { missionType = PapaMissionType.WinLevels };
+            All();
+            Assert.Equal(3, quest.progress);
+            ActivePapaQuest.quest = new PapaQuestData { missionType = PapaMissionType.PopBubbles };
+            All();
+            Assert.Equal(5, quest.progress);
+            // an expired quest has no time left; extending adds the extension cost's multiple
+            Assert.True(quest.TimeRemaining() < TimeSpan.Zero);
+            ActivePapaQuest.quest = new PapaQuestData { baseExtentionCost = 100 };
+            quest.extentions = 1;
+            Assert.Equal(200, quest.ExtentionCost());
+        }
+
+        [Fact]
+        public void ChallengeRankGivesTheCrownsOfItsTier()
+        {
+            ActiveChallengeData.challengeData = new ChallengeModeData { parsedStartTime = DateTime.UtcNow.AddDays(-1), parsedEndTime = DateTime.UtcNow.AddDays(1) };
+            Assert.Equal(1, ChallengeManager.GetNumberOfCrownsBasedOnRank(100));
+            Assert.Equal(0, ChallengeManager.GetNumberOfCrownsBasedOnRank(101));
+            ActiveChallengeData.challengeData.rewards.Add(new ChallengeModeData.RewardDataForCrowns { from = 1, to = 3, amount = 3 });
+            ActiveChallengeData.challengeData.rewards.Add(new ChallengeModeData.RewardDataForCrowns { from = 4, to = 100, amount = 1 });
+            Assert.Equal(3, ChallengeManager.GetNumberOfCrownsBasedOnRank(1));
+            Assert.Equal(3, ChallengeManager.GetNumberOfCrownsBasedOnRank(3));
+            Assert.Equal(1, ChallengeManager.GetNumberOfCrownsBasedOnRank(4));
+            Assert.Equal(0, ChallengeManager.GetNumberOfCrownsBasedOnRank(101));
+            // after the end no rank earns crowns
+            ActiveChallengeData.challengeData.parsedEndTime = DateTime.UtcNow.AddMinutes(-1);
+            Assert.Equal(0, ChallengeManager.GetNumberOfCrownsBasedOnRank(1));
+        }
+
+        [Fact]
+        public void InfinityLevelsFollowThePlaylistsDifficultiesAndResume()
+        {
+            var played = new Dictionary<InfinityLevelDifficulty, List<int>>
+            {
+                { InfinityLevelDifficulty.Easy, new List<int>() }, { InfinityLevelDifficulty.Medium, new List<int>() }, { InfinityLevelDifficulty.Hard, new List<int>() },
+            };
+            var order = new List<string>();
+            foreach (int highest in new[] { 0, 1, 2, 3, 9, 19, 20 })
+            {
+                Assert.NotNull(InfinityModeLevelDatabase.GetInfinityLevel(highest, ref played));
+                order.Add(InfinityModeLevelDatabase.loadedInfinityLevelInfo);
+            }
+            Assert.Equal(new[] { "Easy,1", "Medium,1", "Hard,1", "Medium,1", "Easy,1", "Hard,1", "Easy,1" }, order);
+            Assert.NotNull(InfinityModeLevelDatabase.GetInfinityLevel(0, ref played, "Hard,1"));
+            Assert.Equal("Hard,1", InfinityModeLevelDatabase.loadedInfinityLevelInfo);
         }
     }
 }
