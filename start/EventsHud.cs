@@ -1,6 +1,8 @@
 // The timed events' HUD buttons on the collection map, as the Editor wired them: each event HUD's object is a button
 // whose click reaches the HUD's public OnClick (Papa quest, seasonal event, minimap event) or, for Hefty's challenge,
-// HandleHeftysIconClicked. Called at the end of CollectionScene's builder.
+// HandleHeftysIconClicked. And the collection FSM's "JumpToHeftysChallengeReward" global event (ChallengeModeHUD sends
+// it): the challenge's reward ("heftys_reward"), then the FSM idles. Called at the end of CollectionScene's builder.
+using HutongGames.PlayMaker;
 using QuameVio.Lannodex;
 using UnityEngine;
 using UnityEngine.UI;
@@ -15,6 +17,11 @@ namespace Lannodex.Start
             Button(hud.GetComponentInChildren<SeasonalEventHUD>()).onClick.AddListener(hud.GetComponentInChildren<SeasonalEventHUD>().OnClick);
             Button(hud.GetComponentInChildren<LannodexMinimapEventHUD>()).onClick.AddListener(hud.GetComponentInChildren<LannodexMinimapEventHUD>().OnClick);
             Button(hud.GetComponentInChildren<ChallengeModeHUD>()).onClick.AddListener(hud.GetComponentInChildren<ChallengeModeHUD>().HandleHeftysIconClicked);
+
+            var fsm = (PlayMakerFSM)Make.Get(hud.GetComponentInChildren<ChallengeModeHUD>(), "m_collectionFSM");
+            fsm.AddState("Heftys Challenge Reward", new PayHeftysChallengeRewardAction { rewardId = "heftys_reward" });
+            fsm.AddGlobalTransition("JumpToHeftysChallengeReward", "Heftys Challenge Reward");
+            fsm.AddTransition("Heftys Challenge Reward", "FINISHED", "Idle");
         }
 
         static Button Button(Component hud)

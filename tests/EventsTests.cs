@@ -19,16 +19,22 @@ namespace Lannodex.Tests
         readonly List<string> m_log = new List<string>();
         readonly StringWriter m_output = new StringWriter();
         readonly Dictionary<string, string> m_saved = new Dictionary<string, string>();
-        readonly GameServer.GameServer m_server;
+        GameServer.GameServer m_server;
 
         public EventsTests()
         {
             Host.Log += m_log.Add;
+        }
+
+        /// <summary>The replacement server on a free port with the CDN folder `cdn` (the build's by default), and the
+        /// settings pointing at it (restored after the test).</summary>
+        void StartServer(string cdn = null)
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            m_server = new GameServer.GameServer(url, Path.Combine(DataFolder, "server"), Path.Combine(AppContext.BaseDirectory, "cdn"), "");
+            m_server = new GameServer.GameServer(url, Path.Combine(DataFolder, "server"), cdn ?? Path.Combine(AppContext.BaseDirectory, "cdn"), "");
             m_server.Start();
             foreach ((string name, string value) in new[] { ("LANNODEX_LAMBDA_URL", url), ("LANNODEX_CDN_URL", url + "/cdn/") })
             {
@@ -41,12 +47,14 @@ namespace Lannodex.Tests
         {
             foreach (KeyValuePair<string, string> kv in m_saved)
                 Environment.SetEnvironmentVariable(kv.Key, kv.Value);
-            m_server.Stop();
+            m_server?.Stop();
             base.Dispose();
         }
 
         void ReachMap(int levelIndex, Action<LannodexPlayerData> more = null)
         {
+            if (m_server == null)
+                StartServer();
             BootGame();
             CollectionTests.MakeSonyInitializer();
             Host.Run(2f);
@@ -328,6 +336,29 @@ namespace Lannodex.Tests
             Dismiss("m_playButton");
             Assert.Contains("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
             Assert.True(QuameVio.BubbleShooter.BaseGameInitializer.GetLevelConfiguration<bool>("isInfinity"));
+        }
+
+        [Fact]
+        public void HeftysChallengeRewardIsCollectedAfterItEnds()
+        {
+            // a CDN whose only challenge has ended, the player's score in it not yet rewarded
+            string cdn = Path.Combine(DataFolder, "cdn");
+            Directory.CreateDirectory(cdn);
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "cdn")))
+                File.Copy(file, Path.Combine(cdn, Path.GetFileName(file)));
+            string list = File.ReadAllText(Path.Combine(cdn, "ChallengeList.json"));
+            File.WriteAllText(Path.Combine(cdn, "ChallengeList.json"), list.Substring(0, list.IndexOf(",\n{\"ID\":\"heftys_live\"")) + "\n]}\n");
+            StartServer(cdn);
+            ReachMap(MaxPlayableLevel.MaxLevelNumber - 1, Quiet("none", p => { p.activeChallengeId = "heftys_past"; p.challengeProgress = 10; }));
+            Until("none");
+            int coins = Coins;
+            Run("click ChallengeModeHud");
+            Assert.True(Until("RewardsSequencePopup"));
+            for (int i = 0; i < 3 && Popup() == "RewardsSequencePopup"; i++)
+                Dismiss("m_clickthroughButton");
+            Assert.Equal(coins + 300, Coins);
+            Assert.True(Player.challengeRewardCollected);
+            Assert.Equal("Idle", PlayMakerFSM.FsmList[0].ActiveStateName);
         }
 
         // ---- rules ----
