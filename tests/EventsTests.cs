@@ -232,6 +232,47 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void SeasonalEventPaidToWinPaysItsReward()
+        {
+            ReachMap(5, Quiet("seasonal"));
+            Assert.True(Until("SeasonalEventFTUEPopup"));
+            Dismiss("m_OKButton");
+            Assert.True(Until("SeasonalEventPopup"));
+            int coins = Coins;
+            Dismiss("m_PayToWinButton");
+            Assert.True(Until("SeasonalEventPayToWinPopup"));
+            Dismiss("m_PayToWinButton");
+            Assert.Equal(coins - 2500, Coins);
+            Assert.True(Player.activeSeasonalEventPaidToWin);
+            Until("none");
+            Run("click SeasonalEventHud");
+            Assert.True(Until("RewardsSequencePopup"));
+            for (int i = 0; i < 3 && Popup() == "RewardsSequencePopup"; i++)
+                Dismiss("m_clickthroughButton");
+            Assert.Equal(coins - 2500 + 500, Coins);
+        }
+
+        [Fact]
+        public void SeasonalEventThatEndedUnfinishedFails()
+        {
+            ReachMap(5, Quiet("seasonal", p =>
+            {
+                p.seasonalEventsPlayed.AddRange(new[] { "winter_past", "winter_live" });
+                p.activeSeasonalEventId = "winter_past";
+                p.activeSeasonalEventCohortName = "CONTROL";
+                p.activeSeasonalEventProgress = 1;
+                p.activeSeasonalEventPlayerHasSeen = true;
+            }));
+            Until("none");
+            Run("click SeasonalEventHud");
+            Run("wait 2");
+            Assert.Equal("SeasonalEventFailedPopup", Popup());
+            Assert.Equal(string.Empty, Player.activeSeasonalEventId);
+            Dismiss();
+            Assert.Null(Popup());
+        }
+
+        [Fact]
         public void UnlimitedHeartsEventShowsItsPopupOncePerEventAndTheInfiniteHud()
         {
             ReachMap(5, Quiet("hearts"));
