@@ -167,6 +167,12 @@ namespace Lannodex.Tests
                 Dismiss("m_clickthroughButton");
             Assert.True(Coins > coins);
             Assert.NotEqual(3, Player.activePapaQuestProgress);
+            // the reward is kept after a restart
+            int rewarded = Coins;
+            Host.Reset();
+            BootGame();
+            Host.Run(2f);
+            Assert.Equal(rewarded, Coins);
         }
 
         [Fact]
