@@ -12,6 +12,7 @@ namespace Lannodex.Start
             GameplayTestGame.Register();
             CollectionScene.Register();
             LevelEditorScene.Register();
+            MiniMapScene.Register();
         }
     }
 }

@@ -72,6 +72,7 @@ namespace Lannodex.Start
             StandIn.Host.RegisterPrefab("Collection/BagCoin", () => Make.Object("BagCoin", null, typeof(RectTransform), typeof(Image), typeof(CoinBagCoin)));
             StandIn.Host.RegisterPrefab("Collection/FtueDownArrow", () => Make.Object("FtueDownArrow", null, typeof(RectTransform)));
             CollectionPopups.Register();
+            EventsPopups.Register();
         }
 
         static void Build()
@@ -257,6 +258,7 @@ namespace Lannodex.Start
 
             BuildMainGraph(fsm);
             BuildNpcUnlockGraph(npcFsm);
+            EventsHud.Wire(hud);
         }
 
         /// <summary>The decorations pane's location sub-tabs (its private serializable struct LocationDecorationUIObject).</summary>
@@ -327,8 +329,8 @@ namespace Lannodex.Start
                 ("Unlimited Hearts Event", new UnlimitedHeartsEventFirstTimeAction()),
                 ("Seasonal Events", new InitializeSeasonalEventsAction()),
                 ("Seasonal Event HUD", new InitializeSeasonalEventHUDAction()),
-                ("Papa Quest HUD", new InitializePapaQuestHUDAction()),
                 ("Papa Quest Starter", new PopPapaQuestStarterAction()),
+                ("Papa Quest HUD", new InitializePapaQuestHUDAction()),
                 ("Minimap Event HUD", new InitializeMinimapEventHUDAction()),
                 ("Minimap Reward", new PopMinimapRewardIfCompletedAction()),
                 ("Heftys Challenge Mode", new InitializeHeftysChallengeModeAction()),
