@@ -1,7 +1,6 @@
 # Writes the CDN files of the timed events from these plain sources: the game's encrypted databases (AES-256-CBC,
 # key SHA-256 of the passphrase in src/.../Encryption.cs, IV in front, Base64), ChallengeList.json as it is, the
-# minimap levels (Resources levels, gzipped and encrypted), and their TOC.json entries, sorted by fileName;
-# also the infinity playlist levels under src/Assets/Resources/LannodexLevelData/EndlessPlaylist.
+# minimap levels (Resources levels, gzipped and encrypted), and their TOC.json entries, sorted by fileName.
 import base64, gzip, hashlib, json, os, shutil
 from cryptography.hazmat.primitives import padding
 from cryptography.hazmat.primitives.ciphers import Cipher, algorithms, modes
@@ -37,18 +36,6 @@ for i in (1, 2, 3):
     with open(os.path.join(cdn, name), "wb") as f:
         f.write(encrypt_bytes(data))
     written.append(name)
-
-# the infinity levels Hefty's challenge plays (Resources, as the build shipped them): one per difficulty, same form
-resources = os.path.join(here, "..", "..", "..", "src", "Assets", "Resources")
-playlist = os.path.join(resources, "LannodexLevelData", "EndlessPlaylist")
-for i, difficulty in enumerate(("EasyLevels", "MediumLevels", "HardLevels")):
-    os.makedirs(os.path.join(playlist, difficulty), exist_ok=True)
-    with open(os.path.join(resources, "LevelData", "level_90%d.json" % (1 + i % 2)), "rb") as f:
-        data = gzip.compress(f.read(), mtime=0)
-    with open(os.path.join(playlist, difficulty, "level_1.bytes"), "wb") as f:
-        f.write(encrypt_bytes(data))
-with open(os.path.join(playlist, "InfinityLevelsInfo.json"), "w") as f:
-    f.write('{"easyLevelsCount":1,"mediumLevelsCount":1,"hardLevelsCount":1}\n')
 
 toc_path = os.path.join(cdn, "TOC.json")
 with open(toc_path) as f:
