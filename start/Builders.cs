@@ -10,6 +10,7 @@ namespace Lannodex.Start
             TitleScene.Register();
             GameplayScene.Register();
             CollectionScene.Register();
+            ServicesPopups.Register();
             LevelEditorScene.Register();
         }
     }

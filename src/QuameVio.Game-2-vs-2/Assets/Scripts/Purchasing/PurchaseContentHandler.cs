@@ -744,6 +744,7 @@ namespace QuameVio.Purchasing
                     LogIt.Error(this, "Received skuMismatch " + e + ": " + e.Message);
                 }
 				SecurePlayerPrefs.DeleteKey(PlayerPrefsPurchaseAttemptIdKey);
+				SkuInProgress = null;
 				yield break;
             }
 
@@ -772,6 +773,7 @@ namespace QuameVio.Purchasing
 				SecurePlayerPrefs.DeleteKey(PlayerPrefsPurchaseAttemptIdKey);
 				var productId = (validatedProduct != null && validatedProduct.definition != null) ? validatedProduct.definition.id : "null";
 				LogIt.Error(this, "failed validation callback. validationWasSuccessful: " + validationWasSuccessful + ", validatedProduct.definition.id: " + productId);
+				SkuInProgress = null;
 			}
 			else
 			{

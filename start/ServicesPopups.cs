@@ -1,0 +1,77 @@
+// The services' popups (issue 8: lives, coins, store, Facebook, friends, support), as the PopupService prefab held
+// them: the coin store with its three layouts of six packs, the purchase results, the Facebook reward, the heart
+// refill, the mailbox and send-lives lists. Registered after the map's own list, so a key here replaces a plain entry.
+using System;
+using QuameVio.BubbleShooter;
+using QuameVio.Lannodex;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Lannodex.Start
+{
+    public static class ServicesPopups
+    {
+        public static void Register()
+        {
+            Popups.Register("CoinStorePopup", BuildCoinStore, cache: false);
+            Popups.Register("PurchaseSuccessPopup", () => Popup<PurchaseSuccessPopup>("PurchaseSuccessPopup").gameObject, cache: false);
+            Popups.Register("FacebookLoginRewardPopup", () => Popup<PurchaseSuccessPopup>("FacebookLoginRewardPopup").gameObject, cache: false);
+            Popups.Register("PurchaseFailPopup", () =>
+            {
+                ExtraClosePopup popup = Popup<ExtraClosePopup>("PurchaseFailPopup");
+                Make.Set(popup, "m_closeButtons", new[] { Child<Button>(popup, "OkButton", typeof(Image), typeof(Button)) });
+                return popup.gameObject;
+            }, cache: false);
+            Popups.Register("MultiPurchaseSuccessPopup", () =>
+            {
+                MultiPurchaseSuccessPopupView popup = Popup<MultiPurchaseSuccessPopupView>("MultiPurchaseSuccessPopup");
+                Make.Set(popup, "m_iconDb", Resources.Load<IconDatabase>("IconDatabase"));
+                Make.Set(popup, "m_boosterObjects", BoosterObjects(popup, 4));
+                return popup.gameObject;
+            }, cache: false);
+            Popups.Register("BuyHeartRefillPopup", () => Popup<BuyHeartRefillPopup>("BuyHeartRefillPopup").gameObject, cache: false);
+        }
+
+        /// <summary>CoinStorePopup: a header, a background and the three button grids (CONTROL, A, B), six packs each.</summary>
+        static GameObject BuildCoinStore()
+        {
+            CoinStorePopup popup = Popup<CoinStorePopup>("CoinStorePopup");
+            var grids = new Transform[3];
+            for (int g = 0; g < grids.Length; g++)
+            {
+                grids[g] = Make.Object("ButtonGrid" + g, popup.transform, typeof(RectTransform)).transform;
+                for (int i = 0; i < 6; i++)
+                    Make.Object("CoinPack" + (i + 1), grids[g], typeof(RectTransform), typeof(Image), typeof(Button), typeof(MivilinPurchasingButton));
+            }
+            Make.Set(popup, "m_buttonGrids", grids);
+            return popup.gameObject;
+        }
+
+        static Array BoosterObjects(MultiPurchaseSuccessPopupView popup, int count)
+        {
+            Type type = typeof(MultiPurchaseSuccessPopupView).GetNestedType("BoosterUIObject", System.Reflection.BindingFlags.NonPublic);
+            Array objects = Array.CreateInstance(type, count);
+            for (int i = 0; i < count; i++)
+            {
+                GameObject booster = Make.Object("Booster" + (i + 1), popup.transform, typeof(RectTransform));
+                booster.SetActive(false);
+                object value = Activator.CreateInstance(type);
+                type.GetField("boosterParentObject").SetValue(value, booster);
+                type.GetField("boosterImage").SetValue(value, Make.Object("Icon", booster.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+                type.GetField("boosterQty").SetValue(value, Make.Object("Quantity", booster.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+                objects.SetValue(value, i);
+            }
+            return objects;
+        }
+
+        static T Child<T>(Component parent, string name, params Type[] components) where T : Component
+        {
+            return Make.Object(name, parent.transform, components).GetComponent<T>();
+        }
+
+        static T Popup<T>(string key) where T : Component
+        {
+            return Make.Object(key, null, typeof(RectTransform), typeof(CanvasGroup), typeof(Animator), typeof(T)).GetComponent<T>();
+        }
+    }
+}

@@ -1,0 +1,143 @@
+// Lives, coins, store and purchases, ads, deep links, Facebook and support (issue 8): one test a job through the
+// start's commands on the collection map, then the rules they rest on.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Lannodex.Start;
+using QuameVio.Lannodex;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Lannodex.Tests
+{
+    public class ServicesTests : World, IDisposable
+    {
+        readonly List<string> m_log = new List<string>();
+        readonly StringWriter m_output = new StringWriter();
+
+        readonly GameServer.GameServer m_server;
+        readonly string m_lambdaUrl = Environment.GetEnvironmentVariable("LANNODEX_LAMBDA_URL");
+        readonly string m_cdnUrl = Environment.GetEnvironmentVariable("LANNODEX_CDN_URL");
+
+        /// <summary>Each test has its own game server on a free port, so no other run's records reach it.</summary>
+        public ServicesTests()
+        {
+            Host.Log += m_log.Add;
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            m_server = new GameServer.GameServer(url, Path.Combine(DataFolder, "server"), Path.Combine(AppContext.BaseDirectory, "cdn"), "");
+            m_server.Start();
+            Environment.SetEnvironmentVariable("LANNODEX_LAMBDA_URL", url);
+            Environment.SetEnvironmentVariable("LANNODEX_CDN_URL", url + "/cdn/");
+        }
+
+        public new void Dispose()
+        {
+            Sony.IapVerification.TestHookVerify = null;
+            m_server.Stop();
+            Environment.SetEnvironmentVariable("LANNODEX_LAMBDA_URL", m_lambdaUrl);
+            Environment.SetEnvironmentVariable("LANNODEX_CDN_URL", m_cdnUrl);
+            base.Dispose();
+        }
+
+        /// <summary>Boots as the start does, as a returning player past the first-time steps, and loads the map.</summary>
+        void ReachMap(Action<LannodexPlayerData> more = null)
+        {
+            BootGame();
+            Assert.True(Host.RunUntil(() => Host.Find("PlayButton") != null, 30f));
+            LannodexPlayerData p = Player;
+            p.highestLevelCompletedIndex = 2;
+            p.smurfetteFtueLevelPlayed = true;
+            p.completedFtues.Add("lannodex_initial_ftue_play_button");
+            more?.Invoke(p);
+            LannodexSaveService.Instance.Save(true);
+            Assert.True(Host.RunUntil(() => !LannodexSaveService.Instance.isSyncingPlayerData, 30f));
+            Run("scene " + CollectionScene.Name);
+            Run("wait 6");
+            if (Host.Find("NewBoosterPopup(Clone)/confirmButton") != null)
+                Click("confirmButton");
+        }
+
+        void Run(string command)
+        {
+            Assert.True(Commands.Run(command, m_output));
+        }
+
+        void Click(string name)
+        {
+            Assert.NotNull(Host.Find(name));
+            Run("click " + name);
+            Run("wait 2");
+        }
+
+        string Screen()
+        {
+            m_output.GetStringBuilder().Clear();
+            Run("screen");
+            return m_output.ToString();
+        }
+
+        static LannodexPlayerData Player { get { return LannodexSaveService.Instance.playerData; } }
+
+        const string FirstPack = "com.telbetra.smurfslostvillage.coinpack6"; // the first button: STORE_PRICES_ASCENDING 0 lists the packs from the largest
+
+        [Fact]
+        public void StorePurchaseUnpaidAddsNoCoins()
+        {
+            ReachMap();
+            int coins = Player.GetCoins();
+            Click("m_coinShopButton");
+            Assert.Contains("CoinStorePopup(Clone)", Screen());
+            Click("CoinPack1");
+            Assert.Contains("PurchaseFailPopup(Clone)", Screen());
+            Assert.Equal(coins, Player.GetCoins());
+            Assert.Empty(StandInStore.ConfirmedTransactions);
+        }
+
+        [Fact]
+        public void StorePurchasePaidAndVerifiedAddsCoinsOnce()
+        {
+            ReachMap();
+            int coins = Player.GetCoins();
+            StandInStore.PayNextPurchase("test-receipt");
+            Sony.IapVerification.TestHookVerify = p => p.definition.id == FirstPack;
+            Click("m_coinShopButton");
+            Click("CoinPack1");
+            Run("wait 3");
+            Assert.Contains("PurchaseSuccessPopup(Clone)", Screen());
+            Assert.Equal(coins + GameConstants.GetCoinQuantityForIap(FirstPack, false), Player.GetCoins());
+            Assert.Single(StandInStore.ConfirmedTransactions);
+            Run("wait 5");
+            Assert.Equal(coins + GameConstants.GetCoinQuantityForIap(FirstPack, false), Player.GetCoins());
+        }
+
+        /// <summary>A paid purchase the verification refuses gives nothing and stays unconfirmed; the next one still goes through (S2).</summary>
+        [Fact]
+        public void PurchaseRefusedUnverifiedThenNextPurchaseGoesThrough()
+        {
+            ReachMap();
+            int coins = Player.GetCoins();
+            StandInStore.PayNextPurchase("test-receipt");
+            Click("m_coinShopButton");
+            Click("CoinPack1");
+            Assert.Contains("PurchaseFailPopup(Clone)", Screen());
+            Assert.Contains(m_log, l => l.Contains("No receipt verification server; refusing " + FirstPack));
+            Assert.Equal(coins, Player.GetCoins());
+            Assert.Empty(StandInStore.ConfirmedTransactions);
+
+            Click("OkButton");
+            StandInStore.PayNextPurchase("test-receipt-2");
+            Sony.IapVerification.TestHookVerify = p => true;
+            Click("m_coinShopButton");
+            Click("CoinPack1");
+            Assert.Contains("PurchaseSuccessPopup(Clone)", Screen());
+            Assert.Equal(coins + GameConstants.GetCoinQuantityForIap(FirstPack, false), Player.GetCoins());
+        }
+    }
+}
