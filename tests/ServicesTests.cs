@@ -139,5 +139,45 @@ namespace Lannodex.Tests
             Assert.Contains("PurchaseSuccessPopup(Clone)", Screen());
             Assert.Equal(coins + GameConstants.GetCoinQuantityForIap(FirstPack, false), Player.GetCoins());
         }
+
+        // ---- lives ----
+
+        [Fact]
+        public void HeartRefillsAsTimePasses()
+        {
+            ReachMap(p => { p.hearts = 1; p.heartReplenishStartTime = DateTimeOffset.UtcNow.AddMinutes(-10); });
+            string screen = Screen();
+            Assert.Contains("m_countText \"1\"", screen);
+            Assert.Contains("m_timerText \"19:", screen);
+            Player.heartReplenishStartTime = DateTimeOffset.UtcNow.AddMinutes(-31);
+            Run("wait 1");
+            Assert.Contains("m_countText \"2\"", Screen());
+            Assert.Equal(2, Player.hearts);
+        }
+
+        [Fact]
+        public void RefillHeartsWithCoins()
+        {
+            ReachMap(p => { p.hearts = 1; p.heartReplenishStartTime = DateTimeOffset.UtcNow; });
+            int coins = Player.GetCoins();
+            Click("m_plusButton");
+            Assert.Contains("BuyHeartRefillPopup(Clone)", Screen());
+            Click("confirmButton");
+            Assert.Equal(5, Player.hearts);
+            Assert.Equal(coins - GameConstants.GetInt("HEART_COST"), Player.GetCoins());
+            Assert.Contains("PurchaseSuccessPopup(Clone)", Screen());
+        }
+
+        [Fact]
+        public void RefillWithTooFewCoinsOpensTheStore()
+        {
+            ReachMap(p => { p.hearts = 0; p.heartReplenishStartTime = DateTimeOffset.UtcNow; });
+            Player.AddCoinTransaction("spent", 100 - Player.GetCoins());
+            Click("m_plusButton");
+            Click("confirmButton");
+            Assert.Contains("CoinStorePopup(Clone)", Screen());
+            Assert.Equal(0, Player.hearts);
+            Assert.Equal(100, Player.GetCoins());
+        }
     }
 }
