@@ -166,6 +166,7 @@ namespace Lannodex.Start
 
             GameObject settingsButton = Make.Object("SettingsButton", hudObject.transform, typeof(RectTransform), typeof(Image), typeof(Button));
             settingsButton.GetComponent<Button>().onClick.AddListener(hud.OpenSettingsPopup);
+            ServicesScene.Collection(hudObject);
             Make.Set(hud, "m_inventory", inventory);
             Make.Set(hud, "m_heartService", heartService);
             Make.Set(hud, "m_coinCountPrefab", Resources.Load<CoinCountHud>("Collection/CoinCountHud"));

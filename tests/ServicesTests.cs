@@ -53,6 +53,7 @@ namespace Lannodex.Tests
             Assert.True(Host.RunUntil(() => Host.Find("PlayButton") != null, 30f));
             LannodexPlayerData p = Player;
             p.highestLevelCompletedIndex = 2;
+            p.lastLevelCompleted = 2;
             p.smurfetteFtueLevelPlayed = true;
             p.completedFtues.Add("lannodex_initial_ftue_play_button");
             more?.Invoke(p);
@@ -178,6 +179,22 @@ namespace Lannodex.Tests
             Assert.Contains("CoinStorePopup(Clone)", Screen());
             Assert.Equal(0, Player.hearts);
             Assert.Equal(100, Player.GetCoins());
+        }
+
+        // ---- rewarded ads ----
+
+        [Fact]
+        public void WatchAnAdForCoins()
+        {
+            ReachMap();
+            int coins = Player.GetCoins();
+            Assert.True(Host.RunUntil(() => Host.Find("VideoButton") != null, 45f));
+            Click("VideoButton");
+            Click("ClickThroughButton");
+            Click("ClickThroughButton");
+            Assert.InRange(Player.GetCoins() - coins, 50, 149);
+            Assert.True(Player.rvLastViewTimeCollection > DateTimeOffset.Now.AddMinutes(-1));
+            Assert.Null(Host.Find("VideoButton"));
         }
     }
 }
