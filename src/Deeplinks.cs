@@ -323,7 +323,7 @@ namespace Sony {
             int numCoins;
             if(int.TryParse(allTextSplit[1], out numCoins))
             {
-                string skuString = "com.sonypicturestelevision.smurfslostvillage." + allTextSplit[0];
+                string skuString = Iap.kProductPrefix + allTextSplit[0];
 
                 currentIapRewards = new RewardData();
                 currentIapRewards.boosters.Add(new BoosterTouple(BoosterType.CoinsSingle, Convert.ToInt32(allTextSplit[1]), null, null));
@@ -367,7 +367,7 @@ namespace Sony {
             // Get coin amount for analytics
             int coins = jsonObject.ContainsKey("coins") ? Convert.ToInt32(jsonObject["coins"]) : 0;
 
-            string skuString = "com.sonypicturestelevision.smurfslostvillage." + sku;
+            string skuString = Iap.kProductPrefix + sku;
             if (string.IsNullOrEmpty (sku)) {
                 SonyLog.Error (instance, "Deeplink purchase SKU is null.");
                 return;
@@ -457,6 +457,7 @@ namespace Sony {
 
         public static void ClearRewardAmount(string productId) {
             try {
+                PlayerPrefs.DeleteKey (PlayerPrefsRewardKey + "_" + productId);
                 string jsonRewards = PlayerPrefs.GetString (PlayerPrefsRewardKey, null);
                 Dictionary<string, int> rewardDictionary = new Dictionary<string, int>();
                 if (!string.IsNullOrEmpty (jsonRewards)) {

@@ -49,6 +49,11 @@ namespace Lannodex.Start
                         control.GetComponent<UnityEngine.UI.Dropdown>().value = control.GetComponent<UnityEngine.UI.Dropdown>().options.FindIndex(o => o.text == what);
                     Host.Frame();
                     break;
+                case "deeplink":
+                    // a live-ops message button or push opened with this link (the Swrve stand-in delivers no campaigns)
+                    Sony.Deeplinks.Process(rest);
+                    Host.Frame();
+                    break;
                 case "press":
                 case "drag":
                 case "release":

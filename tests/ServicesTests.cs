@@ -77,6 +77,15 @@ namespace Lannodex.Tests
             Run("wait 2");
         }
 
+        /// <summary>Taps the rewards sequence's gift box until it has handed out every reward and closed.</summary>
+        void OpenGift()
+        {
+            Assert.True(Host.RunUntil(() => Host.Find("RewardsSequencePopup(Clone)/ClickThroughButton") != null, 5f));
+            for (int i = 0; i < 8 && Host.Find("RewardsSequencePopup(Clone)/ClickThroughButton") != null; i++)
+                Click("RewardsSequencePopup(Clone)/ClickThroughButton");
+            Assert.Null(Host.Find("RewardsSequencePopup(Clone)/ClickThroughButton"));
+        }
+
         string Screen()
         {
             m_output.GetStringBuilder().Clear();
@@ -190,11 +199,62 @@ namespace Lannodex.Tests
             int coins = Player.GetCoins();
             Assert.True(Host.RunUntil(() => Host.Find("VideoButton") != null, 45f));
             Click("VideoButton");
-            Click("ClickThroughButton");
-            Click("ClickThroughButton");
+            OpenGift();
             Assert.InRange(Player.GetCoins() - coins, 50, 149);
             Assert.True(Player.rvLastViewTimeCollection > DateTimeOffset.Now.AddMinutes(-1));
             Assert.Null(Host.Find("VideoButton"));
+        }
+
+        // ---- deep links ----
+
+        [Fact]
+        public void RedeemADeepLink()
+        {
+            ReachMap();
+            int coins = Player.GetCoins();
+            Run("deeplink grantCoins-500");
+            Run("wait 2");
+            Assert.Equal(coins + 500, Player.GetCoins());
+            Assert.Contains("PurchaseSuccessPopup(Clone)", Screen());
+        }
+
+        /// <summary>Each link form: boosters, a rewards bundle, the shop, and an offer bought through the store with the
+        /// registered SKU prefix (S24), its saved reward cleared once delivered (S22); unpaid it gives nothing.</summary>
+        [Fact]
+        public void DeepLinkForms()
+        {
+            ReachMap();
+            int coins = Player.GetCoins();
+            Run("deeplink grantBooster-moreBubbles-2");
+            Run("wait 1");
+            Assert.Equal(2, Player.boosterInventory.GetQuantity(BoosterType.MoreBubbles));
+            Click("closeButton");
+
+            Run("deeplink grantRewards-{\"coins\":2000,\"superFill\":1}");
+            Run("wait 1");
+            OpenGift();
+            Assert.Equal(coins + 2000, Player.GetCoins());
+            Assert.Equal(1, Player.boosterInventory.GetQuantity(BoosterType.SuperFill));
+
+            Run("deeplink showShop");
+            Run("wait 1");
+            Assert.Contains("CoinStorePopup(Clone)", Screen());
+            Click("closeButton");
+
+            Run("deeplink iap-coinpack2-7000");
+            Run("wait 2");
+            Assert.Contains("PurchaseFailPopup(Clone)", Screen());
+            Assert.Equal(coins + 2000, Player.GetCoins());
+            Click("OkButton");
+
+            StandInStore.PayNextPurchase("offer-receipt");
+            Sony.IapVerification.TestHookVerify = p => p.definition.id == Sony.Iap.kProductPrefix + "coinpack2";
+            Run("deeplink iap-coinpack2-7000");
+            Run("wait 2");
+            OpenGift();
+            Assert.Equal(coins + 9000, Player.GetCoins());
+            Assert.False(PlayerPrefs.HasKey(Sony.Deeplinks.PlayerPrefsRewardKey + "_" + Sony.Iap.kProductPrefix + "coinpack2"));
+            Assert.Single(StandInStore.ConfirmedTransactions);
         }
     }
 }
