@@ -256,5 +256,55 @@ namespace Lannodex.Tests
             Assert.False(PlayerPrefs.HasKey(Sony.Deeplinks.PlayerPrefsRewardKey + "_" + Sony.Iap.kProductPrefix + "coinpack2"));
             Assert.Single(StandInStore.ConfirmedTransactions);
         }
+
+        // ---- Facebook ----
+
+        /// <summary>Settings for one test, restored after.</summary>
+        sealed class Env : IDisposable
+        {
+            readonly (string, string)[] m_saved;
+
+            public Env(params (string name, string value)[] values)
+            {
+                m_saved = values.Select(v => (v.name, Environment.GetEnvironmentVariable(v.name))).ToArray();
+                foreach (var (name, value) in values)
+                    Environment.SetEnvironmentVariable(name, value);
+            }
+
+            public void Dispose()
+            {
+                foreach (var (name, value) in m_saved)
+                    Environment.SetEnvironmentVariable(name, value);
+            }
+        }
+
+        /// <summary>From the map's settings: log in with the test account, the one-time reward (a remote constant), the
+        /// map reloaded with the account's data; log out.</summary>
+        [Fact]
+        public void LogInWithFacebookAndOut()
+        {
+            string resources = Path.Combine(DataFolder, "swrve.json");
+            File.WriteAllText(resources, "{\"FACEBOOK_CONNECT_REWARD2\":{\"FACEBOOK_CONNECT_REWARD2\":\"1000\"}}");
+            using (new Env(("LANNODEX_FB_USER_ID", "1001"), ("LANNODEX_FB_USER_NAME", "Test Player"), ("LANNODEX_SWRVE_RESOURCES", resources)))
+            {
+                ReachMap();
+                int coins = Player.GetCoins();
+                Click("SettingsButton");
+                Click("m_facebookButton");
+                Run("wait 3");
+                Assert.True(FbService.instance.IsLoggedIn);
+                Assert.Contains("FacebookLoginRewardPopup(Clone)", Screen());
+                Click("FacebookLoginRewardPopup(Clone)/closeButton");
+                Assert.Equal(coins + 1000, Player.GetCoins());
+                Assert.True(Player.earnedFacebookIncent);
+                Assert.Contains(m_log, l => l.Contains("[LoadingScreenLoader] Loading levelName Collection"));
+                Run("wait 5");
+                Assert.Equal("1001", Player.facebookId);
+
+                Click("SettingsButton");
+                Click("m_facebookButton");
+                Assert.False(FbService.instance.IsLoggedIn);
+            }
+        }
     }
 }
