@@ -102,7 +102,7 @@ namespace Lannodex.Start
             Make.Set(papaQuestService, "m_iconDatabase", icons);
             Make.Set(papaQuestService, "m_coinInventory", inventory);
             var dailyGiftReloader = Make.Object("ReloadOnNewDailyGift", services.transform).AddComponent<ReloadOnNewDailyGift>();
-            Make.Object("ZDKUI", services.transform, typeof(RectTransform), typeof(ZDKUI));
+            ServicesScene.ZendeskUI(services.transform);
             Make.Object("LannodexSpineBuilder", services.transform, typeof(LannodexSpineBuilder));
             Make.Object("TransactionalManager", services.transform, typeof(TransactionalManager));
             Make.Object("CoroutineRunner", services.transform, typeof(CoroutineRunner));

@@ -18,5 +18,85 @@ namespace Lannodex.Start
             Make.Set(ad, "m_rewardSequenceHud", hud.GetComponentInChildren<RewardsSequenceHud>());
             freeCoins.SetActive(true);
         }
+
+        /// <summary>The help center (ZDKUI over the Zendesk SDK): its panels, tabs, ticket editor and the prefabs it fills
+        /// lists with; the ticket editor's send and back buttons call the public handlers, as wired in the Editor.</summary>
+        public static ZDKUI ZendeskUI(Transform parent)
+        {
+            GameObject go = Make.Object("ZDKUI", parent, typeof(RectTransform));
+            go.SetActive(false);
+            ZDKUI ui = go.AddComponent<ZDKUI>();
+            Make.Set(ui, "zdk", go.AddComponent<UnityZDK>());
+            Make.Set(ui, "inputBlocker", UI<Image>("InputBlocker", go.transform, false));
+            GameObject helpCenter = Make.Object("HelpCenter", go.transform, typeof(RectTransform));
+            helpCenter.SetActive(false);
+            Make.Set(ui, "helpCenter", helpCenter);
+            Make.Set(ui, "closeBtn", TextButton("CloseButton", helpCenter.transform));
+            // the tabs' labels are restyled before the help center shows, so they sit outside it
+            Make.Set(ui, "helpCenterButton", TextButton("HelpCenterButton", go.transform));
+            Make.Set(ui, "ticketsButton", TextButton("TicketsButton", go.transform));
+            foreach (string style in new[] { "buttonEnabledStyle", "buttonDisabledStyle", "categoryStyle", "sectionStyle", "articleStyle", "ticketStyle", "commentUserStyle", "commentSupportStyle" })
+                Make.Set(ui, style, new HCButtonStyle { textColor = Color.black, textSize = 40 });
+
+            Transform articleList = Panel("ArticleListPanel", helpCenter.transform);
+            Make.Set(ui, "articleListPanel", articleList);
+            Make.Set(ui, "articlesParent", Panel("Articles", articleList));
+            Transform articleView = Panel("ArticleViewPanel", helpCenter.transform);
+            Make.Set(ui, "articleViewPanel", articleView);
+            Make.Set(ui, "articleContent", Panel("ArticleContent", articleView));
+            Transform ticketList = Panel("TicketListPanel", helpCenter.transform);
+            Make.Set(ui, "ticketListPanel", ticketList);
+            Make.Set(ui, "ticketParent", Panel("Tickets", ticketList));
+            Make.Set(ui, "btnNewTicket", TextButton("NewTicketButton", ticketList));
+            Transform ticketView = Panel("TicketViewPanel", helpCenter.transform);
+            Make.Set(ui, "ticketViewPanel", ticketView);
+            Make.Set(ui, "ticketContent", Panel("TicketContent", ticketView));
+            Make.Set(ui, "ticketInputField", UI<InputField>("TicketInput", ticketView, true));
+            Button back = TextButton("TicketBackButton", ticketView);
+            back.onClick.AddListener(ui.OnTicketBackButonClicked);
+            Make.Set(ui, "ticketBackButton", back);
+            Button send = TextButton("TicketSendButton", ticketView);
+            send.onClick.AddListener(ui.OnTicketSendButtonClicked);
+            Make.Set(ui, "ticketSendButton", send);
+
+            // the prefabs the lists are filled from
+            Transform prefabs = Make.Object("Prefabs", go.transform, typeof(RectTransform)).transform;
+            prefabs.gameObject.SetActive(false);
+            GameObject hcButton = TextButton("HCButton", prefabs).gameObject;
+            Make.Set(ui, "hcButtonPrefab", hcButton);
+            Make.Set(ui, "hcContentPrefab", Panel("HCContent", prefabs).gameObject);
+            Make.Set(ui, "hcRulePrefab", UI<Image>("HCRule", prefabs, false).gameObject);
+            GameObject ticketButton = TextButton("TicketButton", prefabs).gameObject;
+            UI<Text>("Date", ticketButton.transform, false);
+            Make.Set(ui, "ticketButtonPrefab", ticketButton);
+            GameObject comment = UI<Image>("TicketComment", prefabs, false).gameObject;
+            UI<Text>("Lbl - Author", comment.transform, false);
+            UI<Text>("Lbl - Comment", comment.transform, false);
+            Make.Set(ui, "ticketComment", comment);
+            Make.Set(ui, "articleTextPrefab", UI<Text>("ArticleText", prefabs, false));
+            go.SetActive(true);
+            return ui;
+        }
+
+        static T UI<T>(string name, Transform parent, bool image) where T : Component
+        {
+            GameObject go = Make.Object(name, parent, typeof(RectTransform));
+            if (image)
+                go.AddComponent<Image>();
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>A button (Image, Button) with its label "Lbl".</summary>
+        static Button TextButton(string name, Transform parent)
+        {
+            Button button = UI<Button>(name, parent, true);
+            UI<Text>("Lbl", button.transform, false);
+            return button;
+        }
+
+        static Transform Panel(string name, Transform parent)
+        {
+            return Make.Object(name, parent, typeof(RectTransform), typeof(VerticalLayoutGroup)).transform;
+        }
     }
 }

@@ -306,5 +306,41 @@ namespace Lannodex.Tests
                 Assert.False(FbService.instance.IsLoggedIn);
             }
         }
+
+        // ---- support ----
+
+        /// <summary>Support from the settings: the help center (USE_ZENDESK_CLIENT 1), a ticket written and kept, the
+        /// tickets tab's mail link.</summary>
+        [Fact]
+        public void ContactSupport()
+        {
+            ReachMap();
+            Click("SettingsButton");
+            Click("m_supportButton");
+            Assert.NotNull(Host.Find("ZDKUI/HelpCenter"));
+            Click("NewTicketButton");
+            Run("type TicketInput The game is great");
+            Click("TicketSendButton");
+            Assert.NotNull(Host.Find("Tickets/Btn - The game is great"));
+            Click("TicketsButton");
+            Assert.Contains(m_log, l => l.StartsWith("OpenURL: mailto:support@studio.example"));
+            Click("ZDKUI/HelpCenter/CloseButton");
+            Assert.Null(Host.Find("ZDKUI/HelpCenter"));
+        }
+
+        [Fact]
+        public void SupportByMailWithoutTheZendeskClient()
+        {
+            string resources = Path.Combine(DataFolder, "swrve.json");
+            File.WriteAllText(resources, "{\"USE_ZENDESK_CLIENT\":{\"USE_ZENDESK_CLIENT\":\"0\"}}");
+            using (new Env(("LANNODEX_SWRVE_RESOURCES", resources)))
+            {
+                ReachMap();
+                Click("SettingsButton");
+                Click("m_supportButton");
+                Assert.Contains(m_log, l => l.StartsWith("OpenURL: mailto:gamesupport@helpdesk.example"));
+                Assert.Null(Host.Find("ZDKUI/HelpCenter"));
+            }
+        }
     }
 }
