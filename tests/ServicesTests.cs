@@ -278,14 +278,32 @@ namespace Lannodex.Tests
             }
         }
 
+        /// <summary>A remote constant (Swrve resource) for one test: the resources file and the setting naming it; the value
+        /// the process keeps is put back after.</summary>
+        IDisposable RemoteConstant(string key, int value)
+        {
+            var ints = (Dictionary<string, int>)typeof(GameConstants).GetField("ints", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            int saved = ints[key];
+            string resources = Path.Combine(DataFolder, "swrve.json");
+            File.WriteAllText(resources, "{\"" + key + "\":{\"" + key + "\":\"" + value + "\"}}");
+            var env = new Env(("LANNODEX_SWRVE_RESOURCES", resources));
+            return new Restore(() => { env.Dispose(); ints[key] = saved; });
+        }
+
+        sealed class Restore : IDisposable
+        {
+            readonly Action m_restore;
+            public Restore(Action restore) { m_restore = restore; }
+            public void Dispose() { m_restore(); }
+        }
+
         /// <summary>From the map's settings: log in with the test account, the one-time reward (a remote constant), the
         /// map reloaded with the account's data; log out.</summary>
         [Fact]
         public void LogInWithFacebookAndOut()
         {
-            string resources = Path.Combine(DataFolder, "swrve.json");
-            File.WriteAllText(resources, "{\"FACEBOOK_CONNECT_REWARD2\":{\"FACEBOOK_CONNECT_REWARD2\":\"1000\"}}");
-            using (new Env(("LANNODEX_FB_USER_ID", "1001"), ("LANNODEX_FB_USER_NAME", "Test Player"), ("LANNODEX_SWRVE_RESOURCES", resources)))
+            using (RemoteConstant("FACEBOOK_CONNECT_REWARD2", 1000))
+            using (new Env(("LANNODEX_FB_USER_ID", "1001"), ("LANNODEX_FB_USER_NAME", "Test Player")))
             {
                 ReachMap();
                 int coins = Player.GetCoins();
@@ -331,9 +349,7 @@ namespace Lannodex.Tests
         [Fact]
         public void SupportByMailWithoutTheZendeskClient()
         {
-            string resources = Path.Combine(DataFolder, "swrve.json");
-            File.WriteAllText(resources, "{\"USE_ZENDESK_CLIENT\":{\"USE_ZENDESK_CLIENT\":\"0\"}}");
-            using (new Env(("LANNODEX_SWRVE_RESOURCES", resources)))
+            using (RemoteConstant("USE_ZENDESK_CLIENT", 0))
             {
                 ReachMap();
                 Click("SettingsButton");
