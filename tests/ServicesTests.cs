@@ -358,5 +358,66 @@ namespace Lannodex.Tests
                 Assert.Null(Host.Find("ZDKUI/HelpCenter"));
             }
         }
+
+        // ---- rules ----
+
+        /// <summary>One heart per HEART_REGEN_TIME (30 min) up to HEART_LIMIT (5), the part-way time kept; extra hearts on
+        /// top; spending from full starts the timer; the unlimited booster makes playing free and shows ∞.</summary>
+        [Fact]
+        public void HeartRefillTimingAndCap()
+        {
+            DateTimeOffset start = DateTimeOffset.UtcNow.AddMinutes(-95);
+            ReachMap(p => { p.hearts = 1; p.heartReplenishStartTime = start; });
+            var hearts = UnityEngine.Object.FindObjectOfType<QuameVio.ExampleProject.HeartService>();
+            Assert.Equal(4, hearts.heartsRemaining);
+            Run("wait 1");
+            Assert.Equal(4, Player.hearts);
+            Assert.Equal(start.AddMinutes(90), Player.heartReplenishStartTime);
+            Assert.InRange(hearts.timeUntilNextHeart.Value.TotalMinutes, 24.9, 25.1);
+
+            Player.heartReplenishStartTime = DateTimeOffset.UtcNow.AddHours(-10);
+            Assert.Equal(5, hearts.heartsRemaining);
+            Assert.Null(hearts.timeUntilNextHeart);
+            hearts.AddExtraHeart(2);
+            Assert.Equal(7, hearts.heartsRemaining);
+            Assert.True(hearts.RemoveHeart());
+            Assert.Equal(4, Player.hearts);
+            Assert.InRange(hearts.timeUntilNextHeart.Value.TotalMinutes, 29.9, 30);
+
+            Player.hearts = 0;
+            Player.extraHearts = 0;
+            Assert.False(hearts.HasHearts);
+            hearts.GrantUnlimitedHeartsBooster(TimeSpan.FromHours(1));
+            Assert.True(hearts.HasHearts);
+            Run("wait 1");
+            string screen = Screen();
+            Assert.Contains("m_unlimitedIcon", screen);
+            Assert.Contains("m_countText \"\"", screen);
+        }
+
+        /// <summary>The balance is the ledger's sum, never below zero, a gain after a deficit pardons it; two devices'
+        /// ledgers merge by transaction id, so a grant seen on both counts once.</summary>
+        [Fact]
+        public void CoinLedgerSumAndMerge()
+        {
+            var p = new LannodexPlayerData();
+            p.AddCoinTransaction("a", 1000);
+            p.AddCoinTransaction("b", -1500);
+            Assert.Equal(0, p.GetCoins());
+            p.AddCoinTransaction("c", 200);
+            Assert.Equal(200, p.GetCoins());
+
+            ReachMap();
+            LannodexPlayerData local = Player;
+            local.AddCoinTransaction("shared", 100);
+            local.AddCoinTransaction("local-only", 10);
+            var remote = LannodexSaveService.Instance.GetNewSave();
+            remote.AddCoinTransaction("shared", 100);
+            remote.AddCoinTransaction("remote-only", 1);
+            int before = local.GetCoins();
+            var merge = typeof(LannodexSaveService).GetMethod("MergePlayerData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var merged = (LannodexPlayerData)merge.Invoke(LannodexSaveService.Instance, new object[] { local, remote });
+            Assert.Equal(before + 1, merged.GetCoins());
+        }
     }
 }
