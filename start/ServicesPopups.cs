@@ -4,6 +4,7 @@
 using System;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex;
+using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -30,6 +31,23 @@ namespace Lannodex.Start
                 return popup.gameObject;
             }, cache: false);
             Popups.Register("RewardsSequencePopup", BuildRewardsSequence, cache: false);
+            Popups.Register("MailboxPopup", BuildMailbox, cache: false);
+            Popups.Register("SendLivesPopup", BuildSendLives, cache: false);
+            Host.RegisterPrefab("Services/MailItem", () =>
+            {
+                GameObject go = Make.Object("MailItem", null, typeof(RectTransform), typeof(MailItem));
+                Make.Set(go.GetComponent<MailItem>(), "m_button", Child<Button>(go.GetComponent<MailItem>(), "MailButton", typeof(RectTransform), typeof(Image), typeof(Button)));
+                return go;
+            });
+            Host.RegisterPrefab("Services/SendLivesItem", () =>
+            {
+                GameObject go = Make.Object("SendLivesItem", null, typeof(RectTransform), typeof(SendLivesItem));
+                SendLivesItem item = go.GetComponent<SendLivesItem>();
+                Toggle toggle = Child<Toggle>(item, "FriendToggle", typeof(RectTransform), typeof(Image), typeof(Toggle));
+                toggle.onValueChanged.AddListener(item.HandleToggleClicked);
+                Make.Set(item, "m_toggleItem", toggle);
+                return go;
+            });
             Popups.Register("BuyHeartRefillPopup", () => Popup<BuyHeartRefillPopup>("BuyHeartRefillPopup").gameObject, cache: false);
         }
 
@@ -75,6 +93,28 @@ namespace Lannodex.Start
                     popup.RevealReward();
                 m_open = open;
             }
+        }
+
+        /// <summary>MailboxPopup: the list of friends' requests (MailItem prefab in a grid), send lives, Facebook.</summary>
+        static GameObject BuildMailbox()
+        {
+            MailboxPopup popup = Popup<MailboxPopup>("MailboxPopup");
+            Make.Set(popup, "m_mailItemPrefab", Resources.Load<MailItem>("Services/MailItem"));
+            Make.Set(popup, "m_mailGrid", Child<GridLayoutGroup>(popup, "MailGrid", typeof(RectTransform), typeof(GridLayoutGroup)));
+            return popup.gameObject;
+        }
+
+        /// <summary>SendLivesPopup: the friends (SendLivesItem prefab in a grid), select all, and the send button wired to
+        /// HandleSendLivesButtonClick as in the Editor.</summary>
+        static GameObject BuildSendLives()
+        {
+            SendLivesPopup popup = Popup<SendLivesPopup>("SendLivesPopup");
+            Make.Set(popup, "m_sendLivesItemPrefab", Resources.Load<SendLivesItem>("Services/SendLivesItem"));
+            Make.Set(popup, "m_sendLivesGrid", Child<GridLayoutGroup>(popup, "FriendsGrid", typeof(RectTransform), typeof(GridLayoutGroup)));
+            Button send = Child<Button>(popup, "SendLivesButton", typeof(RectTransform), typeof(Image), typeof(Button));
+            send.onClick.AddListener(popup.HandleSendLivesButtonClick);
+            Make.Set(popup, "m_sendLivesButton", send);
+            return popup.gameObject;
         }
 
         static Array BoosterObjects(MultiPurchaseSuccessPopupView popup, int count)

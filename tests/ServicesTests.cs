@@ -325,6 +325,68 @@ namespace Lannodex.Tests
             }
         }
 
+        // ---- friends and lives ----
+
+        /// <summary>Logged in with the test account (from the map's settings; the map reloads).</summary>
+        void LogIn()
+        {
+            Click("SettingsButton");
+            Click("m_facebookButton");
+            Run("wait 6");
+            Assert.True(FbService.instance.IsLoggedIn);
+        }
+
+        /// <summary>Send a life to a friend from the mailbox (a Facebook request "SentLife"), then collect one a friend sent.</summary>
+        [Fact]
+        public void SendAndCollectLives()
+        {
+            using (new Env(("LANNODEX_FB_USER_ID", "1001"), ("LANNODEX_FB_USER_NAME", "Test Player")))
+            {
+                Facebook.Unity.FacebookStandIn.AddFriend("2002", "Friend Two");
+                ReachMap(p => { p.hearts = 3; p.heartReplenishStartTime = DateTimeOffset.UtcNow; });
+                LogIn();
+                Click("m_mailButton");
+                Click("MailboxPopup(Clone)/m_sendButton");
+                Click("FriendToggle");
+                Click("SendLivesButton");
+                Assert.Contains(Facebook.Unity.FacebookStandIn.AppRequests, r => (string)r["data"] == "SentLife");
+
+                Facebook.Unity.FacebookStandIn.AddAppRequest("2002", "Friend Two", "A life for you", "SentLife");
+                Run("scene " + CollectionScene.Name);
+                Run("wait 6");
+                Click("m_mailButton");
+                Click("MailButton");
+                Assert.Equal(4, Player.hearts);
+                Assert.True(Player.recentHeartsRecieved["2002"] > DateTimeOffset.Now);
+            }
+        }
+
+        /// <summary>Once per friend per day: a friend just sent a life is not offered again, and a second life from a friend
+        /// whose life was accepted today stays out of the mailbox (S21: kept and checked by the friend's id).</summary>
+        [Fact]
+        public void LivesOncePerFriendPerDay()
+        {
+            using (new Env(("LANNODEX_FB_USER_ID", "1001"), ("LANNODEX_FB_USER_NAME", "Test Player")))
+            {
+                Facebook.Unity.FacebookStandIn.AddFriend("2002", "Friend Two");
+                ReachMap(p => { p.hearts = 3; p.heartReplenishStartTime = DateTimeOffset.UtcNow; p.recentHeartsRecieved["2002"] = DateTimeOffset.Now.AddHours(20); });
+                LogIn();
+                Click("m_mailButton");
+                Click("MailboxPopup(Clone)/m_sendButton");
+                Click("FriendToggle");
+                Click("SendLivesButton");
+                Click("m_mailButton");
+                Click("MailboxPopup(Clone)/m_sendButton");
+                Assert.Null(Host.Find("FriendToggle"));
+
+                Facebook.Unity.FacebookStandIn.AddAppRequest("2002", "Friend Two", "A life for you", "SentLife");
+                Run("scene " + CollectionScene.Name);
+                Run("wait 6");
+                Click("m_mailButton");
+                Assert.Null(Host.Find("MailButton"));
+            }
+        }
+
         // ---- support ----
 
         /// <summary>Support from the settings: the help center (USE_ZENDESK_CLIENT 1), a ticket written and kept, the

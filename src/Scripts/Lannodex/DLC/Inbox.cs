@@ -161,8 +161,8 @@ namespace QuameVio.Lannodex
                     string.IsNullOrEmpty(invite.senderName) ||
                     string.IsNullOrEmpty(invite.senderId))
                     continue;
-                if (LannodexSaveService.Instance.playerData.recentHeartsRecieved.ContainsKey(invite.senderName) &&
-                    LannodexSaveService.Instance.playerData.recentHeartsRecieved[invite.senderName] > DateTimeOffset.Now)
+                if (LannodexSaveService.Instance.playerData.recentHeartsRecieved.ContainsKey(invite.senderId) &&
+                    LannodexSaveService.Instance.playerData.recentHeartsRecieved[invite.senderId] > DateTimeOffset.Now)
                 {
                     continue;
                 }
