@@ -104,8 +104,10 @@ namespace Lannodex.Tests
             int coins = Player.GetCoins();
             Click("m_coinShopButton");
             Assert.Contains("CoinStorePopup(Clone)", Screen());
+            Assert.Contains(m_log, l => l.StartsWith("[Swrve] event iam.shop.opened"));
             Click("CoinPack1");
             Assert.Contains("PurchaseFailPopup(Clone)", Screen());
+            Assert.Contains(m_log, l => l.StartsWith("[Swrve] event iam.shop.closedWithoutPurchase"));
             Assert.Equal(coins, Player.GetCoins());
             Assert.Empty(StandInStore.ConfirmedTransactions);
         }
@@ -322,6 +324,31 @@ namespace Lannodex.Tests
                 Click("SettingsButton");
                 Click("m_facebookButton");
                 Assert.False(FbService.instance.IsLoggedIn);
+            }
+        }
+
+        /// <summary>From the title: the Facebook button shows for a player of 13 or over, the login's one-time reward,
+        /// then on to play; the button hides once logged in.</summary>
+        [Fact]
+        public void LogInWithFacebookFromTheTitle()
+        {
+            using (RemoteConstant("FACEBOOK_CONNECT_REWARD2", 1000))
+            using (new Env(("LANNODEX_FB_USER_ID", "1001"), ("LANNODEX_FB_USER_NAME", "Test Player")))
+            {
+                BootGame();
+                Assert.True(Host.RunUntil(() => Host.Find("OkayButton") != null, 10f));
+                Click("Number2");
+                Click("Number0");
+                Click("OkayButton");
+                Assert.True(Host.RunUntil(() => Host.Find("FacebookButton") != null, 30f));
+                int coins = Player.GetCoins();
+                Click("FacebookButton");
+                Run("wait 3");
+                Click("FacebookLoginRewardPopup(Clone)/closeButton");
+                Assert.Equal(coins + 1000, Player.GetCoins());
+                Assert.True(FbService.instance.IsLoggedIn);
+                Assert.Null(Host.Find("FacebookButton"));
+                Assert.Contains(m_log, l => l.StartsWith("[LoadingScreenLoader] Loading levelName"));
             }
         }
 
