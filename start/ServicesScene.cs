@@ -1,5 +1,5 @@
 // The services' objects in the scenes (issue 8), added by one hook line in each scene's builder: on the collection
-// map the free-coins video button (RewardedAdFreeCoins) beside the rewards sequence it pops.
+// map the free-coins video button (RewardedAdFreeCoins) beside the rewards sequence it pops, and the help center (ZDKUI).
 using QuameVio.Lannodex;
 using UnityEngine;
 using UnityEngine.UI;

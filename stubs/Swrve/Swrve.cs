@@ -132,7 +132,8 @@ namespace SwrveUnity.ResourceManager
                     return;
                 }
             }
-            JObject root = JObject.Parse(File.ReadAllText(path));
+            // attribute values are strings, as Swrve sends them (no date conversion)
+            JObject root = (JObject)JToken.ReadFrom(new JsonTextReader(new StringReader(File.ReadAllText(path))) { DateParseHandling = DateParseHandling.None });
             foreach (JProperty resource in root.Properties())
             {
                 Dictionary<string, string> attributes = new Dictionary<string, string>();
