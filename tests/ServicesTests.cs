@@ -152,6 +152,31 @@ namespace Lannodex.Tests
             Assert.Equal(coins + GameConstants.GetCoinQuantityForIap(FirstPack, false), Player.GetCoins());
         }
 
+        /// <summary>The store's layout by cohort (COINSTORE_LAYOUT_COHORT): A shows the second grid with its first three
+        /// packs rotated, B the third, any other the first; the largest pack comes first (STORE_PRICES_ASCENDING 0).</summary>
+        [Theory]
+        [InlineData("A", "ButtonGrid1/CoinPack2")]
+        [InlineData("B", "ButtonGrid2/CoinPack1")]
+        [InlineData("CONTROL", "ButtonGrid0/CoinPack1")]
+        public void StoreLayoutByCohort(string cohort, string firstPack)
+        {
+            var strings = (Dictionary<string, string>)typeof(GameConstants).GetField("strings", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            string saved = strings["COINSTORE_LAYOUT_COHORT"];
+            strings["COINSTORE_LAYOUT_COHORT"] = cohort;
+            try
+            {
+                ReachMap();
+                Click("m_coinShopButton");
+                Assert.Equal(1, new[] { "ButtonGrid0", "ButtonGrid1", "ButtonGrid2" }.Count(g => Host.Find(g) != null));
+                Click(firstPack);
+                Assert.Contains(m_log, l => l.StartsWith("StandInStore: purchase of " + FirstPack + " not paid"));
+            }
+            finally
+            {
+                strings["COINSTORE_LAYOUT_COHORT"] = saved;
+            }
+        }
+
         // ---- lives ----
 
         [Fact]
