@@ -152,6 +152,37 @@ namespace Lannodex.Tests
             Assert.Equal(coins + GameConstants.GetCoinQuantityForIap(FirstPack, false), Player.GetCoins());
         }
 
+        /// <summary>A paid purchase whose delivery did not finish (here: refused by the verification) stays pending at the
+        /// store; on the next start the store delivers it again, it is verified and, on the next visit to the map, its coins
+        /// arrive once (FulfillUnfulfilledAction).</summary>
+        [Fact]
+        public void InterruptedPurchaseIsDeliveredOnTheNextMapVisit()
+        {
+            ReachMap();
+            int coins = Player.GetCoins();
+            StandInStore.PayNextPurchase("test-receipt");
+            Click("m_coinShopButton");
+            Click("CoinPack1");
+            Assert.Equal(coins, Player.GetCoins());
+            Assert.Empty(StandInStore.ConfirmedTransactions);
+
+            // the next start, as a new process: the purchase service's state is a new one
+            Host.Reset();
+            var purchases = QuameVio.Purchasing.PurchaseService.Instance;
+            object fresh = Activator.CreateInstance(purchases.GetType(), true);
+            foreach (var field in purchases.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                field.SetValue(purchases, field.GetValue(fresh));
+            Sony.IapVerification.TestHookVerify = p => p.definition.id == FirstPack;
+            ReachMap();
+            Run("wait 2");
+            OpenGift();
+            Assert.Equal(coins + GameConstants.GetCoinQuantityForIap(FirstPack, false), Player.GetCoins());
+            Assert.Single(StandInStore.ConfirmedTransactions);
+            Run("scene " + CollectionScene.Name);
+            Run("wait 6");
+            Assert.Equal(coins + GameConstants.GetCoinQuantityForIap(FirstPack, false), Player.GetCoins());
+        }
+
         /// <summary>The store's layout by cohort (COINSTORE_LAYOUT_COHORT): A shows the second grid with its first three
         /// packs rotated, B the third, any other the first; the largest pack comes first (STORE_PRICES_ASCENDING 0).</summary>
         [Theory]

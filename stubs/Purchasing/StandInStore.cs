@@ -1,5 +1,7 @@
 // Stand-in for the app store behind Unity IAP: answers on the next frame, and every purchase fails UNPAID (UserCancelled)
 // unless a test has called StandInStore.PayNextPurchase. The game's own receipt validation and purchase checks still run.
+// As the app store does, a paid purchase the game has not confirmed stays pending for the account (kept in the device's
+// folder, store-pending.json) and is delivered again when the game next initializes the store.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -63,8 +65,42 @@ namespace StandIn
                 else
                 {
                     listener.OnInitialized(controller, controller);
+                    foreach (KeyValuePair<string, string[]> pending in LoadPending())
+                    {
+                        Product product = controller.products.WithID(pending.Value[0]);
+                        if (product == null)
+                        {
+                            continue;
+                        }
+                        product.transactionID = pending.Key;
+                        product.receipt = pending.Value[1];
+                        controller.PendingTransactions.Add(pending.Key);
+                        Debug.Log("StandInStore: pending purchase of " + product.definition.id + " delivered again, transaction " + pending.Key);
+                        if (controller.Listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete)
+                        {
+                            Confirm(controller, product);
+                        }
+                    }
                 }
             });
+        }
+
+        // transaction id -> [product id, receipt] of the paid purchases not yet confirmed
+        private static string PendingPath
+        {
+            get { return System.IO.Path.Combine(Host.DataPath, "store-pending.json"); }
+        }
+
+        private static Dictionary<string, string[]> LoadPending()
+        {
+            return System.IO.File.Exists(PendingPath)
+                ? JsonConvert.DeserializeObject<Dictionary<string, string[]>>(System.IO.File.ReadAllText(PendingPath))
+                : new Dictionary<string, string[]>();
+        }
+
+        private static void SavePending(Dictionary<string, string[]> pending)
+        {
+            System.IO.File.WriteAllText(PendingPath, JsonConvert.SerializeObject(pending));
         }
 
         // The purchase's answer: paid (if a test asked for it) or failed as cancelled by the user.
@@ -88,6 +124,9 @@ namespace StandIn
             });
             Debug.Log("StandInStore: purchase of " + product.definition.id + " paid, transaction " + transactionId);
             controller.PendingTransactions.Add(transactionId);
+            Dictionary<string, string[]> pending = LoadPending();
+            pending[transactionId] = new[] { product.definition.id, product.receipt };
+            SavePending(pending);
             if (controller.Listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete)
             {
                 Confirm(controller, product);
@@ -102,6 +141,11 @@ namespace StandIn
                 return;
             }
             s_Confirmed.Add(product.transactionID);
+            Dictionary<string, string[]> pending = LoadPending();
+            if (pending.Remove(product.transactionID))
+            {
+                SavePending(pending);
+            }
             Debug.Log("StandInStore: confirmed " + product.definition.id + " transaction " + product.transactionID);
         }
 
