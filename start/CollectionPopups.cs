@@ -74,6 +74,7 @@ namespace Lannodex.Start
                     on.isOn = true;
                     Make.Set(popup, toggle, on);
                 }
+                ServicesPopups.SettingsFacebookButton(popup);
                 return popup.gameObject;
             }, cache: false);
             Simple<AboutPopup>("AboutPopup");

@@ -51,6 +51,15 @@ namespace Lannodex.Start
             Popups.Register("BuyHeartRefillPopup", () => Popup<BuyHeartRefillPopup>("BuyHeartRefillPopup").gameObject, cache: false);
         }
 
+        /// <summary>The settings popup's Facebook button shows its state ("Connect", "Log Out"…) with FacebookButton on it.</summary>
+        public static void SettingsFacebookButton(MivilinSettingsPopup popup)
+        {
+            Button button = Child<Button>(popup, "m_facebookButton", typeof(RectTransform), typeof(Image), typeof(Button));
+            Make.Object("Label", button.transform, typeof(RectTransform), typeof(Text));
+            button.gameObject.AddComponent<FacebookButton>();
+            Make.Set(popup, "m_facebookButton", button);
+        }
+
         /// <summary>CoinStorePopup: a header, a background and the three button grids (CONTROL, A, B), six packs each.</summary>
         static GameObject BuildCoinStore()
         {

@@ -46,9 +46,10 @@ namespace Lannodex.Tests
             base.Dispose();
         }
 
-        /// <summary>Boots as the start does, as a returning player past the first-time steps, and loads the map.</summary>
+        /// <summary>Boots as the start does, as a returning player of 20 past the first-time steps, and loads the map.</summary>
         void ReachMap(Action<LannodexPlayerData> more = null)
         {
+            PlayerPrefs.SetInt("AgeGateKey", 20);
             BootGame();
             Assert.True(Host.RunUntil(() => Host.Find("PlayButton") != null, 30f));
             LannodexPlayerData p = Player;
@@ -355,8 +356,13 @@ namespace Lannodex.Tests
             public void Dispose() { m_restore(); }
         }
 
-        /// <summary>From the map's settings: log in with the test account, the one-time reward (a remote constant), the
-        /// map reloaded with the account's data; log out.</summary>
+        static string FacebookLabel()
+        {
+            return Host.Find("m_facebookButton/Label").GetComponent<UnityEngine.UI.Text>().text;
+        }
+
+        /// <summary>From the map's settings: the Facebook button's state, log in with the test account, the one-time reward
+        /// (a remote constant), the map reloaded with the account's data; log out.</summary>
         [Fact]
         public void LogInWithFacebookAndOut()
         {
@@ -366,6 +372,7 @@ namespace Lannodex.Tests
                 ReachMap();
                 int coins = Player.GetCoins();
                 Click("SettingsButton");
+                Assert.Equal("Connect", FacebookLabel());
                 Click("m_facebookButton");
                 Run("wait 3");
                 Assert.True(FbService.instance.IsLoggedIn);
@@ -378,8 +385,10 @@ namespace Lannodex.Tests
                 Assert.Equal("1001", Player.facebookId);
 
                 Click("SettingsButton");
+                Assert.Equal("Log Out", FacebookLabel());
                 Click("m_facebookButton");
                 Assert.False(FbService.instance.IsLoggedIn);
+                Assert.Equal("Connect", FacebookLabel());
             }
         }
 
