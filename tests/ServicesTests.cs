@@ -47,9 +47,9 @@ namespace Lannodex.Tests
         }
 
         /// <summary>Boots as the start does, as a returning player of 20 past the first-time steps, and loads the map.</summary>
-        void ReachMap(Action<LannodexPlayerData> more = null)
+        void ReachMap(Action<LannodexPlayerData> more = null, int age = 20)
         {
-            PlayerPrefs.SetInt("AgeGateKey", 20);
+            PlayerPrefs.SetInt("AgeGateKey", age);
             BootGame();
             Assert.True(Host.RunUntil(() => Host.Find("PlayButton") != null, 30f));
             LannodexPlayerData p = Player;
@@ -262,6 +262,22 @@ namespace Lannodex.Tests
             Assert.InRange(Player.GetCoins() - coins, 50, 149);
             Assert.True(Player.rvLastViewTimeCollection > DateTimeOffset.Now.AddMinutes(-1));
             Assert.Null(Host.Find("VideoButton"));
+        }
+
+        /// <summary>The display rules: no video before the player has passed RAD_RULES_CONDITIONS' minimumLevel; a video
+        /// for a player under 13 is asked for as child-directed (COPPA).</summary>
+        [Theory]
+        [InlineData(20, 2, true, "False")]
+        [InlineData(10, 2, true, "True")]
+        [InlineData(20, -1, false, null)]
+        public void AdDisplayRules(int age, int lastLevelCompleted, bool offered, string childDirected)
+        {
+            ReachMap(p => p.lastLevelCompleted = lastLevelCompleted, age);
+            Assert.Equal(offered, Host.RunUntil(() => Host.Find("VideoButton") != null, 45f));
+            if (childDirected != null)
+                Assert.Contains(m_log, l => l.StartsWith("[Ads] rewarded video loaded") && l.EndsWith("child-directed: " + childDirected + ")"));
+            else
+                Assert.DoesNotContain(m_log, l => l.StartsWith("[Ads] rewarded video loaded"));
         }
 
         // ---- deep links ----

@@ -76,7 +76,7 @@ namespace GoogleMobileAds.Api
             {
                 m_loading = false;
                 m_loaded = true;
-                StandIn.Host.WriteLog("[Ads] rewarded video loaded (" + adUnitId + ")");
+                StandIn.Host.WriteLog("[Ads] rewarded video loaded (" + adUnitId + ", child-directed: " + request.TagForChildDirectedTreatment + ")");
                 OnAdLoaded?.Invoke(this, EventArgs.Empty);
             });
         }
