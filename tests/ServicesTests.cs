@@ -293,7 +293,7 @@ namespace Lannodex.Tests
             Assert.Contains("PurchaseSuccessPopup(Clone)", Screen());
         }
 
-        /// <summary>Each link form: boosters, a rewards bundle, the shop, and an offer bought through the store with the
+        /// <summary>Each link form: boosters, a rewards bundle, the shop, the settings, the support mail, and an offer bought through the store with the
         /// registered SKU prefix (S24), its saved reward cleared once delivered (S22); unpaid it gives nothing.</summary>
         [Fact]
         public void DeepLinkForms()
@@ -315,6 +315,13 @@ namespace Lannodex.Tests
             Run("wait 1");
             Assert.Contains("CoinStorePopup(Clone)", Screen());
             Click("closeButton");
+
+            Run("deeplink showSettings");
+            Run("wait 1");
+            Assert.Contains("SettingsPopup(Clone)", Screen());
+            Click("SettingsPopup(Clone)/closeButton");
+            Run("deeplink emailSupport");
+            Assert.Contains(m_log, l => l.StartsWith("OpenURL: mailto:support@studio.example"));
 
             Run("deeplink iap-coinpack2-7000");
             Run("wait 2");
