@@ -11,6 +11,7 @@ namespace Lannodex.Start
             GameplayScene.Register();
             GameplayTestGame.Register();
             CollectionScene.Register();
+            ServicesPopups.Register();
             LevelEditorScene.Register();
             MiniMapScene.Register();
         }

@@ -96,7 +96,7 @@ namespace Lannodex.Start
             Make.Set(papaQuestService, "m_iconDatabase", icons);
             Make.Set(papaQuestService, "m_coinInventory", inventory);
             var dailyGiftReloader = Make.Object("ReloadOnNewDailyGift", services.transform).AddComponent<ReloadOnNewDailyGift>();
-            Make.Object("ZDKUI", services.transform, typeof(RectTransform), typeof(ZDKUI));
+            ServicesScene.ZendeskUI(services.transform);
             Make.Object("LannodexSpineBuilder", services.transform, typeof(LannodexSpineBuilder));
             Make.Object("TransactionalManager", services.transform, typeof(TransactionalManager));
             Make.Object("CoroutineRunner", services.transform, typeof(CoroutineRunner));
@@ -161,6 +161,7 @@ namespace Lannodex.Start
 
             GameObject settingsButton = Make.Object("SettingsButton", hudObject.transform, typeof(RectTransform), typeof(Image), typeof(Button));
             settingsButton.GetComponent<Button>().onClick.AddListener(hud.OpenSettingsPopup);
+            ServicesScene.Collection(hudObject);
             Make.Set(hud, "m_inventory", inventory);
             Make.Set(hud, "m_heartService", heartService);
             Make.Set(hud, "m_coinCountPrefab", Resources.Load<CoinCountHud>("Collection/CoinCountHud"));
