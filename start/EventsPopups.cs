@@ -52,19 +52,18 @@ namespace Lannodex.Start
             }, cache: false);
         }
 
-        /// <summary>The box's "Open" clip and its animation event: once the box opens, the first reward is revealed.</summary>
+        /// <summary>The box's "Open" clip and its animation event: each time the box opens, a reward is revealed.</summary>
         public class BoxOpenedEvent : MonoBehaviour
         {
             public RewardsSequencePopup popup;
-            bool m_revealed;
+            bool m_open;
 
             void Update()
             {
-                if (!m_revealed && GetComponent<Animator>().GetBool("Open"))
-                {
-                    m_revealed = true;
+                bool open = GetComponent<Animator>().GetBool("Open");
+                if (open && !m_open)
                     popup.RevealReward();
-                }
+                m_open = open;
             }
         }
 

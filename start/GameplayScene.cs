@@ -52,6 +52,8 @@ namespace Lannodex.Start
             HeartService hearts = services.AddComponent<HeartService>();
             PapaQuestService papaQuests = services.AddComponent<PapaQuestService>();
             MivilinInventory inventory = services.AddComponent<MivilinInventory>();
+            Make.Set(papaQuests, "m_iconDatabase", Database<IconDatabase>());
+            Make.Set(papaQuests, "m_coinInventory", inventory);
             services.AddComponent<CoroutineRunner>();
             GameObject video = Make.Object("RewardedVideoAttachment", services.transform, typeof(RewardedVideoAttachment));
             Make.Set(video.GetComponent<RewardedVideoAttachment>(), "defaultParent", services.transform);

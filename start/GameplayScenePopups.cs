@@ -19,7 +19,6 @@ namespace Lannodex.Start
             Popups.Register("MissionTallyPopup", () => Popup("MissionTallyPopup", typeof(MissionTallyPopupView)));
             Popups.Register("HeftysChallengeLeaderboardPopup", BuildHeftysPopup);
             Popups.Register("GymLevelsPopup", BuildGymLevelsPopup);
-            Popups.Register("CoinStorePopup", () => Popup("CoinStorePopup", typeof(CoinStorePopup)));
             Popups.Register("LoseHeartWarningPopup", () => Popup("LoseHeartWarningPopup", typeof(ConfirmCancelPopup)));
             Popups.Register("WontLoseHeartWarningPopup", () => Popup("WontLoseHeartWarningPopup", typeof(ConfirmCancelPopup)));
         }

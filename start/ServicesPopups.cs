@@ -30,7 +30,6 @@ namespace Lannodex.Start
                 Make.Set(popup, "m_boosterObjects", BoosterObjects(popup, 4));
                 return popup.gameObject;
             }, cache: false);
-            Popups.Register("RewardsSequencePopup", BuildRewardsSequence, cache: false);
             Popups.Register("MailboxPopup", BuildMailbox, cache: false);
             Popups.Register("SendLivesPopup", BuildSendLives, cache: false);
             Host.RegisterPrefab("Services/MailItem", () =>
@@ -73,35 +72,6 @@ namespace Lannodex.Start
             }
             Make.Set(popup, "m_buttonGrids", grids);
             return popup.gameObject;
-        }
-
-        /// <summary>RewardsSequencePopup: the gift box (its default look first), the click-through, the reward icon; the
-        /// box's open clip calls RevealReward by an animation event (BoxOpenedEvent).</summary>
-        static GameObject BuildRewardsSequence()
-        {
-            RewardsSequencePopup popup = Popup<RewardsSequencePopup>("RewardsSequencePopup");
-            Make.Set(popup, "canvasGroup", popup.GetComponent<CanvasGroup>());
-            Make.Set(popup, "m_clickthroughButton", Child<Button>(popup, "ClickThroughButton", typeof(RectTransform), typeof(Image), typeof(Button)));
-            Make.Set(popup, "m_boxAnim", Child<Animator>(popup, "Box", typeof(RectTransform), typeof(Animator)));
-            Make.Set(popup, "m_ghostSystem", Child<ParticleSystem>(popup, "GhostGifts", typeof(ParticleSystem), typeof(ParticleSystemRenderer)));
-            popup.m_boxImagesArray = new[] { new RewardsSequencePopup.BoxImages { boxId = "default" } };
-            popup.gameObject.AddComponent<BoxOpenedEvent>();
-            return popup.gameObject;
-        }
-
-        /// <summary>The box's "Open" clip ends with an animation event calling RevealReward.</summary>
-        sealed class BoxOpenedEvent : MonoBehaviour
-        {
-            bool m_open;
-
-            void Update()
-            {
-                RewardsSequencePopup popup = GetComponent<RewardsSequencePopup>();
-                bool open = ((Animator)Make.Get(popup, "m_boxAnim")).GetBool("Open");
-                if (open && !m_open)
-                    popup.RevealReward();
-                m_open = open;
-            }
         }
 
         /// <summary>MailboxPopup: the list of friends' requests (MailItem prefab in a grid), send lives, Facebook.</summary>

@@ -281,6 +281,14 @@ namespace Lannodex.Tests
         [Fact]
         public void UnlimitedHeartsEventShowsItsPopupOncePerEventAndTheInfiniteHud()
         {
+            // the build's CDN has no live unlimited-hearts event (it would make every life free): this test serves one
+            string cdn = Path.Combine(DataFolder, "cdn");
+            Directory.CreateDirectory(cdn);
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "cdn")))
+                File.Copy(file, Path.Combine(cdn, Path.GetFileName(file)));
+            File.WriteAllText(Path.Combine(cdn, "UnlimitedHeartsEventDatabase.json"), QuameVio.Encryption.Encrypt(
+                "[{\"cohort\":\"CONTROL\",\"events\":[{\"id\":\"hearts_live\",\"startDate\":\"2026-01-01\",\"hourDuration\":87672,\"messageLocalizationId\":\"UnlimitedHearts_Message\"}]}]"));
+            StartServer(cdn);
             ReachMap(5, Quiet("hearts"));
             Assert.True(Until("UnlimitedHeartsEventPopup"));
             Assert.Equal("hearts_live", Player.currentUnlimitedHeartsEvent);

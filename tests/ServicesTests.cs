@@ -81,10 +81,10 @@ namespace Lannodex.Tests
         /// <summary>Taps the rewards sequence's gift box until it has handed out every reward and closed.</summary>
         void OpenGift()
         {
-            Assert.True(Host.RunUntil(() => Host.Find("RewardsSequencePopup(Clone)/ClickThroughButton") != null, 5f));
-            for (int i = 0; i < 8 && Host.Find("RewardsSequencePopup(Clone)/ClickThroughButton") != null; i++)
-                Click("RewardsSequencePopup(Clone)/ClickThroughButton");
-            Assert.Null(Host.Find("RewardsSequencePopup(Clone)/ClickThroughButton"));
+            Assert.True(Host.RunUntil(() => Host.Find("RewardsSequencePopup(Clone)/m_clickthroughButton") != null, 5f));
+            for (int i = 0; i < 8 && Host.Find("RewardsSequencePopup(Clone)/m_clickthroughButton") != null; i++)
+                Click("RewardsSequencePopup(Clone)/m_clickthroughButton");
+            Assert.Null(Host.Find("RewardsSequencePopup(Clone)/m_clickthroughButton"));
         }
 
         string Screen()
