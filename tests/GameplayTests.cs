@@ -9,19 +9,21 @@ using QuameVio.Popups;
 using StandIn;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Lannodex.Tests
 {
     public class GameplayTests : World, IDisposable
     {
-        readonly ITestOutputHelper m_out;
         readonly StringWriter m_log = new StringWriter();
 
-        public GameplayTests(ITestOutputHelper output)
+        public GameplayTests()
         {
-            m_out = output;
             Host.Log += OnLog;
+            // The level configuration is static game state: each test starts from none, as a fresh process does.
+            foreach (string key in new[] { "startBoosters", "isGymLevel", "gymDataKey", "isTesting", "isInfinity", "isMiniMapLevel", "levelIndex" })
+            {
+                BaseGameInitializer.SetLevelConfiguration(key, null);
+            }
         }
 
         void OnLog(string line) { m_log.WriteLine(line); }
@@ -35,35 +37,13 @@ namespace Lannodex.Tests
         /// <summary>Boots, sets the level configuration as the title (level 0: index -1) or the map does, loads the scene.</summary>
         LannodexBubbleShooter Play(int levelIndex)
         {
-            Program.Settings();
-            Program.Boot();
-            EnsureBootObjects();
+            BootGame();
             BaseGameInitializer.SetLevelConfiguration("levelIndex", levelIndex);
             BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
             BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
             Run("scene " + GameplayScene.SceneName);
             Run("wait 1");
             return UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
-        }
-
-        /// <summary>The title scene's boot objects (SonyInitializer and the services it reads), when the first scene made none.</summary>
-        static void EnsureBootObjects()
-        {
-            if (UnityEngine.Object.FindObjectOfType<Sony.SonyInitializer>() != null)
-            {
-                return;
-            }
-            GameObject sony = new GameObject("SonyInitializer");
-            foreach (Type type in new[] { typeof(Sony.SonyLog), typeof(GameConstants), typeof(Sony.Analytics), typeof(Sony.Advertising),
-                typeof(Sony.SonyUtility), typeof(Sony.Deeplinks), typeof(Sony.IapVerification), typeof(Sony.IAM), typeof(Sony.LocalNotifications) })
-            {
-                sony.AddComponent(type);
-            }
-            Make.Object("SwrveComponent", sony.transform, typeof(SwrveComponent));
-            Make.Object("LannodexDynamoDB", sony.transform, typeof(LannodexDynamoDB));
-            Make.Object("TransactionalManager", sony.transform, typeof(TransactionalManager));
-            sony.AddComponent<Sony.SonyInitializer>();
-            Host.Frame();
         }
 
         string Run(string line)
@@ -268,9 +248,7 @@ namespace Lannodex.Tests
         [Fact]
         public void MoreBubblesBoosterAddsThreeAndQuittingBeforeAShotRefundsIt()
         {
-            Program.Settings();
-            Program.Boot();
-            EnsureBootObjects();
+            BootGame();
             LannodexPlayerData player = LannodexSaveService.Instance.playerData;
             player.highestLevelCompletedIndex = 5;
             player.boosterInventory.Add(BoosterType.MoreBubbles, 1);
@@ -326,9 +304,7 @@ namespace Lannodex.Tests
         [Fact]
         public void InfinityLevelFromThePlaylistIsWonAndCounted()
         {
-            Program.Settings();
-            Program.Boot();
-            EnsureBootObjects();
+            BootGame();
             LannodexPlayerData player = LannodexSaveService.Instance.playerData;
             ILevelData level = InfinityModeLevelDatabase.GetInfinityLevel(player.highestInfinityLevelCompleted, ref player.infinityLevelsPlayed, player.currentInfinityLevelInfo);
             Assert.NotNull(level);
@@ -498,6 +474,10 @@ namespace Lannodex.Tests
             Assert.Equal(text.bubbles.Select(b => b.bubbleType + ":" + b.bubbleData["col"] + "," + b.bubbleData["row"]),
                 flat.bubbles.Select(b => b.bubbleType + ":" + b.bubbleData["col"] + "," + b.bubbleData["row"]));
             Assert.Equal(new[] { "Acorn", "Acorn" }, flat.bubbles.Where(b => b.bubbleType == 2).Select(b => ItemBubble.GetItemId(b.bubbleData)));
+            ILevelData zipped;   // the same level zipped and encrypted, as the infinity playlist holds it
+            Assert.True(new LannodexLevelLoader().TryLoadFromResourcesPath("LannodexLevelData/EndlessPlaylist/MediumLevels/level_1", out zipped));
+            Assert.Equal(text.bubbles.Count, zipped.bubbles.Count);
+            Assert.Equal(text.GameMode, zipped.GameMode);
         }
     }
 }
