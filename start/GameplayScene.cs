@@ -5,6 +5,7 @@
 // (0, -7) (pixel 540, 288), the next bubble at (-1.5, -7.8) (pixel 396, 211).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using HutongGames.PlayMaker;
 using QuameVio.BubbleShooter;
 using QuameVio.ExampleProject;
@@ -36,6 +37,7 @@ namespace Lannodex.Start
             Host.RegisterPrefab(Prefabs + "LannodexBubbleShooter", BuildShooter);
             Host.RegisterPrefab(Prefabs + "LannodexActualGame", BuildActualGame);
             GameplayPopups.Register();
+            GameplayBubbles.Register();
         }
 
         static void BuildScene()
@@ -133,7 +135,7 @@ namespace Lannodex.Start
                 new BubbleDatabase.BubbleTypePrefabPair { bubbleType = 1, prefab = Resources.Load<GameObject>(Prefabs + "ColoredBubble") },
                 new BubbleDatabase.BubbleTypePrefabPair { bubbleType = 2, prefab = Resources.Load<GameObject>(Prefabs + "ItemBubble") },
                 new BubbleDatabase.BubbleTypePrefabPair { bubbleType = 33, prefab = Resources.Load<GameObject>(Prefabs + "NpcBubble") },
-            });
+            }.Concat(GameplayBubbles.Entries()).ToArray());
             return database;
         }
 

@@ -1,7 +1,7 @@
 // The "LannodexLevelEditor" scene builder (see Builders): the LannodexLevelEditor object with its board, grid drawer,
 // views, ink slots and every paintable of the first commit, and the prefabs and bubble database the editor uses.
 // Bubble type ids of the editor's BubbleDatabase (the first commit's asset is missing): 0 random fallback, 1 coloured,
-// 2 item, 33 NPC, 40.. the special bubbles below (EditorBubbles).
+// 2 item, 33 NPC, the special bubbles below (EditorBubbles) with the gameplay scene's ids (GameplayBubbles.Types).
 using System;
 using System.Collections.Generic;
 using QuameVio.BubbleShooter;
@@ -28,11 +28,11 @@ namespace Lannodex.Start
             (BubbleTypes.Regular, typeof(ColoredBubble)),
             (2, typeof(ItemBubble)),
             (33, typeof(NpcBubble)),
-            (40, typeof(RetractableSpikeBubble)),
-            (41, typeof(VanishingBubble)),
-            (42, typeof(DoubleColorBubble)),
+            (95, typeof(RetractableSpikeBubble)),
+            (97, typeof(VanishingBubble)),
+            (12, typeof(DoubleColorBubble)),
             (43, typeof(FogBubble)),
-            (44, typeof(FreeFloatingBubble)),
+            (100, typeof(FreeFloatingBubble)),
             (45, typeof(FreezeBallBubble)),
             (46, typeof(GhostBubble)),
             (47, typeof(CoverBubble)),
@@ -40,7 +40,7 @@ namespace Lannodex.Start
             (49, typeof(LannodexMagicMirrorBubble)),
             (50, typeof(LannodexMagicCauldronBubble)),
             (51, typeof(PrimeExplodeBubble)),
-            (52, typeof(ButterflyBubble)),
+            (92, typeof(ButterflyBubble)),
             (53, typeof(LannodexDuplicatorBubble)),
         };
 
@@ -164,11 +164,11 @@ namespace Lannodex.Start
             Paintable<RemoveBubblePaintable>(obstacles, "RemoveBubblePaint", -1, "remove", false);
             Paintable<RemoveBubbleLayerPaintable>(obstacles, "RemoveLayerPaint", 1, "removeLayer", false);
             Paintable<BubblePaintable>(obstacles, "ItemPaint", 2, "item", true);
-            Paintable<RetractableSpikeBubblePaintable>(obstacles, "RetractableSpikePaint", 40, "retractableSpike", true);
-            Paintable<VanishingBubblePaintable>(obstacles, "VanishingPaint", 41, "vanishing", true);
-            Paintable<DoubleColorPaintable>(obstacles, "DoubleColorPaint", 42, "doubleColor", true);
+            Paintable<RetractableSpikeBubblePaintable>(obstacles, "RetractableSpikePaint", 95, "retractableSpike", true);
+            Paintable<VanishingBubblePaintable>(obstacles, "VanishingPaint", 97, "vanishing", true);
+            Paintable<DoubleColorPaintable>(obstacles, "DoubleColorPaint", 12, "doubleColor", true);
             Paintable<FogBubblePaintable>(obstacles, "FogPaint", 43, "fog", true);
-            Paintable<FreeFloatingBubblePaintable>(obstacles, "FreeFloatingPaint", 44, "freeFloating", true);
+            Paintable<FreeFloatingBubblePaintable>(obstacles, "FreeFloatingPaint", 100, "freeFloating", true);
             Paintable<FreezeBallPaintable>(obstacles, "FreezeBallPaint", 45, "freezeBall", true);
             Paintable<GhostBubblePaintable>(obstacles, "GhostPaint", 46, "ghost", true);
             Paintable<CoverBubblePaintable>(obstacles, "CoverPaint", 47, "cover", true);
@@ -176,7 +176,7 @@ namespace Lannodex.Start
             Paintable<LannodexMagicMirrorPaintable>(obstacles, "MagicMirrorPaint", 49, "magicMirror", true);
             Paintable<MagicCauldronBubblePaintable>(obstacles, "MagicCauldronPaint", 50, "magicCauldron", true);
             Paintable<PrimeExplodeBubblePaintable>(obstacles, "PrimeExplodePaint", 51, "primeExplode", true);
-            ButterflyBubblePaintable butterfly = Paintable<ButterflyBubblePaintable>(obstacles, "ButterflyPaint", 52, "butterfly", true);
+            ButterflyBubblePaintable butterfly = Paintable<ButterflyBubblePaintable>(obstacles, "ButterflyPaint", 92, "butterfly", true);
             butterfly.color = BubbleColorMask.Red;
             Paintable<LannodexDuplicatorBubblePaintable>(obstacles, "DuplicatorPaint", 53, "duplicator", true);
 

@@ -1,0 +1,137 @@
+// The special bubbles, boosters, supers and the boss level in a running gameplay scene (a level set as the gym list does).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Lannodex.Start;
+using QuameVio.BubbleShooter;
+using QuameVio.Lannodex;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+namespace Lannodex.Tests
+{
+    public class BubblesTests : World, IDisposable
+    {
+        readonly StringWriter m_log = new StringWriter();
+
+        public BubblesTests()
+        {
+            Host.Log += OnLog;
+            foreach (string key in new[] { "startBoosters", "isGymLevel", "gymDataKey", "isTesting", "isInfinity", "isMiniMapLevel", "levelIndex" })
+                BaseGameInitializer.SetLevelConfiguration(key, null);
+        }
+
+        void OnLog(string line) { m_log.WriteLine(line); }
+
+        void IDisposable.Dispose()
+        {
+            Host.Log -= OnLog;
+            base.Dispose();
+        }
+
+        string Run(string line)
+        {
+            var output = new StringWriter();
+            Commands.Run(line, output);
+            return output.ToString();
+        }
+
+        static string Fsm(BubbleShooter shooter) { return shooter.GetComponent<PlayMakerFSM>().ActiveStateName; }
+
+        void Shoot(int x, int y)
+        {
+            LannodexBubbleShooter shooter = UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+            Run("press 540 288");
+            Run("drag " + x + " " + y);
+            Run("release " + x + " " + y);
+            Host.RunUntil(() => Fsm(shooter) != "Wait For Shot", 1f);
+            Host.RunUntil(() => Fsm(shooter) == "Wait For Shot" || shooter.GameIsOver || Fsm(shooter) == "Win" || Fsm(shooter) == "Lose", 10f);
+        }
+
+        /// <summary>A level as the level files hold it. A cell: '.' empty, R/B/Y/G a basic bubble, "id" or "id:R" a bubble
+        /// of that type (and colour), "2" an Acorn item.</summary>
+        static QuameVio.Lannodex.LannodexLevelData Level(string mode, short bubbleCount, params string[] rows)
+        {
+            var level = new QuameVio.Lannodex.LannodexLevelData { GameMode = mode, bubbleCount = bubbleCount, rowCount = rows.Length };
+            level.bubbles = new List<BubbleTypeBubbleDataPair>();
+            for (int row = 0; row < rows.Length; row++)
+            {
+                string[] cells = rows[row].Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                for (int col = 0; col < cells.Length; col++)
+                {
+                    foreach (string cell in cells[col].Split('+'))
+                    {
+                        if (cell == ".")
+                            continue;
+                        var data = new Dictionary<string, object> { { "col", col }, { "row", row } };
+                        string[] parts = cell.Split(':');
+                        bool basic = char.IsLetter(parts[0][0]);
+                        int type = basic ? 1 : int.Parse(parts[0]);
+                        string color = basic ? parts[0] : parts.Length > 1 ? parts[1] : null;
+                        if (color != null)
+                            data["colorMask"] = (int)Color(color);
+                        if (type == 2)
+                            data["item"] = "Acorn";
+                        else if (type != 1)
+                            foreach (var key in Specials)
+                                data[key.Key] = key.Value;
+                        for (int i = 2; i < parts.Length; i++)
+                            data[parts[i].Split('=')[0]] = int.Parse(parts[i].Split('=')[1]);
+                        level.bubbles.Add(new BubbleTypeBubbleDataPair { bubbleType = type, bubbleData = data });
+                    }
+                }
+            }
+            level.startingBubbles = new ObservedList<BubbleColorMask> { BubbleColorMask.Red, BubbleColorMask.Red, BubbleColorMask.Red };
+            return level;
+        }
+
+        /// <summary>The keys a level file holds for a special bubble (as FlatLevelData gives them back).</summary>
+        static readonly Dictionary<string, object> Specials = new Dictionary<string, object>
+        {
+            { "layer", 0 }, { "isOn", true }, { "isCauldronActive", true }, { "CauldronRadius", 1 }, { "GhostVis", true }, { "primed", false },
+            { "BlastIndex", 0 }, { "RotationIndex", 0 }, { "LeftColor", (int)BubbleColorMask.Red }, { "RightColor", (int)BubbleColorMask.Blue },
+        };
+
+        static BubbleColorMask Color(string c)
+        {
+            return "RBYG".IndexOf(c) switch { 0 => BubbleColorMask.Red, 1 => BubbleColorMask.Blue, 2 => BubbleColorMask.Yellow, _ => BubbleColorMask.Green };
+        }
+
+        /// <summary>Boots, plays the level through the gym configuration and Play on its level info popup.</summary>
+        LannodexBubbleShooter PlayGym(ILevelData level)
+        {
+            BootGame();
+            BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
+            BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
+            BaseGameInitializer.SetLevelConfiguration("levelIndex", 65);
+            BaseGameInitializer.SetLevelConfiguration("isGymLevel", true);
+            BaseGameInitializer.SetLevelConfiguration("gymDataKey", level);
+            Run("scene " + GameplayScene.SceneName);
+            Run("wait 1");
+            Run("click LevelInfoPopup(Clone)/confirmButton");
+            Run("wait 1");
+            return UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+        }
+
+        [Fact]
+        public void EveryBubbleTypeIsPlacedByALevelFile()
+        {
+            var rows = new List<string>();
+            int[] overlays = { 43, 46, 47, 49, 92 };
+            var types = GameplayBubbles.Types.Where(t => t.type < 102).Select(t => t.type).ToList();
+            for (int i = 0; i < types.Count; i += 5)
+                rows.Add(string.Join(" ", types.Skip(i).Take(5).Select(t => overlays.Contains(t) ? "Y+" + t : t + ":R")) + " R R R R R R");
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 5, rows.ToArray()));
+            Assert.Equal("Wait For Shot", Fsm(shooter));
+            var placed = new HashSet<int>();
+            foreach (BaseBubble bubble in UnityEngine.Object.FindObjectsOfType<BaseBubble>())
+                if (bubble.board != null && shooter.Board.GetCell(bubble.col, bubble.row, bubble.layer) == (IBubble)bubble)
+                    placed.Add(bubble.bubbleType);
+            Assert.Empty(types.Except(placed));
+            Shoot(540, 1500);
+            Assert.DoesNotContain("Exception", m_log.ToString());
+        }
+    }
+}
