@@ -73,6 +73,7 @@ namespace Lannodex.Start
 
         public static void Register()
         {
+            GameplayBoosters.Register();
             foreach (var (type, bubble) in Types)
             {
                 Type b = bubble;

@@ -100,9 +100,13 @@ namespace Lannodex.Tests
         }
 
         /// <summary>Boots, plays the level through the gym configuration and Play on its level info popup.</summary>
-        LannodexBubbleShooter PlayGym(ILevelData level)
+        LannodexBubbleShooter PlayGym(ILevelData level, params (BoosterType booster, int count)[] inventory)
         {
             BootGame();
+            LannodexPlayerData player = LannodexSaveService.Instance.playerData;
+            player.highestLevelCompletedIndex = 30;
+            foreach (var (booster, count) in inventory)
+                player.boosterInventory.Add(booster, count);
             BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
             BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
             BaseGameInitializer.SetLevelConfiguration("levelIndex", 65);
@@ -132,6 +136,72 @@ namespace Lannodex.Tests
             Assert.Empty(types.Except(placed));
             Shoot(540, 1500);
             Assert.DoesNotContain("Exception", m_log.ToString());
+        }
+
+        static int Count(BubbleShooter shooter, int row)
+        {
+            int n = 0;
+            for (int col = 0; col < 11; col++)
+                if (shooter.Board.GetCell(col, row, 0) != null)
+                    n++;
+            return n;
+        }
+
+        [Fact]
+        public void InGameZapBoostersClearARowAndAColumn()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 5, "R B Y G R B Y G R B Y", "B Y G R B Y G R B Y", "G R B Y G . B Y G R B"),
+                (BoosterType.HorizontalZap, 1), (BoosterType.VerticalZap, 1));
+            LannodexPlayerData player = LannodexSaveService.Instance.playerData;
+            Run("click LannodexGameplayHud/InGameBoosterHud/m_horizontalZapButton/m_button");
+            Assert.IsType<HorizontalZapBubble>(shooter.BubbleQueue.activeBubble);
+            Assert.Equal(0, player.boosterInventory.GetQuantity(BoosterType.HorizontalZap));
+            Shoot(540, 1500);
+            Run("wait 2");
+            Assert.Equal(0, Count(shooter, 2));
+            Assert.Equal(10, Count(shooter, 1));
+            Run("click LannodexGameplayHud/InGameBoosterHud/m_verticalZapButton/m_button");
+            Assert.IsType<VerticalZapBubble>(shooter.BubbleQueue.activeBubble);
+            Shoot(540, 1500);
+            Run("wait 2");
+            Assert.Equal(new[] { 10, 8, 0 }, new[] { Count(shooter, 0), Count(shooter, 1), Count(shooter, 2) });
+        }
+
+        [Fact]
+        public void RainbowAndColorClearBoostersAndBuyingOneForCoins()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 5, "R B Y G R B Y G R B Y", ". . . . B R"), (BoosterType.RainbowBubble, 1));
+            LannodexPlayerData player = LannodexSaveService.Instance.playerData;
+            Run("click LannodexGameplayHud/InGameBoosterHud/m_rainbowBubbleButton/m_button");
+            Assert.IsType<RainbowBubble>(shooter.BubbleQueue.activeBubble);
+            Shoot(540, 1500);
+            Run("wait 2");
+            Assert.Null(shooter.Board.GetCell(4, 1, 0));
+            Assert.Null(shooter.Board.GetCell(5, 1, 0));
+
+            MivilinInventory.AddCoins(5000, CoinEffector.OTHER);
+            int coins = player.GetCoins();
+            Run("click LannodexGameplayHud/InGameBoosterHud/m_colorClearButton/m_button");
+            Run("wait 1");
+            Run("click BuyBoosterPopup(Clone)/confirmButton");
+            Assert.Equal(coins - 1999, player.GetCoins());
+            Assert.Equal(1, player.boosterInventory.GetQuantity(BoosterType.ColorClear));
+            Run("wait 1");
+            Run("click PurchaseSuccessPopup(Clone)/closeButton");
+            Run("wait 1");
+            Run("click LannodexGameplayHud/InGameBoosterHud/m_colorClearButton/m_button");
+            Assert.IsType<ColorClearBoosterBubble>(shooter.BubbleQueue.activeBubble);
+            Shoot(380, 1500);
+            Run("wait 3");
+            Assert.Equal(0, player.boosterInventory.GetQuantity(BoosterType.ColorClear));
+            Assert.Equal(8, shooter.Board.GetSize());
+
+            MivilinInventory.RemoveCoins(player.GetCoins(), CoinEffector.OTHER);
+            Run("click LannodexGameplayHud/InGameBoosterHud/m_colorClearButton/m_button");
+            Run("wait 1");
+            Run("click BuyBoosterPopup(Clone)/confirmButton");
+            Run("wait 1");
+            Assert.Contains("CoinStorePopup(Clone)", Run("screen"));
         }
     }
 }

@@ -1,0 +1,25 @@
+// The booster popups the gameplay scene opens (see GameplayBubbles.Register): BuyBoosterPopup (a booster for coins, from the
+// booster bar, the super meter and the level info popup's pre-level boosters) and PurchaseSuccessPopup after a purchase.
+using QuameVio.Lannodex;
+using UnityEngine;
+
+namespace Lannodex.Start
+{
+    public static class GameplayBoosters
+    {
+        public static void Register()
+        {
+            Popups.Register("BuyBoosterPopup", () =>
+            {
+                GameObject go = Make.Object("BuyBoosterPopup", null, typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(Animator));
+                BuyBoosterPopup popup = go.AddComponent<BuyBoosterPopup>();
+                Make.Set(popup, "m_boosterDatabase", GameplayScene.Database<BoosterDatabase>());
+                Make.Set(popup, "m_iconDatabase", GameplayScene.Database<IconDatabase>());
+                popup.attachPoint = Make.Object("attachPoint", go.transform).transform;
+                return go;
+            }, cache: false);
+            Popups.Register("PurchaseSuccessPopup", () =>
+                Make.Object("PurchaseSuccessPopup", null, typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(Animator), typeof(PurchaseSuccessPopup)), cache: false);
+        }
+    }
+}
