@@ -2,6 +2,7 @@
 // booster bar, the super meter and the level info popup's pre-level boosters) and PurchaseSuccessPopup after a purchase.
 using QuameVio.Lannodex;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Lannodex.Start
 {
@@ -20,6 +21,15 @@ namespace Lannodex.Start
             }, cache: false);
             Popups.Register("PurchaseSuccessPopup", () =>
                 Make.Object("PurchaseSuccessPopup", null, typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(Animator), typeof(PurchaseSuccessPopup)), cache: false);
+        }
+
+        /// <summary>The HUD's super meter: its activate button calls SuperMeterHud.Click (a click the Editor wired).</summary>
+        public static void WireHud(LannodexGameplayHud hud)
+        {
+            QuameVio.Lannodex.SuperMeterHud super = hud.GetComponentInChildren<QuameVio.Lannodex.SuperMeterHud>();
+            Button button = Make.Object("m_superActivateButton", super.transform, typeof(Image), typeof(Button)).GetComponent<Button>();
+            Make.Set(super, "m_superActivateButton", button);
+            button.onClick.AddListener(super.Click);
         }
     }
 }

@@ -146,7 +146,7 @@ namespace Lannodex.Start
         static GameObject Effect(string name)
         {
             string path = Art + name;
-            Host.RegisterPrefab(path, () => Make.Object(name, null, typeof(ParticleSystem), typeof(ParticleEffectPoolable)));
+            Host.RegisterPrefab(path, () => Make.Object(name, null, typeof(ParticleSystem), typeof(Animator), typeof(ParticleEffectPoolable)));
             return Resources.Load<GameObject>(path);
         }
     }

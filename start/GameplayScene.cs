@@ -59,6 +59,7 @@ namespace Lannodex.Start
             Make.Set(video.GetComponent<RewardedVideoAttachment>(), "defaultParent", services.transform);
 
             LannodexGameplayHud hud = GameplayHud.Build();
+            GameplayBoosters.WireHud(hud);
 
             GameObject initializerObject = Make.Object("MivilinGameInitializer");
             MivilinGameInitializer initializer = initializerObject.AddComponent<MivilinGameInitializer>();

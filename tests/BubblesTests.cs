@@ -203,5 +203,29 @@ namespace Lannodex.Tests
             Run("wait 1");
             Assert.Contains("CoinStorePopup(Clone)", Run("screen"));
         }
+
+        [Fact]
+        public void PoppingTheSuperColourFillsTheMeterAndTheSuperBombFires()
+        {
+            var level = Level("PopBubbles", 9, "B Y G B R R G B Y G B", "Y G B Y . . B Y G B");
+            level.LannodexData = new QuameVio.BubbleShooter.LannodexLevelData { SuperType = "Bomb", SuperColor = "Red", SuperBubblesRequired = 3 };
+            LannodexBubbleShooter shooter = PlayGym(level);
+            Assert.True(shooter.super.supersAreEnabled);
+            Run("click LannodexGameplayHud/SuperMeterHud/m_superActivateButton");
+            Run("wait 1");
+            Assert.Contains("BuyBoosterPopup(Clone)", Run("screen"));
+            Run("click BuyBoosterPopup(Clone)/cancelButton");
+            Run("wait 1");
+            Shoot(540, 1500);
+            Run("wait 3");
+            Assert.Equal(1f, shooter.super.fillValue);
+            Run("click LannodexGameplayHud/SuperMeterHud/m_superActivateButton");
+            Run("wait 1");
+            Assert.IsType<BombBubble>(shooter.BubbleQueue.activeBubble);
+            int before = shooter.Board.GetSize();
+            Shoot(540, 1500);
+            Run("wait 3");
+            Assert.True(shooter.Board.GetSize() < before - 3);
+        }
     }
 }
