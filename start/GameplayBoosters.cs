@@ -30,6 +30,7 @@ namespace Lannodex.Start
             Button button = Make.Object("m_superActivateButton", super.transform, typeof(Image), typeof(Button)).GetComponent<Button>();
             Make.Set(super, "m_superActivateButton", button);
             button.onClick.AddListener(super.Click);
+            GameplayBoss.Wire(hud);
         }
     }
 }

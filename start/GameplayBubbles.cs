@@ -74,6 +74,7 @@ namespace Lannodex.Start
         public static void Register()
         {
             GameplayBoosters.Register();
+            GameplayBoss.Register();
             foreach (var (type, bubble) in Types)
             {
                 Type b = bubble;

@@ -59,7 +59,6 @@ namespace Lannodex.Start
             Make.Set(video.GetComponent<RewardedVideoAttachment>(), "defaultParent", services.transform);
 
             LannodexGameplayHud hud = GameplayHud.Build();
-            GameplayBoosters.WireHud(hud);
 
             GameObject initializerObject = Make.Object("MivilinGameInitializer");
             MivilinGameInitializer initializer = initializerObject.AddComponent<MivilinGameInitializer>();
@@ -69,6 +68,8 @@ namespace Lannodex.Start
             Make.Set(initializer, "m_papaQuestService", papaQuests);
             Make.Set(initializer, "m_inventory", inventory);
             Make.Set(initializer, "m_boardPrefab", Resources.Load<GameObject>(Prefabs + "MivilinBoard").GetComponent<MivilinBoard>());
+            GameplayBoosters.WireHud(hud);
+            GameplayBoss.Wire(initializer);
             Make.Set(initializer, "m_starShowerBackgroundAnimator", Make.Object("StarShowerBackground", null, typeof(Animator)).GetComponent<Animator>());
         }
 
@@ -221,7 +222,7 @@ namespace Lannodex.Start
         }
 
         /// <summary>The shooter's turn loop, as the prefab's PlayMaker graph held it.</summary>
-        static void BuildTurnGraph(PlayMakerFSM fsm)
+        internal static void BuildTurnGraph(PlayMakerFSM fsm)
         {
             fsm.FsmName = "Bubble Shooter";
             fsm.AddState("Intro", new BubbleShooterIntroAction());
@@ -272,6 +273,7 @@ namespace Lannodex.Start
             Make.Set(game, "m_collectionSceneName", "Collection");
             Make.Set(game, "m_boosterDatabase", Database<BoosterDatabase>());
             Make.Set(game, "m_iconDatabase", Database<IconDatabase>());
+            GameplayBoss.Wire(game);
             return go;
         }
     }

@@ -227,5 +227,26 @@ namespace Lannodex.Tests
             Run("wait 3");
             Assert.True(shooter.Board.GetSize() < before - 3);
         }
+
+        [Fact]
+        public void BossCountersAndIsBeatenByAFreezeBall()
+        {
+            var level = Level("BossOnly", 9, "B . . . . R R", ". . . . 45");
+            level.LannodexData = new QuameVio.BubbleShooter.LannodexLevelData
+            {
+                SuperType = "None", FreezeBallsRequired = 1,
+                BossCounterAttacks = new[] { new CounterAttackSetting { enabled = true, healthPercent = 100, coverPercent = 100, redWeight = 1, numberOfAttacks = 1 } },
+            };
+            var shooter = (BossBubbleShooter)PlayGym(level);
+            Assert.NotNull(shooter.BossAnimController);
+            Assert.True(UnityEngine.Object.FindObjectOfType<BossHud>().gameObject.activeInHierarchy);
+            Shoot(200, 1300);
+            Assert.Equal(BubbleColorMask.Red, shooter.Board.GetCell(0, 0, 0).bubbleColorMask);
+            Shoot(588, 1500);
+            Assert.Equal(0f, shooter.bossLife);
+            Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<BossBeatenPopup>() != null, 5f));
+            Run("wait 3");
+            Assert.Contains("MissionTallyPopup(Clone)", Run("screen"));
+        }
     }
 }
