@@ -102,6 +102,15 @@ namespace Lannodex.Tests
         /// <summary>Boots, plays the level through the gym configuration and Play on its level info popup.</summary>
         LannodexBubbleShooter PlayGym(ILevelData level, params (BoosterType booster, int count)[] inventory)
         {
+            OpenGym(level, inventory);
+            Run("click LevelInfoPopup(Clone)/confirmButton");
+            Run("wait 1");
+            return UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+        }
+
+        /// <summary>Boots with 30 levels done and the inventory given, loads the level as the gym list does: its info popup.</summary>
+        void OpenGym(ILevelData level, params (BoosterType booster, int count)[] inventory)
+        {
             BootGame();
             LannodexPlayerData player = LannodexSaveService.Instance.playerData;
             player.highestLevelCompletedIndex = 30;
@@ -114,9 +123,6 @@ namespace Lannodex.Tests
             BaseGameInitializer.SetLevelConfiguration("gymDataKey", level);
             Run("scene " + GameplayScene.SceneName);
             Run("wait 1");
-            Run("click LevelInfoPopup(Clone)/confirmButton");
-            Run("wait 1");
-            return UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
         }
 
         [Fact]
@@ -247,6 +253,38 @@ namespace Lannodex.Tests
             Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<BossBeatenPopup>() != null, 5f));
             Run("wait 3");
             Assert.Contains("MissionTallyPopup(Clone)", Run("screen"));
+        }
+
+        [Fact]
+        public void PrelevelSuperFillBoughtForCoinsAndStarShowerFromStock()
+        {
+            var level = Level("PopBubbles", 9, "B Y G B R R G B Y G B", "Y G B Y . . B Y G B");
+            level.LannodexData = new QuameVio.BubbleShooter.LannodexLevelData { SuperType = "North", SuperColor = "Red", SuperBubblesRequired = 3 };
+            OpenGym(level, (BoosterType.StarShower, 1));
+            MivilinInventory.AddCoins(1000, CoinEffector.OTHER);
+            LannodexPlayerData player = LannodexSaveService.Instance.playerData;
+            int coins = player.GetCoins();
+            Run("click LevelInfoPopup(Clone)/m_boosterHud/m_superFillButton/m_button");
+            Run("wait 1");
+            Run("click BuyBoosterPopup(Clone)/confirmButton");
+            Run("wait 1");
+            Assert.Equal(coins - 399, player.GetCoins());
+            Run("click PurchaseSuccessPopup(Clone)/closeButton");
+            Run("wait 1");
+            Run("click LevelInfoPopup(Clone)/m_boosterHud/m_superFillButton/m_button");
+            Run("click LevelInfoPopup(Clone)/m_boosterHud/m_starShowerButton/m_button");
+            Run("click LevelInfoPopup(Clone)/confirmButton");
+            Run("wait 5");
+            LannodexBubbleShooter shooter = UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+            Assert.Equal(1f, shooter.super.fillValue);
+            Assert.Equal(0, player.boosterInventory.GetQuantity(BoosterType.StarShower));
+            Assert.Equal(0, player.boosterInventory.GetQuantity(BoosterType.SuperFill));
+            IBubble[] all = new IBubble[64];
+            int count = shooter.Board.GetAllCellsNonAlloc(ref all);
+            Assert.Equal(5, all.Take(count).Count(b => b is PlusBubble));
+            Run("click LannodexGameplayHud/SuperMeterHud/m_superActivateButton");
+            Run("wait 1");
+            Assert.IsType<NorthSuperBubble>(shooter.BubbleQueue.activeBubble);
         }
     }
 }
