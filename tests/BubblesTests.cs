@@ -286,5 +286,28 @@ namespace Lannodex.Tests
             Run("wait 1");
             Assert.IsType<NorthSuperBubble>(shooter.BubbleQueue.activeBubble);
         }
+
+        static bool Has<T>(BubbleShooter shooter) where T : BaseBubble
+        {
+            IBubble[] all = new IBubble[128];
+            int count = shooter.Board.GetAllCellsNonAlloc(ref all);
+            return all.Take(count).Any(b => b is T);
+        }
+
+        [Fact]
+        public void TouchedSpecialsReactSpikeGlassAndStar()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, "41 41 41 . . 42 . . . 98 R"));
+            Shoot(540, 1500);
+            Assert.Equal(6, shooter.Board.GetSize());
+            Assert.True(Has<SpikeBubble>(shooter));
+            Shoot(237, 1500);
+            Assert.False(Has<LannodexGlassBubble>(shooter));
+            int left = shooter.BubbleQueue.bubbleCount;
+            Shoot(843, 1500);
+            Run("wait 1");
+            Assert.False(Has<PlusBubble>(shooter));
+            Assert.Equal(left - 1 + 3, shooter.BubbleQueue.bubbleCount);
+        }
     }
 }
