@@ -78,7 +78,7 @@ namespace Lannodex.Tests
                             foreach (var key in Specials)
                                 data[key.Key] = key.Value;
                         for (int i = 2; i < parts.Length; i++)
-                            data[parts[i].Split('=')[0]] = int.Parse(parts[i].Split('=')[1]);
+                            data[parts[i].Split('=')[0]] = bool.TryParse(parts[i].Split('=')[1], out bool flag) ? flag : int.Parse(parts[i].Split('=')[1]);
                         level.bubbles.Add(new BubbleTypeBubbleDataPair { bubbleType = type, bubbleData = data });
                     }
                 }
@@ -308,6 +308,42 @@ namespace Lannodex.Tests
             Run("wait 1");
             Assert.False(Has<PlusBubble>(shooter));
             Assert.Equal(left - 1 + 3, shooter.BubbleQueue.bubbleCount);
+        }
+
+        static T Find<T>(BubbleShooter shooter) where T : BaseBubble
+        {
+            IBubble[] all = new IBubble[128];
+            int count = shooter.Board.GetAllCellsNonAlloc(ref all);
+            return (T)all.Take(count).First(b => b is T);
+        }
+
+        [Fact]
+        public void VanishingRetractableSpikeAndGhostToggleEachTurn()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, "97:B 95:G . . . . . . . . Y+46", "B"));
+            var vanishing = Find<VanishingBubble>(shooter);
+            var spike = Find<RetractableSpikeBubble>(shooter);
+            var ghost = Find<GhostBubble>(shooter);
+            Assert.True(vanishing.isOn && spike.isOn && ghost.IsVisible);
+            Shoot(540, 1500);
+            Assert.False(vanishing.isOn || spike.isOn || ghost.IsVisible);
+            Shoot(540, 1500);
+            Assert.True(vanishing.isOn && spike.isOn && ghost.IsVisible);
+        }
+
+        [Fact]
+        public void TouchedPrimedExplodeAndThreeWayBlastPopAround()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, "B Y G B Y G B Y G B Y", "Y G B Y G B Y G B Y", "G B Y G B Y G B Y G B",
+                ". 48 . . . 51:B:primed=true"));
+            int before = shooter.Board.GetSize();
+            Shoot(540, 1500);
+            Assert.False(Has<PrimeExplodeBubble>(shooter));
+            Assert.True(shooter.Board.GetSize() < before - 5);
+            before = shooter.Board.GetSize();
+            Shoot(275, 1500);
+            Assert.False(Has<ThreeWayBlastBubble>(shooter));
+            Assert.True(shooter.Board.GetSize() < before);
         }
     }
 }
