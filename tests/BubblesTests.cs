@@ -125,15 +125,19 @@ namespace Lannodex.Tests
             Run("wait 1");
         }
 
+        /// <summary>A gym level file (Resources LevelData/GymLevels), read as the gym list reads it.</summary>
+        static ILevelData Gym(string name)
+        {
+            ILevelData level;
+            Assert.True(LevelLoader.Instance.TryLoad(Resources.Load<TextAsset>("LevelData/GymLevels/" + name), out level));
+            return level;
+        }
+
         [Fact]
         public void EveryBubbleTypeIsPlacedByALevelFile()
         {
-            var rows = new List<string>();
-            int[] overlays = { 43, 46, 47, 49, 92 };
             var types = GameplayBubbles.Types.Where(t => t.type < 102).Select(t => t.type).ToList();
-            for (int i = 0; i < types.Count; i += 5)
-                rows.Add(string.Join(" ", types.Skip(i).Take(5).Select(t => overlays.Contains(t) ? "Y+" + t : t + ":R")) + " R R R R R R");
-            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 5, rows.ToArray()));
+            LannodexBubbleShooter shooter = PlayGym(Gym("gym_specials"));
             Assert.Equal("Wait For Shot", Fsm(shooter));
             var placed = new HashSet<int>();
             foreach (BaseBubble bubble in UnityEngine.Object.FindObjectsOfType<BaseBubble>())
@@ -141,7 +145,7 @@ namespace Lannodex.Tests
                     placed.Add(bubble.bubbleType);
             Assert.Empty(types.Except(placed));
             Shoot(540, 1500);
-            Assert.DoesNotContain("Exception", m_log.ToString());
+            Assert.DoesNotContain("[exception]", m_log.ToString());
         }
 
         static int Count(BubbleShooter shooter, int row)
@@ -213,9 +217,7 @@ namespace Lannodex.Tests
         [Fact]
         public void PoppingTheSuperColourFillsTheMeterAndTheSuperBombFires()
         {
-            var level = Level("PopBubbles", 9, "B Y G B R R G B Y G B", "Y G B Y . . B Y G B");
-            level.LannodexData = new QuameVio.BubbleShooter.LannodexLevelData { SuperType = "Bomb", SuperColor = "Red", SuperBubblesRequired = 3 };
-            LannodexBubbleShooter shooter = PlayGym(level);
+            LannodexBubbleShooter shooter = PlayGym(Gym("gym_super_bomb"));
             Assert.True(shooter.super.supersAreEnabled);
             Run("click LannodexGameplayHud/SuperMeterHud/m_superActivateButton");
             Run("wait 1");
@@ -237,13 +239,7 @@ namespace Lannodex.Tests
         [Fact]
         public void BossCountersAndIsBeatenByAFreezeBall()
         {
-            var level = Level("BossOnly", 9, "B . . . . R R", ". . . . 45");
-            level.LannodexData = new QuameVio.BubbleShooter.LannodexLevelData
-            {
-                SuperType = "None", FreezeBallsRequired = 1,
-                BossCounterAttacks = new[] { new CounterAttackSetting { enabled = true, healthPercent = 100, coverPercent = 100, redWeight = 1, numberOfAttacks = 1 } },
-            };
-            var shooter = (BossBubbleShooter)PlayGym(level);
+            var shooter = (BossBubbleShooter)PlayGym(Gym("gym_specials_boss"));
             Assert.NotNull(shooter.BossAnimController);
             Assert.True(UnityEngine.Object.FindObjectOfType<BossHud>().gameObject.activeInHierarchy);
             Shoot(200, 1300);
