@@ -341,5 +341,19 @@ namespace Lannodex.Tests
             Assert.False(Has<ThreeWayBlastBubble>(shooter));
             Assert.True(shooter.Board.GetSize() < before);
         }
+
+        [Fact]
+        public void WildcardTakesTheShotsColourAndWoodDropsWithItsAnchor()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, ". . . . R 44 . . . . B", ". . . 40"));
+            var wildcard = Find<WildcardBubble>(shooter);
+            var wood = Find<WoodBubble>(shooter);
+            Assert.Equal(BubbleColorMask.None, wildcard.bubbleColorMask);
+            Shoot(540, 1500);
+            Assert.Equal(BubbleColorMask.Red, wildcard.bubbleColorMask);
+            Assert.True(wildcard.isPopped);
+            Assert.True(wood.isDropped);
+            Assert.Equal(1, shooter.Board.GetSize());
+        }
     }
 }
