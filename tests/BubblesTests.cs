@@ -355,5 +355,30 @@ namespace Lannodex.Tests
             Assert.True(wood.isDropped);
             Assert.Equal(1, shooter.Board.GetSize());
         }
+
+        [Fact]
+        public void SuperFillBoughtInLevelThenNorthVSplitAndBounceSupersFire()
+        {
+            foreach (var (super, type) in new[] { ("North", typeof(NorthSuperBubble)), ("V Split", typeof(VeeSuperBubble)), ("Bounce", typeof(BounceSuperBubble)) })
+            {
+                var level = Level("PopBubbles", 9, "B Y G B Y G B Y G B Y", "Y G B Y G B Y G B Y", "G B Y G B Y G B Y G B", "Y G B Y G B Y G B Y");
+                level.LannodexData = new QuameVio.BubbleShooter.LannodexLevelData { SuperType = super, SuperColor = "Red", SuperBubblesRequired = 20 };
+                LannodexBubbleShooter shooter = PlayGym(level);
+                MivilinInventory.AddCoins(1000, CoinEffector.OTHER);
+                Run("click LannodexGameplayHud/SuperMeterHud/m_superActivateButton");
+                Run("wait 1");
+                Run("click BuyBoosterPopup(Clone)/confirmButton");
+                Run("wait 1");
+                Assert.Equal(1f, shooter.super.fillValue);
+                Run("click LannodexGameplayHud/SuperMeterHud/m_superActivateButton");
+                Run("wait 1");
+                Assert.IsType(type, shooter.BubbleQueue.activeBubble);
+                int before = shooter.Board.GetSize();
+                Shoot(type == typeof(BounceSuperBubble) ? 300 : 540, 1500);   // the bounce super flies off the side walls only
+                Run("wait 3");
+                Assert.True(shooter.Board.GetSize() < before - 3, super);
+                Host.Reset();
+            }
+        }
     }
 }
