@@ -380,5 +380,19 @@ namespace Lannodex.Tests
                 Host.Reset();
             }
         }
+
+        [Fact]
+        public void FogPopsBesideALandingAndACoverTakesAMatchInsteadOfItsBubble()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, "R+47 R R . . Y+43 . . . . B"));
+            IBubble covered = shooter.Board.GetCell(0, 0, 0);
+            Shoot(540, 1500);
+            Assert.False(Has<FogBubble>(shooter));
+            Assert.NotNull(shooter.Board.GetCell(5, 0, 0));
+            Shoot(237, 1500);
+            Assert.Null(shooter.Board.GetCell(1, 0, 0));
+            Assert.False(covered.isPopped);
+            Assert.False(Has<CoverBubble>(shooter));
+        }
     }
 }
