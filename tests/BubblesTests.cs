@@ -394,5 +394,17 @@ namespace Lannodex.Tests
             Assert.False(covered.isPopped);
             Assert.False(Has<CoverBubble>(shooter));
         }
+
+        [Fact]
+        public void DuplicatorTakesTheColourOfAShotLandingInIt()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, "B Y G B Y G B Y G B Y", ". . . . 53"));
+            var duplicator = Find<LannodexDuplicatorBubble>(shooter);
+            BubbleColorMask shot = shooter.BubbleQueue.activeBubble.bubbleColorMask;
+            Assert.Equal(BubbleColorMask.None, duplicator.bubbleColorMask);
+            Shoot(500, 1500);
+            Assert.Equal(shot, duplicator.bubbleColorMask);
+            Assert.Equal(12, shooter.Board.GetSize());
+        }
     }
 }
