@@ -406,5 +406,15 @@ namespace Lannodex.Tests
             Assert.Equal(shot, duplicator.bubbleColorMask);
             Assert.Equal(12, shooter.Board.GetSize());
         }
+
+        [Fact]
+        public void DroppedTripleDentGumJoinsTheQueue()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, ". . . . R R . . . . B", ". . . . 52"));
+            Shoot(620, 1500);
+            Run("wait 2");
+            Assert.False(Has<TripleDentGumBubble>(shooter));
+            Assert.Contains(shooter.BubbleQueue.bubbles, b => b is TripleDentGumBubble);
+        }
     }
 }
