@@ -96,6 +96,8 @@ namespace Lannodex.Start
             BaseBubble bubble = (BaseBubble)go.AddComponent(type);
             bubble.artPlacement = Make.Object("ArtPlacement", go.transform).transform;
             Make.Set(bubble, "popEffectPrefab", Effect("PopEffect"));
+            // A free floating bubble holds on with nothing above it and rises (its prefab's anchor flag).
+            bubble.isAnchor = type == typeof(FreeFloatingBubble);
             for (Type t = type; t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

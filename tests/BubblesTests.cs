@@ -416,5 +416,16 @@ namespace Lannodex.Tests
             Assert.False(Has<TripleDentGumBubble>(shooter));
             Assert.Contains(shooter.BubbleQueue.bubbles, b => b is TripleDentGumBubble);
         }
+
+        [Fact]
+        public void FreeFloatingBubbleRisesWhileNothingElseTouchesIt()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, "B . . . . . . . . . B", ". . . . . . . . . .", ". . . . . . 100:G"));
+            var floating = Find<FreeFloatingBubble>(shooter);
+            Shoot(237, 1500);
+            Run("wait 2");
+            Assert.False(floating.isDropped);
+            Assert.Equal(0, floating.row);
+        }
     }
 }
