@@ -314,17 +314,18 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void VanishingRetractableSpikeAndGhostToggleEachTurn()
+        public void VanishingRetractableSpikeGhostAndCauldronToggleEachTurn()
         {
-            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, "97:B 95:G . . . . . . . . Y+46", "B"));
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, "97:B 95:G . 50 . . . . . . Y+46", "B"));
             var vanishing = Find<VanishingBubble>(shooter);
             var spike = Find<RetractableSpikeBubble>(shooter);
             var ghost = Find<GhostBubble>(shooter);
-            Assert.True(vanishing.isOn && spike.isOn && ghost.IsVisible);
+            var cauldron = Find<LannodexMagicCauldronBubble>(shooter);
+            Assert.True(vanishing.isOn && spike.isOn && ghost.IsVisible && cauldron.IsCauldronActive);
             Shoot(540, 1500);
-            Assert.False(vanishing.isOn || spike.isOn || ghost.IsVisible);
+            Assert.False(vanishing.isOn || spike.isOn || ghost.IsVisible || cauldron.IsCauldronActive);
             Shoot(540, 1500);
-            Assert.True(vanishing.isOn && spike.isOn && ghost.IsVisible);
+            Assert.True(vanishing.isOn && spike.isOn && ghost.IsVisible && cauldron.IsCauldronActive);
         }
 
         [Fact]
