@@ -428,5 +428,16 @@ namespace Lannodex.Tests
             Assert.False(floating.isDropped);
             Assert.Equal(0, floating.row);
         }
+
+        [Fact]
+        public void DoubleColourBubbleMatchesEitherColour()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, ". . . . R 12 . . . . B"));
+            var twoColours = Find<QuameVio.Lannodex.Bubbles.DoubleColorBubble>(shooter);
+            Assert.Equal(BubbleColorMask.Red | BubbleColorMask.Blue, twoColours.bubbleColorMask);
+            Shoot(540, 1500);
+            Assert.True(twoColours.isPopped);
+            Assert.Equal(1, shooter.Board.GetSize());
+        }
     }
 }
