@@ -5,6 +5,7 @@
 // (0, -7) (pixel 540, 288), the next bubble at (-1.5, -7.8) (pixel 396, 211).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using HutongGames.PlayMaker;
 using QuameVio.BubbleShooter;
 using QuameVio.ExampleProject;
@@ -36,6 +37,7 @@ namespace Lannodex.Start
             Host.RegisterPrefab(Prefabs + "LannodexBubbleShooter", BuildShooter);
             Host.RegisterPrefab(Prefabs + "LannodexActualGame", BuildActualGame);
             GameplayPopups.Register();
+            GameplayBubbles.Register();
         }
 
         static void BuildScene()
@@ -69,6 +71,8 @@ namespace Lannodex.Start
             Make.Set(initializer, "m_papaQuestService", papaQuests);
             Make.Set(initializer, "m_inventory", inventory);
             Make.Set(initializer, "m_boardPrefab", Resources.Load<GameObject>(Prefabs + "MivilinBoard").GetComponent<MivilinBoard>());
+            GameplayBoosters.WireHud(hud);
+            GameplayBoss.Wire(initializer);
             Make.Set(initializer, "m_starShowerBackgroundAnimator", Make.Object("StarShowerBackground", null, typeof(Animator)).GetComponent<Animator>());
         }
 
@@ -136,7 +140,7 @@ namespace Lannodex.Start
                 new BubbleDatabase.BubbleTypePrefabPair { bubbleType = 1, prefab = Resources.Load<GameObject>(Prefabs + "ColoredBubble") },
                 new BubbleDatabase.BubbleTypePrefabPair { bubbleType = 2, prefab = Resources.Load<GameObject>(Prefabs + "ItemBubble") },
                 new BubbleDatabase.BubbleTypePrefabPair { bubbleType = 33, prefab = Resources.Load<GameObject>(Prefabs + "NpcBubble") },
-            });
+            }.Concat(GameplayBubbles.Entries()).ToArray());
             return database;
         }
 
@@ -221,7 +225,7 @@ namespace Lannodex.Start
         }
 
         /// <summary>The shooter's turn loop, as the prefab's PlayMaker graph held it.</summary>
-        static void BuildTurnGraph(PlayMakerFSM fsm)
+        internal static void BuildTurnGraph(PlayMakerFSM fsm)
         {
             fsm.FsmName = "Bubble Shooter";
             fsm.AddState("Intro", new BubbleShooterIntroAction());
@@ -272,6 +276,7 @@ namespace Lannodex.Start
             Make.Set(game, "m_collectionSceneName", "Collection");
             Make.Set(game, "m_boosterDatabase", Database<BoosterDatabase>());
             Make.Set(game, "m_iconDatabase", Database<IconDatabase>());
+            GameplayBoss.Wire(game);
             return go;
         }
     }
