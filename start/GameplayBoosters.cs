@@ -19,8 +19,6 @@ namespace Lannodex.Start
                 popup.attachPoint = Make.Object("attachPoint", go.transform).transform;
                 return go;
             }, cache: false);
-            Popups.Register("PurchaseSuccessPopup", () =>
-                Make.Object("PurchaseSuccessPopup", null, typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(Animator), typeof(PurchaseSuccessPopup)), cache: false);
         }
 
         /// <summary>The HUD's super meter: its activate button calls SuperMeterHud.Click (a click the Editor wired).</summary>
