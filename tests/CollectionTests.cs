@@ -29,8 +29,7 @@ namespace Lannodex.Tests
         /// <summary>Boots, makes the SonyInitializer boot object if the title scene did not, loads the map.</summary>
         void ReachMap(Action<LannodexPlayerData> player = null)
         {
-            Program.Settings();
-            Program.Boot();
+            BootGame();
             MakeSonyInitializer();
             Host.Run(1f);
             player?.Invoke(LannodexSaveService.Instance.playerData);

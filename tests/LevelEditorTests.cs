@@ -30,8 +30,7 @@ namespace Lannodex.Tests
             off = () => { Host.Log -= add; Host.OnReset -= off; };
             Host.Log += add;
             Host.OnReset += off;
-            Program.Settings();
-            Program.Boot();
+            BootGame();
             if (level != null)
                 PlayerPrefs.SetString("lastLoadedLevelKey", level);
             Run("scene LannodexLevelEditor");

@@ -9,8 +9,7 @@ namespace Lannodex.Tests
         [Fact]
         public void StartRunsFramesAndAnswersScreenAndQuit()
         {
-            Program.Settings();
-            Program.Boot();
+            BootGame();
             var output = new StringWriter();
             float before = UnityEngine.Time.time;
             Assert.True(Commands.Run("wait 1", output));
