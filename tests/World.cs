@@ -17,6 +17,9 @@ namespace Lannodex.Tests
         {
             Directory.CreateDirectory(DataFolder);
             Host.DataPath = DataFolder;
+            // no game server unless the test starts its own: not whatever else listens on the start's default port
+            Environment.SetEnvironmentVariable("LANNODEX_LAMBDA_URL", "http://127.0.0.1:1");
+            Environment.SetEnvironmentVariable("LANNODEX_CDN_URL", "http://127.0.0.1:1/cdn/");
             Host.Reset();
             ForgetEvents();
         }
