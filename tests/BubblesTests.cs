@@ -19,8 +19,6 @@ namespace Lannodex.Tests
         public BubblesTests()
         {
             Host.Log += OnLog;
-            foreach (string key in new[] { "startBoosters", "isGymLevel", "gymDataKey", "isTesting", "isInfinity", "isMiniMapLevel", "levelIndex" })
-                BaseGameInitializer.SetLevelConfiguration(key, null);
         }
 
         void OnLog(string line) { m_log.WriteLine(line); }

@@ -19,11 +19,6 @@ namespace Lannodex.Tests
         public GameplayTests()
         {
             Host.Log += OnLog;
-            // The level configuration is static game state: each test starts from none, as a fresh process does.
-            foreach (string key in new[] { "startBoosters", "isGymLevel", "gymDataKey", "isTesting", "isInfinity", "isMiniMapLevel", "levelIndex" })
-            {
-                BaseGameInitializer.SetLevelConfiguration(key, null);
-            }
         }
 
         void OnLog(string line) { m_log.WriteLine(line); }

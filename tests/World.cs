@@ -24,13 +24,15 @@ namespace Lannodex.Tests
             ForgetEvents();
         }
 
-        /// <summary>The timed events' managers keep their CDN databases and active event in statics, once per process: a
-        /// test that reached the CDN would leave them live for the next test, so every test starts without them.</summary>
+        /// <summary>The timed events' managers keep their CDN databases and active event in statics, once per process, and
+        /// the game initializer its level configuration: a test would leave them for the next, so every test starts
+        /// without them, as a fresh process does.</summary>
         static void ForgetEvents()
         {
             foreach ((Type type, string field) in new[] { (typeof(SeasonalEventManager), "m_seasonalEventDatabase"), (typeof(ActiveSeasonalEvent), "seasonalEventData"),
                 (typeof(ChallengeManager), "m_challengeModeDatabase"), (typeof(ActiveChallengeData), "challengeData"),
-                (typeof(QuameVio.MinimapEvent.MinimapEventManager), "m_minimapEventDatabase"), (typeof(UnlimitedHeartsEventManager), "s_unlimitedHeartsEventDatabase") })
+                (typeof(QuameVio.MinimapEvent.MinimapEventManager), "m_minimapEventDatabase"), (typeof(UnlimitedHeartsEventManager), "s_unlimitedHeartsEventDatabase"),
+                (typeof(QuameVio.BubbleShooter.BaseGameInitializer), "s_levelConfiguration") })
                 type.GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         }
 
