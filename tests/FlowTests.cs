@@ -1,0 +1,134 @@
+// Flows that cross the areas built apart (title, map, gameplay, timed events): each played from the title through
+// the start's commands with the replacement server and its CDN, as a returning player.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Lannodex.Start;
+using QuameVio.BubbleShooter;
+using QuameVio.Lannodex;
+using StandIn;
+using Xunit;
+
+namespace Lannodex.Tests
+{
+    public class FlowTests : World, IDisposable
+    {
+        readonly StringWriter m_log = new StringWriter();
+        readonly Dictionary<string, string> m_saved = new Dictionary<string, string>();
+        readonly GameServer.GameServer m_server;
+
+        public FlowTests()
+        {
+            Host.Log += OnLog;
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            m_server = new GameServer.GameServer(url, Path.Combine(DataFolder, "server"), Path.Combine(AppContext.BaseDirectory, "cdn"), "");
+            m_server.Start();
+            foreach ((string name, string value) in new[] { ("LANNODEX_LAMBDA_URL", url), ("LANNODEX_CDN_URL", url + "/cdn/") })
+            {
+                m_saved[name] = Environment.GetEnvironmentVariable(name);
+                Environment.SetEnvironmentVariable(name, value);
+            }
+            foreach (string key in new[] { "startBoosters", "isGymLevel", "gymDataKey", "isTesting", "isInfinity", "isMiniMapLevel", "levelIndex" })
+                BaseGameInitializer.SetLevelConfiguration(key, null);
+        }
+
+        void OnLog(string line) { m_log.WriteLine(line); }
+
+        public new void Dispose()
+        {
+            Host.Log -= OnLog;
+            foreach (KeyValuePair<string, string> kv in m_saved)
+                Environment.SetEnvironmentVariable(kv.Key, kv.Value);
+            m_server.Stop();
+            base.Dispose();
+        }
+
+        string Run(string command)
+        {
+            var output = new StringWriter();
+            Assert.True(Commands.Run(command, output));
+            return output.ToString();
+        }
+
+        static LannodexPlayerData Player { get { return LannodexSaveService.Instance.playerData; } }
+
+        /// <summary>Title → Play → the map, as a player who has finished level 0 and its map FTUE and `completed` more levels.</summary>
+        void ReturnToTheMap(int highestLevelCompletedIndex)
+        {
+            BootGame();
+            Run("wait 3");
+            if (Run("screen").Contains("AgeGatePopup(Clone)"))
+            {
+                Run("click Number2"); Run("click Number0"); Run("click OkayButton"); Run("wait 2");
+            }
+            Player.highestLevelCompletedIndex = highestLevelCompletedIndex;
+            Player.smurfetteFtueLevelPlayed = true;
+            Player.completedFtues.Add("lannodex_initial_ftue_play_button");
+            Run("click PlayButton");
+            Run("wait 8");
+            Assert.Contains("Loading levelName " + CollectionScene.Name, m_log.ToString());
+        }
+
+        /// <summary>The map's Play, the level info's Play, then the level's shots straight up.</summary>
+        void PlayFromTheMap(int shots)
+        {
+            Run("click m_playButton");
+            Run("wait 3");
+            Run("click LevelInfoPopup(Clone)/confirmButton");
+            Run("wait 4");
+            for (int shot = 0; shot < shots; shot++)
+            {
+                Run("press 540 288"); Run("drag 540 1500"); Run("release 540 1500"); Run("wait 3");
+            }
+        }
+
+        [Fact]
+        public void WonLevelCountsTheEventsAndGoesHomeToTheMap()
+        {
+            ReturnToTheMap(0);
+            Assert.Equal(0, Player.activePapaQuestProgress);
+            PlayFromTheMap(1); // level 2: its acorns are collected by one shot
+            var shown = new List<string>();
+            Host.RunUntil(() =>
+            {
+                var popup = QuameVio.Popups.NewPopupService.Instance.activePopup as UnityEngine.Component;
+                if (popup != null && !shown.Contains(popup.name))
+                    shown.Add(popup.name);
+                return false;
+            }, 5f);
+            Assert.Equal(new[] { "SeasonalEventVictoryFlowPopup(Clone)", "PapaQuestVictoryFlowPopup(Clone)", "MissionTallyPopup(Clone)" }, shown);
+            Assert.Contains("MissionTallyPopup(Clone)", Run("screen"));
+            Run("click MissionTallyPopup(Clone)/m_homeButton");
+            Run("wait 10");
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(m_log.ToString(), "Loading levelName " + CollectionScene.Name).Count);
+            Assert.Equal(1, Player.highestLevelCompletedIndex);
+            Assert.Equal(1, Player.activePapaQuestProgress);
+            Assert.Equal(1, Player.activeSeasonalEventProgress);
+            string screen = Run("screen");
+            Assert.Contains("m_levelText \"3\"", screen);
+            Assert.Contains("m_countText \"5\"", screen);
+            Assert.Contains("SeasonalEventHud", screen);
+        }
+
+        [Fact]
+        public void LostLevelQuitCostsAHeartOnTheMap()
+        {
+            ReturnToTheMap(-1);
+            Assert.Contains("m_countText \"5\"", Run("screen"));
+            PlayFromTheMap(3); // level 1: no shot straight up matches
+            Run("wait 2");
+            Run("click SecondChancePopup(Clone)/closeButton");
+            Run("wait 2");
+            Run("click LosePopup(Clone)/closeButton");
+            Run("wait 8");
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(m_log.ToString(), "Loading levelName " + CollectionScene.Name).Count);
+            Assert.Contains("m_countText \"4\"", Run("screen"));
+            Assert.Equal(-1, Player.highestLevelCompletedIndex);
+        }
+    }
+}
