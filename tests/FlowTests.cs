@@ -87,6 +87,68 @@ namespace Lannodex.Tests
             }
         }
 
+        static string Popup()
+        {
+            var popup = QuameVio.Popups.NewPopupService.Instance.activePopup as UnityEngine.Component;
+            return popup == null ? null : popup.name.Replace("(Clone)", "");
+        }
+
+        /// <summary>Closes the popups in front (their OK/confirm/close button) until `popup` is in front; false if it never is.</summary>
+        bool Until(string popup)
+        {
+            for (int i = 0; i < 8; i++)
+            {
+                if (Popup() == popup)
+                    return true;
+                if (Popup() == null)
+                    Run("wait 2");
+                else
+                    foreach (string button in new[] { "confirmButton", "m_OKButton", "OkButton", "m_okButton", "closeButton", "m_closeButton" })
+                        if (Run("screen").Contains("    " + Popup() + "(Clone)\n      " + button) || UnityEngine.GameObject.Find(Popup() + "(Clone)/" + button) != null)
+                        {
+                            Run("click " + Popup() + "(Clone)/" + button);
+                            Run("wait 2");
+                            break;
+                        }
+            }
+            return Popup() == popup;
+        }
+
+        [Fact]
+        public void MinimapLevelLostGoesBackToTheTrackStart()
+        {
+            ReturnToTheMap(5);
+            Until(null);
+            Run("scene " + CollectionScene.Name); // the event's levels are downloaded once the player has its level
+            Run("wait 8");
+            Until(null);
+            Run("click MinimapEventHud");
+            Run("wait 2");
+            Assert.True(Until("LannodexMinimapEventFTUEPopup"));
+            Run("click LannodexMinimapEventFTUEPopup(Clone)/m_playButton");
+            Run("wait 4");
+            Run("click Level1");
+            Run("wait 4");
+            Run("click LevelInfoPopup(Clone)/confirmButton");
+            Run("wait 3");
+            var shooter = UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
+            Assert.True(BaseGameInitializer.GetLevelConfiguration<bool>("isMiniMapLevel", false));
+            for (int shot = 0; shot < 30 && !shooter.GameIsOver; shot++)
+            {
+                int x = 140 + 200 * (shot % 5);
+                Run("press 540 288"); Run("drag " + x + " 1500"); Run("release " + x + " 1500"); Run("wait 3");
+            }
+            Run("wait 3");
+            Assert.Equal("SecondChancePopup", Popup());
+            Run("click SecondChancePopup(Clone)/closeButton");
+            Run("wait 2");
+            Run("click LosePopup(Clone)/closeButton");
+            Run("wait 8");
+            Assert.Equal(MiniMapScene.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Contains("\"minimapEffector\":\"SENT_BACK\"", m_log.ToString());
+            Assert.Equal(0, Player.activeMinimapEventProgress);
+        }
+
         [Fact]
         public void WonLevelCountsTheEventsAndGoesHomeToTheMap()
         {
