@@ -13,7 +13,7 @@ namespace Lannodex.Start
 {
     public static class GameplayBoss
     {
-        const string ShooterPath = "Prefabs/Gameplay/BossBubbleShooter";
+        public const string ShooterPath = "Prefabs/Gameplay/BossBubbleShooter";
 
         public static void Register()
         {

@@ -19,6 +19,7 @@ namespace Lannodex.Start
                 GameObject go = Make.Object("LannodexTestGame");
                 LannodexTestGame game = go.AddComponent<LannodexTestGame>();
                 Make.Set(game, "bubbleShooterPrefab", Resources.Load<GameObject>("Prefabs/Gameplay/LannodexBubbleShooter").GetComponent<LannodexBubbleShooter>());
+                Make.Set(game, "m_segmentedBubbleShooterPrefab", Resources.Load<GameObject>(GameplayBoss.ShooterPath).GetComponent<BossBubbleShooter>());
                 Make.Set(game, "worldMapSceneName", "LannodexLevelEditor");
                 return go;
             });

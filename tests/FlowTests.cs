@@ -150,6 +150,29 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void EditorTestPlaysABossLevelWithTheBossShooter()
+        {
+            BootGame();
+            UnityEngine.PlayerPrefs.SetString("lastLoadedLevelKey", "level_902");
+            Run("scene LannodexLevelEditor");
+            Run("wait 1");
+            try
+            {
+                Run("click playButton");
+                Assert.True(Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<LannodexTestGame>() != null, 10f));
+                Run("wait 3");
+                var shooter = UnityEngine.Object.FindObjectOfType<BossBubbleShooter>();
+                Assert.NotNull(shooter);
+                Assert.Equal("Wait For Shot", shooter.GetComponent<PlayMakerFSM>().ActiveStateName);
+                Assert.Contains("m_bossImage [GargamelHead]", Run("screen"));
+            }
+            finally
+            {
+                BaseGameInitializer.SetLevelConfiguration("isTesting", false);
+            }
+        }
+
+        [Fact]
         public void WonLevelCountsTheEventsAndGoesHomeToTheMap()
         {
             ReturnToTheMap(0);
