@@ -173,6 +173,31 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void HeftysChallengeLevelWonSendsItsScoreAndShowsTheLeaderboard()
+        {
+            ReturnToTheMap(MaxPlayableLevel.MaxLevelNumber - 1);
+            Assert.True(Until("HeftysChallengeLeaderboardPopup"));
+            Until(null);
+            Run("click ChallengeModeHud");
+            Run("wait 3");
+            Run("click HeftysChallengeLeaderboardPopup(Clone)/m_playButton");
+            Run("wait 4");
+            Assert.True(BaseGameInitializer.GetLevelConfiguration<bool>("isInfinity", false));
+            Run("click LevelInfoPopup(Clone)/confirmButton");
+            Run("wait 4");
+            Run("press 540 288"); Run("drag 540 1500"); Run("release 540 1500"); // the first infinity level: one shot pops it
+            Run("wait 8");
+            Assert.Contains("ChallengeId:heftys_live Score:22", m_log.ToString());
+            Assert.Equal("HeftysChallengeLeaderboardPopup", Popup());
+            Assert.Equal(1, ActiveChallengeData.playerRank);
+            Assert.Contains("m_scoreText \"22\"", Run("screen"));
+            Assert.Equal(1, Player.highestInfinityLevelCompleted);
+            Run("click HeftysChallengeLeaderboardPopup(Clone)/m_homeButton");
+            Run("wait 6");
+            Assert.Equal(CollectionScene.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
         public void WonLevelCountsTheEventsAndGoesHomeToTheMap()
         {
             ReturnToTheMap(0);
