@@ -47,6 +47,10 @@ namespace Lannodex.Tests
         {
             foreach (KeyValuePair<string, string> kv in m_saved)
                 Environment.SetEnvironmentVariable(kv.Key, kv.Value);
+            // the cohorts a test's own remote constants set stay in GameConstants' static table: a new process has its defaults
+            var constants = (Dictionary<string, string>)typeof(GameConstants).GetField("strings", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            constants[GameConstants.Keys.SeasonalDataGroup] = "CONTROL";
+            constants[GameConstants.Keys.MinimapEventIsRogueLikeGroup] = "CONTROL";
             m_server?.Stop();
             base.Dispose();
         }

@@ -153,7 +153,7 @@ namespace Lannodex.Tests
             Run("wait 8");
             Assert.Equal(MiniMapScene.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Contains("\"isMinimapLevel\":true,\"minimapId\":\"minimap_live\",\"miniMapLevelNumber\":1", m_log.ToString());
-            // (the rogue-like SENT_BACK then depends on the player data sync started by the lost heart: see the report)
+            Assert.Contains("\"minimapEffector\":\"SENT_BACK\"", m_log.ToString()); // the default cohort is rogue-like
             Assert.Equal(0, Player.activeMinimapEventProgress);
         }
 
@@ -221,7 +221,7 @@ namespace Lannodex.Tests
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(m_log.ToString(), "Loading levelName " + CollectionScene.Name).Count);
             Assert.Equal(1, Player.highestLevelCompletedIndex);
             Assert.Equal(1, Player.activePapaQuestProgress);
-            Assert.True(Player.activeSeasonalEventProgress > 0); // a win or the bubbles popped, as the live event counts
+            Assert.Equal(1, Player.activeSeasonalEventProgress);
             string screen = Run("screen");
             Assert.Contains("m_levelText \"3\"", screen);
             Assert.Contains("m_countText \"5\"", screen);
