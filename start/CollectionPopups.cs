@@ -14,27 +14,27 @@ namespace Lannodex.Start
         {
             Popups.Register("CinematicPopup", () =>
             {
-                CinematicPopup popup = Popup<CinematicPopup>("CinematicPopup");
+                CinematicPopup popup = Make.Popup<CinematicPopup>("CinematicPopup");
                 Make.Set(popup, "m_mivilinDb", Resources.Load<MivilinDatabase>("NpcDatabase"));
                 return popup.gameObject;
             }, cache: false);
             Popups.Register("MivilinUnlockPopup", () =>
             {
-                MivilinUnlockPopup popup = Popup<MivilinUnlockPopup>("MivilinUnlockPopup");
+                MivilinUnlockPopup popup = Make.Popup<MivilinUnlockPopup>("MivilinUnlockPopup");
                 Make.Set(popup, "m_mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
                 Make.Set(popup, "m_iconDatabase", Resources.Load<IconDatabase>("IconDatabase"));
                 return popup.gameObject;
             }, cache: false);
             Popups.Register("DailyGiftAwardPopup", () =>
             {
-                DailyGiftAwardPopup popup = Popup<DailyGiftAwardPopup>("DailyGiftAwardPopup");
+                DailyGiftAwardPopup popup = Make.Popup<DailyGiftAwardPopup>("DailyGiftAwardPopup");
                 Make.Set(popup, "m_mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
                 Make.Set(popup, "m_iconDatabase", Resources.Load<IconDatabase>("IconDatabase"));
                 return popup.gameObject;
             }, cache: false);
             Popups.Register("DailyGiftCalendarPopup", () =>
             {
-                DailyGiftCalendarPopup popup = Popup<DailyGiftCalendarPopup>("DailyGiftCalendarPopup");
+                DailyGiftCalendarPopup popup = Make.Popup<DailyGiftCalendarPopup>("DailyGiftCalendarPopup");
                 string[] days = { "m_dayOneImages", "m_dayTwoImages", "m_dayThreeImages", "m_dayFourImages", "m_dayFiveImages", "m_daySixImages", "m_daySevenImages" };
                 for (int d = 0; d < days.Length; d++)
                 {
@@ -47,7 +47,7 @@ namespace Lannodex.Start
             }, cache: false);
             Popups.Register("MissionGoalPopup", () =>
             {
-                MissionGoalPopup popup = Popup<MissionGoalPopup>("MissionGoalPopup");
+                MissionGoalPopup popup = Make.Popup<MissionGoalPopup>("MissionGoalPopup");
                 Make.Set(popup, "m_missionTextLocalizer", Make.Object("MissionText", popup.transform, typeof(RectTransform), typeof(Text), typeof(QuameVio.Frameworks.Localization.UITextLocalizer)).GetComponent<QuameVio.Frameworks.Localization.UITextLocalizer>());
                 return popup.gameObject;
             }, cache: false);
@@ -58,7 +58,7 @@ namespace Lannodex.Start
             Simple<AllLevelsCompletedPopup>("AllLevelsCompletedPopup");
             Popups.Register("NewLocationPopup", () =>
             {
-                NewLocationPopupView popup = Popup<NewLocationPopupView>("NewLocationPopup");
+                NewLocationPopupView popup = Make.Popup<NewLocationPopupView>("NewLocationPopup");
                 Make.Set(popup, "m_closeButtons", new[] { Make.Object("OkButton", popup.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>() });
                 return popup.gameObject;
             }, cache: false);
@@ -66,7 +66,7 @@ namespace Lannodex.Start
             Simple<FtuePlaceMivilinPopup>("FtuePlaceMivilinPopUp");
             Popups.Register("SettingsPopup", () =>
             {
-                MivilinSettingsPopup popup = Popup<MivilinSettingsPopup>("SettingsPopup");
+                MivilinSettingsPopup popup = Make.Popup<MivilinSettingsPopup>("SettingsPopup");
                 foreach (string toggle in new[] { "sfxToggle", "bgmToggle" })
                 {
                     Toggle on = Make.Object(toggle, popup.transform, typeof(RectTransform), typeof(Toggle)).GetComponent<Toggle>();
@@ -82,12 +82,7 @@ namespace Lannodex.Start
 
         static void Simple<T>(string key) where T : Component
         {
-            Popups.Register(key, () => Popup<T>(key).gameObject, cache: false);
-        }
-
-        static T Popup<T>(string key) where T : Component
-        {
-            return Make.Object(key, null, typeof(RectTransform), typeof(CanvasGroup), typeof(Animator), typeof(T)).GetComponent<T>();
+            Popups.Register(key, () => Make.Popup<T>(key).gameObject, cache: false);
         }
     }
 }

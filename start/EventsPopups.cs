@@ -41,7 +41,7 @@ namespace Lannodex.Start
             Simple<UnlimitedHeartsBoosterPopup>("UnlimitedHeartsBoosterPopup");
             Popups.Register("RewardsSequencePopup", () =>
             {
-                RewardsSequencePopup popup = Popup<RewardsSequencePopup>("RewardsSequencePopup");
+                RewardsSequencePopup popup = Make.Popup<RewardsSequencePopup>("RewardsSequencePopup");
                 popup.m_boxImagesArray = new[] { new RewardsSequencePopup.BoxImages { boxId = "misteryBox" } };
                 Make.Set(popup, "m_ghostSystem", Make.Object("m_ghostSystem", popup.transform, typeof(RectTransform), typeof(ParticleSystem), typeof(ParticleSystemRenderer)).GetComponent<ParticleSystem>());
                 Animator box = Make.Object("m_boxAnim", popup.transform, typeof(RectTransform), typeof(Animator)).GetComponent<Animator>();
@@ -69,7 +69,7 @@ namespace Lannodex.Start
 
         static void Simple<T>(string key) where T : Component
         {
-            Popups.Register(key, () => Parts(Popup<T>(key)).gameObject, cache: false);
+            Popups.Register(key, () => Parts(Make.Popup<T>(key)).gameObject, cache: false);
         }
 
         static void Panel<T>(string key) where T : Component
@@ -83,10 +83,6 @@ namespace Lannodex.Start
             }, cache: false);
         }
 
-        static T Popup<T>(string key) where T : Component
-        {
-            return Make.Object(key, null, typeof(RectTransform), typeof(CanvasGroup), typeof(Animator), typeof(T)).GetComponent<T>();
-        }
 
         /// <summary>Each empty serialized field (or array, of three) of one of the game's own component types gets a child holding that component.</summary>
         internal static T Parts<T>(T component) where T : Component

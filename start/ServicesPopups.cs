@@ -15,17 +15,17 @@ namespace Lannodex.Start
         public static void Register()
         {
             Popups.Register("CoinStorePopup", BuildCoinStore, cache: false);
-            Popups.Register("PurchaseSuccessPopup", () => Popup<PurchaseSuccessPopup>("PurchaseSuccessPopup").gameObject, cache: false);
-            Popups.Register("FacebookLoginRewardPopup", () => Popup<PurchaseSuccessPopup>("FacebookLoginRewardPopup").gameObject, cache: false);
+            Popups.Register("PurchaseSuccessPopup", () => Make.Popup<PurchaseSuccessPopup>("PurchaseSuccessPopup").gameObject, cache: false);
+            Popups.Register("FacebookLoginRewardPopup", () => Make.Popup<PurchaseSuccessPopup>("FacebookLoginRewardPopup").gameObject, cache: false);
             Popups.Register("PurchaseFailPopup", () =>
             {
-                ExtraClosePopup popup = Popup<ExtraClosePopup>("PurchaseFailPopup");
+                ExtraClosePopup popup = Make.Popup<ExtraClosePopup>("PurchaseFailPopup");
                 Make.Set(popup, "m_closeButtons", new[] { Child<Button>(popup, "OkButton", typeof(Image), typeof(Button)) });
                 return popup.gameObject;
             }, cache: false);
             Popups.Register("MultiPurchaseSuccessPopup", () =>
             {
-                MultiPurchaseSuccessPopupView popup = Popup<MultiPurchaseSuccessPopupView>("MultiPurchaseSuccessPopup");
+                MultiPurchaseSuccessPopupView popup = Make.Popup<MultiPurchaseSuccessPopupView>("MultiPurchaseSuccessPopup");
                 Make.Set(popup, "m_iconDb", Resources.Load<IconDatabase>("IconDatabase"));
                 Make.Set(popup, "m_boosterObjects", BoosterObjects(popup, 4));
                 return popup.gameObject;
@@ -47,7 +47,7 @@ namespace Lannodex.Start
                 Make.Set(item, "m_toggleItem", toggle);
                 return go;
             });
-            Popups.Register("BuyHeartRefillPopup", () => Popup<BuyHeartRefillPopup>("BuyHeartRefillPopup").gameObject, cache: false);
+            Popups.Register("BuyHeartRefillPopup", () => Make.Popup<BuyHeartRefillPopup>("BuyHeartRefillPopup").gameObject, cache: false);
         }
 
         /// <summary>The settings popup's Facebook button shows its state ("Connect", "Log Out"…) with FacebookButton on it.</summary>
@@ -62,7 +62,7 @@ namespace Lannodex.Start
         /// <summary>CoinStorePopup: a header, a background and the three button grids (CONTROL, A, B), six packs each.</summary>
         static GameObject BuildCoinStore()
         {
-            CoinStorePopup popup = Popup<CoinStorePopup>("CoinStorePopup");
+            CoinStorePopup popup = Make.Popup<CoinStorePopup>("CoinStorePopup");
             var grids = new Transform[3];
             for (int g = 0; g < grids.Length; g++)
             {
@@ -77,7 +77,7 @@ namespace Lannodex.Start
         /// <summary>MailboxPopup: the list of friends' requests (MailItem prefab in a grid), send lives, Facebook.</summary>
         static GameObject BuildMailbox()
         {
-            MailboxPopup popup = Popup<MailboxPopup>("MailboxPopup");
+            MailboxPopup popup = Make.Popup<MailboxPopup>("MailboxPopup");
             Make.Set(popup, "m_mailItemPrefab", Resources.Load<MailItem>("Services/MailItem"));
             Make.Set(popup, "m_mailGrid", Child<GridLayoutGroup>(popup, "MailGrid", typeof(RectTransform), typeof(GridLayoutGroup)));
             return popup.gameObject;
@@ -87,7 +87,7 @@ namespace Lannodex.Start
         /// HandleSendLivesButtonClick as in the Editor.</summary>
         static GameObject BuildSendLives()
         {
-            SendLivesPopup popup = Popup<SendLivesPopup>("SendLivesPopup");
+            SendLivesPopup popup = Make.Popup<SendLivesPopup>("SendLivesPopup");
             Make.Set(popup, "m_sendLivesItemPrefab", Resources.Load<SendLivesItem>("Services/SendLivesItem"));
             Make.Set(popup, "m_sendLivesGrid", Child<GridLayoutGroup>(popup, "FriendsGrid", typeof(RectTransform), typeof(GridLayoutGroup)));
             Button send = Child<Button>(popup, "SendLivesButton", typeof(RectTransform), typeof(Image), typeof(Button));
@@ -116,11 +116,6 @@ namespace Lannodex.Start
         static T Child<T>(Component parent, string name, params Type[] components) where T : Component
         {
             return Make.Object(name, parent.transform, components).GetComponent<T>();
-        }
-
-        static T Popup<T>(string key) where T : Component
-        {
-            return Make.Object(key, null, typeof(RectTransform), typeof(CanvasGroup), typeof(Animator), typeof(T)).GetComponent<T>();
         }
     }
 }

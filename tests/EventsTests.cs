@@ -4,8 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Lannodex.Start;
 using QuameVio.Lannodex;
 using StandIn;
@@ -19,28 +17,10 @@ namespace Lannodex.Tests
         readonly List<string> m_log = new List<string>();
         readonly StringWriter m_output = new StringWriter();
         readonly Dictionary<string, string> m_saved = new Dictionary<string, string>();
-        GameServer.GameServer m_server;
 
         public EventsTests()
         {
             Host.Log += m_log.Add;
-        }
-
-        /// <summary>The replacement server on a free port with the CDN folder `cdn` (the build's by default), and the
-        /// settings pointing at it (restored after the test).</summary>
-        void StartServer(string cdn = null)
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            m_server = new GameServer.GameServer(url, Path.Combine(DataFolder, "server"), cdn ?? Path.Combine(AppContext.BaseDirectory, "cdn"), "");
-            m_server.Start();
-            foreach ((string name, string value) in new[] { ("LANNODEX_LAMBDA_URL", url), ("LANNODEX_CDN_URL", url + "/cdn/") })
-            {
-                m_saved[name] = Environment.GetEnvironmentVariable(name);
-                Environment.SetEnvironmentVariable(name, value);
-            }
         }
 
         public new void Dispose()
@@ -51,13 +31,12 @@ namespace Lannodex.Tests
             var constants = (Dictionary<string, string>)typeof(GameConstants).GetField("strings", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
             constants[GameConstants.Keys.SeasonalDataGroup] = "CONTROL";
             constants[GameConstants.Keys.MinimapEventIsRogueLikeGroup] = "CONTROL";
-            m_server?.Stop();
             base.Dispose();
         }
 
         void ReachMap(int levelIndex, Action<LannodexPlayerData> more = null)
         {
-            if (m_server == null)
+            if (Server == null)
                 StartServer();
             BootGame();
             CollectionTests.MakeSonyInitializer();

@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Lannodex.Start;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex;
@@ -16,31 +14,11 @@ namespace Lannodex.Tests
     public class FlowTests : World, IDisposable
     {
         readonly StringWriter m_log = new StringWriter();
-        readonly Dictionary<string, string> m_saved = new Dictionary<string, string>();
-        readonly GameServer.GameServer m_server;
 
         public FlowTests()
         {
             Host.Log += OnLog;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            m_server = new GameServer.GameServer(url, Path.Combine(DataFolder, "server"), Path.Combine(AppContext.BaseDirectory, "cdn"), "");
-            m_server.Start();
-            foreach ((string name, string value) in new[] { ("LANNODEX_LAMBDA_URL", url), ("LANNODEX_CDN_URL", url + "/cdn/") })
-            {
-                m_saved[name] = Environment.GetEnvironmentVariable(name);
-                Environment.SetEnvironmentVariable(name, value);
-            }
-            ForgetLevel();
-        }
-
-        /// <summary>The level configuration is static game state: each test starts and ends with none, as a fresh process.</summary>
-        static void ForgetLevel()
-        {
-            foreach (string key in new[] { "startBoosters", "isGymLevel", "gymDataKey", "isTesting", "isInfinity", "isMiniMapLevel", "levelIndex", "levelFileName" })
-                BaseGameInitializer.SetLevelConfiguration(key, null);
+            StartServer();
         }
 
         void OnLog(string line) { m_log.WriteLine(line); }
@@ -48,10 +26,6 @@ namespace Lannodex.Tests
         public new void Dispose()
         {
             Host.Log -= OnLog;
-            foreach (KeyValuePair<string, string> kv in m_saved)
-                Environment.SetEnvironmentVariable(kv.Key, kv.Value);
-            m_server.Stop();
-            ForgetLevel();
             base.Dispose();
         }
 

@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Lannodex.Start;
 using QuameVio.Lannodex;
 using StandIn;
@@ -19,30 +17,16 @@ namespace Lannodex.Tests
         readonly List<string> m_log = new List<string>();
         readonly StringWriter m_output = new StringWriter();
 
-        readonly GameServer.GameServer m_server;
-        readonly string m_lambdaUrl = Environment.GetEnvironmentVariable("LANNODEX_LAMBDA_URL");
-        readonly string m_cdnUrl = Environment.GetEnvironmentVariable("LANNODEX_CDN_URL");
-
         /// <summary>Each test has its own game server on a free port, so no other run's records reach it.</summary>
         public ServicesTests()
         {
             Host.Log += m_log.Add;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            m_server = new GameServer.GameServer(url, Path.Combine(DataFolder, "server"), Path.Combine(AppContext.BaseDirectory, "cdn"), "");
-            m_server.Start();
-            Environment.SetEnvironmentVariable("LANNODEX_LAMBDA_URL", url);
-            Environment.SetEnvironmentVariable("LANNODEX_CDN_URL", url + "/cdn/");
+            StartServer();
         }
 
         public new void Dispose()
         {
             Sony.IapVerification.TestHookVerify = null;
-            m_server.Stop();
-            Environment.SetEnvironmentVariable("LANNODEX_LAMBDA_URL", m_lambdaUrl);
-            Environment.SetEnvironmentVariable("LANNODEX_CDN_URL", m_cdnUrl);
             base.Dispose();
         }
 

@@ -1,6 +1,8 @@
 // Test helper: every test starts from an empty stand-in world with its own data folder; tests run one at a time.
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using QuameVio.Lannodex;
 using StandIn;
 using Xunit;
@@ -46,8 +48,26 @@ namespace Lannodex.Tests
             Lannodex.Start.Program.Boot();
         }
 
+        /// <summary>The game-server replacement this test started (StartServer), if any.</summary>
+        protected GameServer.GameServer Server { get; private set; }
+
+        /// <summary>The game-server replacement on a free port with the CDN folder `cdn` (the build's by default), and the
+        /// settings pointing at it; it stops with the test.</summary>
+        protected void StartServer(string cdn = null)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Server = new GameServer.GameServer(url, Path.Combine(DataFolder, "server"), cdn ?? Path.Combine(AppContext.BaseDirectory, "cdn"), "");
+            Server.Start();
+            Environment.SetEnvironmentVariable("LANNODEX_LAMBDA_URL", url);
+            Environment.SetEnvironmentVariable("LANNODEX_CDN_URL", url + "/cdn/");
+        }
+
         public void Dispose()
         {
+            Server?.Stop();
             Host.Reset();
             Directory.Delete(DataFolder, true);
         }
