@@ -155,7 +155,7 @@ namespace Lannodex.Start
             Make.Set(rewardsSequenceHud, "m_coinTarget", coins.transform);
             Make.Set(rewardsSequenceHud, "m_heartTarget", heartCounter.transform);
             Make.Set(rewardsSequenceHud, "m_hudManager", hud);
-            var saleButton = Make.Object("IamLocationSaleButton", hudObject.transform, typeof(RectTransform)).AddComponent<IamLocationSaleButton>();
+            var saleButton = ServicesScene.LocationSaleButton(hudObject.transform);
             GameObject leftArrow = Make.Object("LeftArrow", hudObject.transform, typeof(RectTransform), typeof(Image), typeof(Button));
             GameObject rightArrow = Make.Object("RightArrow", hudObject.transform, typeof(RectTransform), typeof(Image), typeof(Button));
 

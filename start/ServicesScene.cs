@@ -1,5 +1,7 @@
 // The services' objects in the scenes (issue 8), added by one hook line in each scene's builder: on the collection
-// map the free-coins video button (RewardedAdFreeCoins) beside the rewards sequence it pops, and the help center (ZDKUI).
+// map the free-coins video button (RewardedAdFreeCoins) beside the rewards sequence it pops, the live-ops sale buttons
+// (IamSaleButton, IamLocationSaleButton) and the help center (ZDKUI); on the title the Facebook button's label and gift
+// (FacebookShareButton).
 using QuameVio.Lannodex;
 using UnityEngine;
 using UnityEngine.UI;
@@ -8,7 +10,7 @@ namespace Lannodex.Start
 {
     public static class ServicesScene
     {
-        /// <summary>The collection map's HUD: the free-coins video button (hidden until an ad is ready).</summary>
+        /// <summary>The collection map's HUD: the free-coins video button (hidden until an ad is ready) and the sale button.</summary>
         public static void Collection(GameObject hud)
         {
             GameObject freeCoins = Make.Object("RewardedAdFreeCoins", hud.transform, typeof(RectTransform));
@@ -17,6 +19,40 @@ namespace Lannodex.Start
             Make.Set(ad, "videoBtn", Make.Object("VideoButton", freeCoins.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>());
             Make.Set(ad, "m_rewardSequenceHud", hud.GetComponentInChildren<RewardsSequenceHud>());
             freeCoins.SetActive(true);
+
+            // the live-ops sale (IAM_SALEBTN_TRIGGER): a button it binds itself and its countdown
+            GameObject sale = Make.Object("IamSaleButton", hud.transform, typeof(RectTransform));
+            sale.SetActive(false);
+            IamSaleButton saleButton = sale.AddComponent<IamSaleButton>();
+            Make.Object("SaleButton", sale.transform, typeof(RectTransform), typeof(Image), typeof(Button));
+            Make.Set(saleButton, "timerLabel", Make.Object("timerLabel", sale.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+            sale.SetActive(true);
+        }
+
+        /// <summary>The new-location sale button: its art (shown while the sale runs) holding the button and the countdown.</summary>
+        public static IamLocationSaleButton LocationSaleButton(Transform hud)
+        {
+            GameObject go = Make.Object("IamLocationSaleButton", hud, typeof(RectTransform));
+            go.SetActive(false);
+            IamLocationSaleButton sale = go.AddComponent<IamLocationSaleButton>();
+            GameObject art = Make.Object("m_artParent", go.transform, typeof(RectTransform));
+            Make.Set(sale, "m_artParent", art.GetComponent<RectTransform>());
+            Make.Set(sale, "m_saleButton", Make.Object("m_saleButton", art.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>());
+            Make.Set(sale, "m_timerLabel", Make.Object("m_timerLabel", art.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+            go.SetActive(true);
+            return sale;
+        }
+
+        /// <summary>FacebookShareButton on the title's Facebook button (TitleScreenController binds its click): its label
+        /// (Connect, Connecting, Share) and the gift icon.</summary>
+        public static void ShareButton(GameObject button)
+        {
+            bool active = button.activeSelf;
+            button.SetActive(false);
+            FacebookShareButton share = button.AddComponent<FacebookShareButton>();
+            Make.Set(share, "m_buttonText", Make.Object("Label", button.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+            Make.Set(share, "m_giftIcon", Make.Object("GiftIcon", button.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+            button.SetActive(active);
         }
 
         /// <summary>The help center (ZDKUI over the Zendesk SDK): its panels, tabs, ticket editor and the prefabs it fills

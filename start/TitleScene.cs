@@ -62,7 +62,9 @@ namespace Lannodex.Start
             Button play = Make.Object("PlayButton", canvas.transform, typeof(Image), typeof(Button)).GetComponent<Button>();
             Label(play.transform, "Title_Play");
             Make.Set(title, "m_playButton", play);
-            Make.Set(title, "m_facebookButton", Make.Object("FacebookButton", canvas.transform, typeof(Image), typeof(Button)).GetComponent<Button>());
+            GameObject facebook = Make.Object("FacebookButton", canvas.transform, typeof(Image), typeof(Button));
+            ServicesScene.ShareButton(facebook);
+            Make.Set(title, "m_facebookButton", facebook.GetComponent<Button>());
             Make.Set(title, "m_loadingIndicator", Make.Object("LoadingIndicator", canvas.transform));
             GameObject splash = Make.Object("Splash", canvas.transform, typeof(Image));
             splash.SetActive(false);

@@ -323,6 +323,38 @@ namespace Lannodex.Tests
             Assert.Single(StandInStore.ConfirmedTransactions);
         }
 
+        /// <summary>The live-ops sale (IAM_SALEBTN_TRIGGER) and the new-location sale show with their Swrve campaigns and count
+        /// down; a click shows the campaign's message, whose button buys through the store, which answers unpaid.</summary>
+        [Fact]
+        public void SaleButtons()
+        {
+            string sale = "{\"IAM_SALEBTN_TRIGGER\":{\"IAM_SALEBTN_TRIGGER\":\"iam.sale.weekend\",\"PURCHASE_LIMIT\":\"1\",\"SALE_SKU\":\"payersale1\","
+                + "\"SALE_ID\":\"weekend1\",\"END_DATE\":\"" + DateTimeOffset.UtcNow.AddHours(30).ToString("o") + "\"}}";
+            string campaigns = "{\"iam.sale.weekend\":{\"BuyButton\":\"iap-payersale1-5000\"},\"iam.saleButton-forestLocation\":{\"BuyButton\":\"iap-locationpack1-8000\"}}";
+            File.WriteAllText(Path.Combine(DataFolder, "swrve.json"), sale);
+            File.WriteAllText(Path.Combine(DataFolder, "campaigns.json"), campaigns);
+            using (new Restore(() => GameConstants.iamSaleInfo = null))
+            using (new Env(("LANNODEX_SWRVE_RESOURCES", Path.Combine(DataFolder, "swrve.json")), ("LANNODEX_SWRVE_CAMPAIGNS", Path.Combine(DataFolder, "campaigns.json"))))
+            {
+                ReachMap(p => { p.NewLocationIdForSale = "forestLocation"; p.NewLocationSaleEndTime = DateTime.UtcNow.AddHours(2).Ticks; });
+                int coins = Player.GetCoins();
+                string screen = Screen();
+                Assert.Matches("timerLabel \"29:5[0-9]:[0-9][0-9]\"", screen);
+                Assert.Matches("m_timerLabel \"1:5[0-9]:[0-9][0-9]\"", screen);
+                foreach (var (button, sku) in new[] { ("SaleButton", "payersale1"), ("m_saleButton", "locationpack1") })
+                {
+                    Click(button);
+                    Assert.Equal(Sony.IAMState.DISPLAYED, Sony.IAM.InAppMessageStatus);
+                    Click("SwrveMessage/BuyButton");
+                    Assert.Contains(m_log, l => l == "StandInStore: purchase of " + Sony.Iap.kProductPrefix + sku + " not paid (UserCancelled)");
+                    Assert.Contains("PurchaseFailPopup(Clone)", Screen());
+                    Click("OkButton");
+                }
+                Assert.Equal(coins, Player.GetCoins());
+                Assert.Equal(Sony.IAMState.IDLE, Sony.IAM.InAppMessageStatus);
+            }
+        }
+
         // ---- Facebook ----
 
         /// <summary>Settings for one test, restored after.</summary>
@@ -399,7 +431,7 @@ namespace Lannodex.Tests
             }
         }
 
-        /// <summary>From the title: the Facebook button shows for a player of 13 or over, the login's one-time reward,
+        /// <summary>From the title: the Facebook button shows for a player of 13 or over (its label Connect, the gift), the login's one-time reward,
         /// then on to play; the button hides once logged in.</summary>
         [Fact]
         public void LogInWithFacebookFromTheTitle()
@@ -413,6 +445,7 @@ namespace Lannodex.Tests
                 Click("Number0");
                 Click("OkayButton");
                 Assert.True(Host.RunUntil(() => Host.Find("FacebookButton") != null, 30f));
+                Assert.Contains("FacebookButton\n    Label \"Connect\"\n    GiftIcon", Screen());
                 int coins = Player.GetCoins();
                 Click("FacebookButton");
                 Run("wait 3");

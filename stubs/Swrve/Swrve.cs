@@ -1,9 +1,14 @@
 // Stand-in for the Swrve Unity SDK (SwrveComponent, SwrveSDK, SwrveConfig, SwrveLog, IapRewards, the listener classes,
 // SwrveUnity.AndroidChannel, SwrveUnity.Helpers.SwrveHelper, SwrveUnity.Messaging.SwrveBaseMessage,
-// SwrveUnity.ResourceManager): events are printed; no campaigns (GetBaseMessage finds none). The user resources are the
-// game's remote constants, served from a local JSON file {"resourceId": {"attribute": "value", ...}, ...}: the file named by
-// the setting LANNODEX_SWRVE_RESOURCES, else <Host.ResourcesPath>/SwrveResources.json if it exists, else none. They are loaded
-// by Init, and ResourcesUpdatedCallback is called the next frame.
+// SwrveUnity.ResourceManager, the listener interfaces): events are printed. The user resources are the game's remote
+// constants, served from a local JSON file {"resourceId": {"attribute": "value", ...}, ...}: the file named by the setting
+// LANNODEX_SWRVE_RESOURCES, else <Host.ResourcesPath>/SwrveResources.json if it exists, else none. They are loaded by Init,
+// and ResourcesUpdatedCallback is called the next frame.
+// In-app message campaigns come the same way from {"trigger event": {"button name": "custom action", ...}, ...}: the file
+// named by LANNODEX_SWRVE_CAMPAIGNS, else <Host.ResourcesPath>/SwrveCampaigns.json if it exists, else none. GetBaseMessage
+// finds a campaign by its trigger; NamedEvent of a trigger shows its message the next frame (an object "SwrveMessage" with
+// one button a name, under the SwrveComponent) and tells GlobalMessageListener; a button closes the message (OnDismiss),
+// then hands its action, if any, to GlobalCustomButtonListener, as Swrve's custom buttons do.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -67,6 +72,24 @@ namespace SwrveUnity.Messaging
 {
     public class SwrveBaseMessage
     {
+        public string Trigger { get; internal set; }
+        internal List<KeyValuePair<string, string>> Buttons = new List<KeyValuePair<string, string>>();
+    }
+
+    public class SwrveMessageFormat
+    {
+        public SwrveBaseMessage Message { get; internal set; }
+    }
+
+    public interface ISwrveMessageListener
+    {
+        void OnShow(SwrveMessageFormat format);
+        void OnDismiss(SwrveMessageFormat format);
+    }
+
+    public interface ISwrveCustomButtonListener
+    {
+        void OnAction(string customAction);
     }
 }
 
@@ -123,17 +146,11 @@ namespace SwrveUnity.ResourceManager
         internal void Load()
         {
             UserResources.Clear();
-            string path = StandIn.Host.Setting("LANNODEX_SWRVE_RESOURCES");
-            if (string.IsNullOrEmpty(path))
+            JObject root = ReadFile("LANNODEX_SWRVE_RESOURCES", "SwrveResources.json");
+            if (root == null)
             {
-                path = Path.Combine(StandIn.Host.ResourcesPath, "SwrveResources.json");
-                if (!File.Exists(path))
-                {
-                    return;
-                }
+                return;
             }
-            // attribute values are strings, as Swrve sends them (no date conversion)
-            JObject root = (JObject)JToken.ReadFrom(new JsonTextReader(new StringReader(File.ReadAllText(path))) { DateParseHandling = DateParseHandling.None });
             foreach (JProperty resource in root.Properties())
             {
                 Dictionary<string, string> attributes = new Dictionary<string, string>();
@@ -144,6 +161,22 @@ namespace SwrveUnity.ResourceManager
                 }
                 UserResources[resource.Name] = new SwrveResource(attributes);
             }
+        }
+
+        // The file named by the setting, else <Resources>/<fallback> if it exists; null if none.
+        internal static JObject ReadFile(string setting, string fallback)
+        {
+            string path = StandIn.Host.Setting(setting);
+            if (string.IsNullOrEmpty(path))
+            {
+                path = Path.Combine(StandIn.Host.ResourcesPath, fallback);
+                if (!File.Exists(path))
+                {
+                    return null;
+                }
+            }
+            // attribute values are strings, as Swrve sends them (no date conversion)
+            return (JObject)JToken.ReadFrom(new JsonTextReader(new StringReader(File.ReadAllText(path))) { DateParseHandling = DateParseHandling.None });
         }
     }
 }
@@ -189,15 +222,7 @@ public class IapRewards
     }
 }
 
-// The game's hooks for Swrve in-app messages, message buttons and push notifications (no campaigns reach them here).
-public class SwrveMessageListener
-{
-}
-
-public class SwrveButtonListener
-{
-}
-
+// The game's hook for Swrve push notifications (no pushes reach it here).
 public class SwrvePushNotificationListener
 {
 }
@@ -207,8 +232,8 @@ public class SwrveSDK
     SwrveConfig m_config = new SwrveConfig();
 
     public Action ResourcesUpdatedCallback;
-    public SwrveMessageListener GlobalMessageListener;
-    public SwrveButtonListener GlobalCustomButtonListener;
+    public ISwrveMessageListener GlobalMessageListener;
+    public ISwrveCustomButtonListener GlobalCustomButtonListener;
     public SwrvePushNotificationListener PushNotificationListener;
 
     public SwrveResourceManager ResourceManager { get; private set; }
@@ -219,16 +244,74 @@ public class SwrveSDK
         ResourceManager = new SwrveResourceManager();
     }
 
-    internal void Init(int appId, string apiKey, SwrveConfig config)
+    readonly Dictionary<string, SwrveBaseMessage> m_campaigns = new Dictionary<string, SwrveBaseMessage>();
+    Transform m_messageParent;
+
+    internal void Init(int appId, string apiKey, SwrveConfig config, Transform messageParent)
     {
         m_config = config;
+        m_messageParent = messageParent;
         ResourceManager.Load();
+        LoadCampaigns();
         StandIn.Later.Call(() => ResourcesUpdatedCallback?.Invoke());
+    }
+
+    void LoadCampaigns()
+    {
+        m_campaigns.Clear();
+        JObject root = SwrveResourceManager.ReadFile("LANNODEX_SWRVE_CAMPAIGNS", "SwrveCampaigns.json");
+        if (root == null)
+        {
+            return;
+        }
+        foreach (JProperty campaign in root.Properties())
+        {
+            SwrveBaseMessage message = new SwrveBaseMessage { Trigger = campaign.Name };
+            foreach (JProperty button in ((JObject)campaign.Value).Properties())
+            {
+                message.Buttons.Add(new KeyValuePair<string, string>(button.Name, (string)button.Value));
+            }
+            m_campaigns[campaign.Name] = message;
+        }
     }
 
     public void NamedEvent(string name, Dictionary<string, string> payload = null)
     {
         Print("event " + name + (payload != null ? " " + JsonConvert.SerializeObject(payload) : string.Empty));
+        SwrveBaseMessage message = GetBaseMessage(name, payload);
+        if (message != null)
+        {
+            StandIn.Later.Call(() => Show(message));
+        }
+    }
+
+    void Show(SwrveBaseMessage message)
+    {
+        SwrveMessageFormat format = new SwrveMessageFormat { Message = message };
+        GameObject go = new GameObject("SwrveMessage");
+        if (m_messageParent != null)
+        {
+            go.transform.SetParent(m_messageParent, false);
+        }
+        foreach (KeyValuePair<string, string> button in message.Buttons)
+        {
+            string action = button.Value;
+            GameObject child = new GameObject(button.Key);
+            child.transform.SetParent(go.transform, false);
+            child.AddComponent<UnityEngine.UI.Image>();
+            child.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(() =>
+            {
+                UnityEngine.Object.Destroy(go);
+                Print("message " + message.Trigger + " closed by " + child.name);
+                GlobalMessageListener?.OnDismiss(format);
+                if (!string.IsNullOrEmpty(action))
+                {
+                    GlobalCustomButtonListener?.OnAction(action);
+                }
+            });
+        }
+        Print("message " + message.Trigger + " shown");
+        GlobalMessageListener?.OnShow(format);
     }
 
     public void UserUpdate(Dictionary<string, string> attributes)
@@ -246,10 +329,11 @@ public class SwrveSDK
         Print("iap " + productId + " " + productPrice + " " + currency + " rewards " + rewards);
     }
 
-    // No in-app message campaigns in the stand-in.
+    // The campaign triggered by that event, if the campaigns file holds one.
     public SwrveBaseMessage GetBaseMessage(string eventName, IDictionary<string, string> payload = null)
     {
-        return null;
+        SwrveBaseMessage message;
+        return eventName != null && m_campaigns.TryGetValue(eventName, out message) ? message : null;
     }
 
     static void Print(string line)
@@ -294,6 +378,6 @@ public class SwrveComponent : MonoBehaviour
     public void Init(int appId, string apiKey)
     {
         s_instance = this;
-        SDK.Init(appId, apiKey, Config);
+        SDK.Init(appId, apiKey, Config, transform);
     }
 }
