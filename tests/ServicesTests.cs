@@ -493,6 +493,33 @@ namespace Lannodex.Tests
             }
         }
 
+        /// <summary>Friends named by the settings, as the start has them: a friend's run left a life and a request for lives in
+        /// the shared requests file; the mailbox collects the one and answers the other, and asking for lives reaches the friend.</summary>
+        [Fact]
+        public void LivesWithTheSettingsFriends()
+        {
+            string requests = Path.Combine(DataFolder, "fb-requests.json");
+            var friend = new Dictionary<string, object> { { "id", "2002" }, { "name", "Friend Two" } };
+            File.WriteAllText(requests, Newtonsoft.Json.JsonConvert.SerializeObject(new[] { "SentLife", "RequestLife" }.Select((data, i) => new Dictionary<string, object>
+                { { "id", "friend-request-" + i }, { "from", friend }, { "to", new[] { "1001" } }, { "message", data }, { "data", data } })));
+            using (new Env(("LANNODEX_FB_USER_ID", "1001"), ("LANNODEX_FB_USER_NAME", "Test Player"), ("LANNODEX_FB_FRIENDS", "2002:Friend Two"), ("LANNODEX_FB_REQUESTS", requests)))
+            {
+                ReachMap(p => { p.hearts = 3; p.heartReplenishStartTime = DateTimeOffset.UtcNow; });
+                LogIn();
+                Click("m_mailButton");
+                Click("MailButton");
+                Click("MailButton");
+                Assert.Equal(4, Player.hearts);
+                Click("MailboxPopup(Clone)/closeButton");
+                Click("HeartCounter/m_plusButton");
+                Click("m_requestButton");
+                // the two received are gone; the answer and the ask went to the friend
+                var kept = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(requests));
+                Assert.Equal(new[] { "SentLife", "RequestLife" }, kept.Select(r => (string)r["data"]));
+                Assert.All(kept, r => Assert.Equal("2002", (string)r["to"][0]));
+            }
+        }
+
         /// <summary>Once per friend per day: a friend just sent a life is not offered again, and a second life from a friend
         /// whose life was accepted today stays out of the mailbox (S21: kept and checked by the friend's id).</summary>
         [Fact]

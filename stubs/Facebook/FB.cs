@@ -4,12 +4,16 @@
 //   <Host.DataPath>/facebook-session.json, restored by FB.Init (if it is for the same test account), removed by LogOut.
 // - Login answers for ONE local test account: id from the setting LANNODEX_FB_USER_ID, name from LANNODEX_FB_USER_NAME.
 //   With no id set, login answers "cancelled". The granted permissions are the ones asked for.
+// - Friends: the setting LANNODEX_FB_FRIENDS names the test account's friends, "id:Name,id:Name" (each a test account that
+//   can log in on its own run), plus any a test adds with FacebookStandIn.AddFriend.
 // - Graph API (answers the next frame, only when logged in): "/me" or "/<id>" (fields id, name, first_name, last_name of the
-//   user or of a friend), "/me/friends" (the stand-in's friend list, empty unless a test adds some with FacebookStandIn.AddFriend),
+//   user or of a friend), "/me/friends" (the friends above),
 //   "/me/permissions", "/<id>/picture" (a blank texture), "/me/apprequests" (the kept requests addressed to the user),
 //   DELETE "/<requestId>" (removes that request). Anything else answers an error.
 // - App requests are kept: FB.AppRequest stores a request from the user to its recipients (given ids, or every friend when the
-//   game lets the user pick; no recipient = cancelled). Tests add incoming ones with FacebookStandIn.AddAppRequest.
+//   game lets the user pick; no recipient = cancelled). Tests add incoming ones with FacebookStandIn.AddAppRequest. With the
+//   setting LANNODEX_FB_REQUESTS (a file) they are kept there, read before and written after each use, so the runs of two
+//   accounts that name each other as friends exchange lives as Facebook would carry them; without it, for the run only.
 // - FeedShare and LogAppEvent are printed.
 using System;
 using System.Collections.Generic;
@@ -134,7 +138,7 @@ namespace Facebook.Unity
     {
         internal static readonly List<Dictionary<string, object>> Friends = new List<Dictionary<string, object>>();
         internal static readonly List<Dictionary<string, object>> Requests = new List<Dictionary<string, object>>();
-        static int s_nextId = 1;
+        static long s_nextId = 1;
 
         static FacebookStandIn()
         {
@@ -144,6 +148,81 @@ namespace Facebook.Unity
         public static void AddFriend(string id, string name)
         {
             Friends.Add(Person(id, name));
+        }
+
+        // The friends named by LANNODEX_FB_FRIENDS ("id:Name,id:Name"), then those a test added.
+        internal static List<Dictionary<string, object>> AllFriends()
+        {
+            List<Dictionary<string, object>> friends = new List<Dictionary<string, object>>();
+            string setting = StandIn.Host.Setting("LANNODEX_FB_FRIENDS");
+            if (!string.IsNullOrEmpty(setting))
+            {
+                foreach (string entry in setting.Split(','))
+                {
+                    string[] parts = entry.Split(new[] { ':' }, 2);
+                    if (parts[0].Trim().Length > 0)
+                    {
+                        friends.Add(Person(parts[0].Trim(), parts.Length > 1 ? parts[1].Trim() : parts[0].Trim()));
+                    }
+                }
+            }
+            friends.AddRange(Friends);
+            return friends;
+        }
+
+        static string RequestsPath
+        {
+            get
+            {
+                string path = StandIn.Host.Setting("LANNODEX_FB_REQUESTS");
+                return string.IsNullOrEmpty(path) ? null : path;
+            }
+        }
+
+        // The kept requests as the file holds them now (plain dictionaries and lists, as the SDK's JSON gives them).
+        internal static void Load()
+        {
+            if (RequestsPath == null || !File.Exists(RequestsPath))
+            {
+                return;
+            }
+            Requests.Clear();
+            JsonTextReader reader = new JsonTextReader(new StringReader(File.ReadAllText(RequestsPath))) { DateParseHandling = DateParseHandling.None };
+            foreach (Newtonsoft.Json.Linq.JToken request in Newtonsoft.Json.Linq.JArray.Load(reader))
+            {
+                Requests.Add((Dictionary<string, object>)Plain(request));
+            }
+        }
+
+        internal static void Save()
+        {
+            if (RequestsPath != null)
+            {
+                File.WriteAllText(RequestsPath, JsonConvert.SerializeObject(Requests, Formatting.Indented));
+            }
+        }
+
+        static object Plain(Newtonsoft.Json.Linq.JToken token)
+        {
+            switch (token.Type)
+            {
+                case Newtonsoft.Json.Linq.JTokenType.Object:
+                    Dictionary<string, object> dictionary = new Dictionary<string, object>();
+                    foreach (Newtonsoft.Json.Linq.JProperty property in ((Newtonsoft.Json.Linq.JObject)token).Properties())
+                    {
+                        dictionary[property.Name] = Plain(property.Value);
+                    }
+                    return dictionary;
+                case Newtonsoft.Json.Linq.JTokenType.Array:
+                    List<object> list = new List<object>();
+                    foreach (Newtonsoft.Json.Linq.JToken item in (Newtonsoft.Json.Linq.JArray)token)
+                    {
+                        list.Add(Plain(item));
+                    }
+                    return list;
+                default:
+                    return ((Newtonsoft.Json.Linq.JValue)token).Value;
+            }
         }
 
         // An app request sent to the test user; returns its id.
@@ -157,7 +236,15 @@ namespace Facebook.Unity
 
         internal static string Store(Dictionary<string, object> from, List<string> to, string message, string data, string actionType)
         {
-            string id = "standin-request-" + s_nextId++;
+            Load();
+            // ids never come back (a device keeps a request's read flag by its id), also across runs sharing the file
+            long number = Math.Max(s_nextId, DateTime.UtcNow.Ticks);
+            while (Requests.Exists(r => (string)r["id"] == "standin-request-" + number))
+            {
+                number++;
+            }
+            s_nextId = number + 1;
+            string id = "standin-request-" + number;
             Dictionary<string, object> request = new Dictionary<string, object>
             {
                 { "id", id },
@@ -172,6 +259,7 @@ namespace Facebook.Unity
                 request["action_type"] = actionType;
             }
             Requests.Add(request);
+            Save();
             return id;
         }
 
@@ -323,7 +411,11 @@ namespace Facebook.Unity
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
         {
-            StandIn.Later.Call(() => callback?.Invoke(Graph(query, method)));
+            StandIn.Later.Call(() =>
+            {
+                StandInResult result = Graph(query, method); // answered (a DELETE done) with or without a callback
+                callback?.Invoke(result);
+            });
         }
 
         static StandInResult Graph(string query, HttpMethod method)
@@ -333,12 +425,14 @@ namespace Facebook.Unity
                 return StandInResult.Failed("An active access token must be used to query information about the current user.");
             }
             string me = AccessToken.CurrentAccessToken.UserId;
+            FacebookStandIn.Load();
             string path = query.Split('?')[0].Trim('/');
             string[] parts = path.Split('/');
             string who = parts[0] == "me" ? me : parts[0];
             if (method == HttpMethod.DELETE && parts.Length == 1)
             {
                 int removed = FacebookStandIn.Requests.RemoveAll(r => (string)r["id"] == path || path.StartsWith((string)r["id"] + "_", StringComparison.Ordinal));
+                FacebookStandIn.Save();
                 return removed > 0
                     ? StandInResult.Ok(new Dictionary<string, object> { { "success", true } })
                     : StandInResult.Failed("Unsupported delete request: " + path);
@@ -348,7 +442,7 @@ namespace Facebook.Unity
                 return StandInResult.Failed("Unsupported " + method + " request: " + path);
             }
             Dictionary<string, object> person = who == me ? FacebookStandIn.Person(me, Setting("LANNODEX_FB_USER_NAME") ?? me)
-                : FacebookStandIn.Friends.Find(f => (string)f["id"] == who);
+                : FacebookStandIn.AllFriends().Find(f => (string)f["id"] == who);
             if (person == null)
             {
                 return StandInResult.Failed("Unsupported get request: " + path);
@@ -365,7 +459,7 @@ namespace Facebook.Unity
                     return picture;
                 case "friends" when who == me:
                     List<object> friends = new List<object>();
-                    foreach (Dictionary<string, object> f in FacebookStandIn.Friends)
+                    foreach (Dictionary<string, object> f in FacebookStandIn.AllFriends())
                     {
                         friends.Add(new Dictionary<string, object>(f));
                     }
@@ -434,7 +528,7 @@ namespace Facebook.Unity
                 }
                 else
                 {
-                    foreach (Dictionary<string, object> f in FacebookStandIn.Friends)
+                    foreach (Dictionary<string, object> f in FacebookStandIn.AllFriends())
                     {
                         recipients.Add((string)f["id"]);
                     }
