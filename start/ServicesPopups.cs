@@ -1,6 +1,6 @@
 // The services' popups (issue 8: lives, coins, store, Facebook, friends, support), as the PopupService prefab held
 // them: the coin store with its three layouts of six packs, the purchase results, the Facebook reward, the heart
-// refill, the mailbox and send-lives lists. Registered after the map's own list, so a key here replaces a plain entry.
+// refill, the mailbox and send-lives lists, the friends' leaderboard and a friend's info. Registered after the map's own list, so a key here replaces a plain entry.
 using System;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex;
@@ -48,6 +48,26 @@ namespace Lannodex.Start
                 return go;
             });
             Popups.Register("BuyHeartRefillPopup", () => Make.Popup<BuyHeartRefillPopup>("BuyHeartRefillPopup").gameObject, cache: false);
+            Popups.Register("LeaderboardPopup", BuildLeaderboard, cache: false);
+            Popups.Register("LeaderboardUserInfoPopup", () => Make.Popup<LannodexLeaderboardUserInfoPopup>("LeaderboardUserInfoPopup").gameObject, cache: false);
+            Host.RegisterPrefab("Services/LeaderboardItem", () => Make.Object("LeaderboardItem", null, typeof(RectTransform), typeof(LeaderboardItem)));
+            ServicesFriendScene.Register();
+        }
+
+        /// <summary>LannodexLeaderboardPopup: the player's own row, the friends' rows (LeaderboardItem prefab) under a list,
+        /// the no-friends area with its Facebook button, the message.</summary>
+        static GameObject BuildLeaderboard()
+        {
+            LannodexLeaderboardPopup popup = Make.Popup<LannodexLeaderboardPopup>("LeaderboardPopup");
+            Transform info = Make.Object("PlayerInfoArea", popup.transform, typeof(RectTransform)).transform;
+            Make.Set(popup, "m_leaderboardPlayerInfoArea", info);
+            Make.Set(popup, "m_leaderboardPlayer", Child<LeaderboardItem>(info.GetComponent<RectTransform>(), "PlayerRow", typeof(RectTransform), typeof(LeaderboardItem)));
+            Make.Set(popup, "m_leaderboardItemParent", Make.Object("FriendsList", info, typeof(RectTransform), typeof(VerticalLayoutGroup)).transform);
+            Make.Set(popup, "m_leaderboardItem", Resources.Load<LeaderboardItem>("Services/LeaderboardItem"));
+            Transform noFriends = Make.Object("NoFriends", popup.transform, typeof(RectTransform)).transform;
+            Make.Set(popup, "m_leaderboardNoFriends", noFriends);
+            Make.Set(popup, "m_facebookButton", Child<Button>(noFriends.GetComponent<RectTransform>(), "m_facebookButton", typeof(RectTransform), typeof(Image), typeof(Button)));
+            return popup.gameObject;
         }
 
         /// <summary>The settings popup's Facebook button shows its state ("Connect", "Log Out"…) with FacebookButton on it.</summary>

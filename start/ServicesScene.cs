@@ -1,6 +1,6 @@
 // The services' objects in the scenes (issue 8), added by one hook line in each scene's builder: on the collection
 // map the free-coins video button (RewardedAdFreeCoins) beside the rewards sequence it pops, the live-ops sale buttons
-// (IamSaleButton, IamLocationSaleButton) and the help center (ZDKUI); on the title the Facebook button's label and gift
+// (IamSaleButton, IamLocationSaleButton), the friends' leaderboard button and the help center (ZDKUI); on the title the Facebook button's label and gift
 // (FacebookShareButton).
 using QuameVio.Lannodex;
 using UnityEngine;
@@ -10,7 +10,8 @@ namespace Lannodex.Start
 {
     public static class ServicesScene
     {
-        /// <summary>The collection map's HUD: the free-coins video button (hidden until an ad is ready) and the sale button.</summary>
+        /// <summary>The collection map's HUD: the free-coins video button (hidden until an ad is ready), the sale button and
+        /// the leaderboard button.</summary>
         public static void Collection(GameObject hud)
         {
             GameObject freeCoins = Make.Object("RewardedAdFreeCoins", hud.transform, typeof(RectTransform));
@@ -27,6 +28,10 @@ namespace Lannodex.Start
             Make.Object("SaleButton", sale.transform, typeof(RectTransform), typeof(Image), typeof(Button));
             Make.Set(saleButton, "timerLabel", Make.Object("timerLabel", sale.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
             sale.SetActive(true);
+
+            // the friends' leaderboard (HandleLeaderboardButtonClicked, wired in the Editor)
+            Button leaderboard = Make.Object("LeaderboardButton", hud.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
+            leaderboard.onClick.AddListener(hud.GetComponent<CollectionHudManager>().HandleLeaderboardButtonClicked);
         }
 
         /// <summary>The new-location sale button: its art (shown while the sale runs) holding the button and the countdown.</summary>

@@ -520,6 +520,38 @@ namespace Lannodex.Tests
             }
         }
 
+        /// <summary>The friends' leaderboard (the player and a friend, from the game's server), the friend's info, the friend's
+        /// village read only (the "CollectionFriend" scene), and back to the map, where the leaderboard opens again.</summary>
+        [Fact]
+        public void LeaderboardAndAFriendsVillage()
+        {
+            using (new Env(("LANNODEX_FB_USER_ID", "1001"), ("LANNODEX_FB_USER_NAME", "Test Player"), ("LANNODEX_FB_FRIENDS", "2002:Friend Two")))
+            {
+                ReachMap();
+                LogIn();
+                // the friend's record on the game's server: this player's, further on
+                string players = Path.Combine(DataFolder, "server", "players");
+                var record = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(players, "1001.json")));
+                record["playerid"] = record["facebookId"] = record["playerdata"]["facebookId"] = "2002";
+                record["playerdata"]["highestLevelCompletedIndex"] = 7;
+                File.WriteAllText(Path.Combine(players, "2002.json"), record.ToString());
+
+                Click("LeaderboardButton");
+                Assert.Matches("LeaderboardItem\\(Clone\\)\\s+m_rankText \"1\"\\s+m_nameText \"Friend\"\\s+m_levelText \"8\"", Screen());
+                Click("LeaderboardItem(Clone)/m_button");
+                Assert.Contains("m_userName \"Friend\"", Screen());
+                Click("m_homeButton");
+                Run("wait 5");
+                Assert.Equal(ServicesFriendScene.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+                Assert.Contains("PlacematNpc-PapaMivilin", Screen());
+                Click("BackButton");
+                Run("wait 5");
+                Assert.Equal(CollectionScene.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+                // the leaderboard opened again on the map (before the map's pending event popup)
+                Assert.Equal(2, m_log.Count(l => l.StartsWith("[DeltaDNA] basicEvent {\"elementName\":\"collection_leaderboard\"")));
+            }
+        }
+
         /// <summary>Once per friend per day: a friend just sent a life is not offered again, and a second life from a friend
         /// whose life was accepted today stays out of the mailbox (S21: kept and checked by the friend's id).</summary>
         [Fact]
