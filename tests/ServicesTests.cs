@@ -520,6 +520,29 @@ namespace Lannodex.Tests
             }
         }
 
+        /// <summary>A friend's push: a life sent from the mailbox reaches the push service for the friend's phone, whose Swrve id
+        /// the friend's own sync kept in its record (merged with the server's, not dropped).</summary>
+        [Fact]
+        public void LifeSentPushesToTheFriend()
+        {
+            using (new Env(("LANNODEX_FB_USER_ID", "1001"), ("LANNODEX_FB_USER_NAME", "Test Player"), ("LANNODEX_FB_FRIENDS", "2002:Friend Two")))
+            {
+                ReachMap();
+                LogIn();
+                string players = Path.Combine(DataFolder, "server", "players");
+                var record = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(players, "1001.json")));
+                string swrveId = (string)record["playerdata"]["swrveIds"][0];
+                record["playerid"] = record["facebookId"] = record["playerdata"]["facebookId"] = record["playerdata"]["playerId"] = "2002";
+                File.WriteAllText(Path.Combine(players, "2002.json"), record.ToString());
+                Click("m_mailButton");
+                Click("MailboxPopup(Clone)/m_sendButton");
+                Click("FriendToggle");
+                Click("SendLivesButton");
+                Run("wait 2");
+                Assert.Contains("user=" + Uri.EscapeDataString(swrveId), File.ReadAllText(Path.Combine(DataFolder, "server", "pushes.txt")));
+            }
+        }
+
         /// <summary>The friends' leaderboard (the player and a friend, from the game's server), the friend's info, the friend's
         /// village read only (the "CollectionFriend" scene), and back to the map, where the leaderboard opens again.</summary>
         [Fact]

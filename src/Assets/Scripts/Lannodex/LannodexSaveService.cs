@@ -443,6 +443,7 @@ namespace QuameVio.Lannodex
                 foreach (var swrveId in remoteData.swrveIds)
                     if (!mergedData.swrveIds.Contains(swrveId))
                         mergedData.swrveIds.Add(swrveId);
+            AddLocalSwrveID(mergedData);
 
             var localList = localData.iapPurchaseHistory;
             var remoteList = remoteData.iapPurchaseHistory;
