@@ -428,6 +428,24 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void AMatchBesideThemRevealsTheIceFliesTheButterflyAndRerollsTheMirror()
+        {
+            foreach (string special in new[] { "87", "Y+92", "Y+49" })
+            {
+                LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, "R R " + special + " B Y G B Y G B Y"));
+                Shoot(237, 1500);
+                Run("wait 2");
+                if (special == "87")
+                    Assert.Equal(BubbleColorMask.Red, Find<LannodexIceBubble>(shooter).bubbleColorMask);
+                else if (special == "Y+92")
+                    Assert.Equal((3, BubbleColorMask.Yellow), (Find<ButterflyBubble>(shooter).col, shooter.Board.GetCell(2, 0, 0).bubbleColorMask));
+                else
+                    Assert.NotEqual(BubbleColorMask.Yellow, Find<LannodexMagicMirrorBubble>(shooter).bubbleColorMask);
+                Host.Reset();
+            }
+        }
+
+        [Fact]
         public void DoubleColourBubbleMatchesEitherColour()
         {
             LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, ". . . . R 12 . . . . B"));

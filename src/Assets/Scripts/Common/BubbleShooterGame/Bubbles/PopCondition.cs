@@ -2,12 +2,13 @@ namespace QuameVio.BubbleShooter
 {
     /// <summary>
     /// What popped a bubble. A colour match (SharedColors) is read under several names by the special bubbles
-    /// (Match, Matched, Pop, Shot, Primary): they are the same condition.
+    /// (Normal, Match, Matched, Pop, Shot, Primary): they are the same condition. None: no reason set.
     /// </summary>
     public enum PopCondition
     {
-        Normal = 0,
+        None = 0,
         SharedColors = 1,
+        Normal = SharedColors,
         Match = SharedColors,
         Matched = SharedColors,
         Pop = SharedColors,
