@@ -1,6 +1,10 @@
 // The booster popups the gameplay scene opens (see GameplayBubbles.Register): BuyBoosterPopup (a booster for coins, from the
 // booster bar, the super meter and the level info popup's pre-level boosters) and PurchaseSuccessPopup after a purchase.
+using System.Collections.Generic;
+using QuameVio.Frameworks.Localization;
 using QuameVio.Lannodex;
+using QuameVio.ToolTips;
+using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -19,6 +23,21 @@ namespace Lannodex.Start
                 popup.attachPoint = Make.Object("attachPoint", go.transform).transform;
                 return go;
             }, cache: false);
+            Host.RegisterPrefab(LockedToolTip, () =>
+            {
+                GameObject go = Make.Object("BoosterLockedToolTip", null, typeof(RectTransform), typeof(ToolTipText));
+                go.GetComponent<ToolTipText>().toolTipText = Make.Object("Text", go.transform, typeof(RectTransform), typeof(Text), typeof(TextWithFieldLocalizer)).GetComponent<TextWithFieldLocalizer>();
+                return go;
+            });
+        }
+
+        const string LockedToolTip = "Prefabs/Gameplay/BoosterLockedToolTip";
+
+        /// <summary>The scene's tool tips: a locked booster button (booster bar, level info popup) shows BoosterLockedToolTip.</summary>
+        public static void ToolTips(GameObject services)
+        {
+            ToolTipService toolTips = Make.Object("ToolTipService", services.transform, typeof(RectTransform)).AddComponent<ToolTipService>();
+            Make.Set(toolTips, "m_toolTipPrefabs", new List<ToolTipBase> { Resources.Load<ToolTipText>(LockedToolTip) });
         }
 
         /// <summary>The HUD's super meter: its activate button calls SuperMeterHud.Click (a click the Editor wired).</summary>

@@ -57,6 +57,7 @@ namespace Lannodex.Start
             Make.Set(papaQuests, "m_iconDatabase", Database<IconDatabase>());
             Make.Set(papaQuests, "m_coinInventory", inventory);
             services.AddComponent<CoroutineRunner>();
+            GameplayBoosters.ToolTips(services);
             GameObject video = Make.Object("RewardedVideoAttachment", services.transform, typeof(RewardedVideoAttachment));
             Make.Set(video.GetComponent<RewardedVideoAttachment>(), "defaultParent", services.transform);
 

@@ -213,6 +213,19 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void ALockedBoosterTellsTheLevelThatUnlocksIt()
+        {
+            OpenGym(Level("PopBubbles", 5, "R B Y G R B Y G R B Y"));
+            LannodexSaveService.Instance.playerData.highestLevelCompletedIndex = 0;
+            Run("click LevelInfoPopup(Clone)/confirmButton");
+            Run("wait 1");
+            Run("click LannodexGameplayHud/InGameBoosterHud/m_colorClearButton/m_button");
+            var toolTip = UnityEngine.Object.FindObjectOfType<QuameVio.ToolTips.ToolTipText>();
+            Assert.Equal(new[] { "22" }, toolTip.toolTipText.fields);
+            Assert.DoesNotContain("[exception]", m_log.ToString());
+        }
+
+        [Fact]
         public void PoppingTheSuperColourFillsTheMeterAndTheSuperBombFires()
         {
             LannodexBubbleShooter shooter = PlayGym(Gym("gym_super_bomb"));
@@ -220,7 +233,7 @@ namespace Lannodex.Tests
             Run("click LannodexGameplayHud/SuperMeterHud/m_superActivateButton");
             Run("wait 1");
             Assert.Contains("BuyBoosterPopup(Clone)", Run("screen"));
-            Run("click BuyBoosterPopup(Clone)/cancelButton");
+            Run("click BuyBoosterPopup(Clone)/closeButton");
             Run("wait 1");
             Shoot(540, 1500);
             Run("wait 3");
