@@ -451,7 +451,10 @@ namespace Lannodex.Tests
                 if (special == "87")
                     Assert.Equal(BubbleColorMask.Red, Find<LannodexIceBubble>(shooter).bubbleColorMask);
                 else if (special == "Y+92")
-                    Assert.Equal((3, BubbleColorMask.Yellow), (Find<ButterflyBubble>(shooter).col, shooter.Board.GetCell(2, 0, 0).bubbleColorMask));
+                {
+                    Assert.NotEqual(2, Find<ButterflyBubble>(shooter).col);   // it flies to a random bubble near it
+                    Assert.Equal(BubbleColorMask.Yellow, shooter.Board.GetCell(2, 0, 0).bubbleColorMask);
+                }
                 else
                     Assert.NotEqual(BubbleColorMask.Yellow, Find<LannodexMagicMirrorBubble>(shooter).bubbleColorMask);
                 Host.Reset();
