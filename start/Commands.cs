@@ -107,6 +107,8 @@ namespace Lannodex.Start
             var text = new StringBuilder();
             foreach (GameObject root in Host.Roots)
                 Dump(root.transform, 0, text);
+            foreach ((string kind, string label, Vector2 centre) in Host.GuiControls)
+                text.Append("OnGUI ").Append(kind).Append(" \"").Append(label).Append("\" at ").Append(centre.x).Append(' ').Append(centre.y).Append('\n');
             return text.ToString();
         }
 

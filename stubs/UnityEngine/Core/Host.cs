@@ -150,6 +150,18 @@ namespace StandIn
         // The live root objects: the scene's, then the DontDestroyOnLoad ones.
         public static IReadOnlyList<GameObject> Roots { get { return World.OrderedRoots(); } }
 
+        // The controls OnGUI made in the last frame: kind ("button", "label"), text, and centre in Input's screen pixels (for `tap`).
+        public static IEnumerable<(string kind, string text, Vector2 centre)> GuiControls
+        {
+            get
+            {
+                foreach ((string kind, Rect position, string text) c in GUI.s_controls.ToArray())
+                {
+                    yield return (c.kind, c.text, new Vector2(c.position.center.x, Screen.height - c.position.center.y));
+                }
+            }
+        }
+
         // Pointer state for the next frame (queued: each Frame takes one); down/up transitions give one-frame ButtonDown/Up and a touch.
         public static void SetPointer(Vector2 screenPos, bool down) { SetPointer(screenPos, down, 0); }
 
@@ -270,6 +282,7 @@ namespace StandIn
             SceneManager.Clear();
             UnityEngine.Resources.Clear();
             EventSystem.current = null;
+            GUI.s_controls.Clear();
             OnReset?.Invoke();
         }
     }

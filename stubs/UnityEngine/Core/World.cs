@@ -514,6 +514,8 @@ namespace StandIn
             RunInvokes();
             Scheduler.RunWaiting();
             RunMessage("LateUpdate");
+            UnityEngine.GUI.s_controls.Clear();
+            RunMessage("OnGUI");
             InEndOfFrame = true;
             try
             {

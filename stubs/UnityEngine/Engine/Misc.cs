@@ -1,5 +1,7 @@
-// Stand-in for UnityEngine.GL, GUI (nothing drawn, buttons never pressed) and MissingReferenceException (Unity core).
+// Stand-in for UnityEngine.GL, GUI (immediate-mode controls: nothing drawn, each frame's controls kept for the host's
+// `screen`; a button is pressed when the left mouse button is released over it) and MissingReferenceException (Unity core).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -18,8 +20,17 @@ namespace UnityEngine
 
     public static class GUI
     {
-        public static bool Button(Rect position, string text) { return false; }
-        public static void Label(Rect position, string text) { }
+        // The controls OnGUI made this frame: kind, rectangle (GUI pixels, y down from the top) and text.
+        internal static readonly List<(string kind, Rect position, string text)> s_controls = new List<(string, Rect, string)>();
+
+        public static bool Button(Rect position, string text)
+        {
+            s_controls.Add(("button", position, text));
+            Vector3 mouse = Input.mousePosition;
+            return Input.GetMouseButtonUp(0) && position.Contains(new Vector2(mouse.x, Screen.height - mouse.y));
+        }
+
+        public static void Label(Rect position, string text) { s_controls.Add(("label", position, text)); }
     }
 
     public class MissingReferenceException : SystemException
