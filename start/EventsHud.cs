@@ -1,7 +1,8 @@
 // The timed events' HUD buttons on the collection map, as the Editor wired them: each event HUD's object is a button
 // whose click reaches the HUD's public OnClick (Papa quest, seasonal event, minimap event) or, for Hefty's challenge,
 // HandleHeftysIconClicked. And the collection FSM's "JumpToHeftysChallengeReward" global event (ChallengeModeHUD sends
-// it): the challenge's reward ("heftys_reward"), then the FSM idles. Called at the end of CollectionScene's builder.
+// it): the challenge's reward ("heftys_reward"), then the FSM idles. The minimap HUD's timer is inside its visual
+// elements, so HideHUD hides it once the event is over. Called at the end of CollectionScene's builder.
 using HutongGames.PlayMaker;
 using QuameVio.Lannodex;
 using UnityEngine;
@@ -15,7 +16,12 @@ namespace Lannodex.Start
         {
             Button(hud.GetComponentInChildren<PapaQuestHUD>()).onClick.AddListener(hud.GetComponentInChildren<PapaQuestHUD>().OnClick);
             Button(hud.GetComponentInChildren<SeasonalEventHUD>()).onClick.AddListener(hud.GetComponentInChildren<SeasonalEventHUD>().OnClick);
-            Button(hud.GetComponentInChildren<LannodexMinimapEventHUD>()).onClick.AddListener(hud.GetComponentInChildren<LannodexMinimapEventHUD>().OnClick);
+            var minimapHud = hud.GetComponentInChildren<LannodexMinimapEventHUD>();
+            Button(minimapHud).onClick.AddListener(minimapHud.OnClick);
+            Transform visual = Make.Object("m_visualElements", minimapHud.transform, typeof(RectTransform)).transform;
+            Make.Set(minimapHud, "m_visualElements", visual);
+            Make.Set(minimapHud, "m_timerText", Make.Object("m_timerText", visual, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
+            Make.Set(minimapHud, "m_comingSoonObject", Make.Object("m_comingSoonObject", visual, typeof(RectTransform)));
             Button(hud.GetComponentInChildren<ChallengeModeHUD>()).onClick.AddListener(hud.GetComponentInChildren<ChallengeModeHUD>().HandleHeftysIconClicked);
 
             var fsm = (PlayMakerFSM)Make.Get(hud.GetComponentInChildren<ChallengeModeHUD>(), "m_collectionFSM");

@@ -352,6 +352,35 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void MinimapLevelsWonFromTheMapMoveAlongTheTrackToThePrize()
+        {
+            ReachMap(5, Quiet("minimap"));
+            Until("none");
+            Run("scene " + CollectionScene.Name);
+            Run("wait 6");
+            Until("none");
+            Run("click MinimapEventHud");
+            Run("wait 2");
+            Dismiss("m_playButton");
+            Run("wait 4");
+            for (int level = 1; level <= MiniMapScene.Levels; level++)
+            {
+                Run("click Level" + level);
+                Run("wait 4");
+                Run("click LevelInfoPopup(Clone)/confirmButton");
+                Run("wait 3");
+                // the CDN's minimap levels: two bubbles of one colour at the top, one bubble of it to shoot straight up
+                Run("press 540 288"); Run("drag 540 1500"); Run("release 540 1500"); Run("wait 6");
+                Assert.Equal("LannodexMinimapEventWinPopup", Popup());
+                Dismiss();
+                Run("wait 6");
+                Assert.Equal(MiniMapScene.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+                Assert.Equal(level, Player.activeMinimapEventProgress);
+            }
+            Assert.True(Until("LannodexMinimapEventCollectPrizePopup"));
+        }
+
+        [Fact]
         public void HeftysChallengeAfterTheLastLevelScoresRanksAndPlaysInfinityLevels()
         {
             ReachMap(MaxPlayableLevel.MaxLevelNumber - 1, Quiet("none"));

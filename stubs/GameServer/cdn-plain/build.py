@@ -1,6 +1,6 @@
 # Writes the CDN files of the timed events from these plain sources: the game's encrypted databases (AES-256-CBC,
 # key SHA-256 of the passphrase in src/.../Encryption.cs, IV in front, Base64), ChallengeList.json as it is, the
-# minimap levels (Resources levels, gzipped and encrypted), and their TOC.json entries, sorted by fileName.
+# minimap levels (minimap_level_N.json here, gzipped and encrypted), and their TOC.json entries, sorted by fileName.
 import base64, gzip, hashlib, json, os, shutil
 from cryptography.hazmat.primitives import padding
 from cryptography.hazmat.primitives.ciphers import Cipher, algorithms, modes
@@ -31,7 +31,7 @@ written.append("ChallengeList.json")
 for i in (1, 2, 3):
     # a level file as LannodexLevelLoader reads it: the level's JSON, gzipped, then encrypted (IV in front, raw bytes)
     name = "minimap_level_%d.bytes" % i
-    with open(os.path.join(here, "..", "..", "..", "src", "Assets", "Resources", "LevelData", "level_90%d.json" % (1 + (i + 1) % 2)), "rb") as f:
+    with open(os.path.join(here, "minimap_level_%d.json" % i), "rb") as f:
         data = gzip.compress(f.read(), mtime=0)
     with open(os.path.join(cdn, name), "wb") as f:
         f.write(encrypt_bytes(data))
