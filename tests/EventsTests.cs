@@ -369,8 +369,8 @@ namespace Lannodex.Tests
                 Run("wait 4");
                 Run("click LevelInfoPopup(Clone)/confirmButton");
                 Run("wait 3");
-                // the CDN's minimap levels: two bubbles of one colour at the top, one bubble of it to shoot straight up
-                Run("press 540 288"); Run("drag 540 1500"); Run("release 540 1500"); Run("wait 6");
+                // the CDN's minimap levels: two bubbles of one colour in the top right corner, a shot of that colour up and right
+                Run("press 540 288"); Run("drag 940 1500"); Run("release 940 1500"); Run("wait 6");
                 Assert.Equal("LannodexMinimapEventWinPopup", Popup());
                 Dismiss();
                 Run("wait 6");
