@@ -29,7 +29,7 @@ namespace Lannodex.Start
                     break;
                 case "click":
                 case "rightclick":
-                    GameObject target = Host.Find(rest);
+                    GameObject target = Find(rest);
                     if (target == null)
                         output.WriteLine("no active object " + rest);
                     else
@@ -40,7 +40,7 @@ namespace Lannodex.Start
                 case "choose":
                     // type <field> <text>: types into an input field; choose <dropdown> <option>: picks an option
                     string what = words.Length > 2 ? rest.Substring(words[1].Length).Trim() : "";
-                    GameObject control = Host.Find(words[1]);
+                    GameObject control = Find(words[1]);
                     if (control == null)
                         output.WriteLine("no active object " + words[1]);
                     else if (words[0] == "type")
@@ -87,6 +87,26 @@ namespace Lannodex.Start
                     output.WriteLine("unknown command " + words[0]);
                     break;
             }
+            return true;
+        }
+
+        // An object by name or path; `name#N` is the N-th active one of that name or path (list items share a name).
+        static GameObject Find(string target)
+        {
+            int hash = target.LastIndexOf('#');
+            if (hash < 0 || !int.TryParse(target.Substring(hash + 1), out int n))
+                return Host.Find(target);
+            string[] parts = target.Substring(0, hash).Trim('/').Split('/');
+            return Host.Roots.SelectMany(root => root.GetComponentsInChildren<Transform>())
+                .Where(t => t.gameObject.activeInHierarchy && EndsWith(t, parts))
+                .Select(t => t.gameObject).ElementAtOrDefault(n - 1);
+        }
+
+        static bool EndsWith(Transform t, string[] parts)
+        {
+            for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
+                if (t == null || t.name != parts[i])
+                    return false;
             return true;
         }
 
