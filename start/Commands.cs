@@ -131,13 +131,26 @@ namespace Lannodex.Start
                 Dump(child, depth + 1, text);
         }
 
-        /// <summary>`fsm ActionClass field=value…`: runs one PlayMaker action of the game in a stand-in FSM.</summary>
+        /// <summary>`fsm ActionClass [owner=object] field=value…`: runs one PlayMaker action of the game in a stand-in FSM on owner
+        /// (an active object of the loaded scene, e.g. the one whose components the action reads; else a new object), printing
+        /// the events it sends. Frames run until it sends one (FINISHED when it finished) or 10 s pass; then it runs on, and
+        /// its events print when sent (after a click, say).</summary>
         static void RunAction(string[] words, TextWriter output)
         {
             var fields = words.Skip(2).Select(pair => pair.Split('=', 2)).ToDictionary(kv => kv[0], kv => kv.Length > 1 ? kv[1] : "");
+            fields.Remove("owner", out string ownerPath);
             HutongGames.PlayMaker.FsmStateAction action = PlayMakerFSM.CreateAction(words[1], fields);
-            foreach (string sent in PlayMakerFSM.RunAction(new GameObject("fsm " + words[1]), action))
-                output.WriteLine("event " + sent);
+            GameObject owner = ownerPath == null ? new GameObject("fsm " + words[1]) : Host.Find(ownerPath);
+            if (owner == null)
+            {
+                output.WriteLine("no active object " + ownerPath);
+                return;
+            }
+            PlayMakerFSM fsm = PlayMakerFSM.RunAction(owner, action, sent => output.WriteLine("event " + sent));
+            if (!Host.RunUntil(() => fsm == null, 10f))
+                output.WriteLine("fsm " + words[1] + " still running; its events print when sent");
+            else if (ownerPath == null)
+                UnityEngine.Object.Destroy(owner);
         }
     }
 }

@@ -16,6 +16,7 @@ namespace Lannodex.Start
         {
             Popups.Register("CoinStorePopup", BuildCoinStore, cache: false);
             Popups.Register("PurchaseSuccessPopup", () => Make.Popup<PurchaseSuccessPopup>("PurchaseSuccessPopup").gameObject, cache: false);
+            Popups.Register("FacebookConnectPopup", () => Make.Popup<ConfirmCancelPopup>("FacebookConnectPopup").gameObject);
             Popups.Register("FacebookLoginRewardPopup", () => Make.Popup<PurchaseSuccessPopup>("FacebookLoginRewardPopup").gameObject, cache: false);
             Popups.Register("PurchaseFailPopup", () =>
             {

@@ -276,6 +276,7 @@ namespace HutongGames.PlayMaker
             m_states.Add(state);
             foreach (FsmStateAction action in actions)
             {
+                SerializedVariables(action);
                 action.Fsm = this;
                 action.State = state;
                 state.m_actions.Add(action);
@@ -289,6 +290,21 @@ namespace HutongGames.PlayMaker
                 m_startState = name;
             }
             return state;
+        }
+
+        // An action's variable fields (FsmString, FsmBool…) left empty hold a blank variable, as Unity's serializer makes them.
+        static void SerializedVariables(FsmStateAction action)
+        {
+            for (Type t = action.GetType(); t != typeof(FsmStateAction); t = t.BaseType)
+            {
+                foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && typeof(NamedVariable).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.GetValue(action) == null)
+                    {
+                        f.SetValue(action, Activator.CreateInstance(f.FieldType));
+                    }
+                }
+            }
         }
 
         // A copied component's FSM starts afresh with the copy as its owner.
