@@ -16,7 +16,11 @@ namespace Lannodex.Tests
             BootGame();
             CollectionTests.MakeSonyInitializer();
             Host.Run(1f);
-            LannodexSaveService.Instance.playerData.highestLevelCompletedIndex = highestLevelCompletedIndex;
+            // a returning player past the first-time steps (a new one's play-button FTUE locks input, a static)
+            LannodexPlayerData player = LannodexSaveService.Instance.playerData;
+            player.highestLevelCompletedIndex = highestLevelCompletedIndex;
+            player.smurfetteFtueLevelPlayed = true;
+            player.completedFtues.Add("lannodex_initial_ftue_play_button");
             Run("scene " + CollectionScene.Name);
             Run("wait 6");
         }
