@@ -36,6 +36,7 @@ namespace Lannodex.Tests
                 (typeof(QuameVio.MinimapEvent.MinimapEventManager), "m_minimapEventDatabase"), (typeof(UnlimitedHeartsEventManager), "s_unlimitedHeartsEventDatabase"),
                 (typeof(QuameVio.BubbleShooter.BaseGameInitializer), "s_levelConfiguration") })
                 type.GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+            QuameVio.BubbleShooter.InputLocker.Reset();
         }
 
         /// <summary>Boots as the start does. A phone boots once per process: after a reset, the popup service's static
