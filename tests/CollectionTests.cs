@@ -419,6 +419,13 @@ namespace Lannodex.Tests
             Assert.Equal(0f, PlayerPrefs.GetFloat("sfxVolume", 1f));
             Click("aboutButton");
             Assert.Contains("AboutPopup", Screen());
+
+            // shown off when opened again after a restart
+            Host.Reset();
+            ReachMap();
+            Click("SettingsButton");
+            Assert.False(Host.Find("bgmToggle").GetComponent<UnityEngine.UI.Toggle>().isOn);
+            Assert.False(Host.Find("sfxToggle").GetComponent<UnityEngine.UI.Toggle>().isOn);
         }
 
         [Fact]

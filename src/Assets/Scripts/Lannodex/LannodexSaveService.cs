@@ -395,7 +395,7 @@ namespace QuameVio.Lannodex
                 currentMission = m_missionDatabase.GetMissionInfo("FindSmurfette");
             }
 
-            if (currentMission != null)
+            if (currentMission != null && string.IsNullOrEmpty(mergedData.missionNpcNotYetAwarded))
             {
                 mergedData.missionNpcNotYetAwarded = currentMission.unlocksMivilinId;
             }

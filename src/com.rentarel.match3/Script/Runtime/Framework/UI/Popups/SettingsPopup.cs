@@ -54,7 +54,7 @@ namespace QuameVio.ExampleProject {
             base.ClearListeners();
         }
 
-        // Shows the current setting; call it before opening (the toggles report changes only while the popup is enabled).
+        // Shows a setting without reporting it (the toggles report changes only while the popup is enabled).
         public void SetSfxToggleValue(bool isOn) {
             sfxToggle.isOn = isOn;
         }
@@ -66,6 +66,9 @@ namespace QuameVio.ExampleProject {
         #region Monobehaviours
         protected override void OnEnable() {
             base.OnEnable();
+            // the saved settings, before the toggles report changes
+            sfxToggle.isOn = AudioManager.instance.sfxVolume > 0f;
+            bgmToggle.isOn = AudioManager.instance.bgmVolume > 0f;
             sfxToggle.onValueChanged.AddListener(OnSfxToggled);
             bgmToggle.onValueChanged.AddListener(OnBgmToggled);
             if (aboutButton) {
