@@ -171,6 +171,33 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void WonMissionLevelGivesItsCharacter()
+        {
+            StartServer(); // the win's sync merges the save with the server's
+            ReachMap(Returning(1));
+            Click("m_playButton");
+            Click("LevelInfoPopup(Clone)/confirmButton");
+            Run("press 540 288"); Run("drag 240 1500"); Run("release 240 1500");
+            Run("wait 10");
+            Click("MissionTallyPopup(Clone)/m_homeButton");
+            Run("wait 10");
+            // the timed events' popups the server's CDN starts come first
+            for (int i = 0; i < 6 && !(QuameVio.Popups.NewPopupService.Instance.activePopup is MivilinUnlockPopup); i++)
+            {
+                var popup = QuameVio.Popups.NewPopupService.Instance.activePopup as Component;
+                if (popup == null)
+                    Run("wait 2");
+                else
+                    Click(popup.name + (Host.Find(popup.name + "/m_OKButton") != null ? "/m_OKButton" : "/closeButton"));
+            }
+            Assert.Contains("m_mivilinBubbleImage [smurfette_bubble]", Screen());
+            Click("m_unlockButton");
+            Run("wait 3");
+            Assert.Contains("PlacematNpc-Smurfette", Screen());
+            Assert.Contains("Smurfette", Player.unlockedNPCs);
+        }
+
+        [Fact]
         public void ClaimDailyGift()
         {
             ReachMap(Returning(2, p => { p.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-1); p.dailyGiftStreak = 2; }));
