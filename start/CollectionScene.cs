@@ -37,6 +37,10 @@ namespace Lannodex.Start
             {
                 GameObject go = Make.Object("NpcItemView", null, typeof(RectTransform), typeof(NpcItemView));
                 Make.Set(go.GetComponent<NpcItemView>(), "m_rectTransform", go.GetComponent<RectTransform>());
+                // hidden until the item shows a stored character (UnlockItem); a locked item never shows it
+                GameObject place = Make.Object("m_placeButton", go.transform, typeof(RectTransform), typeof(Image), typeof(Button));
+                place.SetActive(false);
+                Make.Set(go.GetComponent<NpcItemView>(), "m_placeButton", place.GetComponent<Button>());
                 return go;
             });
             foreach (string toolTip in new[] { "MaxMivilinText", "DecorationTabLockedText" })

@@ -271,6 +271,8 @@ namespace Lannodex.Tests
             Click("confirmButton");
             Click("m_lannodexTabButton");
             Assert.Contains("NpcItemView(Clone)", Screen());
+            // only the stored character can be placed, not the locked ones
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<NpcItemView>(), v => v.transform.Find("m_placeButton").gameObject.activeSelf);
             Click("m_placeButton");
             Assert.Contains("PlacematNpc-hefty", Screen());
             Assert.Equal("villageLocation", Placed("hefty").location);
