@@ -14,6 +14,7 @@ namespace Lannodex.Start
             ServicesPopups.Register();
             LevelEditorScene.Register();
             MiniMapScene.Register();
+            DebugTools.Register();
         }
     }
 }

@@ -76,7 +76,7 @@ namespace Lannodex.Start
                 ServicesPopups.SettingsFacebookButton(popup);
                 return popup.gameObject;
             }, cache: false);
-            Simple<AboutPopup>("AboutPopup");
+            Popups.Register("AboutPopup", DebugTools.AboutPopup, cache: false);
             Simple<BuyHeartRefillPopup>("BuyHeartRefillPopup");
         }
 

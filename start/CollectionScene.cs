@@ -61,6 +61,7 @@ namespace Lannodex.Start
                 GameObject go = Make.Object("PlacematNpcView", null, typeof(RectTransform), typeof(Image), typeof(PlacematNpcView));
                 Make.Set(go.GetComponent<PlacematNpcView>(), "m_coinBagPrefab", Resources.Load<CoinBag>("Collection/CoinBag"));
                 Make.Set(go.GetComponent<PlacematNpcView>(), "m_mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
+                DebugTools.PlacematNpc(go);
                 return go;
             });
             StandIn.Host.RegisterPrefab("Collection/CoinBag", () =>
@@ -75,7 +76,7 @@ namespace Lannodex.Start
             EventsPopups.Register();
         }
 
-        static void Build()
+        internal static void Build()
         {
             MissionDatabase missions = Resources.Load<MissionDatabase>("MissionDatabase");
             MivilinDatabase npcs = Resources.Load<MivilinDatabase>("NpcDatabase");
@@ -260,6 +261,7 @@ namespace Lannodex.Start
             BuildMainGraph(fsm);
             BuildNpcUnlockGraph(npcFsm);
             EventsHud.Wire(hud);
+            DebugTools.Collection(placematViewModel);
         }
 
         /// <summary>The decorations pane's location sub-tabs (its private serializable struct LocationDecorationUIObject).</summary>

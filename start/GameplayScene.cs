@@ -74,6 +74,7 @@ namespace Lannodex.Start
             GameplayBoosters.WireHud(hud);
             GameplayBoss.Wire(initializer);
             Make.Set(initializer, "m_starShowerBackgroundAnimator", Make.Object("StarShowerBackground", null, typeof(Animator)).GetComponent<Animator>());
+            DebugTools.Gameplay(initializer);
         }
 
         // ---- bubbles ----
@@ -86,6 +87,7 @@ namespace Lannodex.Start
             BaseBubble bubble = (BaseBubble)go.AddComponent(type);
             bubble.artPlacement = go.transform;
             Make.Set(bubble, "popEffectPrefab", Resources.Load<GameObject>(Prefabs + "PopEffect"));
+            DebugTools.Bubble(bubble);
             return go;
         }
 

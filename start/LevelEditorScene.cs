@@ -259,6 +259,7 @@ namespace Lannodex.Start
             Make.Set(view, "m_boardView", boardView);
 
             LannodexLevelEditor editor = root.AddComponent<LannodexLevelEditor>();
+            DebugTools.LevelEditor(root);
             editor.m_bubbleDatabase = bubbles;
             editor.iconDatabase = IconDatabase();
             editor.gameplaySceneName = GameplaySceneName;
