@@ -55,13 +55,20 @@ namespace Lannodex.Start
             return popup.gameObject;
         }
 
-        /// <summary>The title: the tester gesture, the boot object's frame limiter, the Play button's locker and scaler.</summary>
-        public static void Title(GameObject sony, Transform canvas, Button play)
+        /// <summary>The title: the tester gesture, the boot object's frame limiter, the Play button's locker and scaler,
+        /// the splash's art loaded only while it shows (DelayedSpriteLoader).</summary>
+        public static void Title(GameObject sony, Transform canvas, Button play, GameObject splash)
         {
             sony.AddComponent<FrameLimiter>();
             Make.Set(Make.Object("CircleGestureDetector", canvas).AddComponent<CircleGestureDetector>(), "m_cheatActiveClip", Resources.Load<AudioClip>("Audio/CheatActive"));
             Make.Set(play.gameObject.AddComponent<ButtonLocker>(), "m_button", play);
             play.gameObject.AddComponent<BigSmallScaler>();
+            DelayedAsset art = new DelayedAsset();
+            Make.Set(art, "m_resourcePath", "Splash/SpaSplash");
+            Make.Set(art, "m_assetTypeName", typeof(Sprite).FullName);
+            DelayedSpriteLoader loader = splash.AddComponent<DelayedSpriteLoader>();
+            Make.Set(loader, "spriteReference", art);
+            Make.Set(loader, "m_imageToLoadSpriteIn", splash.GetComponent<Image>());
         }
 
         /// <summary>The map: the placemat's grid display (GridDebugDisplay, toggled from About).</summary>
@@ -92,19 +99,24 @@ namespace Lannodex.Start
             editor.AddComponent<SetMaxiumDebugLevel>();
         }
 
-        /// <summary>The level's background: its sprite loaded when shown (DelayedSpriteLoader, the default location's),
-        /// then the level's location's (LocationBackgroundSetter, from LocationDatabase and BackgroundTextureDatabase).</summary>
+        /// <summary>The level's background: the level's location's (LocationBackgroundSetter, from LocationDatabase and
+        /// BackgroundTextureDatabase) when the level data is loaded.</summary>
         public static void Gameplay(MivilinGameInitializer initializer)
         {
             GameObject background = Make.Object("Background", null, typeof(SpriteRenderer));
-            DelayedAsset sprite = new DelayedAsset();
-            Make.Set(sprite, "m_resourcePath", "Backgrounds/MivilinVillage");
-            Make.Set(sprite, "m_assetTypeName", typeof(Sprite).FullName);
-            Make.Set(background.AddComponent<DelayedSpriteLoader>(), "spriteReference", sprite);
-            Make.Set(background.GetComponent<DelayedSpriteLoader>(), "m_spriteRendererToLoadSpriteIn", background.GetComponent<SpriteRenderer>());
             LocationBackgroundSetter setter = background.AddComponent<LocationBackgroundSetter>();
             Make.Set(setter, "m_backgroundSpriteRenderer", background.GetComponent<SpriteRenderer>());
             Make.Set(setter, "m_gameInitializer", initializer);
+        }
+
+        /// <summary>The launcher's aim line (the game's MivilinAimLine) and its impact marker: an empty bubble's art
+        /// where the shot will land (SingleBubbleImpactAimline).</summary>
+        public static void AimLine(MivilinAimLine line, BubbleLauncher launcher)
+        {
+            Make.Set(line, "m_bubbleLauncher", launcher);
+            SingleBubbleImpactAimline impact = line.gameObject.AddComponent<SingleBubbleImpactAimline>();
+            Make.Set(impact, "m_impactEmptyArtwork", Resources.Load<BubbleArtPoolable>("Prefabs/Gameplay/ImpactEmptyArtwork"));
+            Make.Set(line, "m_defaultImpactAimLine", impact);
         }
 
         /// <summary>A bubble prefab: its (col, row) on a text mesh child, which the game removes in the level editor.</summary>

@@ -156,9 +156,10 @@ namespace Lannodex.Start
             swapArea.offset = new Vector2(-1.5f, -0.8f);
             swapArea.size = new Vector2(1.2f, 1.2f);
 
-            GameObject aim = Make.Object("AimLine", go.transform, typeof(AimLine));
+            GameObject aim = Make.Object("AimLine", go.transform, typeof(MivilinAimLine));
             BubbleLauncher launcher = go.AddComponent<BubbleLauncher>();
             Make.Set(launcher, "aimLine", aim.GetComponent<AimLine>());
+            DebugTools.AimLine(aim.GetComponent<MivilinAimLine>(), launcher);
 
             BubbleQueue queue = go.AddComponent<BubbleQueue>();
             queue.bubbleDatabase = BuildBubbleDatabase();

@@ -67,7 +67,7 @@ namespace Lannodex.Start
             GameObject splash = Make.Object("Splash", canvas.transform, typeof(Image));
             splash.SetActive(false);
             Make.Set(title, "spaSplash", splash);
-            DebugTools.Title(sony, canvas.transform, play);
+            DebugTools.Title(sony, canvas.transform, play, splash);
         }
 
         /// <summary>The age gate: a number pad whose keys call AddNumber(n) and Backspace (wired in the Editor), the age field, OK.</summary>
