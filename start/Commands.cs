@@ -29,7 +29,7 @@ namespace Lannodex.Start
                     break;
                 case "click":
                 case "rightclick":
-                    GameObject target = Host.Find(rest);
+                    GameObject target = Find(rest);
                     if (target == null)
                         output.WriteLine("no active object " + rest);
                     else
@@ -40,7 +40,7 @@ namespace Lannodex.Start
                 case "choose":
                     // type <field> <text>: types into an input field; choose <dropdown> <option>: picks an option
                     string what = words.Length > 2 ? rest.Substring(words[1].Length).Trim() : "";
-                    GameObject control = Host.Find(words[1]);
+                    GameObject control = Find(words[1]);
                     if (control == null)
                         output.WriteLine("no active object " + words[1]);
                     else if (words[0] == "type")
@@ -90,6 +90,26 @@ namespace Lannodex.Start
             return true;
         }
 
+        // An object by name or path; `name#N` is the N-th active one of that name or path (list items share a name).
+        static GameObject Find(string target)
+        {
+            int hash = target.LastIndexOf('#');
+            if (hash < 0 || !int.TryParse(target.Substring(hash + 1), out int n))
+                return Host.Find(target);
+            string[] parts = target.Substring(0, hash).Trim('/').Split('/');
+            return Host.Roots.SelectMany(root => root.GetComponentsInChildren<Transform>())
+                .Where(t => t.gameObject.activeInHierarchy && EndsWith(t, parts))
+                .Select(t => t.gameObject).ElementAtOrDefault(n - 1);
+        }
+
+        static bool EndsWith(Transform t, string[] parts)
+        {
+            for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
+                if (t == null || t.name != parts[i])
+                    return false;
+            return true;
+        }
+
         // A pointer command ending in "right" presses the right mouse button.
         static int Button(string[] words)
         {
@@ -107,6 +127,8 @@ namespace Lannodex.Start
             var text = new StringBuilder();
             foreach (GameObject root in Host.Roots)
                 Dump(root.transform, 0, text);
+            foreach ((string kind, string label, Vector2 centre) in Host.GuiControls)
+                text.Append("OnGUI ").Append(kind).Append(" \"").Append(label).Append("\" at ").Append(centre.x).Append(' ').Append(centre.y).Append('\n');
             return text.ToString();
         }
 
@@ -131,13 +153,26 @@ namespace Lannodex.Start
                 Dump(child, depth + 1, text);
         }
 
-        /// <summary>`fsm ActionClass field=value…`: runs one PlayMaker action of the game in a stand-in FSM.</summary>
+        /// <summary>`fsm ActionClass [owner=object] field=value…`: runs one PlayMaker action of the game in a stand-in FSM on owner
+        /// (an active object of the loaded scene, e.g. the one whose components the action reads; else a new object), printing
+        /// the events it sends. Frames run until it sends one (FINISHED when it finished) or 10 s pass; then it runs on, and
+        /// its events print when sent (after a click, say).</summary>
         static void RunAction(string[] words, TextWriter output)
         {
             var fields = words.Skip(2).Select(pair => pair.Split('=', 2)).ToDictionary(kv => kv[0], kv => kv.Length > 1 ? kv[1] : "");
+            fields.Remove("owner", out string ownerPath);
             HutongGames.PlayMaker.FsmStateAction action = PlayMakerFSM.CreateAction(words[1], fields);
-            foreach (string sent in PlayMakerFSM.RunAction(new GameObject("fsm " + words[1]), action))
-                output.WriteLine("event " + sent);
+            GameObject owner = ownerPath == null ? new GameObject("fsm " + words[1]) : Host.Find(ownerPath);
+            if (owner == null)
+            {
+                output.WriteLine("no active object " + ownerPath);
+                return;
+            }
+            PlayMakerFSM fsm = PlayMakerFSM.RunAction(owner, action, sent => output.WriteLine("event " + sent));
+            if (!Host.RunUntil(() => fsm == null, 10f))
+                output.WriteLine("fsm " + words[1] + " still running; its events print when sent");
+            else if (ownerPath == null)
+                UnityEngine.Object.Destroy(owner);
         }
     }
 }
