@@ -15,6 +15,7 @@ namespace Lannodex.Start
             LevelEditorScene.Register();
             MiniMapScene.Register();
             ToolScenes.Register();
+            DebugTools.Register();
         }
     }
 }
