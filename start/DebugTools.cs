@@ -34,6 +34,7 @@ namespace Lannodex.Start
             AboutPopup popup = Make.Popup<AboutPopup>("AboutPopup");
             Transform root = popup.transform;
             Button("NewDailyGiftButton", root, popup.DispatchNewDailyGiftRequested);
+            Button("GymLevelsButton", root, popup.DispatchGymLevelsClicked);
             Make.Set(Button("FanPageButton", root, null).gameObject.AddComponent<ClickToUri>(), "m_uriToOpen", "https://fanpage.example/");
             LocalizationDebugMenu localization = Button("LocalizationDebugButton", root, null).gameObject.AddComponent<LocalizationDebugMenu>();
             localization.GetComponent<Button>().onClick.AddListener(localization.Show);
@@ -51,7 +52,6 @@ namespace Lannodex.Start
 
             Transform dev = Make.Object("DevTools", root, typeof(RectTransform), typeof(DestroyIfNotDevBuild)).transform;
             Button("DialogueDebugButton", dev, popup.DispatchDialogueDebugRequested);
-            Button("GymLevelsButton", dev, popup.DispatchGymLevelsClicked);
             return popup.gameObject;
         }
 

@@ -455,6 +455,15 @@ namespace Lannodex.Tests
             Click("SettingsButton");
             Assert.False(Host.Find("bgmToggle").GetComponent<UnityEngine.UI.Toggle>().isOn);
             Assert.False(Host.Find("sfxToggle").GetComponent<UnityEngine.UI.Toggle>().isOn);
+
+            // About → Gym levels: the list of gym level files; one is played as a gym level (index 65)
+            Click("aboutButton");
+            Click("GymLevelsButton");
+            Assert.Contains("\"gym_specials\"", Screen());
+            Run("click GymItem(Clone)/Button#2");
+            Run("wait 3");
+            Assert.Equal("LannodexGameplay", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(65, QuameVio.BubbleShooter.BaseGameInitializer.GetLevelConfiguration<int>("levelIndex"));
         }
 
         [Fact]

@@ -135,6 +135,7 @@ namespace QuameVio.Lannodex
 
 		public void DispatchGymLevelsClicked()
 		{
+			if (GymLevelsClickedEvent != null) GymLevelsClickedEvent();
 		}
 
 
