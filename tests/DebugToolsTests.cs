@@ -33,7 +33,7 @@ namespace Lannodex.Tests
             Boot();
             // level 1 won: its character waits to be awarded
             LannodexSaveService.Instance.playerData.highestLevelCompletedIndex = 0;
-            LannodexSaveService.Instance.playerData.missionNpcNotYetAwarded = "smurfette";
+            LannodexSaveService.Instance.playerData.missionNpcNotYetAwarded = "Smurfette";
             Run("scene CollectionStarter"); Run("wait 6");
             Assert.Contains("m_bubbleIconImage [smurfette_bubble]", Run("screen"));
             Run("click MissionCompleteHud/m_button"); Run("wait 1");
