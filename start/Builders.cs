@@ -14,6 +14,8 @@ namespace Lannodex.Start
             ServicesPopups.Register();
             LevelEditorScene.Register();
             MiniMapScene.Register();
+            ToolScenes.Register();
+            DebugTools.Register();
         }
     }
 }

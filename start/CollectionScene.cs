@@ -37,6 +37,10 @@ namespace Lannodex.Start
             {
                 GameObject go = Make.Object("NpcItemView", null, typeof(RectTransform), typeof(NpcItemView));
                 Make.Set(go.GetComponent<NpcItemView>(), "m_rectTransform", go.GetComponent<RectTransform>());
+                // hidden until the item shows a stored character (UnlockItem); a locked item never shows it
+                GameObject place = Make.Object("m_placeButton", go.transform, typeof(RectTransform), typeof(Image), typeof(Button));
+                place.SetActive(false);
+                Make.Set(go.GetComponent<NpcItemView>(), "m_placeButton", place.GetComponent<Button>());
                 return go;
             });
             foreach (string toolTip in new[] { "MaxMivilinText", "DecorationTabLockedText" })
@@ -61,6 +65,7 @@ namespace Lannodex.Start
                 GameObject go = Make.Object("PlacematNpcView", null, typeof(RectTransform), typeof(Image), typeof(PlacematNpcView));
                 Make.Set(go.GetComponent<PlacematNpcView>(), "m_coinBagPrefab", Resources.Load<CoinBag>("Collection/CoinBag"));
                 Make.Set(go.GetComponent<PlacematNpcView>(), "m_mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
+                DebugTools.PlacematNpc(go);
                 return go;
             });
             StandIn.Host.RegisterPrefab("Collection/CoinBag", () =>
@@ -75,7 +80,7 @@ namespace Lannodex.Start
             EventsPopups.Register();
         }
 
-        static void Build()
+        internal static void Build()
         {
             MissionDatabase missions = Resources.Load<MissionDatabase>("MissionDatabase");
             MivilinDatabase npcs = Resources.Load<MivilinDatabase>("NpcDatabase");
@@ -260,6 +265,7 @@ namespace Lannodex.Start
             BuildMainGraph(fsm);
             BuildNpcUnlockGraph(npcFsm);
             EventsHud.Wire(hud);
+            DebugTools.Collection(placematViewModel);
         }
 
         /// <summary>The decorations pane's location sub-tabs (its private serializable struct LocationDecorationUIObject).</summary>

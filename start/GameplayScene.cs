@@ -57,6 +57,7 @@ namespace Lannodex.Start
             Make.Set(papaQuests, "m_iconDatabase", Database<IconDatabase>());
             Make.Set(papaQuests, "m_coinInventory", inventory);
             services.AddComponent<CoroutineRunner>();
+            GameplayBoosters.ToolTips(services);
             GameObject video = Make.Object("RewardedVideoAttachment", services.transform, typeof(RewardedVideoAttachment));
             Make.Set(video.GetComponent<RewardedVideoAttachment>(), "defaultParent", services.transform);
 
@@ -74,6 +75,7 @@ namespace Lannodex.Start
             GameplayBoosters.WireHud(hud);
             GameplayBoss.Wire(initializer);
             Make.Set(initializer, "m_starShowerBackgroundAnimator", Make.Object("StarShowerBackground", null, typeof(Animator)).GetComponent<Animator>());
+            DebugTools.Gameplay(initializer);
         }
 
         // ---- bubbles ----
@@ -86,6 +88,7 @@ namespace Lannodex.Start
             BaseBubble bubble = (BaseBubble)go.AddComponent(type);
             bubble.artPlacement = go.transform;
             Make.Set(bubble, "popEffectPrefab", Resources.Load<GameObject>(Prefabs + "PopEffect"));
+            DebugTools.Bubble(bubble);
             return go;
         }
 
@@ -154,9 +157,10 @@ namespace Lannodex.Start
             swapArea.offset = new Vector2(-1.5f, -0.8f);
             swapArea.size = new Vector2(1.2f, 1.2f);
 
-            GameObject aim = Make.Object("AimLine", go.transform, typeof(AimLine));
+            GameObject aim = Make.Object("AimLine", go.transform, typeof(MivilinAimLine));
             BubbleLauncher launcher = go.AddComponent<BubbleLauncher>();
             Make.Set(launcher, "aimLine", aim.GetComponent<AimLine>());
+            DebugTools.AimLine(aim.GetComponent<MivilinAimLine>(), launcher);
 
             BubbleQueue queue = go.AddComponent<BubbleQueue>();
             queue.bubbleDatabase = BuildBubbleDatabase();
