@@ -101,6 +101,18 @@ namespace Lannodex.Tests
             Assert.Contains("NewBoosterPopup", screen);
         }
 
+        /// <summary>SuperFill and SuperFillInLevel unlock after the same level: the map's unlock popup names SuperFill
+        /// (BoosterDatabase keeps one booster a level, the last listed; the popup has no key for SuperFillInLevel).</summary>
+        [Fact]
+        public void LevelTenCompletedShowsTheSuperFillUnlock()
+        {
+            ReachMap(Returning(9));
+            // the map's earlier popups first (boosters credited, the forest location)
+            for (int i = 0; i < 4 && QuameVio.Popups.NewPopupService.Instance.activePopup is Component front && !(front is NewBoosterUnlockedPopup); i++)
+                Click(front.name + (Host.Find(front.name + "/OkButton") != null ? "/OkButton" : "/confirmButton"));
+            Assert.Contains("m_boosterText \" Booster_SuperFill_Name\"", Screen());
+        }
+
         [Fact]
         public void PlayFromTheMap()
         {
