@@ -194,7 +194,7 @@ namespace Lannodex.Start
             Make.Set(board, "m_bubbleContainer", container);
             GameObject ceiling = Make.Object("Ceiling", go.transform, typeof(SpriteRenderer), typeof(BoxCollider2D));
             ceiling.layer = (int)LayerType.CS_BOARD;
-            ceiling.GetComponent<BoxCollider2D>().offset = new Vector2(5.5f, 5f);
+            ceiling.GetComponent<BoxCollider2D>().offset = new Vector2(5.5f, 5.5f);   // its bottom edge on the top row's top, where the shooter moves it
             ceiling.GetComponent<BoxCollider2D>().size = new Vector2(13f, 10f);
             Make.Set(board, "m_ceiling", ceiling.transform);
             Make.Set(board, "m_colCount", 11);

@@ -400,6 +400,15 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void AShotReachingTheCeilingSticksInTheTopRow()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 5, ". . . . . . . . . R R"));
+            Shoot(540, 1500);
+            Assert.Equal(3, shooter.Board.GetSize());
+            Assert.Equal(0, shooter.BubbleLauncher.lastBubbleShot.row);
+        }
+
+        [Fact]
         public void BubblesLeftHangingDropWhenTheirAnchorPops()
         {
             LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 5, ". . . . R R", ". . . B", ". . . Y"));
