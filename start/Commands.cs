@@ -50,7 +50,7 @@ namespace Lannodex.Start
                     Host.Frame();
                     break;
                 case "deeplink":
-                    // a live-ops message button or push opened with this link (the Swrve stand-in delivers no campaigns)
+                    // a live-ops message button or push opened with this link (as a campaign button of the Swrve stand-in does)
                     Sony.Deeplinks.Process(rest);
                     Host.Frame();
                     break;
