@@ -208,6 +208,16 @@ namespace Lannodex.Start
             tabsScroll.GetComponent<ScrollRect>().content = Make.Object("Content", tabsScroll.GetComponent<ScrollRect>().viewport, typeof(RectTransform)).GetComponent<RectTransform>();
             Make.Set(decorationsPane, "m_bottomScrollRect", tabsScroll.GetComponent<ScrollRect>());
             Make.Set(decorationsPane, "m_locationDecorationUIObjects", DecorationTabs(decorationsPane, "villageLocation", "forestLocation", "winterLocation"));
+            // the decorations purchase FTUE (DecorationPurchaseFTUEAction): the object with its button over the tab, and the
+            // pane's fake purchase button over the detail view's; both hidden until the FTUE shows them
+            GameObject ftuePurchase = Make.Object("m_FTUEPurchase_DecorationObject", panesObject.transform, typeof(RectTransform));
+            Make.Set(panes, "m_FTUEPurchase_DecorationObject", ftuePurchase);
+            Make.Set(panes, "m_FTUEPurchase_DecorationButton", Make.Object("m_FTUEPurchase_DecorationButton", ftuePurchase.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>());
+            ftuePurchase.SetActive(false);
+            GameObject fakePurchase = Make.Object("m_fakePinkHousePurchaseParent", decorationsPane.transform, typeof(RectTransform));
+            Make.Set(decorationsPane, "m_fakePinkHousePurchaseParent", fakePurchase.transform);
+            Make.Set(decorationsPane, "m_fakePurchaseButtonParent", Make.Object("m_fakePurchaseButtonParent", fakePurchase.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>());
+            fakePurchase.SetActive(false);
             Make.Set(lannodexPane, "m_npcItemView", Resources.Load<NpcItemView>("Collection/NpcItemView"));
             Make.Set(decorationsPane, "m_npcItemView", Resources.Load<NpcItemView>("Collection/NpcItemView"));
             Make.Set(locationsPane, "m_LocationItemViewPrefab", Resources.Load<LocationItemView>("Collection/LocationItemView"));
@@ -215,6 +225,12 @@ namespace Lannodex.Start
             Make.Set(panes, "m_decorationsPaneView", decorationsPane);
             Make.Set(panes, "m_locationsPaneView", locationsPane);
             Make.Set(panes, "m_missionPaneView", missionPane);
+            // the journal's slide: closing waits for IdleOut before it hides the open pane (WaitForPaneClose)
+            panesObject.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { defaultState = "IdleOut" }
+                .AddTransition("IdleOut", "SlideIn", "SlideIn", AnimatorControllerParameterType.Bool, 1f)
+                .AddTransition("SlideIn", "IdleIn")
+                .AddTransition("IdleIn", "SlideOut", "SlideIn", AnimatorControllerParameterType.Bool, 0f)
+                .AddTransition("SlideOut", "IdleOut");
             Make.Set(panes, "m_paneAnimator", panesObject.GetComponent<Animator>());
             Make.Set(panes, "m_collectionHudManager", hud);
             Make.Set(hud, "m_panesController", panes);
@@ -365,6 +381,7 @@ namespace Lannodex.Start
                 ("Allow Input", new AllowInputInInputLockerAction { inputToAllow = AllInputs }),
                 ("Is All Levels Completed Popup Due", YesNo(new IsAllLevelsCompletedPopupDueAction())),
                 ("Open All Levels Completed", new OpenAllLevelsCompletedAction()),
+                ("Decoration Purchase FTUE", new DecorationPurchaseFTUEAction()),
                 ("Play Button FTUE", playButtonFtue),
                 ("Idle", null),
             };
@@ -390,7 +407,7 @@ namespace Lannodex.Start
             fsm.AddTransition("Is Mission In Progress", "yes", "Mission Goal HUD");
             fsm.AddTransition("Is Location Ready For Unlock", "no", "Is Location FTUE Shown");
             fsm.AddTransition("Is Location FTUE Shown", "yes", "Unlock Booster Popup");
-            fsm.AddTransition("Is All Levels Completed Popup Due", "no", "Play Button FTUE");
+            fsm.AddTransition("Is All Levels Completed Popup Due", "no", "Decoration Purchase FTUE");
             fsm.SetStartState("Change Background");
 
             // a location picked from the pane or the arrows

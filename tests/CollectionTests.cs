@@ -336,6 +336,8 @@ namespace Lannodex.Tests
             Assert.True(missions.HasMoreMissions());
         }
 
+        /// <summary>The decorations tab is locked until the purchase FTUE after level 10 (DecorationPurchaseFTUEAction):
+        /// the free pink house, then a decoration for coins.</summary>
         [Fact]
         public void BuyAndPlaceDecoration()
         {
@@ -344,16 +346,39 @@ namespace Lannodex.Tests
             Click("m_decorationsTabButton");
             Assert.Contains("DecorationTabLockedText", Screen());
             Assert.DoesNotContain("DecorationsPane", Screen());
+            Assert.Null(Host.Find("m_FTUEPurchase_DecorationObject"));
 
-            Player.shopFTUEPopupShown = true;
-            Click("m_decorationsTabButton");
+            // back on the map after level 10: its popups, then the FTUE
+            Player.highestLevelCompletedIndex = 9;
+            Run("scene " + CollectionScene.Name);
+            Run("wait 6");
+            for (int i = 0; i < 4 && QuameVio.Popups.NewPopupService.Instance.activePopup is Component front; i++)
+                Click(front.name + (Host.Find(front.name + "/OkButton") != null ? "/OkButton" : "/confirmButton"));
+            Click("m_FTUEPurchase_DecorationButton");
+            Click("m_fakePinkHouseParent/NpcItemView(Clone)/m_buyButton");
+            Assert.Contains("m_npcPrice \" Free\"", Screen());
             int coins = Player.GetCoins();
-            Assert.Equal(3000, coins);
+            Click("m_fakePurchaseButtonParent");
+            Assert.True(Player.shopFTUEPopupShown);
+            Assert.Equal(coins, Player.GetCoins());
+            Assert.Contains("PlacematNpc-MivilinHousePinkDecor", Screen());
+            Assert.Equal("villageLocation", Placed("MivilinHousePinkDecor").location);
+            Assert.Null(Host.Find("m_FTUEPurchase_DecorationObject"));
+
+            // the tab unlocked: a decoration for coins
+            Click("m_decorationsTabButton");
             Click("m_buyButton");
             Click("DecorationDetail/m_buyButton");
             Assert.Equal(coins - 40, Player.GetCoins());
             Assert.Contains("PlacematNpc-flowerBed", Screen());
             Assert.Equal("villageLocation", Placed("flowerBed").location);
+
+            // once: kept after a restart
+            Host.Reset();
+            ReachMap();
+            Assert.Contains("PlacematNpc-MivilinHousePinkDecor", Screen());
+            Assert.Null(Host.Find("m_FTUEPurchase_DecorationObject"));
+            Assert.Null(Host.Find("m_decorationTabLockedObject"));
         }
 
         [Fact]
