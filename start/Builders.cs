@@ -16,6 +16,7 @@ namespace Lannodex.Start
             MiniMapScene.Register();
             ToolScenes.Register();
             DebugTools.Register();
+            FtuePopups.Register();
         }
     }
 }

@@ -193,20 +193,28 @@ namespace Lannodex.Tests
             Run("wait 10");
             Click("MissionTallyPopup(Clone)/m_homeButton");
             Run("wait 10");
-            // the timed events' popups the server's CDN starts come first
-            for (int i = 0; i < 6 && !(QuameVio.Popups.NewPopupService.Instance.activePopup is MivilinUnlockPopup); i++)
+            // the timed events' popups the server's CDN starts come first, then the character's dialogue
+            bool dialogue = false;
+            for (int i = 0; i < 8 && !(QuameVio.Popups.NewPopupService.Instance.activePopup is MivilinUnlockPopup); i++)
             {
                 var popup = QuameVio.Popups.NewPopupService.Instance.activePopup as Component;
                 if (popup == null)
                     Run("wait 2");
+                else if (popup is CinematicPopup)
+                {
+                    dialogue = true;
+                    Run("tap 540 960");
+                    Run("wait 2");
+                }
                 else
                     Click(popup.name + (Host.Find(popup.name + "/m_OKButton") != null ? "/m_OKButton" : "/closeButton"));
             }
-            Assert.Contains("m_mivilinBubbleImage [smurfette_bubble]", Screen());
+            Assert.True(dialogue);
+            Assert.Contains("m_mivilinBubbleImage [hefty_bubble]", Screen());
             Click("m_unlockButton");
             Run("wait 3");
-            Assert.Contains("PlacematNpc-Smurfette", Screen());
-            Assert.Contains("Smurfette", Player.unlockedNPCs);
+            Assert.Contains("PlacematNpc-hefty", Screen());
+            Assert.Contains("hefty", Player.unlockedNPCs);
         }
 
         [Fact]
@@ -323,14 +331,14 @@ namespace Lannodex.Tests
             MissionService missions = UnityEngine.Object.FindObjectOfType<MissionService>();
             var current = new List<string>();
             var ending = new List<string>();
-            for (int index = 0; index < 9; index++)
+            for (int index = -1; index < 9; index++)
             {
                 Player.highestLevelCompletedIndex = index;
                 current.Add(missions.GetCurrentMissionInfo()?.missionId);
                 ending.Add(missions.GetMissionJustEnding()?.missionId);
             }
-            Assert.Equal(new[] { "FindHefty", "FindHefty", "FindBrainy", "FindBrainy", "FindClumsy", "FindClumsy", "FindClumsy", "FindClumsy", null }, current);
-            Assert.Equal(new[] { "FindSmurfette", null, "FindHefty", null, "FindBrainy", null, null, "FindClumsy", null }, ending);
+            Assert.Equal(new[] { "FindHefty", "FindHefty", "FindHefty", "FindBrainy", "FindBrainy", "FindClumsy", "FindClumsy", "FindClumsy", "FindClumsy", null }, current);
+            Assert.Equal(new[] { "FindSmurfette", null, null, "FindHefty", null, "FindBrainy", null, null, "FindClumsy", null }, ending);
             Assert.False(missions.HasMoreMissions());
             Player.highestLevelCompletedIndex = 3;
             Assert.True(missions.HasMoreMissions());

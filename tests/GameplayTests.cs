@@ -181,11 +181,11 @@ namespace Lannodex.Tests
         public void RescuedNpcIsSavedForTheMission()
         {
             LannodexBubbleShooter shooter = PlayFromTheMap(2);
-            Assert.Equal("Smurfette", shooter.npcIdToCollect);
+            Assert.Equal("hefty", shooter.npcIdToCollect);
             Shoot(240, 1500);
             Run("wait 3");
             Assert.True(shooter.GameIsOver);
-            Assert.Equal("Smurfette", LannodexSaveService.Instance.playerData.missionNpcNotYetAwarded);
+            Assert.Equal("hefty", LannodexSaveService.Instance.playerData.missionNpcNotYetAwarded);
         }
 
         [Fact]
@@ -219,6 +219,7 @@ namespace Lannodex.Tests
         [Fact]
         public void PauseAndQuitBeforeTheFirstShotKeepsTheHeart()
         {
+            PlayerPrefs.SetInt("MIVILIN_FTUE_COMPLETIONS-Level1_AimAndShoot", 1); // level 1's tutorial already had (it holds off the pause)
             PlayFromTheMap(0);
             IHeartService hearts = UnityEngine.Object.FindObjectOfType<QuameVio.ExampleProject.HeartService>();
             int before = hearts.heartsRemaining;
@@ -246,6 +247,7 @@ namespace Lannodex.Tests
             BootGame();
             LannodexPlayerData player = LannodexSaveService.Instance.playerData;
             player.highestLevelCompletedIndex = 5;
+            player.completedFtues.Add("Level1_AimAndShoot");
             player.boosterInventory.Add(BoosterType.MoreBubbles, 1);
             BaseGameInitializer.SetLevelConfiguration("levelIndex", 0);
             Run("scene " + GameplayScene.SceneName);
