@@ -43,7 +43,10 @@ namespace Lannodex.Tests
 
             // Smurfette's dialogue and unlock, then the play-button FTUE, which locks input to Play
             Assert.Equal("CinematicPopup(Clone)", Front);
-            Run("tap 540 960"); Run("wait 2"); Run("tap 540 960"); Run("wait 2");
+            Assert.Contains("m_leftCharacterNameText \"Smurfette\"", Run("screen"));
+            Run("tap 540 960"); Run("wait 2");
+            Assert.Contains("m_rightCharacterNameText \"Papa\"", Run("screen"));
+            Run("tap 540 960"); Run("wait 2");
             Assert.Contains("m_mivilinBubbleImage [smurfette_bubble]", Run("screen"));
             Run("click m_unlockButton");
             Run("wait 6");
@@ -55,7 +58,7 @@ namespace Lannodex.Tests
             Run("wait 4");
 
             // level 1's tutorial lets the shot through; the shot closes it and frees every input
-            Assert.Contains("Body \" Ftue_AimAndShoot\"", Run("screen"));
+            Assert.Contains("Body \"Drag to aim, release to shoot. Three of a colour pop.\"", Run("screen"));
             LannodexBubbleShooter shooter = Object.FindObjectOfType<LannodexBubbleShooter>();
             Assert.Equal(3, shooter.BubbleQueue.bubbleCount);
             Run("press 540 288"); Run("drag 100 1800"); Run("release 100 1800");
