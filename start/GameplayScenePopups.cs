@@ -16,7 +16,7 @@ namespace Lannodex.Start
             Popups.Register("SecondChancePopup", BuildSecondChancePopup);
             Popups.Register("LosePopup", BuildLosePopup);
             Popups.Register("NoHeartsPopup", () => Popup("NoHeartsPopup", typeof(NoHeartsPopup)));
-            Popups.Register("MissionTallyPopup", () => Popup("MissionTallyPopup", typeof(MissionTallyPopupView)));
+            Popups.Register("MissionTallyPopup", BuildMissionTallyPopup);
             Popups.Register("HeftysChallengeLeaderboardPopup", BuildHeftysPopup);
             Popups.Register("GymLevelsPopup", BuildGymLevelsPopup);
             Popups.Register("LoseHeartWarningPopup", () => Popup("LoseHeartWarningPopup", typeof(ConfirmCancelPopup)));
@@ -36,6 +36,22 @@ namespace Lannodex.Start
             }
             Make.Set(popup, "m_boosterHud", boosterHud);
             Make.Set(popup, "m_iconDatabase", GameplayScene.Database<IconDatabase>());
+            return go;
+        }
+
+        /// <summary>The tally: Home, Share and Play under the regular buttons, Collect under its own parent; RefreshView shows
+        /// the Collect one alone after a level that rescued a character, so the character is collected on the map.</summary>
+        static GameObject BuildMissionTallyPopup()
+        {
+            GameObject go = Popup("MissionTallyPopup", typeof(MissionTallyPopupView));
+            MissionTallyPopupView popup = go.GetComponent<MissionTallyPopupView>();
+            GameObject regular = Make.Object("m_regularButtonsParent", go.transform, typeof(RectTransform));
+            GameObject collect = Make.Object("m_collectButtonParent", go.transform, typeof(RectTransform));
+            Make.Set(popup, "m_regularButtonsParent", regular);
+            Make.Set(popup, "m_collectButtonParent", collect);
+            foreach (string button in new[] { "m_homeButton", "m_shareButton", "m_playButton" })
+                Make.Set(popup, button, Make.Object(button, regular.transform, typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>());
+            Make.Set(popup, "m_collectButton", Make.Object("m_collectButton", collect.transform, typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>());
             return go;
         }
 

@@ -191,7 +191,7 @@ namespace Lannodex.Tests
             Click("LevelInfoPopup(Clone)/confirmButton");
             Run("press 540 288"); Run("drag 240 1500"); Run("release 240 1500");
             Run("wait 10");
-            Click("MissionTallyPopup(Clone)/m_homeButton");
+            Click("MissionTallyPopup(Clone)/m_collectButtonParent/m_collectButton");
             Run("wait 10");
             // the timed events' popups the server's CDN starts come first, then the character's dialogue
             bool dialogue = false;

@@ -190,7 +190,7 @@ namespace Lannodex.Tests
             }, 5f);
             Assert.Equal(new[] { "SeasonalEventVictoryFlowPopup(Clone)", "PapaQuestVictoryFlowPopup(Clone)", "MissionTallyPopup(Clone)" }, shown);
             Assert.Contains("MissionTallyPopup(Clone)", Run("screen"));
-            Run("click MissionTallyPopup(Clone)/m_homeButton");
+            Run("click MissionTallyPopup(Clone)/m_regularButtonsParent/m_homeButton");
             Run("wait 10");
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(m_log.ToString(), "Loading levelName " + CollectionScene.Name).Count);
             Assert.Equal(1, Player.highestLevelCompletedIndex);

@@ -38,7 +38,8 @@ namespace Lannodex.Tests
             Run("press 540 288"); Run("drag 540 1500"); Run("release 540 1500");
             Run("wait 8");
             Assert.Equal("Smurfette", LannodexSaveService.Instance.playerData.missionNpcNotYetAwarded);
-            Run("click MissionTallyPopup(Clone)/m_homeButton");
+            Assert.Null(Host.Find("MissionTallyPopup(Clone)/m_regularButtonsParent/m_playButton")); // Smurfette is collected on the map
+            Run("click MissionTallyPopup(Clone)/m_collectButtonParent/m_collectButton");
             Run("wait 10");
 
             // Smurfette's dialogue and unlock, then the play-button FTUE, which locks input to Play

@@ -75,10 +75,10 @@ namespace Lannodex.Tests
             Run("wait 5");
             Assert.Equal(0, LannodexSaveService.Instance.playerData.lastLevelCompleted);
             Assert.Contains("MissionTallyPopup(Clone)", Run("screen"));
-            Run("click MissionTallyPopup(Clone)/m_playButton");
+            Run("click MissionTallyPopup(Clone)/m_collectButtonParent/m_collectButton"); // Smurfette, rescued here, is collected on the map
             Run("wait 1");
-            Assert.Equal(0, BaseGameInitializer.GetLevelConfiguration("levelIndex", -5));
-            Assert.Contains("Loading levelName " + GameplayScene.SceneName, m_log.ToString());
+            Assert.Equal("Smurfette", LannodexSaveService.Instance.playerData.missionNpcNotYetAwarded);
+            Assert.Contains("Loading levelName Collection", m_log.ToString());
         }
     
         /// <summary>A level from the map: its level info popup, then Play.</summary>
