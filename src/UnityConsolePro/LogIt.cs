@@ -87,6 +87,14 @@ public static class LogIt
 
     private static void Write(Action<object> unityLog, object source, object message)
     {
+        // callers also hand over { source, message } or { message } as one array
+        object[] parts = message as object[];
+        if (source == null && parts != null && parts.Length > 0)
+        {
+            source = parts.Length > 1 ? parts[0] : null;
+            message = parts[parts.Length - 1];
+        }
+
         string text = source == null ? "" + message : "[" + SourceName(source) + "] " + message;
 
         unityLog(text);
