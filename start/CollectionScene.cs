@@ -357,8 +357,8 @@ namespace Lannodex.Start
                 ("Minimap Event HUD", new InitializeMinimapEventHUDAction()),
                 ("Minimap Reward", new PopMinimapRewardIfCompletedAction()),
                 ("Heftys Challenge Mode", new InitializeHeftysChallengeModeAction()),
+                ("Is There A Heftys Challenge", YesNo(new IsThereAHeftysChallengeAction())),   // the HUD only for a challenge
                 ("Heftys Challenge HUD", new InitializeHeftysChallengeHUD()),
-                ("Is There A Heftys Challenge", YesNo(new IsThereAHeftysChallengeAction())),
                 ("Heftys Leaderboard First Time", new PopHeftysLeaderboardFirstTimeAction()),
                 ("Was Mivilin Collected", YesNo(new WasMivilinCollectedAction())),
                 ("Is There Dialogue", YesNo(new IsThereDialogueAction())),

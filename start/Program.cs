@@ -38,6 +38,7 @@ namespace Lannodex.Start
                     Console.WriteLine("bad command: " + e.Message);
                 }
             }
+            Host.Quit();   // the application quits: OnApplicationQuit to every live component
             return 0;
         }
 

@@ -99,6 +99,7 @@ namespace Lannodex.Tests
             Assert.Contains("m_countText \"5\"", screen);
             Assert.Contains("m_rewardImage [brainy_bubble]", screen);
             Assert.Contains("NewBoosterPopup", screen);
+            Assert.Null(Host.Find("ChallengeModeHud"));   // Hefty's challenge HUD only while a challenge runs
         }
 
         /// <summary>SuperFill and SuperFillInLevel unlock after the same level: the map's unlock popup names SuperFill
