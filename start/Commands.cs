@@ -60,6 +60,15 @@ namespace Lannodex.Start
                     Host.SetPointer(Point(words), words[0] != "release", Button(words));
                     Host.Frame();
                     break;
+                case "dragobject":
+                    // dragobject <object> <from x> <from y> <to x> <to y>: drags an object (its drag handlers), e.g. a placemat character
+                    GameObject dragged = Find(words[1]);
+                    if (dragged == null)
+                        output.WriteLine("no active object " + words[1]);
+                    else
+                        Host.Drag(dragged, Point(words.Skip(1).ToArray()), Point(words.Skip(3).ToArray()));
+                    Host.Frame();
+                    break;
                 case "tap":
                     Host.SetPointer(Point(words), true, Button(words));
                     Host.Frame();

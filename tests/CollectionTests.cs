@@ -613,7 +613,7 @@ namespace Lannodex.Tests
             int2 before = Placed("PapaMivilin").tilePosition;
             Run("wait 3");
             Assert.Equal(before, Placed("PapaMivilin").tilePosition);
-            Host.Drag(Host.Find("PlacematNpc-PapaMivilin"), new Vector2(540, 960), new Vector2(200, 700));
+            Run("dragobject PlacematNpc-PapaMivilin 540 960 200 700");
             Run("wait 3");
             Assert.NotEqual(before, Placed("PapaMivilin").tilePosition);
             QuameVio.BubbleShooter.InputLocker.Reset();
