@@ -111,7 +111,7 @@ namespace Lannodex.Tests
             // the map's earlier popups first (boosters credited, the forest location)
             for (int i = 0; i < 4 && QuameVio.Popups.NewPopupService.Instance.activePopup is Component front && !(front is NewBoosterUnlockedPopup); i++)
                 Click(front.name + (Host.Find(front.name + "/OkButton") != null ? "/OkButton" : "/confirmButton"));
-            Assert.Contains("m_boosterText \" Booster_SuperFill_Name\"", Screen());
+            Assert.Contains("m_boosterText \"Super Fill\"", Screen());
         }
 
         [Fact]
