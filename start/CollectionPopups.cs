@@ -59,7 +59,7 @@ namespace Lannodex.Start
             Popups.Register("NewLocationPopup", () =>
             {
                 NewLocationPopupView popup = Make.Popup<NewLocationPopupView>("NewLocationPopup");
-                Make.Set(popup, "m_closeButtons", new[] { Make.Object("OkButton", popup.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>() });
+                Make.Set(popup, "m_closeButtons", new[] { Make.Button("OkButton", popup.transform) });
                 return popup.gameObject;
             }, cache: false);
             Simple<FtueStoreMivilinPopUp>("FtueStoreMivilinPopUp");

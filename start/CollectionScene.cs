@@ -119,20 +119,8 @@ namespace Lannodex.Start
             Make.Set(collectionView, "m_backgroundRawImage", Make.Object("BackgroundImage", background.transform, typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>());
             Make.Set(collectionView, "m_blackoutImage", Make.Object("Blackout", canvas.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
 
-            GameObject placemat = Make.Object("Placemat", canvas.transform, typeof(RectTransform), typeof(ScrollRect));
-            ScrollRect placematScroll = placemat.GetComponent<ScrollRect>();
-            GameObject scaler = Make.Object("Scaler", placemat.transform, typeof(RectTransform));
-            GameObject npcsParent = Make.Object("Npcs", scaler.transform, typeof(RectTransform));
-            placematScroll.content = scaler.GetComponent<RectTransform>();
-            var placematViewModel = placemat.AddComponent<PlacematViewModel>();
-            Make.Set(placematViewModel, "m_scaler", scaler.GetComponent<RectTransform>());
-            Make.Set(placematViewModel, "m_scrollRect", placematScroll);
-            Make.Set(placematViewModel, "m_npcsParent", npcsParent.transform);
+            PlacematViewModel placematViewModel = Placemat(canvas.transform);
             Make.Set(collectionViewModel, "m_placematViewModel", placematViewModel);
-            var placematView = placemat.AddComponent<PlacematView>();
-            Make.Set(placematView, "m_placematViewModel", placematViewModel);
-            Make.Set(placematView, "m_placematNpcViewPrefab", Resources.Load<PlacematNpcView>("Collection/PlacematNpcView"));
-            Make.Set(placematView, "m_npcsParent", npcsParent.transform);
 
             // HUD
             GameObject hudObject = Make.Object("Hud", canvas.transform, typeof(RectTransform));
@@ -184,7 +172,7 @@ namespace Lannodex.Start
             Make.Set(hud, "m_iconDatabase", icons);
             Make.Set(hud, "m_mivilinDatabase", npcs);
             Make.Set(hud, "m_placematViewModel", placematViewModel);
-            Make.Set(hud, "m_placematScrollView", placematScroll);
+            Make.Set(hud, "m_placematScrollView", placematViewModel.GetComponent<ScrollRect>());
             Make.Set(hud, "m_graphicRaycaster", canvas.GetComponent<GraphicRaycaster>());
 
             // panes (the journal): LocationsPaneView starts active, its Start hides it
@@ -212,11 +200,11 @@ namespace Lannodex.Start
             // pane's fake purchase button over the detail view's; both hidden until the FTUE shows them
             GameObject ftuePurchase = Make.Object("m_FTUEPurchase_DecorationObject", panesObject.transform, typeof(RectTransform));
             Make.Set(panes, "m_FTUEPurchase_DecorationObject", ftuePurchase);
-            Make.Set(panes, "m_FTUEPurchase_DecorationButton", Make.Object("m_FTUEPurchase_DecorationButton", ftuePurchase.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>());
+            Make.Set(panes, "m_FTUEPurchase_DecorationButton", Make.Button("m_FTUEPurchase_DecorationButton", ftuePurchase.transform));
             ftuePurchase.SetActive(false);
             GameObject fakePurchase = Make.Object("m_fakePinkHousePurchaseParent", decorationsPane.transform, typeof(RectTransform));
             Make.Set(decorationsPane, "m_fakePinkHousePurchaseParent", fakePurchase.transform);
-            Make.Set(decorationsPane, "m_fakePurchaseButtonParent", Make.Object("m_fakePurchaseButtonParent", fakePurchase.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>());
+            Make.Set(decorationsPane, "m_fakePurchaseButtonParent", Make.Button("m_fakePurchaseButtonParent", fakePurchase.transform));
             fakePurchase.SetActive(false);
             Make.Set(lannodexPane, "m_npcItemView", Resources.Load<NpcItemView>("Collection/NpcItemView"));
             Make.Set(decorationsPane, "m_npcItemView", Resources.Load<NpcItemView>("Collection/NpcItemView"));
@@ -416,6 +404,26 @@ namespace Lannodex.Start
             fsm.AddGlobalTransition("LocationBackgroundChange", "Location Change");
             fsm.AddTransition("Location Change", "FINISHED", "Location Change Save");
             fsm.AddTransition("Location Change Save", "FINISHED", "Idle");
+        }
+
+        /// <summary>The placemat (a scroll view whose scaled content holds the characters) with its view model and view;
+        /// the map's and a friend's village share it.</summary>
+        internal static PlacematViewModel Placemat(Transform canvas)
+        {
+            GameObject placemat = Make.Object("Placemat", canvas, typeof(RectTransform), typeof(ScrollRect));
+            ScrollRect scroll = placemat.GetComponent<ScrollRect>();
+            GameObject scaler = Make.Object("Scaler", placemat.transform, typeof(RectTransform));
+            GameObject npcs = Make.Object("Npcs", scaler.transform, typeof(RectTransform));
+            scroll.content = scaler.GetComponent<RectTransform>();
+            var placematViewModel = placemat.AddComponent<PlacematViewModel>();
+            Make.Set(placematViewModel, "m_scaler", scaler.GetComponent<RectTransform>());
+            Make.Set(placematViewModel, "m_scrollRect", scroll);
+            Make.Set(placematViewModel, "m_npcsParent", npcs.transform);
+            var placematView = placemat.AddComponent<PlacematView>();
+            Make.Set(placematView, "m_placematViewModel", placematViewModel);
+            Make.Set(placematView, "m_placematNpcViewPrefab", Resources.Load<PlacematNpcView>("Collection/PlacematNpcView"));
+            Make.Set(placematView, "m_npcsParent", npcs.transform);
+            return placematViewModel;
         }
 
         /// <summary>"Npc Unlock Dialogue FSM": a character given by a reward box, its dialogue, then onto the placemat.</summary>

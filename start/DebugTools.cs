@@ -130,7 +130,7 @@ namespace Lannodex.Start
 
         static Button Button(string name, Transform parent, UnityAction click)
         {
-            Button button = Make.Object(name, parent, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
+            Button button = Make.Button(name, parent);
             if (click != null)
                 button.onClick.AddListener(click);
             return button;

@@ -4,6 +4,7 @@
 // 2 item, 33 NPC, the special bubbles below (EditorBubbles) with the gameplay scene's ids (GameplayBubbles.Types).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using QuameVio.BubbleShooter;
 using QuameVio.BubbleShooter.LevelEditor;
 using QuameVio.Lannodex;
@@ -22,27 +23,13 @@ namespace Lannodex.Start
         public const string GameplaySceneName = "LannodexGameplay";
 
         /// <summary>Bubble type id → the bubble class of its prefab (Resources "LevelEditor/Bubbles/&lt;class&gt;").</summary>
-        public static readonly (int type, Type bubble)[] EditorBubbles =
+        public static readonly (int type, Type bubble)[] EditorBubbles = new (int type, Type bubble)[]
         {
             (BubbleTypes.RANDOM_BUBBLE, typeof(ColoredBubble)),
             (BubbleTypes.Regular, typeof(ColoredBubble)),
             (2, typeof(ItemBubble)),
             (33, typeof(NpcBubble)),
-            (95, typeof(RetractableSpikeBubble)),
-            (97, typeof(VanishingBubble)),
-            (12, typeof(DoubleColorBubble)),
-            (43, typeof(FogBubble)),
-            (100, typeof(FreeFloatingBubble)),
-            (45, typeof(FreezeBallBubble)),
-            (46, typeof(GhostBubble)),
-            (47, typeof(CoverBubble)),
-            (48, typeof(ThreeWayBlastBubble)),
-            (49, typeof(LannodexMagicMirrorBubble)),
-            (50, typeof(LannodexMagicCauldronBubble)),
-            (51, typeof(PrimeExplodeBubble)),
-            (92, typeof(ButterflyBubble)),
-            (53, typeof(LannodexDuplicatorBubble)),
-        };
+        }.Concat(GameplayBubbles.Types.Where(t => new[] { 12, 43, 45, 46, 47, 48, 49, 50, 51, 53, 92, 95, 97, 100 }.Contains(t.type))).ToArray();
 
         static readonly BubbleColorMask[] Colors =
         {

@@ -37,7 +37,7 @@ namespace Lannodex.Start
             GameObject minimap = Make.Object("Minimap", canvas.transform, typeof(RectTransform));
             var viewModel = minimap.AddComponent<MinimapViewModel>();
             var view = Make.Object("MinimapView", minimap.transform, typeof(RectTransform)).AddComponent<MinimapView>();
-            Make.Set(view, "m_playButton", Make.Object("PlayButton", minimap.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>());
+            Make.Set(view, "m_playButton", Make.Button("PlayButton", minimap.transform));
             var images = new Image[Levels];
             var quantities = new Text[Levels];
             for (int i = 0; i < Levels; i++)

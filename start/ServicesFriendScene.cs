@@ -30,26 +30,14 @@ namespace Lannodex.Start
             RawImage background = Make.Object("BackgroundImage", canvas.transform, typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>();
 
             // the placemat, as on the map
-            GameObject placemat = Make.Object("Placemat", canvas.transform, typeof(RectTransform), typeof(ScrollRect));
-            ScrollRect scroll = placemat.GetComponent<ScrollRect>();
-            GameObject scaler = Make.Object("Scaler", placemat.transform, typeof(RectTransform));
-            GameObject npcs = Make.Object("Npcs", scaler.transform, typeof(RectTransform));
-            scroll.content = scaler.GetComponent<RectTransform>();
-            var placematViewModel = placemat.AddComponent<PlacematViewModel>();
-            Make.Set(placematViewModel, "m_scaler", scaler.GetComponent<RectTransform>());
-            Make.Set(placematViewModel, "m_scrollRect", scroll);
-            Make.Set(placematViewModel, "m_npcsParent", npcs.transform);
-            var placematView = placemat.AddComponent<PlacematView>();
-            Make.Set(placematView, "m_placematViewModel", placematViewModel);
-            Make.Set(placematView, "m_placematNpcViewPrefab", Resources.Load<PlacematNpcView>("Collection/PlacematNpcView"));
-            Make.Set(placematView, "m_npcsParent", npcs.transform);
+            PlacematViewModel placematViewModel = CollectionScene.Placemat(canvas.transform);
 
             // the friend's name, rank, level and picture, the back button, the spinner until the record arrives
             GameObject hud = Make.Object("FriendHud", canvas.transform, typeof(RectTransform));
             GameObject go = Make.Object("CollectionFriendController");
             go.SetActive(false);
             CollectionFriendController controller = go.AddComponent<CollectionFriendController>();
-            Make.Set(controller, "m_backButton", Make.Object("BackButton", hud.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>());
+            Make.Set(controller, "m_backButton", Make.Button("BackButton", hud.transform));
             Make.Set(controller, "mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
             Make.Set(controller, "m_userName", Make.Object("m_userName", hud.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
             Make.Set(controller, "m_userRank", Make.Object("m_userRank", hud.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());

@@ -17,7 +17,7 @@ namespace Lannodex.Start
             GameObject freeCoins = Make.Object("RewardedAdFreeCoins", hud.transform, typeof(RectTransform));
             freeCoins.SetActive(false);
             RewardedAdFreeCoins ad = freeCoins.AddComponent<RewardedAdFreeCoins>();
-            Make.Set(ad, "videoBtn", Make.Object("VideoButton", freeCoins.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>());
+            Make.Set(ad, "videoBtn", Make.Button("VideoButton", freeCoins.transform));
             Make.Set(ad, "m_rewardSequenceHud", hud.GetComponentInChildren<RewardsSequenceHud>());
             freeCoins.SetActive(true);
 
@@ -30,7 +30,7 @@ namespace Lannodex.Start
             sale.SetActive(true);
 
             // the friends' leaderboard (HandleLeaderboardButtonClicked, wired in the Editor)
-            Button leaderboard = Make.Object("LeaderboardButton", hud.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
+            Button leaderboard = Make.Button("LeaderboardButton", hud.transform);
             leaderboard.onClick.AddListener(hud.GetComponent<CollectionHudManager>().HandleLeaderboardButtonClicked);
         }
 
@@ -42,7 +42,7 @@ namespace Lannodex.Start
             IamLocationSaleButton sale = go.AddComponent<IamLocationSaleButton>();
             GameObject art = Make.Object("m_artParent", go.transform, typeof(RectTransform));
             Make.Set(sale, "m_artParent", art.GetComponent<RectTransform>());
-            Make.Set(sale, "m_saleButton", Make.Object("m_saleButton", art.transform, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>());
+            Make.Set(sale, "m_saleButton", Make.Button("m_saleButton", art.transform));
             Make.Set(sale, "m_timerLabel", Make.Object("m_timerLabel", art.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>());
             go.SetActive(true);
             return sale;

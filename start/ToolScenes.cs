@@ -36,11 +36,6 @@ namespace Lannodex.Start
             return Make.Object(name, null, typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
         }
 
-        static Button Button(string name, Transform parent)
-        {
-            return Make.Object(name, parent, typeof(RectTransform), typeof(Image), typeof(Button)).GetComponent<Button>();
-        }
-
         static Text Text(string name, Transform parent)
         {
             return Make.Object(name, parent, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
@@ -50,7 +45,7 @@ namespace Lannodex.Start
         {
             GameObject canvas = Canvas("TitleCanvas");
             var title = canvas.AddComponent<QuameVio.ExampleProject.TitleScreenController>();
-            Make.Set(title, "playButton", Button("PlayButton", canvas.transform));
+            Make.Set(title, "playButton", Make.Button("PlayButton", canvas.transform));
         }
 
         static void BuildPopupPlayground()
@@ -58,9 +53,9 @@ namespace Lannodex.Start
             GameObject canvas = Canvas("PopupPlayground");
             var playground = canvas.AddComponent<PopupPlaygroundController>();
             Make.Set(playground, "activePopupLabel", Text("ActivePopupLabel", canvas.transform));
-            Make.Set(playground, "leftButton", Button("LeftButton", canvas.transform));
-            Make.Set(playground, "rightButton", Button("RightButton", canvas.transform));
-            Make.Set(playground, "toggleButton", Button("ToggleButton", canvas.transform));
+            Make.Set(playground, "leftButton", Make.Button("LeftButton", canvas.transform));
+            Make.Set(playground, "rightButton", Make.Button("RightButton", canvas.transform));
+            Make.Set(playground, "toggleButton", Make.Button("ToggleButton", canvas.transform));
         }
 
         /// <summary>The log text and a Login button wired to DoLogin in the Editor.</summary>
@@ -69,7 +64,7 @@ namespace Lannodex.Start
             GameObject canvas = Canvas("FacebookTester");
             var tester = canvas.AddComponent<FacebookTester>();
             Make.Set(tester, "m_fbLog", Text("FbLog", canvas.transform));
-            Button("LoginButton", canvas.transform).onClick.AddListener(tester.DoLogin);
+            Make.Button("LoginButton", canvas.transform).onClick.AddListener(tester.DoLogin);
         }
 
         /// <summary>The id field, the output text and two buttons wired to LookupViaPlayerId / LookupViaFacebookId in the Editor.</summary>
@@ -79,8 +74,8 @@ namespace Lannodex.Start
             var presenter = canvas.AddComponent<DynamoLookupPresenter>();
             Make.Set(presenter, "m_idInputField", Make.Object("IdInputField", canvas.transform, typeof(RectTransform), typeof(InputField)).GetComponent<InputField>());
             Make.Set(presenter, "m_outputText", Text("OutputText", canvas.transform));
-            Button("PlayerIdButton", canvas.transform).onClick.AddListener(presenter.LookupViaPlayerId);
-            Button("FacebookIdButton", canvas.transform).onClick.AddListener(presenter.LookupViaFacebookId);
+            Make.Button("PlayerIdButton", canvas.transform).onClick.AddListener(presenter.LookupViaPlayerId);
+            Make.Button("FacebookIdButton", canvas.transform).onClick.AddListener(presenter.LookupViaFacebookId);
         }
     }
 }
