@@ -48,24 +48,6 @@ namespace Lannodex.Tests
             }
         }
 
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        /// <summary>The replacement server on a free port (its CDN folder: `cdn`, else the build's), and the settings pointing at it.</summary>
-        (GameServer.GameServer server, Settings settings) Server(string cdn = null)
-        {
-            string url = "http://127.0.0.1:" + FreePort();
-            var server = new GameServer.GameServer(url, Path.Combine(DataFolder, "server"), cdn ?? Path.Combine(AppContext.BaseDirectory, "cdn"), "");
-            server.Start();
-            return (server, new Settings(("LANNODEX_LAMBDA_URL", url), ("LANNODEX_CDN_URL", url + "/cdn/")));
-        }
-
         static LannodexSaveService Save { get { return LannodexSaveService.Instance; } }
 
         static bool Shown(string name) { return Host.Find(name) != null; }
@@ -114,148 +96,125 @@ namespace Lannodex.Tests
         [Fact]
         public void TitleShowsSpinnerThenPlayAfterCloudSyncAndFacebookButtonOnceOldEnough()
         {
-            var (server, settings) = Server();
-            using (settings)
-            {
-                Boot();
-                Assert.True(Shown("TitleCanvas/LoadingIndicator"));
-                Assert.False(Shown("PlayButton"));
-                Assert.True(Host.RunUntil(() => Shown("PlayButton"), 5f));
-                Assert.False(Shown("TitleCanvas/LoadingIndicator"));
-                Assert.False(Save.isSyncingPlayerData);
-                Assert.Contains("\"playerid\"", ServerRecord(Save.playerData.playerId));
-                Assert.NotNull(UnityEngine.Object.FindObjectOfType<Sony.SonyInitializer>());
-                Assert.NotNull(LannodexDynamoDB.Instance);
-                Assert.NotNull(TransactionalManager.instance);
-                Host.Frame();
-                Assert.Equal("Play", Host.Find("PlayButton/Title_Play").GetComponent<Text>().text);
+            StartServer();
+            Boot();
+            Assert.True(Shown("TitleCanvas/LoadingIndicator"));
+            Assert.False(Shown("PlayButton"));
+            Assert.True(Host.RunUntil(() => Shown("PlayButton"), 5f));
+            Assert.False(Shown("TitleCanvas/LoadingIndicator"));
+            Assert.False(Save.isSyncingPlayerData);
+            Assert.Contains("\"playerid\"", ServerRecord(Save.playerData.playerId));
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<Sony.SonyInitializer>());
+            Assert.NotNull(LannodexDynamoDB.Instance);
+            Assert.NotNull(TransactionalManager.instance);
+            Host.Frame();
+            Assert.Equal("Play", Host.Find("PlayButton/Title_Play").GetComponent<Text>().text);
 
-                // First run: the age gate is up and the Facebook button waits for an age.
-                Assert.True(Shown("AgeGatePopup(Clone)"));
-                Assert.False(Shown("FacebookButton"));
-                TypeAge("15");
-                Assert.False(Shown("AgeGatePopup(Clone)"));
-                Assert.True(CoppaCompliance.thirteenOrOver);
-                Assert.True(Shown("FacebookButton"));
-                server.Stop();
-            }
+            // First run: the age gate is up and the Facebook button waits for an age.
+            Assert.True(Shown("AgeGatePopup(Clone)"));
+            Assert.False(Shown("FacebookButton"));
+            TypeAge("15");
+            Assert.False(Shown("AgeGatePopup(Clone)"));
+            Assert.True(CoppaCompliance.thirteenOrOver);
+            Assert.True(Shown("FacebookButton"));
         }
 
         [Fact]
         public void AgeGateKeepsThreeDigitsRefusesAnEmptyAgeAndHidesFacebookUnderThirteen()
         {
-            var (server, settings) = Server();
-            using (settings)
-            {
-                BootToPlay();
-                InputField age = Host.Find("AgeInput").GetComponent<InputField>();
-                Button okay = Host.Find("OkayButton").GetComponent<Button>();
-                foreach (char c in "1000")
-                    Run("click Number" + c);
-                Assert.Equal("100", age.text);
-                for (int i = 0; i < 3; i++)
-                    Run("click Backspace");
-                Assert.Equal("", age.text);
-                Assert.False(okay.interactable);
-                Run("click OkayButton");
-                Assert.False(CoppaCompliance.ageSet);
-                Assert.True(Shown("AgeGatePopup(Clone)"));
+            StartServer();
+            BootToPlay();
+            InputField age = Host.Find("AgeInput").GetComponent<InputField>();
+            Button okay = Host.Find("OkayButton").GetComponent<Button>();
+            foreach (char c in "1000")
+                Run("click Number" + c);
+            Assert.Equal("100", age.text);
+            for (int i = 0; i < 3; i++)
+                Run("click Backspace");
+            Assert.Equal("", age.text);
+            Assert.False(okay.interactable);
+            Run("click OkayButton");
+            Assert.False(CoppaCompliance.ageSet);
+            Assert.True(Shown("AgeGatePopup(Clone)"));
 
-                TypeAge("012");
-                Assert.Equal(12, PlayerPrefs.GetInt("AgeGateKey"));
-                Assert.False(Shown("AgeGatePopup(Clone)"));
-                Assert.False(Shown("FacebookButton"));
+            TypeAge("012");
+            Assert.Equal(12, PlayerPrefs.GetInt("AgeGateKey"));
+            Assert.False(Shown("AgeGatePopup(Clone)"));
+            Assert.False(Shown("FacebookButton"));
 
-                // Next run: no age gate, still no Facebook button.
-                Restart();
-                Assert.False(Shown("AgeGatePopup(Clone)"));
-                Assert.False(Shown("FacebookButton"));
-                server.Stop();
-            }
+            // Next run: no age gate, still no Facebook button.
+            Restart();
+            Assert.False(Shown("AgeGatePopup(Clone)"));
+            Assert.False(Shown("FacebookButton"));
         }
 
         [Fact]
         public void ProgressIsSavedLocallyAndOnTheServerAndRestoredAfterARestart()
         {
-            var (server, settings) = Server();
-            using (settings)
-            {
-                BootToPlay();
-                Run("fsm AddNewPlayerCoinsMaybeAction");
-                Assert.True(Host.RunUntil(() => !Save.isSyncingPlayerData, 5f));
-                string playerId = Save.playerData.playerId;
-                Assert.Equal(3000, Save.playerData.GetCoins());
-                Assert.Contains("NewGame", ServerRecord(playerId));
-                Assert.Equal("anonymousUser", PlayerPrefs.GetString(BaseSaveService<LannodexPlayerData>.currentUserIdKey));
+            StartServer();
+            BootToPlay();
+            Run("fsm AddNewPlayerCoinsMaybeAction");
+            Assert.True(Host.RunUntil(() => !Save.isSyncingPlayerData, 5f));
+            string playerId = Save.playerData.playerId;
+            Assert.Equal(3000, Save.playerData.GetCoins());
+            Assert.Contains("NewGame", ServerRecord(playerId));
+            Assert.Equal("anonymousUser", PlayerPrefs.GetString(BaseSaveService<LannodexPlayerData>.currentUserIdKey));
 
-                Restart();
-                Assert.Equal(3000, Save.playerData.GetCoins());
-                Assert.Equal(playerId, Save.playerData.playerId);
+            Restart();
+            Assert.Equal(3000, Save.playerData.GetCoins());
+            Assert.Equal(playerId, Save.playerData.playerId);
 
-                // Without the local save the cloud record brings the coins back.
-                Directory.Delete(Path.Combine(Host.DataPath, "SaveData"), true);
-                Restart();
-                Assert.Equal(3000, Save.playerData.GetCoins());
-                server.Stop();
-            }
+            // Without the local save the cloud record brings the coins back.
+            Directory.Delete(Path.Combine(Host.DataPath, "SaveData"), true);
+            Restart();
+            Assert.Equal(3000, Save.playerData.GetCoins());
         }
 
         [Fact]
         public void PlayTakesANewPlayerToLevelZeroAndAReturningPlayerToTheCollection()
         {
-            var (server, settings) = Server();
-            using (settings)
-            {
-                BootToPlay();
-                Run("click PlayButton");
-                Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "LannodexGameplay", 10f));
-                Assert.Equal("FindSmurfette", Save.playerData.currentMissionId);
+            StartServer();
+            BootToPlay();
+            Run("click PlayButton");
+            Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "LannodexGameplay", 10f));
+            Assert.Equal("FindSmurfette", Save.playerData.currentMissionId);
 
-                // A returning player's progress comes from the cloud record.
-                Save.playerData.highestLevelCompletedIndex = 4;
-                Save.playerData.smurfetteFtueLevelPlayed = true;
-                Save.Save(true);
-                Assert.True(Host.RunUntil(() => !Save.isSyncingPlayerData, 5f));
-                Directory.Delete(Path.Combine(Host.DataPath, "SaveData"), true);
-                Restart();
-                Assert.Equal(4, Save.playerData.highestLevelCompletedIndex);
-                Run("click PlayButton");
-                Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "Collection", 10f));
-                server.Stop();
-            }
+            // A returning player's progress comes from the cloud record.
+            Save.playerData.highestLevelCompletedIndex = 4;
+            Save.playerData.smurfetteFtueLevelPlayed = true;
+            Save.Save(true);
+            Assert.True(Host.RunUntil(() => !Save.isSyncingPlayerData, 5f));
+            Directory.Delete(Path.Combine(Host.DataPath, "SaveData"), true);
+            Restart();
+            Assert.Equal(4, Save.playerData.highestLevelCompletedIndex);
+            Run("click PlayButton");
+            Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "Collection", 10f));
         }
 
         [Fact]
         public void TitleComesUpWithoutTheServer()
         {
-            string url = "http://127.0.0.1:" + FreePort();
-            using (new Settings(("LANNODEX_LAMBDA_URL", url), ("LANNODEX_CDN_URL", url + "/cdn/")))
-            {
-                Boot();
-                Assert.True(Host.RunUntil(() => Shown("PlayButton"), 5f));
-                Assert.False(Save.isSyncingPlayerData);
-            }
+            // the settings point at a closed port (World)
+            Boot();
+            Assert.True(Host.RunUntil(() => Shown("PlayButton"), 5f));
+            Assert.False(Save.isSyncingPlayerData);
         }
 
         [Fact]
         public void MusicAndEffectsPlayAndTheirVolumesAreRemembered()
         {
-            var (server, settings) = Server();
-            using (settings)
-            {
-                BootToPlay();
-                AudioClip music = Resources.Load<AudioClip>("Audio/TitleMusic"), pop = Resources.Load<AudioClip>("Audio/Pop");
-                AudioManager.instance.PlayBackgroundMusic(music);
-                Assert.True(AudioManager.instance.PlaySoundEffect(pop, out int id));
-                Assert.True(AudioManager.instance.IsSoundEffectPlaying(id));
-                Assert.Same(music, AudioManager.instance.GetActiveBackgroundMusic());
-                AudioManager.instance.SetSoundEffectsVolume(0f);
-                AudioManager.instance.SetBackgroundMusicVolume(0.5f);
-                Restart();
-                Assert.Equal(0f, AudioManager.instance.sfxVolume);
-                Assert.Equal(0.5f, AudioManager.instance.bgmVolume);
-                server.Stop();
-            }
+            StartServer();
+            BootToPlay();
+            AudioClip music = Resources.Load<AudioClip>("Audio/TitleMusic"), pop = Resources.Load<AudioClip>("Audio/Pop");
+            AudioManager.instance.PlayBackgroundMusic(music);
+            Assert.True(AudioManager.instance.PlaySoundEffect(pop, out int id));
+            Assert.True(AudioManager.instance.IsSoundEffectPlaying(id));
+            Assert.Same(music, AudioManager.instance.GetActiveBackgroundMusic());
+            AudioManager.instance.SetSoundEffectsVolume(0f);
+            AudioManager.instance.SetBackgroundMusicVolume(0.5f);
+            Restart();
+            Assert.Equal(0f, AudioManager.instance.sfxVolume);
+            Assert.Equal(0.5f, AudioManager.instance.bgmVolume);
         }
 
         // ---- rules ----
@@ -309,73 +268,65 @@ namespace Lannodex.Tests
         [Fact]
         public void TheServerAnswersEachOfLannodexDynamoDBsEndpointsAsTheGameReadsThem()
         {
-            var (server, settings) = Server();
-            using (settings)
-            {
-                BootToPlay();
-                LannodexDynamoDB dynamo = LannodexDynamoDB.Instance;
-                var results = new List<object>();
+            StartServer();
+            BootToPlay();
+            LannodexDynamoDB dynamo = LannodexDynamoDB.Instance;
+            var results = new List<object>();
 
-                LannodexPlayerData friend = Save.GetNewSave();
-                friend.playerId = friend.facebookId = "fb-friend";
-                friend.highestLevelCompletedIndex = 12;
-                dynamo.SavePlayer(ok => results.Add(ok), friend);
-                dynamo.GiveGiftsToPlayer("p1", new PlayerGift { type = PlayerGiftType.COINS, amount = 10 }, ok => { });
-                dynamo.SetChallengeScoreForPlayer("c1", "p1", "Ann", "", 30, ok => results.Add(ok));
-                dynamo.SetChallengeScoreForPlayer("c1", "p2", "Bob", "fb2", 50, ok => results.Add(ok));
-                Assert.True(Host.RunUntil(() => results.Count == 3, 5f));
-                Assert.Equal(new object[] { true, true, true }, results);
+            LannodexPlayerData friend = Save.GetNewSave();
+            friend.playerId = friend.facebookId = "fb-friend";
+            friend.highestLevelCompletedIndex = 12;
+            dynamo.SavePlayer(ok => results.Add(ok), friend);
+            dynamo.GiveGiftsToPlayer("p1", new PlayerGift { type = PlayerGiftType.COINS, amount = 10 }, ok => { });
+            dynamo.SetChallengeScoreForPlayer("c1", "p1", "Ann", "", 30, ok => results.Add(ok));
+            dynamo.SetChallengeScoreForPlayer("c1", "p2", "Bob", "fb2", 50, ok => results.Add(ok));
+            Assert.True(Host.RunUntil(() => results.Count == 3, 5f));
+            Assert.Equal(new object[] { true, true, true }, results);
 
-                var byFacebook = new LoadPlayerYieldable(dynamo, "fb-friend", true);
-                PlayerGift[] gifts = null;
-                dynamo.GetGiftsForPlayer("p1", (ok, g) => gifts = g);
-                List<LeaderboardData> top = null;
-                dynamo.GetChallengeTopNPlayers("c1", (ok, list) => top = list);
-                LeaderboardData rank = null;
-                dynamo.GetChallengeRankForPlayer("c1", "p1", (ok, r) => rank = r);
-                Assert.True(Host.RunUntil(() => byFacebook.isDone && gifts != null && top != null && rank != null, 5f));
-                Assert.Equal(12, byFacebook.playerData.highestLevelCompletedIndex);
-                Assert.Equal(10, gifts.Single().amount);
-                Assert.Equal(new[] { "Bob", "Ann" }, top.Select(p => p.playerName));
-                Assert.Equal(2, rank.playerRank);
-                Assert.Equal(30, rank.playerScore);
-                server.Stop();
-            }
+            var byFacebook = new LoadPlayerYieldable(dynamo, "fb-friend", true);
+            PlayerGift[] gifts = null;
+            dynamo.GetGiftsForPlayer("p1", (ok, g) => gifts = g);
+            List<LeaderboardData> top = null;
+            dynamo.GetChallengeTopNPlayers("c1", (ok, list) => top = list);
+            LeaderboardData rank = null;
+            dynamo.GetChallengeRankForPlayer("c1", "p1", (ok, r) => rank = r);
+            Assert.True(Host.RunUntil(() => byFacebook.isDone && gifts != null && top != null && rank != null, 5f));
+            Assert.Equal(12, byFacebook.playerData.highestLevelCompletedIndex);
+            Assert.Equal(10, gifts.Single().amount);
+            Assert.Equal(new[] { "Bob", "Ann" }, top.Select(p => p.playerName));
+            Assert.Equal(2, rank.playerRank);
+            Assert.Equal(30, rank.playerScore);
         }
 
         [Fact]
         public void MergeTakesTheFurthestProgressTheUnionOfCoinsAndListsAndTheLatestHearts()
         {
-            var (server, settings) = Server();
-            using (settings)
-            {
-                BootToPlay();
-                LannodexPlayerData local = Save.GetNewSave(), remote = Save.GetNewSave();
-                local.highestLevelCompletedIndex = 2;
-                remote.highestLevelCompletedIndex = 9;
-                remote.smurfetteFtueLevelPlayed = true;
-                local.coinTransactions["NewGame"] = 3000;
-                local.coinTransactions["a"] = 5;
-                remote.coinTransactions["a"] = 50;
-                remote.coinTransactions["b"] = -20;
-                local.completedFtues.Add("x");
-                remote.completedFtues.AddRange(new[] { "x", "y" });
-                local.hearts = 1;
-                local.heartReplenishStartTime = DateTimeOffset.UtcNow;
-                remote.hearts = 4;
-                remote.heartReplenishStartTime = DateTimeOffset.UtcNow.AddHours(-1);
-                remote.timeOfInstall = local.timeOfInstall.AddDays(-3);
+            StartServer();
+            BootToPlay();
+            LannodexPlayerData local = Save.GetNewSave(), remote = Save.GetNewSave();
+            local.highestLevelCompletedIndex = 2;
+            remote.highestLevelCompletedIndex = 9;
+            remote.smurfetteFtueLevelPlayed = true;
+            local.coinTransactions["NewGame"] = 3000;
+            local.coinTransactions["a"] = 5;
+            remote.coinTransactions["a"] = 50;
+            remote.coinTransactions["b"] = -20;
+            local.completedFtues.Add("x");
+            remote.completedFtues.AddRange(new[] { "x", "y" });
+            local.hearts = 1;
+            local.heartReplenishStartTime = DateTimeOffset.UtcNow;
+            remote.hearts = 4;
+            remote.heartReplenishStartTime = DateTimeOffset.UtcNow.AddHours(-1);
+            remote.timeOfInstall = local.timeOfInstall.AddDays(-3);
 
-                var merged = (LannodexPlayerData)typeof(LannodexSaveService).GetMethod("MergePlayerData", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(Save, new object[] { local, remote });
-                Assert.Equal(9, merged.highestLevelCompletedIndex);
-                Assert.True(merged.smurfetteFtueLevelPlayed);
-                Assert.Equal(3000 + 5 - 20, merged.GetCoins());
-                Assert.Equal(new[] { "x", "y" }, merged.completedFtues);
-                Assert.Equal(1, merged.hearts);
-                Assert.Equal(remote.timeOfInstall, merged.timeOfInstall);
-                server.Stop();
-            }
+            var merged = (LannodexPlayerData)typeof(LannodexSaveService).GetMethod("MergePlayerData", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Save, new object[] { local, remote });
+            Assert.Equal(9, merged.highestLevelCompletedIndex);
+            Assert.True(merged.smurfetteFtueLevelPlayed);
+            Assert.Equal(3000 + 5 - 20, merged.GetCoins());
+            Assert.Equal(new[] { "x", "y" }, merged.completedFtues);
+            Assert.Equal(1, merged.hearts);
+            Assert.Equal(remote.timeOfInstall, merged.timeOfInstall);
         }
 
         [Fact]
@@ -394,14 +345,10 @@ namespace Lannodex.Tests
             Assert.Equal(3000, loaded.GetCoins());
 
             File.WriteAllText(Path.Combine(Host.DataPath, "SaveData", "anonymousUser.json"), "{\"version\":\"0.3\"}");
-            var (server, settings) = Server();
-            using (settings)
-            {
-                BootToPlay();
-                Assert.Equal(5, Save.playerData.hearts);
-                Assert.Equal(-1, Save.playerData.highestLevelCompletedIndex);
-                server.Stop();
-            }
+            StartServer();
+            BootToPlay();
+            Assert.Equal(5, Save.playerData.hearts);
+            Assert.Equal(-1, Save.playerData.highestLevelCompletedIndex);
         }
 
         [Fact]
@@ -412,8 +359,7 @@ namespace Lannodex.Tests
             int heartCost = values["HEART_COST"];
             string file = Path.Combine(DataFolder, "swrve.json");
             File.WriteAllText(file, "{\"NEW_USER_COINS\":{\"NEW_USER_COINS\":\"500\"},\"COINPACK1\":{\"sku\":\"coinpack1\",\"amount\":\"1500\"}}");
-            var (server, settings) = Server();
-            using (settings)
+            StartServer();
             using (new Settings(("LANNODEX_SWRVE_RESOURCES", file)))
             {
                 try
@@ -431,7 +377,6 @@ namespace Lannodex.Tests
                 finally
                 {
                     values["NEW_USER_COINS"] = 3000;
-                    server.Stop();
                 }
             }
         }
@@ -444,23 +389,19 @@ namespace Lannodex.Tests
             File.Copy(Path.Combine(AppContext.BaseDirectory, "cdn", "TOC.json"), Path.Combine(cdn, "TOC.json"));
             File.Copy(Path.Combine(AppContext.BaseDirectory, "cdn", "ApprovalLocalization.csv"), Path.Combine(cdn, "ApprovalLocalization.csv"));
             File.WriteAllText(Path.Combine(cdn, "Localization.csv"), File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "cdn", "Localization.csv")).Replace("Title_Play,Play", "Title_Play,\"Go, go!\""));
-            var (server, settings) = Server(cdn);
-            using (settings)
+            StartServer(cdn);
+            try
             {
-                try
-                {
-                    BootToPlay();
-                    Assert.True(Host.RunUntil(() => DownloadManager.Instance.GetLocalPath("Localization.csv") != null, 10f));
-                    Assert.Equal(Path.Combine(Host.DataPath, "Downloads", "Localization.csv"), DownloadManager.Instance.GetLocalPath("Localization.csv"));
-                    Localization.CdnRefresh();
-                    Assert.Equal("Go, go!", Localization.GetText("Title_Play"));
-                    Assert.Equal("Go, go!", Host.Find("PlayButton/Title_Play").GetComponent<Text>().text);
-                }
-                finally
-                {
-                    typeof(Localization).GetMethod("SetupKeys", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { "", "" });
-                    server.Stop();
-                }
+                BootToPlay();
+                Assert.True(Host.RunUntil(() => DownloadManager.Instance.GetLocalPath("Localization.csv") != null, 10f));
+                Assert.Equal(Path.Combine(Host.DataPath, "Downloads", "Localization.csv"), DownloadManager.Instance.GetLocalPath("Localization.csv"));
+                Localization.CdnRefresh();
+                Assert.Equal("Go, go!", Localization.GetText("Title_Play"));
+                Assert.Equal("Go, go!", Host.Find("PlayButton/Title_Play").GetComponent<Text>().text);
+            }
+            finally
+            {
+                typeof(Localization).GetMethod("SetupKeys", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { "", "" });
             }
         }
 
@@ -469,31 +410,27 @@ namespace Lannodex.Tests
         {
             var log = new List<string>();
             Host.Log += log.Add;
-            var (server, settings) = Server();
-            using (settings)
+            StartServer();
+            try
             {
-                try
-                {
-                    BootToPlay();
-                    TypeAge("20");
-                    Run("key Escape");
-                    Run("wait 1");
-                    Assert.True(Shown("ExitPopup(Clone)"));
-                    Assert.Equal("Quit?", Host.Find("ExitPopup(Clone)/Exit_Title").GetComponent<Text>().text);
-                    Run("click CancelButton");
-                    Run("wait 1");
-                    Assert.False(Shown("ExitPopup(Clone)"));
-                    Assert.DoesNotContain("Application.Quit", log);
-                    Run("key Escape");
-                    Run("wait 1");
-                    Run("click ConfirmButton");
-                    Assert.Contains("Application.Quit", log);
-                }
-                finally
-                {
-                    Host.Log -= log.Add;
-                    server.Stop();
-                }
+                BootToPlay();
+                TypeAge("20");
+                Run("key Escape");
+                Run("wait 1");
+                Assert.True(Shown("ExitPopup(Clone)"));
+                Assert.Equal("Quit?", Host.Find("ExitPopup(Clone)/Exit_Title").GetComponent<Text>().text);
+                Run("click CancelButton");
+                Run("wait 1");
+                Assert.False(Shown("ExitPopup(Clone)"));
+                Assert.DoesNotContain("Application.Quit", log);
+                Run("key Escape");
+                Run("wait 1");
+                Run("click ConfirmButton");
+                Assert.Contains("Application.Quit", log);
+            }
+            finally
+            {
+                Host.Log -= log.Add;
             }
         }
     }

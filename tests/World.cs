@@ -56,14 +56,21 @@ namespace Lannodex.Tests
         /// settings pointing at it; it stops with the test.</summary>
         protected void StartServer(string cdn = null)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            string url = "http://127.0.0.1:" + FreePort();
             Server = new GameServer.GameServer(url, Path.Combine(DataFolder, "server"), cdn ?? Path.Combine(AppContext.BaseDirectory, "cdn"), "");
             Server.Start();
             Environment.SetEnvironmentVariable("LANNODEX_LAMBDA_URL", url);
             Environment.SetEnvironmentVariable("LANNODEX_CDN_URL", url + "/cdn/");
+        }
+
+        /// <summary>A port nothing on this machine listens on now.</summary>
+        protected static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public void Dispose()
