@@ -29,13 +29,6 @@ namespace Lannodex.Tests
             base.Dispose();
         }
 
-        string Run(string line)
-        {
-            var output = new StringWriter();
-            Commands.Run(line, output);
-            return output.ToString();
-        }
-
         static string Fsm(BubbleShooter shooter) { return shooter.GetComponent<PlayMakerFSM>().ActiveStateName; }
 
         void Shoot(int x, int y)

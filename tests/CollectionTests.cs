@@ -13,7 +13,6 @@ namespace Lannodex.Tests
     public class CollectionTests : World, IDisposable
     {
         readonly List<string> m_log = new List<string>();
-        readonly StringWriter m_output = new StringWriter();
 
         public CollectionTests()
         {
@@ -54,18 +53,6 @@ namespace Lannodex.Tests
             go.AddComponent<Sony.IAM>();
             go.AddComponent<Sony.LocalNotifications>();
             go.AddComponent<Sony.SonyInitializer>();
-        }
-
-        void Run(string command)
-        {
-            Assert.True(Commands.Run(command, m_output));
-        }
-
-        string Screen()
-        {
-            m_output.GetStringBuilder().Clear();
-            Run("screen");
-            return m_output.ToString();
         }
 
         /// <summary>A returning player who has completed level `levelIndex + 1` and seen the first-time steps.</summary>

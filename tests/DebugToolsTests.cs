@@ -10,15 +10,6 @@ namespace Lannodex.Tests
 {
     public class DebugToolsTests : World
     {
-        readonly StringWriter m_output = new StringWriter();
-
-        string Run(string command)
-        {
-            m_output.GetStringBuilder().Clear();
-            Assert.True(Commands.Run(command, m_output));
-            return m_output.ToString();
-        }
-
         /// <summary>A new player past the age gate.</summary>
         void Boot()
         {

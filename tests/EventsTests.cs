@@ -15,7 +15,6 @@ namespace Lannodex.Tests
     public class EventsTests : World, IDisposable
     {
         readonly List<string> m_log = new List<string>();
-        readonly StringWriter m_output = new StringWriter();
         readonly Dictionary<string, string> m_saved = new Dictionary<string, string>();
 
         public EventsTests()
@@ -92,18 +91,6 @@ namespace Lannodex.Tests
                 }
             }
             Run("wait 3");
-        }
-
-        void Run(string command)
-        {
-            Assert.True(Commands.Run(command, m_output));
-        }
-
-        string Screen()
-        {
-            m_output.GetStringBuilder().Clear();
-            Run("screen");
-            return m_output.ToString();
         }
 
         static LannodexPlayerData Player { get { return LannodexSaveService.Instance.playerData; } }

@@ -29,13 +29,6 @@ namespace Lannodex.Tests
             base.Dispose();
         }
 
-        string Run(string command)
-        {
-            var output = new StringWriter();
-            Assert.True(Commands.Run(command, output));
-            return output.ToString();
-        }
-
         static LannodexPlayerData Player { get { return LannodexSaveService.Instance.playerData; } }
 
         /// <summary>Title → Play → the map, as a player who has finished level 0 and its map FTUE and `completed` more levels.</summary>

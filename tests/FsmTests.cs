@@ -9,8 +9,6 @@ namespace Lannodex.Tests
 {
     public class FsmTests : World
     {
-        readonly StringWriter m_output = new StringWriter();
-
         void ReachMap(int highestLevelCompletedIndex)
         {
             BootGame();
@@ -23,13 +21,6 @@ namespace Lannodex.Tests
             player.completedFtues.Add("lannodex_initial_ftue_play_button");
             Run("scene " + CollectionScene.Name);
             Run("wait 6");
-        }
-
-        string Run(string command)
-        {
-            m_output.GetStringBuilder().Clear();
-            Assert.True(Commands.Run(command, m_output));
-            return m_output.ToString();
         }
 
         [Fact]

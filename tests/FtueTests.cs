@@ -13,15 +13,6 @@ namespace Lannodex.Tests
 {
     public class FtueTests : World
     {
-        readonly StringWriter m_output = new StringWriter();
-
-        string Run(string command)
-        {
-            m_output.GetStringBuilder().Clear();
-            Assert.True(Commands.Run(command, m_output));
-            return m_output.ToString();
-        }
-
         static string Front
         {
             get { return (NewPopupService.Instance.activePopup as Component)?.name; }

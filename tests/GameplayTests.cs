@@ -41,13 +41,6 @@ namespace Lannodex.Tests
             return UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
         }
 
-        string Run(string line)
-        {
-            var output = new StringWriter();
-            Commands.Run(line, output);
-            return output.ToString();
-        }
-
         void Shoot(int x, int y)
         {
             Run("press 540 288");

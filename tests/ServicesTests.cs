@@ -15,7 +15,6 @@ namespace Lannodex.Tests
     public class ServicesTests : World, IDisposable
     {
         readonly List<string> m_log = new List<string>();
-        readonly StringWriter m_output = new StringWriter();
 
         /// <summary>Each test has its own game server on a free port, so no other run's records reach it.</summary>
         public ServicesTests()
@@ -50,11 +49,6 @@ namespace Lannodex.Tests
                 Click("confirmButton");
         }
 
-        void Run(string command)
-        {
-            Assert.True(Commands.Run(command, m_output));
-        }
-
         void Click(string name)
         {
             Assert.NotNull(Host.Find(name));
@@ -69,13 +63,6 @@ namespace Lannodex.Tests
             for (int i = 0; i < 8 && Host.Find("RewardsSequencePopup(Clone)/m_clickthroughButton") != null; i++)
                 Click("RewardsSequencePopup(Clone)/m_clickthroughButton");
             Assert.Null(Host.Find("RewardsSequencePopup(Clone)/m_clickthroughButton"));
-        }
-
-        string Screen()
-        {
-            m_output.GetStringBuilder().Clear();
-            Run("screen");
-            return m_output.ToString();
         }
 
         static LannodexPlayerData Player { get { return LannodexSaveService.Instance.playerData; } }

@@ -52,8 +52,6 @@ namespace Lannodex.Tests
 
         static bool Shown(string name) { return Host.Find(name) != null; }
 
-        static void Run(string command) { Commands.Run(command, new StringWriter()); }
-
         /// <summary>Boots as the start does (after a reset; see Boot) and runs until the title shows Play.</summary>
         static void BootToPlay()
         {

@@ -24,6 +24,7 @@ namespace Lannodex.Tests
             Environment.SetEnvironmentVariable("LANNODEX_CDN_URL", "http://127.0.0.1:1/cdn/");
             Host.Reset();
             ForgetEvents();
+            s_output = new StringWriter();
         }
 
         /// <summary>The timed events' managers keep their CDN databases and active event in statics, once per process, and
@@ -47,6 +48,24 @@ namespace Lannodex.Tests
             FbService.instance.InitService();
             Lannodex.Start.Program.Settings();
             Lannodex.Start.Program.Boot();
+        }
+
+        /// <summary>The start's output of this test (tests run one at a time): a command's later prints (an FSM action
+        /// left running) land in it too.</summary>
+        static StringWriter s_output = new StringWriter();
+
+        /// <summary>Runs one of the start's commands, as typed; what it printed meanwhile.</summary>
+        protected static string Run(string command)
+        {
+            s_output.GetStringBuilder().Clear();
+            Assert.True(Lannodex.Start.Commands.Run(command, s_output));
+            return s_output.ToString();
+        }
+
+        /// <summary>What the start's `screen` prints.</summary>
+        protected static string Screen()
+        {
+            return Run("screen");
         }
 
         /// <summary>The game-server replacement this test started (StartServer), if any.</summary>
