@@ -65,7 +65,7 @@ namespace Lannodex.Start
                 GameObject go = Make.Object("PlacematNpcView", null, typeof(RectTransform), typeof(Image), typeof(PlacematNpcView));
                 Make.Set(go.GetComponent<PlacematNpcView>(), "m_coinBagPrefab", Resources.Load<CoinBag>("Collection/CoinBag"));
                 Make.Set(go.GetComponent<PlacematNpcView>(), "m_mivilinDatabase", Resources.Load<MivilinDatabase>("NpcDatabase"));
-                DebugTools.PlacematNpc(go);
+                go.AddComponent<PlacematNpcViewModelDebug>();   // its view model's values in the inspector
                 return go;
             });
             StandIn.Host.RegisterPrefab("Collection/CoinBag", () =>
@@ -269,7 +269,7 @@ namespace Lannodex.Start
             BuildMainGraph(fsm);
             BuildNpcUnlockGraph(npcFsm);
             EventsHud.Wire(hud);
-            DebugTools.Collection(placematViewModel);
+            placematViewModel.gameObject.AddComponent<GridDebugDisplay>();   // the grid display About toggles
         }
 
         /// <summary>The decorations pane's location sub-tabs (its private serializable struct LocationDecorationUIObject).</summary>

@@ -71,12 +71,6 @@ namespace Lannodex.Start
             Make.Set(loader, "m_imageToLoadSpriteIn", splash.GetComponent<Image>());
         }
 
-        /// <summary>The map: the placemat's grid display (GridDebugDisplay, toggled from About).</summary>
-        public static void Collection(PlacematViewModel placemat)
-        {
-            placemat.gameObject.AddComponent<GridDebugDisplay>();
-        }
-
         /// <summary>Scene "CollectionStarter": the map with the game's older start routine (CollectionStarter, which no
         /// scene of the build holds: the map's FSM took its place) on the map's mission service and HUD.</summary>
         static void BuildCollectionStarter()
@@ -85,38 +79,6 @@ namespace Lannodex.Start
             CollectionStarter starter = Make.Object("CollectionStarter").AddComponent<CollectionStarter>();
             Make.Set(starter, "m_missionService", Object.FindObjectOfType<MissionService>());
             Make.Set(starter, "m_hudManager", Object.FindObjectOfType<CollectionHudManager>());
-        }
-
-        /// <summary>A placemat character's prefab: its view model's values shown in the inspector.</summary>
-        public static void PlacematNpc(GameObject view)
-        {
-            view.AddComponent<PlacematNpcViewModelDebug>();
-        }
-
-        /// <summary>The level editor object: the debug level setter beside the editor it requires.</summary>
-        public static void LevelEditor(GameObject editor)
-        {
-            editor.AddComponent<SetMaxiumDebugLevel>();
-        }
-
-        /// <summary>The level's background: the level's location's (LocationBackgroundSetter, from LocationDatabase and
-        /// BackgroundTextureDatabase) when the level data is loaded.</summary>
-        public static void Gameplay(MivilinGameInitializer initializer)
-        {
-            GameObject background = Make.Object("Background", null, typeof(SpriteRenderer));
-            LocationBackgroundSetter setter = background.AddComponent<LocationBackgroundSetter>();
-            Make.Set(setter, "m_backgroundSpriteRenderer", background.GetComponent<SpriteRenderer>());
-            Make.Set(setter, "m_gameInitializer", initializer);
-        }
-
-        /// <summary>The launcher's aim line (the game's MivilinAimLine) and its impact marker: an empty bubble's art
-        /// where the shot will land (SingleBubbleImpactAimline).</summary>
-        public static void AimLine(MivilinAimLine line, BubbleLauncher launcher)
-        {
-            Make.Set(line, "m_bubbleLauncher", launcher);
-            SingleBubbleImpactAimline impact = line.gameObject.AddComponent<SingleBubbleImpactAimline>();
-            Make.Set(impact, "m_impactEmptyArtwork", Resources.Load<BubbleArtPoolable>("Prefabs/Gameplay/ImpactEmptyArtwork"));
-            Make.Set(line, "m_defaultImpactAimLine", impact);
         }
 
         /// <summary>A bubble prefab: its (col, row) on a text mesh child, which the game removes in the level editor.</summary>

@@ -75,7 +75,27 @@ namespace Lannodex.Start
             GameplayBoosters.WireHud(hud);
             GameplayBoss.Wire(initializer);
             Make.Set(initializer, "m_starShowerBackgroundAnimator", Make.Object("StarShowerBackground", null, typeof(Animator)).GetComponent<Animator>());
-            DebugTools.Gameplay(initializer);
+            Background(initializer);
+        }
+
+        /// <summary>The level's background: the level's location's (LocationBackgroundSetter, from LocationDatabase and
+        /// BackgroundTextureDatabase) when the level data is loaded.</summary>
+        static void Background(MivilinGameInitializer initializer)
+        {
+            GameObject background = Make.Object("Background", null, typeof(SpriteRenderer));
+            LocationBackgroundSetter setter = background.AddComponent<LocationBackgroundSetter>();
+            Make.Set(setter, "m_backgroundSpriteRenderer", background.GetComponent<SpriteRenderer>());
+            Make.Set(setter, "m_gameInitializer", initializer);
+        }
+
+        /// <summary>The launcher's aim line (the game's MivilinAimLine) and its impact marker: an empty bubble's art
+        /// where the shot will land (SingleBubbleImpactAimline).</summary>
+        static void AimLine(MivilinAimLine line, BubbleLauncher launcher)
+        {
+            Make.Set(line, "m_bubbleLauncher", launcher);
+            SingleBubbleImpactAimline impact = line.gameObject.AddComponent<SingleBubbleImpactAimline>();
+            Make.Set(impact, "m_impactEmptyArtwork", Resources.Load<BubbleArtPoolable>("Prefabs/Gameplay/ImpactEmptyArtwork"));
+            Make.Set(line, "m_defaultImpactAimLine", impact);
         }
 
         // ---- bubbles ----
@@ -160,7 +180,7 @@ namespace Lannodex.Start
             GameObject aim = Make.Object("AimLine", go.transform, typeof(MivilinAimLine));
             BubbleLauncher launcher = go.AddComponent<BubbleLauncher>();
             Make.Set(launcher, "aimLine", aim.GetComponent<AimLine>());
-            DebugTools.AimLine(aim.GetComponent<MivilinAimLine>(), launcher);
+            AimLine(aim.GetComponent<MivilinAimLine>(), launcher);
 
             BubbleQueue queue = go.AddComponent<BubbleQueue>();
             queue.bubbleDatabase = BuildBubbleDatabase();

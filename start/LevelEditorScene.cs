@@ -246,7 +246,7 @@ namespace Lannodex.Start
             Make.Set(view, "m_boardView", boardView);
 
             LannodexLevelEditor editor = root.AddComponent<LannodexLevelEditor>();
-            DebugTools.LevelEditor(root);
+            root.AddComponent<SetMaxiumDebugLevel>();
             editor.m_bubbleDatabase = bubbles;
             editor.iconDatabase = IconDatabase();
             editor.gameplaySceneName = GameplaySceneName;
