@@ -2,9 +2,9 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
-// using QuameVio.Frameworks.Events; (no such namespace in this game)
+using QuameVio.Frameworks.Events;
 using QuameVio.BubbleShooter;
-// using QuameVio.Frameworks.AssetBundleLoader; (no such namespace in this game)
+using QuameVio.Frameworks.AssetBundleLoader;
 using QuameVio.Popups;
 using QuameVio.Lannodex;
 using Sony;

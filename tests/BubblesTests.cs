@@ -12,6 +12,8 @@ using Xunit;
 
 namespace Lannodex.Tests
 {
+    using BubbleShooter = QuameVio.BubbleShooter.BubbleShooter;
+
     public class BubblesTests : World, IDisposable
     {
         readonly StringWriter m_log = new StringWriter();

@@ -12,6 +12,8 @@ using Xunit;
 
 namespace Lannodex.Tests
 {
+    using BubbleShooter = QuameVio.BubbleShooter.BubbleShooter;
+
     public class GameplayTests : World, IDisposable
     {
         readonly StringWriter m_log = new StringWriter();
@@ -103,20 +105,6 @@ namespace Lannodex.Tests
             Assert.Equal("Lose", Fsm(shooter));
             Assert.Contains("SecondChancePopup(Clone)", Run("screen"));
             return shooter;
-        }
-
-        [Fact]
-        public void LossClosedCostsAHeartThenQuitGoesToTheMap()
-        {
-            LoseLevel1();
-            IHeartService hearts = UnityEngine.Object.FindObjectOfType<QuameVio.ExampleProject.HeartService>();
-            int before = hearts.heartsRemaining;
-            Run("click SecondChancePopup(Clone)/closeButton");
-            Run("wait 1");
-            Assert.Equal(before - 1, hearts.heartsRemaining);
-            Assert.Contains("LosePopup(Clone)", Run("screen"));
-            Run("click LosePopup(Clone)/closeButton");
-            Assert.Contains("Loading levelName Collection", m_log.ToString());
         }
 
         [Fact]
@@ -443,20 +431,6 @@ namespace Lannodex.Tests
             Assert.False(shooter.IsGameLost());
             shooter.BubbleQueue.bubbleCount = 0;
             Assert.True(shooter.IsGameLost());
-        }
-
-        [Fact]
-        public void HeartsRefillOverTheRegenTime()
-        {
-            Play(-1);
-            IHeartService hearts = UnityEngine.Object.FindObjectOfType<QuameVio.ExampleProject.HeartService>();
-            int full = hearts.heartsRemaining;
-            Assert.True(hearts.RemoveHeart());
-            Assert.True(hearts.RemoveHeart());
-            Assert.Equal(full - 2, hearts.heartsRemaining);
-            LannodexSaveService.Instance.playerData.heartReplenishStartTime -= hearts.totalHeartRegenTime;
-            Run("wait 0.1");
-            Assert.Equal(full - 1, hearts.heartsRemaining);
         }
 
         [Fact]

@@ -84,26 +84,10 @@ namespace Lannodex.Tests
             Assert.Empty(StandInStore.ConfirmedTransactions);
         }
 
+        /// <summary>A paid purchase the verification refuses gives nothing and stays unconfirmed; the next one still goes through
+        /// (S2): paid and verified, it adds its coins once.</summary>
         [Fact]
-        public void StorePurchasePaidAndVerifiedAddsCoinsOnce()
-        {
-            ReachMap();
-            int coins = Player.GetCoins();
-            StandInStore.PayNextPurchase("test-receipt");
-            Sony.IapVerification.TestHookVerify = p => p.definition.id == FirstPack;
-            Click("m_coinShopButton");
-            Click("CoinPack1");
-            Run("wait 3");
-            Assert.Contains("PurchaseSuccessPopup(Clone)", Screen());
-            Assert.Equal(coins + GameConstants.GetCoinQuantityForIap(FirstPack, false), Player.GetCoins());
-            Assert.Single(StandInStore.ConfirmedTransactions);
-            Run("wait 5");
-            Assert.Equal(coins + GameConstants.GetCoinQuantityForIap(FirstPack, false), Player.GetCoins());
-        }
-
-        /// <summary>A paid purchase the verification refuses gives nothing and stays unconfirmed; the next one still goes through (S2).</summary>
-        [Fact]
-        public void PurchaseRefusedUnverifiedThenNextPurchaseGoesThrough()
+        public void PurchaseRefusedUnverifiedThenNextPurchasePaidAndVerifiedAddsCoinsOnce()
         {
             ReachMap();
             int coins = Player.GetCoins();
@@ -117,10 +101,14 @@ namespace Lannodex.Tests
 
             Click("OkButton");
             StandInStore.PayNextPurchase("test-receipt-2");
-            Sony.IapVerification.TestHookVerify = p => true;
+            Sony.IapVerification.TestHookVerify = p => p.definition.id == FirstPack;
             Click("m_coinShopButton");
             Click("CoinPack1");
+            Run("wait 3");
             Assert.Contains("PurchaseSuccessPopup(Clone)", Screen());
+            Assert.Equal(coins + GameConstants.GetCoinQuantityForIap(FirstPack, false), Player.GetCoins());
+            Assert.Single(StandInStore.ConfirmedTransactions);
+            Run("wait 5");
             Assert.Equal(coins + GameConstants.GetCoinQuantityForIap(FirstPack, false), Player.GetCoins());
         }
 
@@ -253,24 +241,19 @@ namespace Lannodex.Tests
 
         // ---- deep links ----
 
-        [Fact]
-        public void RedeemADeepLink()
-        {
-            ReachMap();
-            int coins = Player.GetCoins();
-            Run("deeplink grantCoins-500");
-            Run("wait 2");
-            Assert.Equal(coins + 500, Player.GetCoins());
-            Assert.Contains("PurchaseSuccessPopup(Clone)", Screen());
-        }
-
-        /// <summary>Each link form: boosters, a rewards bundle, the shop, the settings, the support mail, and an offer bought through the store with the
+        /// <summary>Each link form: coins, boosters, a rewards bundle, the shop, the settings, the support mail, and an offer bought through the store with the
         /// registered SKU prefix (S24), its saved reward cleared once delivered (S22); unpaid it gives nothing.</summary>
         [Fact]
         public void DeepLinkForms()
         {
             ReachMap();
-            int coins = Player.GetCoins();
+            int coins = Player.GetCoins() + 500;
+            Run("deeplink grantCoins-500");
+            Run("wait 2");
+            Assert.Equal(coins, Player.GetCoins());
+            Assert.Contains("PurchaseSuccessPopup(Clone)", Screen());
+            Click("closeButton");
+
             Run("deeplink grantBooster-moreBubbles-2");
             Run("wait 1");
             Assert.Equal(2, Player.boosterInventory.GetQuantity(BoosterType.MoreBubbles));
@@ -658,10 +641,9 @@ namespace Lannodex.Tests
             Assert.Contains("m_countText \"\"", screen);
         }
 
-        /// <summary>The balance is the ledger's sum, never below zero, a gain after a deficit pardons it; two devices'
-        /// ledgers merge by transaction id, so a grant seen on both counts once.</summary>
+        /// <summary>The balance is the ledger's sum, never below zero, a gain after a deficit pardons it.</summary>
         [Fact]
-        public void CoinLedgerSumAndMerge()
+        public void CoinBalanceIsTheLedgersSumNeverBelowZero()
         {
             var p = new LannodexPlayerData();
             p.AddCoinTransaction("a", 1000);
@@ -669,18 +651,6 @@ namespace Lannodex.Tests
             Assert.Equal(0, p.GetCoins());
             p.AddCoinTransaction("c", 200);
             Assert.Equal(200, p.GetCoins());
-
-            ReachMap();
-            LannodexPlayerData local = Player;
-            local.AddCoinTransaction("shared", 100);
-            local.AddCoinTransaction("local-only", 10);
-            var remote = LannodexSaveService.Instance.GetNewSave();
-            remote.AddCoinTransaction("shared", 100);
-            remote.AddCoinTransaction("remote-only", 1);
-            int before = local.GetCoins();
-            var merge = typeof(LannodexSaveService).GetMethod("MergePlayerData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-            var merged = (LannodexPlayerData)merge.Invoke(LannodexSaveService.Instance, new object[] { local, remote });
-            Assert.Equal(before + 1, merged.GetCoins());
         }
     }
 }

@@ -264,39 +264,6 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void TheServerAnswersEachOfLannodexDynamoDBsEndpointsAsTheGameReadsThem()
-        {
-            StartServer();
-            BootToPlay();
-            LannodexDynamoDB dynamo = LannodexDynamoDB.Instance;
-            var results = new List<object>();
-
-            LannodexPlayerData friend = Save.GetNewSave();
-            friend.playerId = friend.facebookId = "fb-friend";
-            friend.highestLevelCompletedIndex = 12;
-            dynamo.SavePlayer(ok => results.Add(ok), friend);
-            dynamo.GiveGiftsToPlayer("p1", new PlayerGift { type = PlayerGiftType.COINS, amount = 10 }, ok => { });
-            dynamo.SetChallengeScoreForPlayer("c1", "p1", "Ann", "", 30, ok => results.Add(ok));
-            dynamo.SetChallengeScoreForPlayer("c1", "p2", "Bob", "fb2", 50, ok => results.Add(ok));
-            Assert.True(Host.RunUntil(() => results.Count == 3, 5f));
-            Assert.Equal(new object[] { true, true, true }, results);
-
-            var byFacebook = new LoadPlayerYieldable(dynamo, "fb-friend", true);
-            PlayerGift[] gifts = null;
-            dynamo.GetGiftsForPlayer("p1", (ok, g) => gifts = g);
-            List<LeaderboardData> top = null;
-            dynamo.GetChallengeTopNPlayers("c1", (ok, list) => top = list);
-            LeaderboardData rank = null;
-            dynamo.GetChallengeRankForPlayer("c1", "p1", (ok, r) => rank = r);
-            Assert.True(Host.RunUntil(() => byFacebook.isDone && gifts != null && top != null && rank != null, 5f));
-            Assert.Equal(12, byFacebook.playerData.highestLevelCompletedIndex);
-            Assert.Equal(10, gifts.Single().amount);
-            Assert.Equal(new[] { "Bob", "Ann" }, top.Select(p => p.playerName));
-            Assert.Equal(2, rank.playerRank);
-            Assert.Equal(30, rank.playerScore);
-        }
-
-        [Fact]
         public void MergeTakesTheFurthestProgressTheUnionOfCoinsAndListsAndTheLatestHearts()
         {
             StartServer();

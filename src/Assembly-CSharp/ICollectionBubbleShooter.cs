@@ -1,7 +1,7 @@
 using System;
 
 using System;
-// using QuameVio.Core; (no such namespace in this game)
+using QuameVio.Core;
 using UnityEngine;
 using UnityEngine.UI;
 using QuameVio.Windowing;

@@ -2,7 +2,7 @@ using System;
 
 using System;
 using System.Runtime.CompilerServices;
-// using QuameVio.Core; (no such namespace in this game)
+using QuameVio.Core;
 using UnityEngine;
 using QuameVio.Windowing;
 using UnityEngine.UI;

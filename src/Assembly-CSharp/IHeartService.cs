@@ -2,7 +2,7 @@ using System;
 
 using System;
 using JetBrains.Annotations;
-// using QuameVio.Core; (no such namespace in this game)
+using QuameVio.Core;
 using UnityEngine;
 using static GameConstants;
 

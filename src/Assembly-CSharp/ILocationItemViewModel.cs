@@ -1,11 +1,11 @@
 using System;
 
 using System;
-// using QuameVio.Core; (no such namespace in this game)
+using QuameVio.Core;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Runtime.CompilerServices;
-// using QuameVio.Core; (no such namespace in this game)
+using QuameVio.Core;
 using QuameVio.Windowing;
 using UnityEngine;
 

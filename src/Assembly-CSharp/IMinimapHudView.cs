@@ -1,5 +1,5 @@
 using I2.Loc;
-// using QuameVio.Core; (no such namespace in this game)
+using QuameVio.Core;
 using QuameVio.Windowing;
 using UnityEngine;
 

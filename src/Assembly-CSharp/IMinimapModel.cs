@@ -2,7 +2,7 @@ using System;
 using I2.Loc;
 using JetBrains.Annotations;
 using UnityEngine;
-// using QuameVio.Core; (no such namespace in this game)
+using QuameVio.Core;
 using UnityEngine;
 
 using MinimapSceneMap = MinimapSceneLocationMap.Map;

@@ -2,7 +2,7 @@ using System;
 using I2.Loc;
 using UnityEngine;
 using JetBrains.Annotations;
-// using QuameVio.Core; (no such namespace in this game)
+using QuameVio.Core;
 using QuameVio.Windowing;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -1,5 +1,5 @@
 using System.Diagnostics;
-// using QuameVio.Core; (no such namespace in this game)
+using QuameVio.Core;
 using UnityEngine;
 using UnityEngine.UI;
 using QuameVio.Windowing;

@@ -1,6 +1,6 @@
 using JetBrains.Annotations;
-// using Lannodex.Utils; (no such namespace in this game)
-// using QuameVio.Core; (no such namespace in this game)
+using Lannodex.Utils;
+using QuameVio.Core;
 using UnityEngine;
 using static GameConstants;
 using static EditorOnlyPath;

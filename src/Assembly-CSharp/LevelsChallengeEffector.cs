@@ -1,4 +1,4 @@
-// using QuameVio.Core; (no such namespace in this game)
+using QuameVio.Core;
 using UnityEngine;
 
 public enum LevelsChallengeEffector

@@ -1,4 +1,4 @@
-// using BubbleShooter; (no such namespace in this game)
+using BubbleShooter;
 
 public class IAnnounceToPurchaseService : UnityEngine.MonoBehaviour
 {

@@ -3,7 +3,7 @@ using Newtonsoft.Json.Utilities;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-// using QuameVio.Platforms; (no such namespace in this game)
+using QuameVio.Platforms;
 using QuameVio.Lannodex.Collection;
 using QuameVio.ToolTips;
 using UnityEngine;

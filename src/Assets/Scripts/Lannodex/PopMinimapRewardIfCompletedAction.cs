@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using QuameVio.Lannodex;
-// using QuameVio.Lannodex.CoreFramework; (no such namespace in this game)
+using QuameVio.Lannodex.CoreFramework;
 using HutongGames.PlayMaker;
 using QuameVio.MinimapEvent;
 using QuameVio.Frameworks.Localization;

@@ -1,8 +1,8 @@
 using System;
 using QuameVio.BubbleShooter;
 using QuameVio.ExampleProject;
-// using QuameVio.Music; (no such namespace in this game)
-// using QuameVio.Services; (no such namespace in this game)
+using QuameVio.Music;
+using QuameVio.Services;
 using UnityEngine;
 using UnityEngine.UI;
 

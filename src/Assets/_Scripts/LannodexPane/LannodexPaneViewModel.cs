@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using QuameVio.ExampleProject;
 using QuameVio.Frameworks;
-// using QuameVio.Music; (no such namespace in this game)
+using QuameVio.Music;
 using QuameVio.Popups;
-// using QuameVio.Services; (no such namespace in this game)
+using QuameVio.Services;
 using QuameVio.Lannodex;
-// using QuameVio.Utils; (no such namespace in this game)
+using QuameVio.Utils;
 using QuameVio.Windowing;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 namespace QuameVio.BubbleShooter.LevelEditor
 {
-    // using QuameVio.BubbleShooter.UI; (no such namespace in this game)
+    using QuameVio.BubbleShooter.UI;
 
     using UnityEngine;
     using UnityEngine.EventSystems;

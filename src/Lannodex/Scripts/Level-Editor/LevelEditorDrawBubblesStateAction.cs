@@ -1,5 +1,5 @@
 using QuameVio.BubbleShooter;
-// using QuameVio.Frameworks.Extensions; (no such namespace in this game)
+using QuameVio.Frameworks.Extensions;
 using QuameVio.BubbleShooter.LevelEditor;
 using UnityEngine;
 

@@ -2,12 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-// using Eccentric; (no such namespace in this game)
-// using Functunatic; (no such namespace in this game)
+using Eccentric;
+using Functunatic;
 using QuameVio.Analytics;
-// using QuameVio.AssetBundleManagement; (no such namespace in this game)
-// using QuameVio.Commerce; (no such namespace in this game)
-// using QuameVio.Frameworks.Audio; (no such namespace in this game)
+using QuameVio.AssetBundleManagement;
+using QuameVio.Commerce;
+using QuameVio.Frameworks.Audio;
 using QuameVio.Frameworks.Localization;
 using QuameVio.Lannodex.Collection;
 using QuameVio.ToolTips;

@@ -1,6 +1,6 @@
 using QuameVio.BubbleShooter;
-// using QuameVio.Frameworks.Environment; (no such namespace in this game)
-// using QuameVio.Frameworks.Events; (no such namespace in this game)
+using QuameVio.Frameworks.Environment;
+using QuameVio.Frameworks.Events;
 using QuameVio.Lannodex;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using QuameVio.BubbleShooter;
-// using QuameVio.Frameworks.Audio; (no such namespace in this game)
+using QuameVio.Frameworks.Audio;
 using QuameVio.Frameworks.Localization;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-// using QuameVio.Frameworks.BubbleShooter; (no such namespace in this game)
+using QuameVio.Frameworks.BubbleShooter;
 using QuameVio.Frameworks.Localization;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,7 @@
 namespace QuameVio.Lannodex
 {
     using BubbleShooter;
-    // using Frameworks.Analytics; (no such namespace in this game)
+    using Frameworks.Analytics;
     using Frameworks.Localization;
     using Lannodex.Collection;
     using UnityEngine;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-// using QuameVio.Game; (no such namespace in this game)
+// using QuameVio.Game; (a QuameVio.Game namespace would hide QuameVio.ExampleProject.Game from MivilinGameInitializer)
 using UnityEngine.Networking;
 
 namespace QuameVio.MinimapEvent

@@ -1,6 +1,6 @@
 namespace QuameVio.Lannodex.Collection
 {
-    // using Frameworks.Analytics; (no such namespace in this game)
+    using Frameworks.Analytics;
     using UnityEngine;
     using UnityEngine.Serialization;
     using UnityEngine.UI;

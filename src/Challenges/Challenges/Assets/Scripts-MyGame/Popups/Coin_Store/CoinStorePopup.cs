@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using QuameVio.BubbleShooter;
-// using QuameVio.Frameworks.ConcreteMonoBehaviours; (no such namespace in this game)
+using QuameVio.Frameworks.ConcreteMonoBehaviours;
 using QuameVio.Purchasing;
 using UnityEngine;
 using UnityEngine.Purchasing;

@@ -1,4 +1,4 @@
-// using AssetBundles; (no such namespace in this game)
+using AssetBundles;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

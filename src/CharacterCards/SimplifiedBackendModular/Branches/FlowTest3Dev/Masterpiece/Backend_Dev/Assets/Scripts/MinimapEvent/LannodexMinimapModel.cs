@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-// using DataSerializers; (no such namespace in this game)
+using DataSerializers;
 using QuameVio.BubbleShooter;
 using QuameVio.MinimapEvent;
 using QuameVio.Lannodex;
