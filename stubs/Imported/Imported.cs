@@ -203,3 +203,10 @@ namespace Functunatic
     {
     }
 }
+
+namespace QuameVio.Game
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}

@@ -7,6 +7,7 @@ using UnityEngine;
 namespace QuameVio.Lannodex
 {
     using BubbleShooter = QuameVio.BubbleShooter.BubbleShooter;
+    using Game = QuameVio.ExampleProject.Game;
 
     public class MivilinGameInitializer : BaseGameInitializer, IInstaniateBubbleShooter
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-// using QuameVio.Game; (a QuameVio.Game namespace would hide QuameVio.ExampleProject.Game from MivilinGameInitializer)
+using QuameVio.Game;
 using UnityEngine.Networking;
 
 namespace QuameVio.MinimapEvent
