@@ -137,6 +137,14 @@ namespace Lannodex.Tests
                 Dismiss("m_clickthroughButton");
             Assert.True(Coins > coins);
             Assert.NotEqual(3, Player.activePapaQuestProgress);
+            // after the congrats the HUD opens the new quest, with no second reward
+            int paid = Coins;
+            Assert.Equal("PapaQuestCongratsPopup", Popup());
+            Dismiss();
+            Run("click PapaQuestHud");
+            Run("wait 2");
+            Assert.Equal("PapaQuestPopup", Popup());
+            Assert.Equal(paid, Coins);
             // the reward is kept after a restart
             int rewarded = Coins;
             Host.Reset();

@@ -405,6 +405,7 @@ namespace QuameVio.Lannodex
       }
       Reroll();
       Init(m_papaQuestInitCompleteCallback);
+      CheckIfComplete();
     }
     
     public void OnClick()
