@@ -590,8 +590,8 @@ namespace Lannodex.Tests
 
         // ---- support ----
 
-        /// <summary>Support from the settings: the help center (USE_ZENDESK_CLIENT 1), a ticket written and kept, the
-        /// tickets tab's mail link.</summary>
+        /// <summary>Support from the settings: the help center (USE_ZENDESK_CLIENT 1), tickets written and kept, each listed
+        /// once, the tickets tab's mail link.</summary>
         [Fact]
         public void ContactSupport()
         {
@@ -603,6 +603,10 @@ namespace Lannodex.Tests
             Run("type TicketInput The game is great");
             Click("TicketSendButton");
             Assert.NotNull(Host.Find("Tickets/Btn - The game is great"));
+            Click("NewTicketButton");
+            Run("type TicketInput Thanks");
+            Click("TicketSendButton");
+            Assert.Equal(new[] { "Btn - The game is great", "Btn - Thanks" }, Host.Find("Tickets").transform.Cast<Transform>().Select(t => t.name));
             Click("TicketsButton");
             Assert.Contains(m_log, l => l.StartsWith("OpenURL: mailto:support@studio.example"));
             Click("ZDKUI/HelpCenter/CloseButton");

@@ -245,6 +245,10 @@ public class ZDKUI : MonoBehaviour {
 
         if (isCreatingNewTicket)
         {
+            foreach (Transform child in ticketParent) // Delete old tickets
+            {
+                Destroy(child.gameObject);
+            }
             zdk.FetchTicketList(AddTicketToList);
         }
         else
