@@ -61,7 +61,8 @@ namespace Lannodex.Start
         }
 
         /// <summary>The help center (ZDKUI over the Zendesk SDK): its panels, tabs, ticket editor and the prefabs it fills
-        /// lists with; the ticket editor's send and back buttons call the public handlers, as wired in the Editor.</summary>
+        /// lists with; the article view's back button and the ticket editor's send and back buttons call the public handlers, as
+        /// wired in the Editor.</summary>
         public static ZDKUI ZendeskUI(Transform parent)
         {
             GameObject go = Make.Object("ZDKUI", parent, typeof(RectTransform));
@@ -85,6 +86,7 @@ namespace Lannodex.Start
             Transform articleView = Panel("ArticleViewPanel", helpCenter.transform);
             Make.Set(ui, "articleViewPanel", articleView);
             Make.Set(ui, "articleContent", Panel("ArticleContent", articleView));
+            TextButton("ArticleBackButton", articleView).onClick.AddListener(ui.OnArticleBackButtonClicked);
             Transform ticketList = Panel("TicketListPanel", helpCenter.transform);
             Make.Set(ui, "ticketListPanel", ticketList);
             Make.Set(ui, "ticketParent", Panel("Tickets", ticketList));

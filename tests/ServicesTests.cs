@@ -613,6 +613,22 @@ namespace Lannodex.Tests
             Assert.Null(Host.Find("ZDKUI/HelpCenter"));
         }
 
+        /// <summary>The help center's articles (the example file beside the Zendesk stand-in): a category, its section and an
+        /// article that opens as text and goes back to the list.</summary>
+        [Fact]
+        public void HelpCenterOpensAnArticle()
+        {
+            ReachMap();
+            Click("SettingsButton");
+            Click("m_supportButton");
+            Assert.Contains("Lbl \"Playing\"", Screen());
+            Click("Articles/Content - Playing/Content - Hearts/Btn - How do I get more hearts?");
+            Assert.Contains("ArticleText(Clone) \"A heart comes back every 30 minutes, up to 5.\nFriends can send you hearts: Settings > Facebook.", Screen());
+            Assert.NotInRange(Host.Find("ArticleListPanel").transform.localPosition.x, -1f, 1f);
+            Click("ArticleBackButton");
+            Assert.InRange(Host.Find("ArticleListPanel").transform.localPosition.x, -1f, 1f);
+        }
+
         [Fact]
         public void SupportByMailWithoutTheZendeskClient()
         {

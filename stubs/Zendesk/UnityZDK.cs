@@ -1,8 +1,11 @@
 // Stand-in for the Zendesk Unity SDK (UnityZDK, its HelpCenter, ZDKTicket, ZDKArticle, ZDKCategory, ZDKSection): no Zendesk
-// service; tickets are kept in the stand-in (created, replied to, listed), the help center has no articles. Answers come the
-// next frame.
+// service; tickets are kept in the stand-in (created, replied to, listed); the help center's categories, sections and articles
+// are read from a JSON file {"categories": [...], "sections": [...], "articles": [...]}: the file named by the setting
+// LANNODEX_ZENDESK_HELP_CENTER, else the example HelpCenter.json beside this file. Answers come the next frame.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
 using UnityEngine;
 
 public class ZDKCategory
@@ -41,20 +44,26 @@ public class ZDKTicket
 
 public class ZDKHelpCenter
 {
+    [JsonProperty] List<ZDKCategory> categories = new List<ZDKCategory>();
+    [JsonProperty] List<ZDKSection> sections = new List<ZDKSection>();
+    [JsonProperty] List<ZDKArticle> articles = new List<ZDKArticle>();
+
     public bool Initialized { get; private set; }
 
     public void Init(Action onComplete)
     {
         StandIn.Later.Call(() =>
         {
+            string path = StandIn.Host.Setting("LANNODEX_ZENDESK_HELP_CENTER");
+            JsonConvert.PopulateObject(File.ReadAllText(string.IsNullOrEmpty(path) ? Path.Combine(AppContext.BaseDirectory, "Zendesk", "HelpCenter.json") : path), this);
             Initialized = true;
             onComplete?.Invoke();
         });
     }
 
-    public List<ZDKCategory> GetCategories() { return new List<ZDKCategory>(); }
-    public List<ZDKSection> GetSections() { return new List<ZDKSection>(); }
-    public List<ZDKArticle> GetArticles() { return new List<ZDKArticle>(); }
+    public List<ZDKCategory> GetCategories() { return categories; }
+    public List<ZDKSection> GetSections() { return sections; }
+    public List<ZDKArticle> GetArticles() { return articles; }
 }
 
 public class UnityZDK : MonoBehaviour
