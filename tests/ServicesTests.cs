@@ -573,8 +573,8 @@ namespace Lannodex.Tests
 
         // ---- support ----
 
-        /// <summary>Support from the settings: the help center (USE_ZENDESK_CLIENT 1), a ticket written and kept, the
-        /// tickets tab's mail link.</summary>
+        /// <summary>Support from the settings: the help center (USE_ZENDESK_CLIENT 1), tickets written and kept, each listed
+        /// once, the tickets tab's mail link.</summary>
         [Fact]
         public void ContactSupport()
         {
@@ -586,10 +586,30 @@ namespace Lannodex.Tests
             Run("type TicketInput The game is great");
             Click("TicketSendButton");
             Assert.NotNull(Host.Find("Tickets/Btn - The game is great"));
+            Click("NewTicketButton");
+            Run("type TicketInput Thanks");
+            Click("TicketSendButton");
+            Assert.Equal(new[] { "Btn - The game is great", "Btn - Thanks" }, Host.Find("Tickets").transform.Cast<Transform>().Select(t => t.name));
             Click("TicketsButton");
             Assert.Contains(m_log, l => l.StartsWith("OpenURL: mailto:support@studio.example"));
             Click("ZDKUI/HelpCenter/CloseButton");
             Assert.Null(Host.Find("ZDKUI/HelpCenter"));
+        }
+
+        /// <summary>The help center's articles (the example file beside the Zendesk stand-in): a category, its section and an
+        /// article that opens as text and goes back to the list.</summary>
+        [Fact]
+        public void HelpCenterOpensAnArticle()
+        {
+            ReachMap();
+            Click("SettingsButton");
+            Click("m_supportButton");
+            Assert.Contains("Lbl \"Playing\"", Screen());
+            Click("Articles/Content - Playing/Content - Hearts/Btn - How do I get more hearts?");
+            Assert.Contains("ArticleText(Clone) \"A heart comes back every 30 minutes, up to 5.\nFriends can send you hearts: Settings > Facebook.", Screen());
+            Assert.NotInRange(Host.Find("ArticleListPanel").transform.localPosition.x, -1f, 1f);
+            Click("ArticleBackButton");
+            Assert.InRange(Host.Find("ArticleListPanel").transform.localPosition.x, -1f, 1f);
         }
 
         [Fact]
