@@ -13,7 +13,7 @@ namespace Lannodex.Start
 {
     public static class Commands
     {
-        /// <summary>Runs one command line; false when the program should stop.</summary>
+        /// <summary>Runs one command line; false when the program should stop (`quit`, or the game called Application.Quit).</summary>
         public static bool Run(string line, TextWriter output)
         {
             string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -96,7 +96,7 @@ namespace Lannodex.Start
                     output.WriteLine("unknown command " + words[0]);
                     break;
             }
-            return true;
+            return !Host.QuitCalled;
         }
 
         // An object by name or path; `name#N` is the N-th active one of that name or path (list items share a name).

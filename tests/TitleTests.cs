@@ -423,7 +423,7 @@ namespace Lannodex.Tests
                 Assert.DoesNotContain("Application.Quit", log);
                 Run("key Escape");
                 Run("wait 1");
-                Run("click ConfirmButton");
+                Assert.False(Commands.Run("click ConfirmButton", new StringWriter()));
                 Assert.Contains("Application.Quit", log);
             }
             finally

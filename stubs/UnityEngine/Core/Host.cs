@@ -258,6 +258,9 @@ namespace StandIn
             }
         }
 
+        // Set by Application.Quit: the start stops after the command that called it.
+        public static bool QuitCalled { get; set; }
+
         // OnApplicationQuit / OnApplicationPause(bool) to every live component.
         public static void Quit() { SendToAll("OnApplicationQuit"); }
         public static void Pause(bool paused) { SendToAll("OnApplicationPause", paused); }
@@ -278,6 +281,7 @@ namespace StandIn
         public static void Reset()
         {
             World.Reset();
+            QuitCalled = false;
             UnityEngine.Input.Clear();
             SceneManager.Clear();
             UnityEngine.Resources.Clear();

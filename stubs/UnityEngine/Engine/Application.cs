@@ -56,6 +56,7 @@ namespace UnityEngine
         public static void Quit()
         {
             StandIn.Host.WriteLog("Application.Quit");
+            StandIn.Host.QuitCalled = true;
             quitting?.Invoke();
         }
     }
