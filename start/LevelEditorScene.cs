@@ -1,7 +1,8 @@
 // The "LannodexLevelEditor" scene builder (see Builders): the LannodexLevelEditor object with its board, grid drawer,
 // views, ink slots and every paintable of the first commit, and the prefabs and bubble database the editor uses.
 // Bubble type ids of the editor's BubbleDatabase (the first commit's asset is missing): 0 random fallback, 1 coloured,
-// 2 item, 33 NPC, the special bubbles below (EditorBubbles) with the gameplay scene's ids (GameplayBubbles.Types).
+// 2 item, 33 NPC, and every bubble of the gameplay scene's table (GameplayBubbles.Types) that a level may hold; the paint
+// tools offer fewer.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,7 +30,7 @@ namespace Lannodex.Start
             (BubbleTypes.Regular, typeof(ColoredBubble)),
             (2, typeof(ItemBubble)),
             (33, typeof(NpcBubble)),
-        }.Concat(GameplayBubbles.Types.Where(t => new[] { 12, 43, 45, 46, 47, 48, 49, 50, 51, 53, 92, 95, 97, 100 }.Contains(t.type))).ToArray();
+        }.Concat(GameplayBubbles.Types).ToArray();
 
         static readonly BubbleColorMask[] Colors =
         {

@@ -61,6 +61,14 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void ALevelKeepsEveryBubbleTypeOfTheGameplayTable()
+        {
+            LannodexLevelEditor editor = OpenEditor("level_1");
+            Assert.Contains(editor.board.cells, b => b is WoodBubble);
+            Assert.DoesNotContain(m_log, l => l.Contains("No bubble prefab"));
+        }
+
+        [Fact]
         public void PaintablesPaintTheCellUnderTheMouse()
         {
             LannodexLevelEditor editor = OpenEditor();
