@@ -198,6 +198,25 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void TheReadmesLevelTestPlaysAndPauseComesBack()
+        {
+            OpenEditor();
+            try
+            {
+                Run("click playButton");
+                Assert.True(Host.RunUntil(() => Object.FindObjectOfType<LannodexBubbleShooter>()?.GetComponent<PlayMakerFSM>().ActiveStateName == "Wait For Shot", 10f));
+                Run("wait 3", "click pauseButton");
+                Assert.True(Host.RunUntil(() => Object.FindObjectOfType<LannodexLevelEditor>() != null, 10f));
+                Run("wait 1");
+                Assert.Equal("level_901", Object.FindObjectOfType<LannodexLevelEditor>().levelName.text);
+            }
+            finally
+            {
+                BaseGameInitializer.SetLevelConfiguration("isTesting", false);
+            }
+        }
+
+        [Fact]
         public void SelectionTurnsAndFlipsOnTheHexGrid()
         {
             var selection = new LevelEditorSelection(
