@@ -43,7 +43,7 @@ namespace Lannodex.Start
                 Make.Set(go.GetComponent<NpcItemView>(), "m_placeButton", place.GetComponent<Button>());
                 return go;
             });
-            foreach (string toolTip in new[] { "MaxMivilinText", "DecorationTabLockedText" })
+            foreach (string toolTip in new[] { "MaxMivilinText", "DecorationTabLockedText", "Text" })   // "Text": the minimap's locked level
             {
                 string name = toolTip;
                 StandIn.Host.RegisterPrefab("Collection/" + name, () =>

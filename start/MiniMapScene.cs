@@ -32,7 +32,8 @@ namespace Lannodex.Start
             Make.Object("Main Camera", null, typeof(Camera));
             Make.Object("EventSystem", null, typeof(EventSystem));
             GameObject canvas = Make.Object("Canvas", null, typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
-            Make.Object("ToolTipService", canvas.transform, typeof(RectTransform), typeof(QuameVio.ToolTips.ToolTipService));
+            var toolTips = Make.Object("ToolTipService", canvas.transform, typeof(RectTransform)).AddComponent<QuameVio.ToolTips.ToolTipService>();
+            Make.Set(toolTips, "m_toolTipPrefabs", new System.Collections.Generic.List<QuameVio.ToolTips.ToolTipBase> { Resources.Load<QuameVio.ToolTips.ToolTipText>("Collection/Text") });
 
             GameObject minimap = Make.Object("Minimap", canvas.transform, typeof(RectTransform));
             var viewModel = minimap.AddComponent<MinimapViewModel>();

@@ -316,6 +316,8 @@ namespace Lannodex.Tests
             Run("wait 4");
             Assert.Equal(MiniMapScene.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Equal("minimap_live", Player.activeMinimapEventId);
+            Run("click Level3");
+            Assert.NotNull(Host.Find("ToolTipService/Text(Clone)")); // a locked level shows its tool tip
             Run("click Level1");
             Run("wait 2");
             Assert.Contains("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
