@@ -61,6 +61,14 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void ALevelKeepsEveryBubbleTypeOfTheGameplayTable()
+        {
+            LannodexLevelEditor editor = OpenEditor("level_1");
+            Assert.Contains(editor.board.cells, b => b is WoodBubble);
+            Assert.DoesNotContain(m_log, l => l.Contains("No bubble prefab"));
+        }
+
+        [Fact]
         public void PaintablesPaintTheCellUnderTheMouse()
         {
             LannodexLevelEditor editor = OpenEditor();
@@ -185,6 +193,25 @@ namespace Lannodex.Tests
             finally
             {
                 // the editor never clears its test flag (the game's own slip); later tests start from a plain game
+                BaseGameInitializer.SetLevelConfiguration("isTesting", false);
+            }
+        }
+
+        [Fact]
+        public void TheReadmesLevelTestPlaysAndPauseComesBack()
+        {
+            OpenEditor();
+            try
+            {
+                Run("click playButton");
+                Assert.True(Host.RunUntil(() => Object.FindObjectOfType<LannodexBubbleShooter>()?.GetComponent<PlayMakerFSM>().ActiveStateName == "Wait For Shot", 10f));
+                Run("wait 3", "click pauseButton");
+                Assert.True(Host.RunUntil(() => Object.FindObjectOfType<LannodexLevelEditor>() != null, 10f));
+                Run("wait 1");
+                Assert.Equal("level_901", Object.FindObjectOfType<LannodexLevelEditor>().levelName.text);
+            }
+            finally
+            {
                 BaseGameInitializer.SetLevelConfiguration("isTesting", false);
             }
         }
