@@ -36,7 +36,7 @@ namespace Lannodex.Start
             Simple<LannodexMinimapEventWinPopup>("LannodexMinimapEventWinPopup");
             Simple<MinimapLoseProgressWarningPopup>("MinimapLoseProgressWarningPopup");
             // Hefty's challenge, unlimited hearts, rewards
-            Simple<HeftysChallengeLeaderboardPopup>("HeftysChallengeLeaderboardPopup");
+            Popups.Register("HeftysChallengeLeaderboardPopup", GameplayPopups.BuildHeftysPopup, cache: false);
             Simple<UnlimitedHeartsEventPopup>("UnlimitedHeartsEventPopup");
             Simple<UnlimitedHeartsBoosterPopup>("UnlimitedHeartsBoosterPopup");
             Popups.Register("RewardsSequencePopup", () =>

@@ -89,11 +89,15 @@ namespace Lannodex.Start
             return go;
         }
 
-        static GameObject BuildHeftysPopup()
+        /// <summary>The leaderboard's list makes a row a player from its cell prefab, a HeftysLeaderboardItem (its texts and own-row mark are blank children).</summary>
+        internal static GameObject BuildHeftysPopup()
         {
             GameObject go = Popup("HeftysChallengeLeaderboardPopup", typeof(HeftysChallengeLeaderboardPopup));
-            Make.Set(go.GetComponent<HeftysChallengeLeaderboardPopup>(), "m_leaderboard",
-                Make.Object("m_leaderboard", go.transform, typeof(HeftysChallengeLeaderboard)).GetComponent<HeftysChallengeLeaderboard>());
+            HeftysChallengeLeaderboard leaderboard = Make.Object("m_leaderboard", go.transform, typeof(HeftysChallengeLeaderboard)).GetComponent<HeftysChallengeLeaderboard>();
+            Make.Set(go.GetComponent<HeftysChallengeLeaderboardPopup>(), "m_leaderboard", leaderboard);
+            var list = Make.Object("m_loopScrollRect", leaderboard.transform, typeof(RectTransform), typeof(UnityEngine.UI.LoopScrollRect)).GetComponent<UnityEngine.UI.LoopScrollRect>();
+            list.cellPrefab = Make.Object("HeftysLeaderboardItem", null, typeof(RectTransform), typeof(HeftysLeaderboardItem));
+            Make.Set(leaderboard, "m_loopScrollRect", list);
             return go;
         }
 

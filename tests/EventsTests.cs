@@ -393,9 +393,29 @@ namespace Lannodex.Tests
         }
 
         [Fact]
-        public void HeftysChallengeRewardIsCollectedAfterItEnds()
+        public void HeftysLeaderboardListsEachRankedPlayerAndMarksThePlayersOwnRow()
         {
-            // a CDN whose only challenge has ended, the player's score in it not yet rewarded
+            ReachMap(MaxPlayableLevel.MaxLevelNumber - 1, Quiet("none", p => ChallengeScores("heftys_live", ("ann", "Ann", 30), (p.playerId, "", 20), ("bob", "Bob", 10))));
+            Assert.True(Until("HeftysChallengeLeaderboardPopup"));
+            string rows = System.Text.RegularExpressions.Regex.Replace(Screen(), "\\s+", " ");
+            Assert.Contains("HeftysLeaderboardItem(Clone) m_rankText \"1\" m_nameText \"Ann\" m_scoreText \"30\" m_crownsText \"0\" "
+                + "HeftysLeaderboardItem(Clone) m_rankText \"2\" m_nameText \"\" m_scoreText \"20\" m_crownsText \"0\" m_activePlayerObject "
+                + "HeftysLeaderboardItem(Clone) m_rankText \"3\" m_nameText \"Bob\" m_scoreText \"10\" m_crownsText \"0\" HeftysLeaderboardItem(Clone) m_rankText \"\"", rows);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(rows, "m_activePlayerObject"));
+        }
+
+        /// <summary>Scores (player id, name, score) of a challenge, kept by the replacement server.</summary>
+        void ChallengeScores(string challengeId, params (string id, string name, int score)[] scores)
+        {
+            var file = new Newtonsoft.Json.Linq.JObject();
+            foreach ((string id, string name, int score) in scores)
+                file[id] = new Newtonsoft.Json.Linq.JObject { ["playerId"] = id, ["playerName"] = name, ["facebookid"] = "", ["playerScore"] = score };
+            File.WriteAllText(Path.Combine(DataFolder, "server", "challenge-" + challengeId + ".json"), file.ToString());
+        }
+
+        /// <summary>The server with a CDN whose only challenge, heftys_past, has ended.</summary>
+        void StartServerAfterTheChallenge()
+        {
             string cdn = Path.Combine(DataFolder, "cdn");
             Directory.CreateDirectory(cdn);
             foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "cdn")))
@@ -403,6 +423,13 @@ namespace Lannodex.Tests
             string list = File.ReadAllText(Path.Combine(cdn, "ChallengeList.json"));
             File.WriteAllText(Path.Combine(cdn, "ChallengeList.json"), list.Substring(0, list.IndexOf(",\n{\"ID\":\"heftys_live\"")) + "\n]}\n");
             StartServer(cdn);
+        }
+
+        [Fact]
+        public void HeftysChallengeRewardIsCollectedAfterItEnds()
+        {
+            // the player's score in the ended challenge not yet rewarded
+            StartServerAfterTheChallenge();
             ReachMap(MaxPlayableLevel.MaxLevelNumber - 1, Quiet("none", p => { p.activeChallengeId = "heftys_past"; p.challengeProgress = 10; }));
             Until("none");
             int coins = Coins;
