@@ -442,6 +442,23 @@ namespace Lannodex.Tests
             Assert.Equal("Idle", PlayMakerFSM.FsmList[0].ActiveStateName);
         }
 
+        [Fact]
+        public void HeftysChallengeCrownsOfAnEarlierChallengeReachTheSaveWithTheMapsRank()
+        {
+            // first of an earlier challenge's two players; the map asks the rank in the ended one the player last played
+            StartServerAfterTheChallenge();
+            ReachMap(MaxPlayableLevel.MaxLevelNumber - 1, Quiet("none", p =>
+            {
+                p.activeChallengeId = "heftys_past";
+                ChallengeScores("heftys_2019", ("ann", "Ann", 30), (p.playerId, "", 40));
+                ChallengeScores("heftys_past", ("ann", "Ann", 30), (p.playerId, "", 20));
+            }));
+            Until("none");
+            Run("scene " + CollectionScene.Name);
+            Run("wait 6");
+            Assert.Equal(1, Player.challengeCrownsAcquired);
+        }
+
         // ---- rules ----
 
         [Fact]

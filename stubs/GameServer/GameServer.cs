@@ -148,16 +148,16 @@ namespace Lannodex.GameServer
                 case "getchallengetopnplayers":
                     if (!Signed(body, (string)data["challengeid"], time))
                         return Refused();
-                    var ranked = Ranked((string)data["challengeid"]);
-                    return new JObject { ["players"] = new JArray(ranked.Select((p, i) => new JObject { ["playerId"] = p["playerId"], ["playerRank"] = i + 1, ["playerScore"] = p["playerScore"], ["crownCount"] = 0, ["playerName"] = p["playerName"], ["facebookid"] = p["facebookid"] ?? "" })) };
+                    var ranked = Ranked(ScoreFile((string)data["challengeid"]));
+                    return new JObject { ["players"] = new JArray(ranked.Select((p, i) => new JObject { ["playerId"] = p["playerId"], ["playerRank"] = i + 1, ["playerScore"] = p["playerScore"], ["crownCount"] = Crowns((string)p["playerId"], (string)data["challengeid"]), ["playerName"] = p["playerName"], ["facebookid"] = p["facebookid"] ?? "" })) };
                 case "getchallengerankforplayer":
                     if (!Signed(body, (string)data["playerid"], time))
                         return Refused();
-                    var all = Ranked((string)data["challengeid"]);
+                    var all = Ranked(ScoreFile((string)data["challengeid"]));
                     int rank = all.FindIndex(p => (string)p["playerId"] == (string)data["playerid"]);
                     if (rank < 0)
                         return new JObject { ["errorMessage"] = "404: no score" };
-                    return new JObject { ["playerRank"] = rank + 1, ["playerScore"] = all[rank]["playerScore"], ["totalCrowns"] = 0, ["playerName"] = all[rank]["playerName"] };
+                    return new JObject { ["playerRank"] = rank + 1, ["playerScore"] = all[rank]["playerScore"], ["totalCrowns"] = Crowns((string)data["playerid"], (string)data["challengeid"]), ["playerName"] = all[rank]["playerName"] };
                 default:
                     return new JObject { ["errorMessage"] = "404: no endpoint " + endpoint };
             }
@@ -195,9 +195,17 @@ namespace Lannodex.GameServer
             return new JObject { ["errorMessage"] = "403: invalid signature" };
         }
 
-        List<JObject> Ranked(string challengeId)
+        List<JObject> Ranked(string scoreFile)
         {
-            return Scores(challengeId).Properties().Select(p => (JObject)p.Value).OrderByDescending(p => (int)p["playerScore"]).ToList();
+            return (Read(scoreFile) ?? new JObject()).Properties().Select(p => (JObject)p.Value).OrderByDescending(p => (int)p["playerScore"]).ToList();
+        }
+
+        // The crowns of the other (ended) challenges: one for each where the player ranks 1-100, as the game's
+        // ChallengeManager.GetNumberOfCrownsBasedOnRank gives without configured rewards.
+        int Crowns(string playerId, string challengeId)
+        {
+            return Directory.GetFiles(m_dataFolder, "challenge-*.json").Where(f => f != ScoreFile(challengeId))
+                .Count(f => Ranked(f).Take(100).Any(p => (string)p["playerId"] == playerId));
         }
 
         JObject Scores(string challengeId)
