@@ -352,7 +352,7 @@ namespace Lannodex.Tests
                 Click(front.name + (Host.Find(front.name + "/OkButton") != null ? "/OkButton" : "/confirmButton"));
             Click("m_FTUEPurchase_DecorationButton");
             Click("m_fakePinkHouseParent/NpcItemView(Clone)/m_buyButton");
-            Assert.Contains("m_npcPrice \" Free\"", Screen());
+            Assert.Contains("m_npcPrice \"Free\"", Screen());
             int coins = Player.GetCoins();
             Click("m_fakePurchaseButtonParent");
             Assert.True(Player.shopFTUEPopupShown);

@@ -83,7 +83,7 @@ namespace Lannodex.Tests
 
         LannodexBubbleShooter PlayFromTheMapInfo(int levelIndex)
         {
-            Assert.Contains("levelText \" Level " + (levelIndex + 1) + "\"", Run("screen"));
+            Assert.Contains("levelText \"Level " + (levelIndex + 1) + "\"", Run("screen"));
             Run("click LevelInfoPopup(Clone)/confirmButton");
             Run("wait 1");
             return UnityEngine.Object.FindObjectOfType<LannodexBubbleShooter>();
