@@ -131,7 +131,7 @@ namespace Lannodex.Start
             var playButtonHud = Make.Object("PlayButtonHud", hudObject.transform, typeof(RectTransform)).AddComponent<PlayButtonHud>();
             Make.Set(playButtonHud, "m_isPlayOkComponents", new MonoBehaviour[0]);
             var missionGoalHud = Make.Object("MissionGoalHud", hudObject.transform, typeof(RectTransform)).AddComponent<MissionGoalHud>();
-            Make.Set(missionGoalHud, "m_stringFormattedLocalizer", Make.Object("Level", missionGoalHud.transform, typeof(RectTransform), typeof(Text), typeof(QuameVio.Frameworks.Localization.StringFormattedUITextLocalizer)).GetComponent<QuameVio.Frameworks.Localization.StringFormattedUITextLocalizer>());
+            Make.Set(missionGoalHud, "m_stringFormattedLocalizer", Make.Set(Make.Object("Level", missionGoalHud.transform, typeof(RectTransform), typeof(Text), typeof(QuameVio.Frameworks.Localization.StringFormattedUITextLocalizer)).GetComponent<QuameVio.Frameworks.Localization.StringFormattedUITextLocalizer>(), "m_id", "Level"));
             var missionCompleteHud = Make.Object("MissionCompleteHud", hudObject.transform, typeof(RectTransform)).AddComponent<MissionCompleteHud>();
             var papaQuestHud = Make.Object("PapaQuestHud", hudObject.transform, typeof(RectTransform)).AddComponent<PapaQuestHUD>();
             Make.Set(papaQuestHud, "m_papaQuestService", papaQuestService);
