@@ -210,5 +210,23 @@ namespace Lannodex.Tests
             Assert.Contains("m_countText \"4\"", Run("screen"));
             Assert.Equal(-1, Player.highestLevelCompletedIndex);
         }
+
+        [Fact]
+        public void NewPlayersFirstMinutesShowNoLocalizationIds()
+        {
+            BootGame();
+            string seen = Run("wait 4");
+            foreach (string step in new[] { "click Number2", "click Number0", "click OkayButton", "wait 1", "key Escape", "wait 1", "click CancelButton", "click PlayButton", "wait 6",
+                "press 540 288", "drag 540 1500", "release 540 1500", "wait 8", "click MissionTallyPopup(Clone)/m_collectButtonParent/m_collectButton", "wait 10",
+                "click SeasonalEventFTUEPopup(Clone)/m_OKButton", "wait 2", "click SeasonalEventPopup(Clone)/closeButton", "wait 2", "click FtuePapaQuests(Clone)/closeButton",
+                "wait 2", "click PapaQuestPopup(Clone)/closeButton", "wait 2", "tap 540 960", "wait 2", "tap 540 960", "wait 2", "click m_unlockButton", "wait 8",
+                "click PressPlayFTUE(Clone)/confirmButton", "wait 8", "click LevelInfoPopup(Clone)/confirmButton", "wait 4", "press 540 288", "drag 100 1800", "release 100 1800", "wait 4" })
+                seen += Run(step) + Run("screen");
+            Assert.DoesNotContain("no active object", seen);
+            foreach (string popup in new[] { "ExitPopup", "MissionTallyPopup", "SeasonalEventPopup", "PapaQuestPopup", "CinematicPopup", "LevelInfoPopup", "FtueOnePanelPopup" })
+                Assert.Contains(popup + "(Clone)", seen);
+            // Localization.GetText answers " <id>" for an id the CSV lacks: a text that starts with it or holds it after a space
+            Assert.Empty(System.Text.RegularExpressions.Regex.Matches(seen, "(?m)^.*\"( |[^\"\n]*  )[^\"\n]*\"$"));
+        }
     }
 }
