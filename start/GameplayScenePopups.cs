@@ -18,6 +18,7 @@ namespace Lannodex.Start
             Popups.Register("NoHeartsPopup", () => Popup("NoHeartsPopup", typeof(NoHeartsPopup)));
             Popups.Register("MissionTallyPopup", BuildMissionTallyPopup);
             Popups.Register("HeftysChallengeLeaderboardPopup", BuildHeftysPopup);
+            StandIn.Host.RegisterPrefab("Gameplay/HeftysLeaderboardItem", () => Make.Object("HeftysLeaderboardItem", null, typeof(RectTransform), typeof(HeftysLeaderboardItem)));
             Popups.Register("GymLevelsPopup", BuildGymLevelsPopup);
             Popups.Register("LoseHeartWarningPopup", () => Popup("LoseHeartWarningPopup", typeof(ConfirmCancelPopup)));
             Popups.Register("WontLoseHeartWarningPopup", () => Popup("WontLoseHeartWarningPopup", typeof(ConfirmCancelPopup)));
@@ -96,7 +97,7 @@ namespace Lannodex.Start
             HeftysChallengeLeaderboard leaderboard = Make.Object("m_leaderboard", go.transform, typeof(HeftysChallengeLeaderboard)).GetComponent<HeftysChallengeLeaderboard>();
             Make.Set(go.GetComponent<HeftysChallengeLeaderboardPopup>(), "m_leaderboard", leaderboard);
             var list = Make.Object("m_loopScrollRect", leaderboard.transform, typeof(RectTransform), typeof(UnityEngine.UI.LoopScrollRect)).GetComponent<UnityEngine.UI.LoopScrollRect>();
-            list.cellPrefab = Make.Object("HeftysLeaderboardItem", null, typeof(RectTransform), typeof(HeftysLeaderboardItem));
+            list.cellPrefab = Resources.Load<GameObject>("Gameplay/HeftysLeaderboardItem");
             Make.Set(leaderboard, "m_loopScrollRect", list);
             return go;
         }

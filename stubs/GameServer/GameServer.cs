@@ -148,12 +148,12 @@ namespace Lannodex.GameServer
                 case "getchallengetopnplayers":
                     if (!Signed(body, (string)data["challengeid"], time))
                         return Refused();
-                    var ranked = Ranked(ScoreFile((string)data["challengeid"]));
+                    var ranked = Ranked(Scores((string)data["challengeid"]));
                     return new JObject { ["players"] = new JArray(ranked.Select((p, i) => new JObject { ["playerId"] = p["playerId"], ["playerRank"] = i + 1, ["playerScore"] = p["playerScore"], ["crownCount"] = Crowns((string)p["playerId"], (string)data["challengeid"]), ["playerName"] = p["playerName"], ["facebookid"] = p["facebookid"] ?? "" })) };
                 case "getchallengerankforplayer":
                     if (!Signed(body, (string)data["playerid"], time))
                         return Refused();
-                    var all = Ranked(ScoreFile((string)data["challengeid"]));
+                    var all = Ranked(Scores((string)data["challengeid"]));
                     int rank = all.FindIndex(p => (string)p["playerId"] == (string)data["playerid"]);
                     if (rank < 0)
                         return new JObject { ["errorMessage"] = "404: no score" };
@@ -195,9 +195,9 @@ namespace Lannodex.GameServer
             return new JObject { ["errorMessage"] = "403: invalid signature" };
         }
 
-        List<JObject> Ranked(string scoreFile)
+        List<JObject> Ranked(JObject scores)
         {
-            return (Read(scoreFile) ?? new JObject()).Properties().Select(p => (JObject)p.Value).OrderByDescending(p => (int)p["playerScore"]).ToList();
+            return scores.Properties().Select(p => (JObject)p.Value).OrderByDescending(p => (int)p["playerScore"]).ToList();
         }
 
         // The crowns of the other (ended) challenges: one for each where the player ranks 1-100, as the game's
@@ -205,7 +205,7 @@ namespace Lannodex.GameServer
         int Crowns(string playerId, string challengeId)
         {
             return Directory.GetFiles(m_dataFolder, "challenge-*.json").Where(f => f != ScoreFile(challengeId))
-                .Count(f => Ranked(f).Take(100).Any(p => (string)p["playerId"] == playerId));
+                .Count(f => Ranked(Read(f)).Take(100).Any(p => (string)p["playerId"] == playerId));
         }
 
         JObject Scores(string challengeId)
