@@ -48,7 +48,7 @@ namespace Lannodex.Start
             Popups.Register("MissionGoalPopup", () =>
             {
                 MissionGoalPopup popup = Make.Popup<MissionGoalPopup>("MissionGoalPopup");
-                Make.Set(popup, "m_missionTextLocalizer", Make.Object("MissionText", popup.transform, typeof(RectTransform), typeof(Text), typeof(QuameVio.Frameworks.Localization.UITextLocalizer)).GetComponent<QuameVio.Frameworks.Localization.UITextLocalizer>());
+                Make.Set(popup, "m_missionTextLocalizer", Make.Set(Make.Object("MissionText", popup.transform, typeof(RectTransform), typeof(Text), typeof(QuameVio.Frameworks.Localization.UITextLocalizer)).GetComponent<QuameVio.Frameworks.Localization.UITextLocalizer>(), "m_id", "MissionGoal_Text"));
                 return popup.gameObject;
             }, cache: false);
             Simple<LannodexComingSoonPopup>("ComingSoonPopup");

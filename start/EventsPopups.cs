@@ -18,7 +18,7 @@ namespace Lannodex.Start
             Panel<ClosePopup>("FtuePapaQuests");
             Panel<ClosePopup>("PapaQuestCongratsPopup");
             Simple<PapaQuestPopup>("PapaQuestPopup");
-            Simple<PapaQuestFailedPopup>("PapaQuestPopupFailed");
+            Simple<PapaQuestFailedPopup>("PapaQuestPopupFailed", "m_buttonLocalization", "PapaQuest_ExtendButton");
             Simple<PapaQuestPayToAdvancePopup>("PapaQuestPaytoAdvancePopup");
             Simple<PapaQuestVictoryFlowPopup>("PapaQuestVictoryFlowPopup");
             // seasonal event
@@ -34,7 +34,7 @@ namespace Lannodex.Start
             Simple<LannodexMinimapEventEndedPopup>("LannodexMinimapEventEndedPopup");
             Simple<LannodexMinimapEventFTUEPopup>("LannodexMinimapEventFTUEPopup");
             Simple<LannodexMinimapEventWinPopup>("LannodexMinimapEventWinPopup");
-            Simple<MinimapLoseProgressWarningPopup>("MinimapLoseProgressWarningPopup");
+            Simple<MinimapLoseProgressWarningPopup>("MinimapLoseProgressWarningPopup", "m_messageTextLocalizer", "Minimap_LoseProgressWarning");
             // Hefty's challenge, unlimited hearts, rewards
             Popups.Register("HeftysChallengeLeaderboardPopup", GameplayPopups.BuildHeftysPopup, cache: false);
             Simple<UnlimitedHeartsEventPopup>("UnlimitedHeartsEventPopup");
@@ -67,9 +67,18 @@ namespace Lannodex.Start
             }
         }
 
-        static void Simple<T>(string key) where T : Component
+        /// <summary>A popup of its parts; a fixed text's id (the field a localizer, or a string holding the id) as the prefab set it.</summary>
+        static void Simple<T>(string key, string textField = null, string id = null) where T : Component
         {
-            Popups.Register(key, () => Parts(Make.Popup<T>(key)).gameObject, cache: false);
+            Popups.Register(key, () =>
+            {
+                T popup = Parts(Make.Popup<T>(key));
+                if (textField != null && Make.Get(popup, textField) is QuameVio.Frameworks.Localization.BaseLocalizer localizer)
+                    Make.Set(localizer, "m_id", id);
+                else if (textField != null)
+                    Make.Set(popup, textField, id);
+                return popup.gameObject;
+            }, cache: false);
         }
 
         static void Panel<T>(string key) where T : Component

@@ -73,10 +73,10 @@ namespace Lannodex.Start
             GameObject helpCenter = Make.Object("HelpCenter", go.transform, typeof(RectTransform));
             helpCenter.SetActive(false);
             Make.Set(ui, "helpCenter", helpCenter);
-            Make.Set(ui, "closeBtn", TextButton("CloseButton", helpCenter.transform));
+            Make.Set(ui, "closeBtn", TextButton("CloseButton", "Close", helpCenter.transform));
             // the tabs' labels are restyled before the help center shows, so they sit outside it
-            Make.Set(ui, "helpCenterButton", TextButton("HelpCenterButton", go.transform));
-            Make.Set(ui, "ticketsButton", TextButton("TicketsButton", go.transform));
+            Make.Set(ui, "helpCenterButton", TextButton("HelpCenterButton", "Help Center", go.transform));
+            Make.Set(ui, "ticketsButton", TextButton("TicketsButton", "My Tickets", go.transform));
             foreach (string style in new[] { "buttonEnabledStyle", "buttonDisabledStyle", "categoryStyle", "sectionStyle", "articleStyle", "ticketStyle", "commentUserStyle", "commentSupportStyle" })
                 Make.Set(ui, style, new HCButtonStyle { textColor = Color.black, textSize = 40 });
 
@@ -86,30 +86,30 @@ namespace Lannodex.Start
             Transform articleView = Panel("ArticleViewPanel", helpCenter.transform);
             Make.Set(ui, "articleViewPanel", articleView);
             Make.Set(ui, "articleContent", Panel("ArticleContent", articleView));
-            TextButton("ArticleBackButton", articleView).onClick.AddListener(ui.OnArticleBackButtonClicked);
+            TextButton("ArticleBackButton", "Back", articleView).onClick.AddListener(ui.OnArticleBackButtonClicked);
             Transform ticketList = Panel("TicketListPanel", helpCenter.transform);
             Make.Set(ui, "ticketListPanel", ticketList);
             Make.Set(ui, "ticketParent", Panel("Tickets", ticketList));
-            Make.Set(ui, "btnNewTicket", TextButton("NewTicketButton", ticketList));
+            Make.Set(ui, "btnNewTicket", TextButton("NewTicketButton", "New Ticket", ticketList));
             Transform ticketView = Panel("TicketViewPanel", helpCenter.transform);
             Make.Set(ui, "ticketViewPanel", ticketView);
             Make.Set(ui, "ticketContent", Panel("TicketContent", ticketView));
             Make.Set(ui, "ticketInputField", UI<InputField>("TicketInput", ticketView, true));
-            Button back = TextButton("TicketBackButton", ticketView);
+            Button back = TextButton("TicketBackButton", "Back", ticketView);
             back.onClick.AddListener(ui.OnTicketBackButonClicked);
             Make.Set(ui, "ticketBackButton", back);
-            Button send = TextButton("TicketSendButton", ticketView);
+            Button send = TextButton("TicketSendButton", "Send", ticketView);
             send.onClick.AddListener(ui.OnTicketSendButtonClicked);
             Make.Set(ui, "ticketSendButton", send);
 
             // the prefabs the lists are filled from
             Transform prefabs = Make.Object("Prefabs", go.transform, typeof(RectTransform)).transform;
             prefabs.gameObject.SetActive(false);
-            GameObject hcButton = TextButton("HCButton", prefabs).gameObject;
+            GameObject hcButton = TextButton("HCButton", null, prefabs).gameObject;
             Make.Set(ui, "hcButtonPrefab", hcButton);
             Make.Set(ui, "hcContentPrefab", Panel("HCContent", prefabs).gameObject);
             Make.Set(ui, "hcRulePrefab", UI<Image>("HCRule", prefabs, false).gameObject);
-            GameObject ticketButton = TextButton("TicketButton", prefabs).gameObject;
+            GameObject ticketButton = TextButton("TicketButton", null, prefabs).gameObject;
             UI<Text>("Date", ticketButton.transform, false);
             Make.Set(ui, "ticketButtonPrefab", ticketButton);
             GameObject comment = UI<Image>("TicketComment", prefabs, false).gameObject;
@@ -129,11 +129,11 @@ namespace Lannodex.Start
             return go.AddComponent<T>();
         }
 
-        /// <summary>A button (Image, Button) with its label "Lbl".</summary>
-        static Button TextButton(string name, Transform parent)
+        /// <summary>A button (Image, Button) with its label "Lbl" reading its words (none for the list buttons ZDKUI labels).</summary>
+        static Button TextButton(string name, string words, Transform parent)
         {
             Button button = UI<Button>(name, parent, true);
-            UI<Text>("Lbl", button.transform, false);
+            UI<Text>("Lbl", button.transform, false).text = words;
             return button;
         }
 

@@ -303,6 +303,7 @@ namespace Lannodex.Tests
             Click("confirmButton");
             Click("MissionGoalHud/m_button");
             Assert.Contains("m_rewardImage [brainy_bubble]", Screen());
+            Assert.Contains("MissionText \"Beat level 5 to complete your mission!\"", Screen());
             Click("m_missionTabButton");
             string screen = Screen();
             Assert.Contains("m_objectiveImage [brainy_bubble]", screen);

@@ -171,6 +171,7 @@ namespace Lannodex.Tests
             Run("click PapaQuestHud");
             Run("wait 2");
             Assert.Equal("PapaQuestPopupFailed", Popup());
+            Assert.Contains("m_buttonText \"+12 hours\"", Screen());
             int coins = Coins;
             Dismiss("m_extendTimerButton");
             Assert.Equal(coins - 100, Coins);
@@ -327,9 +328,18 @@ namespace Lannodex.Tests
             Run("click Level3");
             Assert.NotNull(Host.Find("ToolTipService/Text(Clone)")); // a locked level shows its tool tip
             Run("click Level1");
-            Run("wait 2");
+            Run("wait 4");
             Assert.Contains("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
             Assert.True(QuameVio.BubbleShooter.BaseGameInitializer.GetLevelConfiguration<bool>("isMiniMapLevel"));
+            // quitting after a shot warns that the track's progress would be lost, with the levels still to go
+            Run("click LevelInfoPopup(Clone)/confirmButton");
+            Run("wait 3");
+            Run("press 540 288"); Run("drag 140 1500"); Run("release 140 1500"); Run("wait 6");
+            Run("key Escape");
+            Run("wait 2");
+            Run("click PausePopup(Clone)/quitButton");
+            Run("wait 2");
+            Assert.Contains("m_messageTextLocalizer \"Quit now and you lose your progress: only 4 levels to go to the prize!\"", Screen());
             BackFromMinimapLevel(true);
             Assert.Equal(1, Player.activeMinimapEventProgress);
             BackFromMinimapLevel(false);

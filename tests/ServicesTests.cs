@@ -604,7 +604,10 @@ namespace Lannodex.Tests
             ReachMap();
             Click("SettingsButton");
             Click("m_supportButton");
-            Assert.Contains("Lbl \"Playing\"", Screen());
+            string screen = Screen();
+            Assert.Contains("Lbl \"Playing\"", screen);
+            foreach (string words in new[] { "Close", "Help Center", "My Tickets", "Back", "New Ticket", "Send" })
+                Assert.Contains("Lbl \"" + words + "\"", screen);
             Click("Articles/Content - Playing/Content - Hearts/Btn - How do I get more hearts?");
             Assert.Contains("ArticleText(Clone) \"A heart comes back every 30 minutes, up to 5.\nFriends can send you hearts: Settings > Facebook.", Screen());
             Assert.NotInRange(Host.Find("ArticleListPanel").transform.localPosition.x, -1f, 1f);
