@@ -40,11 +40,13 @@ namespace QuameVio.Lannodex
                     {
                         value.Npcs = CreatePlacematModelNpcs(value);
                     }
-
-                    UpdatePlayerDataToTileSpacesIfNeeded(value.PlayerData);
                 }
 
                 SetProperty(ref m_modelBackingField, value, "Model");
+                if (value != null)
+                {
+                    UpdatePlayerDataToTileSpacesIfNeeded(value.PlayerData);
+                }
                 RemoveUnneededNpcViewModels();
                 AddMissingNpcViewModels();
                 OnPropertyChanged("NpcViewModels");
