@@ -188,6 +188,7 @@ namespace UnityEngine.Networking
 
         public bool isDone { get { return m_operation != null && m_operation.isDone; } }
         public bool isError { get { return isDone && m_result.networkError != null; } }
+        public long responseCode { get { return isDone ? m_result.status : -1; } }
         public ulong downloadedBytes { get { return isDone ? (ulong)m_result.body.Length : 0UL; } }
 
         public string error

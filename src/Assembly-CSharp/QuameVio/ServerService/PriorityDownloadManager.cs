@@ -307,7 +307,12 @@ namespace QuameVio.ServerService
                     {
                         CreateFileInfo(filename);
 
-                        int serverUtcSeconds = Convert.ToInt32(toc[i].lastModifiedOn);
+                        int serverUtcSeconds;
+                        if (!int.TryParse(toc[i].lastModifiedOn, out serverUtcSeconds))
+                        {
+                            LogIt.Error(this, "Invalid lastModifiedOn in the toc for " + filename);
+                            continue;
+                        }
                         DateTimeOffset lastModifiedUtc = ConvertServerUtcSeconds(serverUtcSeconds);
 
                         FileInfoDictionary[filename] = FileInfoDictionary[filename]
@@ -496,9 +501,10 @@ namespace QuameVio.ServerService
                         
                         yield return webRequest.Send();
                         
-                        if (webRequest.isError)
+                        if (webRequest.isError || webRequest.responseCode >= 400)
                         {
                             downloadError = true;
+                            errorText = webRequest.isError ? webRequest.error : "HTTP " + webRequest.responseCode;
                         }
                     }
                 }
@@ -548,14 +554,14 @@ namespace QuameVio.ServerService
                         }
 
                         FallbackToUnversioned(fileNameWithExt);
-                        DownloadQueue.Add(new DownloadRequest(fileNameWithExt, callback));
+                        DownloadQueue.Add(new DownloadRequest(fileNameWithExt, null));
 
                         try
                         {
                             if (callback != null)
                             {
-                                var success = new CdnResult(fileNameWithExt, FileInfoDictionary[fileNameWithExt].LocalPath);
-                                callback(success);
+                                var failure = new CdnResult(null, "download failed for " + fileNameWithExt);
+                                callback(failure);
                             }
                         }
                         catch (Exception exception)
