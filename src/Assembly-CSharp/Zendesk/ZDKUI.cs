@@ -223,17 +223,28 @@ public class ZDKUI : MonoBehaviour {
         {
             zdk.CreateNewTicket(subject: "Mobile App Ticket",
                                 description: ticketInputField.text,
-                                onComplete: (bool success) => ReactivateInputField());
+                                onComplete: (bool success) => OnTicketSendComplete(success));
         }
         else
         {
             zdk.UpdateTicket(ticketId: currentTicketId,
                               body: ticketInputField.text,
-                              onComplete: (bool success) => ReactivateInputField());
+                              onComplete: (bool success) => OnTicketSendComplete(success));
         }
 
         ticketInputField.enabled = false;
         ticketSendButton.enabled = false;
+    }
+
+    void OnTicketSendComplete(bool success)
+    {
+        if (success)
+        {
+            ReactivateInputField();
+            return;
+        }
+        ticketInputField.enabled = true;
+        ticketSendButton.enabled = true;
     }
 
     void ReactivateInputField()
