@@ -173,8 +173,8 @@ namespace QuameVio.Lannodex
 
                 IBubble _bubbleAtNeighbour = GetCell(_neighbour);
                 if (_bubbleAtNeighbour != null
-                    && ignoredBubbleTypes != null 
-                    && !ignoredBubbleTypes.Contains(_bubbleAtNeighbour.bubbleType))
+                    && (ignoredBubbleTypes == null
+                        || !ignoredBubbleTypes.Contains(_bubbleAtNeighbour.bubbleType)))
                 {
                     continue;
                 }
