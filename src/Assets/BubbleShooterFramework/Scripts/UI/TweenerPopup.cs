@@ -269,9 +269,8 @@ namespace QuameVio.BubbleShooter {
 
 			isTransitioningIn = false;
 
-			if (canvasGroup && !m_interactable) {
-				m_interactable = true;
-				canvasGroup.interactable = true;
+			if (canvasGroup) {
+				canvasGroup.interactable = m_interactable;
 			}
 		}
 		protected virtual void OnOutroStart() {
