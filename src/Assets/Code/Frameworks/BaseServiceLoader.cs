@@ -23,6 +23,7 @@ namespace QuameVio.Frameworks
 			if (m_instance != null)
 			{
 				Destroy(gameObject);
+				return;
 			}
 			else
 			{
