@@ -37,6 +37,10 @@ namespace QuameVio.BubbleShooter
 							s_loader.PreLoadLevelEvent += OnPreLevelLoad;
 						}
 					}
+					else
+					{
+						s_loader.PreLoadLevelEvent += OnPreLevelLoad;
+					}
 				}
 
 				return s_loader;
