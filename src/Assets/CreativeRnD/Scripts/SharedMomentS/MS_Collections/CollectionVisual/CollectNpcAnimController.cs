@@ -293,6 +293,7 @@ namespace QuameVio.Lannodex
         public void SetSkeletonAnimator(SkeletonAnimator _skeletonAnimator, RuntimeAnimatorController _animatorController)
         {
             this.m_skeletonAnimator = _skeletonAnimator;
+            this.m_cachedSpineRenderer = null;
 
             this.m_animator = m_skeletonAnimator.GetComponent<Animator>();
             this.m_animator.runtimeAnimatorController = _animatorController;
