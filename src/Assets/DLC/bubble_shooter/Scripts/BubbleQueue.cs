@@ -696,7 +696,10 @@ namespace QuameVio.BubbleShooter
             foreach (BubbleColorMask setColor in colorPool.GetEnumerable())
             {
                 if (setColor == color)
+                {
+                    unpickedBubbleTracker[setColor] = 0;
                     continue;
+                }
 
                 if (!unpickedBubbleTracker.ContainsKey(setColor))
                 {
