@@ -102,8 +102,9 @@ public class DecorationsPaneViewModel : BaseViewModel, IDecorationsPaneViewModel
                 isUnlocked = true;
                 if (!LannodexSaveService.Instance.playerData.decorationsSeenInventory.Contains(decorationId))
                 {
-                    m_unseenNpcCount[mivilinData.npcUnlockLocation]++;
-                    m_recentlyUnlockedIdBasedOnLocations[mivilinData.npcUnlockLocation] = decorationId;
+                    string unseenLocation = string.IsNullOrEmpty(mivilinData.npcUnlockLocation) ? "villageLocation" : mivilinData.npcUnlockLocation;
+                    m_unseenNpcCount[unseenLocation]++;
+                    m_recentlyUnlockedIdBasedOnLocations[unseenLocation] = decorationId;
                     isSeenByPlayer = false;
                 }
 
