@@ -686,6 +686,7 @@ namespace QuameVio.BubbleShooter {
                 var generated = BubbleQueue.GenerateNextBubble();
                 if (!generated) {
                     Debug.LogError("There was a problem generating all the bubbles needed for the second chance!");
+                    break;
                 }
             }
             BubbleQueue.Reposition();
