@@ -185,6 +185,7 @@ namespace QuameVio.Lannodex
                 {
                     bool isItAMivilin = false;
                     m_mission1Object.SetActive(true);
+                    m_missionItemImage1.gameObject.SetActive(true);
                     string spriteLocation = "MissionItemSprites/" + items[0].stringId;
                     Sprite sprite = Resources.Load<Sprite>(spriteLocation);
                     if (sprite == null)
