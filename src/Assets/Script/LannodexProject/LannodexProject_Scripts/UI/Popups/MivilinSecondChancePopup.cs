@@ -78,6 +78,7 @@ namespace QuameVio.Lannodex
         protected override void OnEnable()
         {
             base.OnEnable();
+            m_freebeeButton.onClick.RemoveListener(OnFreebeeClicked);
             m_freebeeButton.onClick.AddListener(OnFreebeeClicked);
         }
 
