@@ -100,10 +100,6 @@ namespace QuameVio.BubbleShooter {
 
             yield return StartCoroutine(PreBubbleShootingSequence(bubble));
 
-            if (bubbleFireSfx) {
-                AudioManager.instance.PlaySoundEffect(bubbleFireSfx);
-            }
-
             // shoot bubble
             Transform bubbleTransform = bubble.gameObject.transform;
 
