@@ -173,6 +173,16 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void RotatingOrPastingBeforeAnyCopyLeavesTheBoard()
+        {
+            LannodexLevelEditor editor = OpenEditor();
+            Run("click mSelectionToolButton", "click mRotateClockwiseButton", "click mHorizontalFlipButton");
+            Run("press 40 1780", "drag 170 1720", "release 170 1720", "key LeftControl V");
+            Assert.Equal(42, editor.board.cells.Length);
+            Assert.DoesNotContain(m_log, l => l.Contains("[exception]"));
+        }
+
+        [Fact]
         public void PlayLogsThatSavingNeedsTheEditorThenTestPlaysTheLevelAndComesBack()
         {
             OpenEditor("level_0");

@@ -182,7 +182,7 @@ namespace QuameVio.BubbleShooter.LevelEditor
 
 		public void PasteSelection()
 		{
-			if (!SelectionStartWorldPosition.HasValue || !SelectionLastWorldPosition.HasValue)
+			if (!SelectionStartWorldPosition.HasValue || !SelectionLastWorldPosition.HasValue || _mClipboard == null)
 				return;
 
 			var mousePosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
@@ -268,7 +268,7 @@ namespace QuameVio.BubbleShooter.LevelEditor
 
 		public void RotateSelectionClockwise()
 		{
-			if (!SelectionToolActive)
+			if (!SelectionToolActive || _mClipboard == null)
 				return;
 
 			_mClipboard = _mClipboard.RotateClockwise();
@@ -277,7 +277,7 @@ namespace QuameVio.BubbleShooter.LevelEditor
 
 		public void RotateSelectionCounterClockwise()
 		{
-			if (!SelectionToolActive)
+			if (!SelectionToolActive || _mClipboard == null)
 				return;
 
 			_mClipboard = _mClipboard.RotateCounterClockwise();
@@ -286,7 +286,7 @@ namespace QuameVio.BubbleShooter.LevelEditor
 
 		public void FlipSelectionVertically()
 		{
-			if (!SelectionToolActive)
+			if (!SelectionToolActive || _mClipboard == null)
 				return;
 
 			_mClipboard = _mClipboard.FlipVertically();
@@ -295,7 +295,7 @@ namespace QuameVio.BubbleShooter.LevelEditor
 
 		public void FlipSelectionHorizontally()
 		{
-			if (!SelectionToolActive)
+			if (!SelectionToolActive || _mClipboard == null)
 				return;
 
 			_mClipboard = _mClipboard.FlipHorizontally();
