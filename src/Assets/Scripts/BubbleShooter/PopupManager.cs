@@ -243,13 +243,9 @@ namespace QuameVio.BubbleShooter
 
             if (popupStack.Count > 0)
 		    {
-                // This doesn't work like I was thinking it should...
+                // Open the popup that is now on top of the stack.
                 Debug.Log("Attempting to open " + popupStack[popupStack.Count - 1] + " as it is the top popup on the stack.");
-                for (int i = popupStack.Count-1; i >= 0; --i)
-                {
-                    IPopup p = popupStack[i];
-                    popupStack.RemoveAt(i);
-                }
+                Open(popupStack[popupStack.Count - 1]);
 		    }
 
             popup.gameObjectActive = false;
