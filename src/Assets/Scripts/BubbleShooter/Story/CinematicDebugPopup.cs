@@ -163,6 +163,9 @@ namespace QuameVio.Lannodex
 
 		private void OnDisable()
 		{
+			this.runningCinematicCoroutine = null;
+			m_cinematicData = null;
+
 			if (m_leftGraphicController != null)
 			{
 				Destroy(m_leftGraphicController.gameObject);
