@@ -37,6 +37,10 @@ public class SpineResourceRequest : CustomYieldInstruction
     private void HandleAnimLoaded(CollectNpcAnimController instance)
     {
         anim = instance;
+        if (instance == null)
+        {
+            Error = "Animation instance failed to load";
+        }
     }
 
     #region CustomYieldInstruction
@@ -44,7 +48,7 @@ public class SpineResourceRequest : CustomYieldInstruction
     {
         get
         {
-            return SkeletonAnimation == null && string.IsNullOrEmpty(Error);
+            return anim == null && SkeletonAnimation == null && string.IsNullOrEmpty(Error);
         }
     }
     #endregion
