@@ -436,6 +436,16 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void FreeFloatingBubbleAtTheRightEdgeIsNotHeldByTheNextRowsFirstBubble()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, "B", "B", "B . . . . . . . . . 100:G", "Y"));
+            var floating = Find<FreeFloatingBubble>(shooter);
+            Shoot(540, 1500);
+            Run("wait 2");
+            Assert.NotEqual((10, 2), (floating.col, floating.row));
+        }
+
+        [Fact]
         public void AMatchBesideThemRevealsTheIceFliesTheButterflyAndRerollsTheMirror()
         {
             foreach (string special in new[] { "87", "Y+92", "Y+49" })

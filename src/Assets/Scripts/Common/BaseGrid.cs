@@ -229,7 +229,7 @@ namespace QuameVio.BubbleShooter
 
         public virtual int GetCellsNonAlloc(ref T[] preAllocatedArray, int col, int row)
         {
-            if (row < 0 || col < 0)
+            if (row < 0 || col < 0 || col >= colCount || row >= rowCount)
             {
                 return 0;
             }
@@ -238,7 +238,7 @@ namespace QuameVio.BubbleShooter
             foreach (KeyValuePair<int, SortedList<int, T>> item in m_grids)
             {
                 SortedList<int, T> grid = item.Value;
-                // note: This code does not catch the (col >= colCount || row >= rowCount) condition.
+                // note: The (col >= colCount || row >= rowCount) condition is checked above.
                 int oneDimensionalIndex = GetOneDimensionalIndex(col, row);
                 if (grid.ContainsKey(oneDimensionalIndex))
                 {
@@ -256,7 +256,7 @@ namespace QuameVio.BubbleShooter
             foreach (KeyValuePair<int, SortedList<int, T>> item in m_grids)
             {
                 SortedList<int, T> grid = item.Value;
-                // note: This code does not catch the (col >= colCount || row >= rowCount) condition.
+                // note: The (col >= colCount || row >= rowCount) condition is checked above.
                 int oneDimensionalIndex = GetOneDimensionalIndex(col, row);
                 if (grid.ContainsKey(oneDimensionalIndex))
                 {
