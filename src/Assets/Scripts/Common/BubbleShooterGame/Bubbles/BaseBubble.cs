@@ -421,7 +421,6 @@ namespace QuameVio.BubbleShooter
                 yield break;
             }
             
-            DropEndEvent.Dispatch(this);
             DispatchDropEndEvent();
         }
 
