@@ -99,7 +99,12 @@ namespace QuameVio.Lannodex
         void ResetFtueManager()
         {
             if (m_curShownFtue != null)
+            {
+                bool canShowFtues = m_canShowFtues;
+                m_canShowFtues = false;
                 CloseCurFtue();
+                m_canShowFtues = canShowFtues;
+            }
             UnbindFrom(m_bubbleShooter);
             if (m_lannodexActualGame != null)
             {
@@ -652,6 +657,7 @@ namespace QuameVio.Lannodex
             m_startFtue = null;
             m_freezeFtue = null;
             m_superFullFtue = null;
+            m_superActivatedFtue = null;
             m_lowBubblesFtue = null;
             m_lowBubbleAmount = 0;
             m_turnFtues = new Dictionary<int, Ftue>();
