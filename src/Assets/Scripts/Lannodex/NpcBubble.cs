@@ -154,7 +154,7 @@ namespace QuameVio.Lannodex
                     centerNeighbors[i] = new VectorHex();
                 }
             }
-            Position.GetNeighborsNonAlloc(centerNeighbors);
+            nb.Position.GetNeighborsNonAlloc(centerNeighbors);
             for (int i = 0; i < centerNeighbors.Length; i++)
             {
                 IBubble bubble = board.GetCell(centerNeighbors[i], 0);
