@@ -290,7 +290,8 @@ public class PlacematNpcView : BaseView<IPlacematNpcViewModel>,
         IsGettingStored = true;
         ViewModel.IsWalking = false;
         Transform goToTransform = null;
-        if (m_mivilinDatabase.TryGetData(NpcTypeId, out tempMivilinData))
+        bool hasData = m_mivilinDatabase.TryGetData(NpcTypeId, out tempMivilinData);
+        if (hasData)
         {
             if (tempMivilinData.npcType == NpcType.DECORATION)
             {
@@ -318,11 +319,11 @@ public class PlacematNpcView : BaseView<IPlacematNpcViewModel>,
         seq.Append(transform.DOScale(0,.7f)
             .SetEase(Ease.InQuart)
             .OnComplete(() => {
-                goToTransform.DOPunchScale(new Vector3(.3f,.3f,.3f),.5f,5,1);
+                if (goToTransform != null) goToTransform.DOPunchScale(new Vector3(.3f,.3f,.3f),.5f,5,1);
                 
                 if(m_npcStoredAudioClip) AudioManager.instance.PlaySoundEffect(m_npcStoredAudioClip);
 
-                if (!string.IsNullOrEmpty(tempMivilinData.npcAnimationData.AssetBundleName))
+                if (hasData && !string.IsNullOrEmpty(tempMivilinData.npcAnimationData.AssetBundleName))
                 {
                     AssetBundleSystem.Instance.UnloadAssetBundleManagerIfLoaded(tempMivilinData.npcAnimationData.AssetBundleName);
                 }
