@@ -80,6 +80,7 @@ namespace QuameVio.Lannodex
         Vector2 m_originalScaleObjImageOne;
         Transform m_originalParentForObjImageOne;
         bool m_isMivilinItemCollected;
+        MissionBar m_mivilinBar;
         GameObject m_mivilinAnimObject;
         LannodexGameplayHud m_lannodexGameplayHUD;
         const string firstProgressBarKey = "MissionOne";
@@ -395,10 +396,12 @@ namespace QuameVio.Lannodex
 
         IEnumerator FlyToMissionProgressMeter(ItemProgress itemProgress, int objectiveIndex, bool first, bool last)
         {
-            m_isMivilinItemCollected = false;
+            bool isMivilinItem = false;
             string stringId = itemProgress.stringId;
             if (m_mivilinDatabase.NpcExists(stringId))
             {
+                isMivilinItem = true;
+                m_mivilinBar = (objectiveIndex == 0) ? m_mainBarOne : m_mainBarTwo;
                 m_isMivilinItemCollected = true;
                 stringId = "mivilinBubble";
             }
@@ -461,7 +464,7 @@ namespace QuameVio.Lannodex
             
             yield return null;
 
-            if (m_isMivilinItemCollected)
+            if (isMivilinItem)
             {
                 yield return new WaitForSeconds(2.0f);
                 StartMivilinUnlockAnimation();
@@ -474,13 +477,13 @@ namespace QuameVio.Lannodex
 
         void StartMivilinUnlockAnimation()
         {
-            m_originalParentForObjImageOne = m_mainBarOne.iconTransform.parent;
-            m_originalPosObjImageOne = m_mainBarOne.iconTransform.anchoredPosition;
-            m_originalScaleObjImageOne = m_mainBarOne.iconTransform.localScale;
+            m_originalParentForObjImageOne = m_mivilinBar.iconTransform.parent;
+            m_originalPosObjImageOne = m_mivilinBar.iconTransform.anchoredPosition;
+            m_originalScaleObjImageOne = m_mivilinBar.iconTransform.localScale;
             
-            m_mainBarOne.iconTransform.SetParent(transform);
-            m_mainBarOne.iconTransform.DOAnchorPosX(0.0f, 1.0f);
-            m_mainBarOne.iconTransform.DOScale(5.5f, 1.5f).OnComplete(HandleMivilinUnlockAnimationEnd);
+            m_mivilinBar.iconTransform.SetParent(transform);
+            m_mivilinBar.iconTransform.DOAnchorPosX(0.0f, 1.0f);
+            m_mivilinBar.iconTransform.DOScale(5.5f, 1.5f).OnComplete(HandleMivilinUnlockAnimationEnd);
    
             m_missionBarsGridObject.SetActive(false);
         }
@@ -497,11 +500,11 @@ namespace QuameVio.Lannodex
             if (m_isMivilinItemCollected)
             {
                 m_isMivilinItemCollected = false;
-                m_mainBarOne.iconTransform.DOKill();
+                m_mivilinBar.iconTransform.DOKill();
                 m_missionBarsGridObject.SetActive(true);
-                m_mainBarOne.iconTransform.SetParent(m_originalParentForObjImageOne);
-                m_mainBarOne.iconTransform.anchoredPosition = m_originalPosObjImageOne;
-                m_mainBarOne.iconTransform.localScale = m_originalScaleObjImageOne;
+                m_mivilinBar.iconTransform.SetParent(m_originalParentForObjImageOne);
+                m_mivilinBar.iconTransform.anchoredPosition = m_originalPosObjImageOne;
+                m_mivilinBar.iconTransform.localScale = m_originalScaleObjImageOne;
             }
             
         }
