@@ -74,7 +74,19 @@ namespace QuameVio.Lannodex
 
         private IEnumerator CreateMivilinViews()
         {
-            mivilinItems = new List<NpcItemView>();
+            if (mivilinItems != null)
+            {
+                for (int index = 0; index < mivilinItems.Count; index++)
+                {
+                    Destroy(mivilinItems[index].gameObject);
+                }
+
+                mivilinItems.Clear();
+            }
+            else
+            {
+                mivilinItems = new List<NpcItemView>();
+            }
 
             List<LannodexPaneViewModel.LannodexItemData> sortedLannodexList = GetSortedLannodexList(ViewModel.LannodexList);
 
