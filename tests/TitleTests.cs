@@ -209,7 +209,9 @@ namespace Lannodex.Tests
             Assert.True(AudioManager.instance.IsSoundEffectPlaying(id));
             Assert.Same(music, AudioManager.instance.GetActiveBackgroundMusic());
             AudioManager.instance.SetSoundEffectsVolume(0f);
+            Run("wait 3");
             AudioManager.instance.SetBackgroundMusicVolume(0.5f);
+            Assert.Equal(0.5f, AudioManager.instance.GetComponentsInChildren<AudioSource>().First(s => s.clip == music && s.isPlaying).volume, 3);
             Restart();
             Assert.Equal(0f, AudioManager.instance.sfxVolume);
             Assert.Equal(0.5f, AudioManager.instance.bgmVolume);

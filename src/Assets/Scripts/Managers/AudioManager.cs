@@ -177,6 +177,7 @@ public class AudioManager : MonoBehaviour
     private AudioSource activeBgm;
     private Coroutine fadeInCoroutine;
     private bool bgmTransitioningIn;
+    private float activeBgmConfigVolume = 1f;
 
     private HashSet<AudioSource> m_stoppingBgms;
     private HashSet<AudioSource> stoppingBgms
@@ -310,7 +311,11 @@ public class AudioManager : MonoBehaviour
         AudioClipConfiguration config;
         if (audioClipConfigurations.ContainsKey(audioClip))
         {
-            config = audioClipConfigurations[audioClip];
+            var stored = audioClipConfigurations[audioClip];
+            config = new AudioClipConfiguration();
+            config.stopBgm = stored.stopBgm;
+            config.isSting = stored.isSting;
+            config.channel = stored.channel;
         }
         else
         {
@@ -412,6 +417,7 @@ public class AudioManager : MonoBehaviour
             StartCoroutine(StopBackgroundMusic(activeBgm, 1f));
         }
         activeBgm = source;
+        activeBgmConfigVolume = config != null ? config.volume : 1f;
     }
 
     public void StopBackgroundMusic(float fadeDuration = 1f)
@@ -437,7 +443,7 @@ public class AudioManager : MonoBehaviour
         try
         {
             this.bgmVolume = volume;
-            if (!bgmTransitioningIn && activeBgm != null && activeBgm.gameObject != null) activeBgm.volume = volume * bgmVolume * (stingPlaying ? stingVolumeMultiplier : 1f);
+            if (!bgmTransitioningIn && activeBgm != null && activeBgm.gameObject != null) activeBgm.volume = activeBgmConfigVolume * bgmVolume * (stingPlaying ? stingVolumeMultiplier : 1f);
         }
         catch (Exception ex)
         {
