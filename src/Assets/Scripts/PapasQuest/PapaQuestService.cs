@@ -201,7 +201,7 @@ namespace QuameVio.Lannodex {
 
 			// remove the currently active quest and any ineligible quests
 			for (int index = eligibleQuests.Count - 1; index >= 0; index--) {
-				if (eligibleQuests [index].ID == saveService.playerData.activePapaQuestId) {
+				if (eligibleQuests [index].ID == saveService.playerData.activePapaQuestId || eligibleQuests [index].ID == FIRST_PAPAS_QUEST_KEY) {
 					eligibleQuests.RemoveAt (index);
 				} else {
 					// Get the current level
@@ -219,7 +219,7 @@ namespace QuameVio.Lannodex {
 				PapaQuestData firstQuest = GetPapaQuestData (FIRST_PAPAS_QUEST_KEY, specificCohort);
 				int userLevelIndex = saveService.playerData.highestLevelCompletedIndex + 2;
 				if (firstQuest != null && firstQuest.requiredLevel < userLevelIndex) {
-					DateTime utcNow = DateTime.SpecifyKind (DateTime.UtcNow, DateTimeKind.Unspecified);
+					DateTimeOffset utcNow = DateTimeOffset.UtcNow;
 					TimeSpan questDuration = new TimeSpan (firstQuest.durationDays, firstQuest.durationHours, 0, 0);
 					ActivePapaQuest active = new ActivePapaQuest (firstQuest.ID, specificCohort, (utcNow + questDuration));
                     Debug.Log(Time.frameCount + " Assigning new bonus mission an expiration date of " + active.expiration);
