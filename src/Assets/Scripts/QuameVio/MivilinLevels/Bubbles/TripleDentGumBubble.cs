@@ -18,6 +18,7 @@ namespace QuameVio.BubbleShooter
 
 		private Animator m_artAnimator;
 		private BubbleQueue m_bubbleQueue;
+		private bool m_inTransit;
 		
 		public void ResolveDependency(BubbleQueue bubbleQueue)
 		{
@@ -120,6 +121,7 @@ namespace QuameVio.BubbleShooter
 			{
 				float elapsedTime = 0.0f;
 				inTransitCount += 1;
+				m_inTransit = true;
 				Vector3 targetWorldPosition = m_bubbleQueue.GetPositionOfSpawnPoint(0);
 				if (alreadyInQueue > 0 && m_bubbleQueue.bubbles.Length > alreadyInQueue)
 				{
@@ -143,6 +145,7 @@ namespace QuameVio.BubbleShooter
 				if (targetWorldPosition == Vector3.zero)
 				{
 					LogIt.Error(this, "Could not find a target");
+					ReleaseTransit();
 					StartCoroutine(base.DropSequenceRoutine());
 					yield break;
 				}
@@ -170,6 +173,7 @@ namespace QuameVio.BubbleShooter
                     if (!gameObject.activeInHierarchy)
                     {
                         LogIt.Error(this, "Unexpected destruction!");
+                        ReleaseTransit();
                         yield break;
                     }
 				}
@@ -187,6 +191,7 @@ namespace QuameVio.BubbleShooter
 				if (!gameObject.activeInHierarchy)
 				{
 					LogIt.Error(this,"Unexpected destroy");
+					ReleaseTransit();
 					yield break;
 				}
 				
@@ -197,11 +202,12 @@ namespace QuameVio.BubbleShooter
                     if (!gameObject.activeInHierarchy)
                     {
                         LogIt.Error(this, "Unexpected destroy");
+                        ReleaseTransit();
                         yield break;
                     }
 				}
 				
-				inTransitCount -= 1;
+				ReleaseTransit();
 				if (inTransitCount <= 0 && m_bubbleQueue != null)
 				{
 					m_bubbleQueue.Reposition();
@@ -256,8 +262,18 @@ namespace QuameVio.BubbleShooter
 		
 		public override void OnDespawn()
 		{
+			ReleaseTransit();
 			m_bubbleQueue = null;
 			base.OnDespawn();
+		}
+
+		private void ReleaseTransit()
+		{
+			if (m_inTransit)
+			{
+				m_inTransit = false;
+				inTransitCount -= 1;
+			}
 		}
 	}
 }
