@@ -15,6 +15,7 @@ namespace QuameVio.Lannodex
             progress = original.progress;
             extentions = original.extentions;
             playerHasSeen = original.playerHasSeen;
+            paidToWin = original.paidToWin;
         }
 
         public ActivePapaQuest(string missionId, string cohort, DateTimeOffset aExpiration)
