@@ -168,7 +168,7 @@ public class PapaQuestPopup : ClosePopup
 		movementTarget.DOBlendableMoveBy(-Vector3.up * 3F, popupSpeed).SetEase(Ease.OutCirc).SetAutoKill();
 		movementTarget.DOBlendableMoveBy(Vector3.up * 3F, popupSpeed).SetEase(Ease.InCirc).SetDelay(popupSpeed).SetAutoKill();
 
-		movementTarget.DOBlendableMoveBy(movementTarget.position - transform.position, popupSpeed * 2f).SetAutoKill();
+		movementTarget.DOBlendableMoveBy(transform.position - movementTarget.position, popupSpeed * 2f).SetAutoKill();
 	}
 
 	private void TransitionOutComplete()

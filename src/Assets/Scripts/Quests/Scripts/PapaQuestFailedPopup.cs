@@ -172,7 +172,7 @@ public class PapaQuestFailedPopup : ClosePopup
         movementTarget.DOBlendableMoveBy(-Vector3.up*3f,popupSpeed).SetEase(Ease.OutCirc).SetAutoKill(true);
         movementTarget.DOBlendableMoveBy(Vector3.up*3f,popupSpeed).SetEase(Ease.InCirc).SetDelay(popupSpeed).SetAutoKill(true);
         // Moves back toward this popup's own position.
-        movementTarget.DOBlendableMoveBy(movementTarget.position - transform.position, popupSpeed * 2f).SetAutoKill(true);
+        movementTarget.DOBlendableMoveBy(transform.position - movementTarget.position, popupSpeed * 2f).SetAutoKill(true);
     }
 
     private void TransitionOutComplete()

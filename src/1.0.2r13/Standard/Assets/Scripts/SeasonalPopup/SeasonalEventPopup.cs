@@ -252,7 +252,7 @@ public class SeasonalEventPopup : ClosePopup
 			.SetAutoKill();
 
 		movementTarget
-			.DOBlendableMoveBy(movementTarget.position - this.transform.position, popupSpeed * 2)
+			.DOBlendableMoveBy(this.transform.position - movementTarget.position, popupSpeed * 2)
 			.SetAutoKill();
 	}
 
