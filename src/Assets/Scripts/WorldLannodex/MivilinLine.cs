@@ -75,8 +75,7 @@ namespace QuameVio.Lannodex
                 {
                     if (m_points != null && m_points.Length == value.Length)
                     {
-                        if (Mathf.Abs(m_points[0].x - value[0].x) > float.Epsilon ||
-                            Mathf.Abs(m_points[1].y - value[1].y) > float.Epsilon)
+                        if (PointsChanged(value))
                         {
                             m_points = value;
                             UpdateCaches();
@@ -112,6 +111,20 @@ namespace QuameVio.Lannodex
         {
             points = null;
             AddRemoveLineRenderer();
+        }
+
+        private bool PointsChanged(Vector3[] value)
+        {
+            for (int i = 0; i < value.Length; i++)
+            {
+                if (Mathf.Abs(m_points[i].x - value[i].x) > float.Epsilon ||
+                    Mathf.Abs(m_points[i].y - value[i].y) > float.Epsilon ||
+                    Mathf.Abs(m_points[i].z - value[i].z) > float.Epsilon)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         void UpdateCaches()
