@@ -58,6 +58,7 @@ namespace QuameVio.Lannodex
 
         void OnDisable()
         {
+            m_currentlyCentering = false;
             if (m_hudManager != null)
             {
                 m_hudManager.GoingToGameplayStarted -= HandleGoingToGameplayStarted;
