@@ -75,6 +75,17 @@ namespace Lannodex.Tests
             Assert.Equal("Smurfette", LannodexSaveService.Instance.playerData.missionNpcNotYetAwarded);
             Assert.Contains("Loading levelName Collection", m_log.ToString());
         }
+
+        [Fact]
+        public void TallyShowsTheDailyGiftBadge()
+        {
+            Play(-1);
+            LannodexSaveService.Instance.playerData.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-3);
+            Shoot(540, 1500);
+            Run("wait 8");
+            Assert.Contains("MissionTallyPopup(Clone)", Run("screen"));
+            Assert.NotNull(Host.Find("MissionTallyPopup(Clone)/m_alertBadgeObject"));
+        }
     
         /// <summary>A level from the map: its level info popup, then Play.</summary>
         LannodexBubbleShooter PlayFromTheMap(int levelIndex)

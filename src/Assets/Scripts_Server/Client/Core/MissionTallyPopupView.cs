@@ -144,6 +144,6 @@ public class MissionTallyPopupView : ClosePopup, IView<IMissionTallyPopupViewMod
 	            m_alertBadgeObject.SetActive(true);
 	        }
 	    }
-		m_alertBadgeObject.SetActive (PapaQuestService.instance.hasCompletedQuest);
+		m_alertBadgeObject.SetActive ((dailyGiveActive != null && dailyGiveActive.Value > 0) || PapaQuestService.instance.hasCompletedQuest);
 	}
 }
