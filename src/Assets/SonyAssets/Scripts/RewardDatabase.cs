@@ -208,7 +208,11 @@ public class RewardDatabase : ScriptableObject
         RewardDataVersion currData = null;
         foreach (RewardDataVersion model in versions)
         {
-            System.Version tempVer = new System.Version(model.version);
+            System.Version tempVer;
+            if (!System.Version.TryParse(model.version, out tempVer))
+            {
+                continue;
+            }
             if (tempVer > appVer)
             {
                 continue;
