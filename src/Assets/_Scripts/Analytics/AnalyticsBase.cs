@@ -311,7 +311,7 @@ namespace Sony
             }
 
             // priceAsInt looks like: 1.99 * 100 = 199 cents, or 199 <- int value
-            string priceAsInt = priceAsDecimal.ToString().Replace(".", string.Empty);
+            int priceAsInt = (int)Math.Round(priceAsDecimal * 100);
 
             // assemble into deltaDNA schema
             Transaction t = new Transaction(productId,
