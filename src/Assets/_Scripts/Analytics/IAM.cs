@@ -68,12 +68,14 @@ namespace Sony
             // is null because it's not the last requestor. However, able to show the IAM. So we need to kick ourselves
             // out of Checking state.
             // The onInAppMessageDismissed action should cause a snap back to menu regardless of win or lose
-            if (onInAppMessageDismissed != null)
-            {
-                onInAppMessageDismissed(InAppMessageStatus == IAMState.DISPLAYED);
-                onInAppMessageDismissed = null;
-            }
+            Action<bool> dismissed = onInAppMessageDismissed;
+            bool wasDisplayed = InAppMessageStatus == IAMState.DISPLAYED;
+            onInAppMessageDismissed = null;
             InAppMessageStatus = IAMState.IDLE;
+            if (dismissed != null)
+            {
+                dismissed(wasDisplayed);
+            }
         }
     }
 }
