@@ -141,6 +141,14 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void WeightOfANewLevelFollowsItsField()
+        {
+            LannodexLevelEditor editor = OpenEditor(null);
+            Run("click TuningTab", "type purpleWeight 3");
+            Assert.Equal(3f, editor.levelData.colorWeights.First(w => w.color == BubbleColorMask.Purple).weight);
+        }
+
+        [Fact]
         public void BoardToolsChangeTheBoardAndUndoRedoStepThroughThem()
         {
             LannodexLevelEditor editor = OpenEditor();

@@ -448,7 +448,8 @@ namespace QuameVio.BubbleShooter.LevelEditor
             int index = 0;
             foreach (var nu in colorAndWeights)
             {
-                newColorWeightPairs[index++] = new ColorWeightPair(nu.Key, nu.Value);
+                var existing = Array.FindLast(lData.colorWeights, cw => cw.color == nu.Key);
+                newColorWeightPairs[index++] = existing ?? new ColorWeightPair(nu.Key, nu.Value);
             }
 
             lData.colorWeights = newColorWeightPairs;
