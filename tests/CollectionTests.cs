@@ -576,6 +576,18 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void GoldenGiftBoxWithNoRewardInItsPoolEndsTheUnlock()
+        {
+            ReachMap(Returning(2));
+            Click("confirmButton");
+            PlayMakerFSM fsm = PlayMakerFSM.FsmList.Find(f => f.FsmName == "Npc Unlock Dialogue FSM");
+            fsm.FsmVariables.FindFsmString("unlockNPC").Value = "goldenGiftBox";
+            fsm.SendEvent("UnlockArbitraryNPC");
+            Run("wait 2");
+            Assert.NotEqual("Unlock", fsm.ActiveStateName);
+        }
+
+        [Fact]
         public void CharactersWalk()
         {
             ReachMap(Returning(2));

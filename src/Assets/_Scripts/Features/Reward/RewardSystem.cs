@@ -34,6 +34,10 @@ public static class RewardSystem
 		{
 			raffle.SetWeight(options[i], options[i].weight);
 		}
+		if (options.Count == 0)
+		{
+			return null;
+		}
 		RewardData rewardData = options[0];
 		if (options.Count > 1)
 		{
