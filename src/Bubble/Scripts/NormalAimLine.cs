@@ -86,8 +86,7 @@ namespace QuameVio.BubbleShooter
         }
         if (m_points != null && m_points.Length == value.Length)
         {
-          if (Mathf.Abs (m_points [0].x - value [0].x) > float.Epsilon ||
-            Mathf.Abs (m_points [1].y - value [1].y) > float.Epsilon)
+          if (PointsDiffer (m_points, value))
           {
             m_points = value;
             UpdateCaches ();
@@ -133,6 +132,20 @@ namespace QuameVio.BubbleShooter
     private AimLineCircle lastCircle
     {
       get { return aimLineCircles.Count <= 0 ? null : aimLineCircles [aimLineCircles.Count - 1]; }
+    }
+
+    private static bool PointsDiffer (Vector3[] a, Vector3[] b)
+    {
+      for (int i = 0; i < a.Length; i++)
+      {
+        if (Mathf.Abs (a [i].x - b [i].x) > float.Epsilon ||
+          Mathf.Abs (a [i].y - b [i].y) > float.Epsilon ||
+          Mathf.Abs (a [i].z - b [i].z) > float.Epsilon)
+        {
+          return true;
+        }
+      }
+      return false;
     }
 
     private void UpdateCaches ()
@@ -307,7 +320,7 @@ namespace QuameVio.BubbleShooter
         }
       }
 
-      while (firstCircle.distanceFromOrigin - distanceBetweenCircles >= 0f)
+      while (firstCircle != null && firstCircle.distanceFromOrigin - distanceBetweenCircles >= 0f)
       {
         var circle = GetCircle ();
         circle.distanceFromOrigin = firstCircle.distanceFromOrigin - distanceBetweenCircles;
