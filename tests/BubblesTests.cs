@@ -436,6 +436,15 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void FreeFloatingBubbleAtTheRightEdgeBesideAStuckOneEndsTheTurn()
+        {
+            LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, "B . . . . . . . . 100:G 100:G"));
+            Shoot(237, 1500);
+            Run("wait 3");
+            Assert.Empty(((MivilinBoard)shooter.Board).TurnLocks);
+        }
+
+        [Fact]
         public void FreeFloatingBubbleAtTheRightEdgeIsNotHeldByTheNextRowsFirstBubble()
         {
             LannodexBubbleShooter shooter = PlayGym(Level("PopBubbles", 9, "B", "B", "B . . . . . . . . . 100:G", "Y"));

@@ -116,7 +116,7 @@ namespace QuameVio.Lannodex
                 targetIndex = new VectorHex(
                     currentIndex.col - 1, Position.row, VectorHex.CoordinateSystem.odd_r
                 );
-                while(board.GetCell(targetIndex) != null) {
+                if(board.GetCell(targetIndex) != null) {
                     yield return new WaitForSeconds(liftSpeed);
                 }
                 if (board.GetCell(targetIndex) != null) {
