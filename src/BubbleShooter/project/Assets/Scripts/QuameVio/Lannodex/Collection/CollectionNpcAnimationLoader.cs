@@ -221,7 +221,13 @@ public class CollectionNpcAnimationLoader
                 else
                 {
                     LogIt.Error(this, "Could not load texture :" + npcAnimationData.AssetBundleTextureName + "for npc id :" + npcId);
+                    loadedCallback(null);
                 }
+            }
+            else
+            {
+                LogIt.Error(this, "No mivilin data found for npc id:" + npcId);
+                loadedCallback(null);
             }
 
         }
