@@ -479,6 +479,18 @@ namespace Lannodex.Tests
             Assert.Equal(1, Player.challengeCrownsAcquired);
         }
 
+        [Fact]
+        public void TheMapFetchesTheCrownsDuringARunningChallenge()
+        {
+            ReachMap(MaxPlayableLevel.MaxLevelNumber - 1, Quiet("none", p =>
+            {
+                ChallengeScores("heftys_past", ("ann", "Ann", 30), (p.playerId, "", 20));
+                ChallengeScores("heftys_live", (p.playerId, "", 20));
+            }));
+            Assert.True(Until("HeftysChallengeLeaderboardPopup"));
+            Assert.Equal(1, Player.challengeCrownsAcquired);
+        }
+
         // ---- rules ----
 
         [Fact]

@@ -252,7 +252,7 @@ namespace QuameVio.Lannodex
                     {
                         data.parsedStartTime = tempCalendarTime;
                     }
-                    else if (DateTime.TryParse(data.startDateTime, out tempCalendarTime))
+                    else if (DateTime.TryParse(data.startDateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out tempCalendarTime))
                     {
                         data.parsedStartTime = tempCalendarTime;
                     }
@@ -267,7 +267,7 @@ namespace QuameVio.Lannodex
                     {
                         data.parsedEndTime = tempCalendarTime;
                     }
-                    else if (DateTime.TryParse(data.endDateTime, out tempCalendarTime))
+                    else if (DateTime.TryParse(data.endDateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out tempCalendarTime))
                     {
                         data.parsedEndTime = tempCalendarTime;
                     }
@@ -384,7 +384,7 @@ namespace QuameVio.Lannodex
                             }
                             LogIt.Mukul("Found challenge which is active :" + data.ToString());
                             ActiveChallengeData.challengeData = data;
-                            return;
+                            break;
                         }
                     }
                 }
