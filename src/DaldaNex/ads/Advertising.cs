@@ -90,10 +90,11 @@ namespace Sony
             }
 
             var timeSinceInstall = DateTime.Now - SaveService.playerData.timeOfInstall;
-            if (timeSinceInstall.TotalHours < adDisplayRules.minHrsSinceInstallToView)
+            while (timeSinceInstall.TotalHours < adDisplayRules.minHrsSinceInstallToView)
             {
                 SonyLog.Log(this, "User has not had the game installed long enough for ads. Current install time: " + timeSinceInstall.TotalHours + ". Required install time: " + adDisplayRules.minHrsSinceInstallToView);
                 yield return new WaitForSeconds(1800);
+                timeSinceInstall = DateTime.Now - SaveService.playerData.timeOfInstall;
             }
             while(adDisplayRules.minimumLevel > SaveService.playerData.lastLevelCompleted)
             {
@@ -118,6 +119,7 @@ namespace Sony
                 {
                     SonyLog.Log(this, "Too many rewarded ad views for one day. Views: " + viewsToday+ ". Limit: " + adDisplayRules.sharedViewsPerDay + ".");
                     yield return new WaitForSeconds(1800);
+                    continue;
                 }
 
                 while (DateTimeOffset.Now < SaveService.playerData.rvLastViewTime.AddMinutes(adDisplayRules.sharedTimer))
@@ -201,6 +203,14 @@ namespace Sony
         public static bool IsVideoReadyAndAvailable(AdLocation location)
         {
             if (instance.rewardedAdState != AdLoadStatus.LOADED) return false;
+            if (location != AdLocation.COLLECTIONCOINS)
+            {
+                var playerData = instance.SaveService.playerData;
+                var viewsToday = playerData.rvLastViewTime.Date != DateTimeOffset.Now.Date ? 0 : playerData.rvViewsToday;
+                if (viewsToday >= instance.adDisplayRules.sharedViewsPerDay ||
+                    DateTimeOffset.Now < playerData.rvLastViewTime.AddMinutes(instance.adDisplayRules.sharedTimer))
+                    return false;
+            }
             
             switch (location)
             {
@@ -321,6 +331,8 @@ namespace Sony
                 SaveService.playerData.rvLastViewTimeCollection = DateTimeOffset.Now;
             else
             {
+                if (SaveService.playerData.rvLastViewTime.Date != DateTimeOffset.Now.Date)
+                    SaveService.playerData.rvViewsToday = 0;
                 SaveService.playerData.rvLastViewTime = DateTimeOffset.Now;
                 SaveService.playerData.rvViewsToday++;
             }
