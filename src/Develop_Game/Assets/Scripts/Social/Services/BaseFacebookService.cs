@@ -147,6 +147,7 @@ namespace QuameVio.Social
                     {
                         UserID = res.AccessToken.UserId;
                         GetUserName("me", HandleGetUserNameCallback);
+                        GetFirstLastName("me", HandleGetFirstAndLastNameCallback);
                         UpdateFriendsList();
                         if (this.LoginSuccessEvent != null)
                         {
