@@ -165,5 +165,6 @@ public class FacebookBadge : MonoBehaviour
 	private void OnDestroy()
 	{
 		m_isDestroyed = true;
+		SceneManager.sceneLoaded -= OnSceneLoaded;
 	}
 }
