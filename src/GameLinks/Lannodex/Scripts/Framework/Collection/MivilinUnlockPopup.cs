@@ -204,6 +204,7 @@ namespace QuameVio.Lannodex
                 if (npcAnimationData == null)
                 {
                     LogIt.Error(this, "null npcAnimationData");
+                    DispatchCloseEvent();
                     yield break;
                 }
 
@@ -217,6 +218,7 @@ namespace QuameVio.Lannodex
                     if (animRequest == null)
                     {
                         LogIt.Error("MivilinUnlockPopup", "null animRequest");
+                        DispatchCloseEvent();
                         yield break;
                     }
 
@@ -231,6 +233,7 @@ namespace QuameVio.Lannodex
                     if (animGraphicResourceRequest == null)
                     {
                         LogIt.Error(this, "null animGraphicResourceRequest");
+                        DispatchCloseEvent();
                         yield break;
                     }
 
