@@ -50,7 +50,7 @@ namespace QuameVio.BubbleShooter.LevelEditor {
                         : m_activeColorMask.ToString().ToUpper();
 
                     var index = 0;
-                    foreach (BubbleColorMask mask in BubbleColorMaskExtensions.GetValues()) {
+                    foreach (BubbleColorMask mask in colors) {
                         if (mask == m_activeColorMask) {
                             activeIndex = index;
                         }
