@@ -98,6 +98,10 @@ namespace Lannodex.Tests
             Run("click BluePaint", "rightclick GreenPaint", "tap " + Cell00 + " right");
             Assert.Equal("green", editor.inkSlots.slot2Image.sprite.name);
             Assert.Equal(BubbleColorMask.Green, At(editor, 0, 0).bubbleColorMask);
+            // a drag with the right button is one undo step
+            Run("tap " + Cell00, "press " + Cell00 + " right", "drag " + Cell00 + " right", "release " + Cell00 + " right");
+            editor.Undo();
+            Assert.Equal(BubbleColorMask.Blue, At(editor, 0, 0).bubbleColorMask);
         }
 
         [Fact]

@@ -70,7 +70,7 @@ namespace QuameVio.Lannodex.LevelEditor
 
             previousActivePaint1 = levelEditor.activePaint1;
 
-            if (needToTakeUndoSnapshot && !Input.GetMouseButton(0))
+            if (needToTakeUndoSnapshot && !Input.GetMouseButton(0) && !Input.GetMouseButton(1))
             {
                 needToTakeUndoSnapshot = false;
                 IUndo undo = levelEditor;
