@@ -84,6 +84,7 @@ namespace QuameVio.Lannodex
         public PapaQuestService m_papaQuestService;
         protected bool didJustQuit;
         protected bool didDeductLife;
+        private bool m_didDeductLifeOnPause;
         [SerializeField] IconDatabase m_iconDatabase;
         [SerializeField] BoosterDatabase m_boosterDatabase;
 
@@ -1712,6 +1713,7 @@ namespace QuameVio.Lannodex
                     {
                         bool removedHeart = heartService.RemoveHeart();
                         didDeductLife = true;
+                        m_didDeductLifeOnPause = true;
 
                         if (removedHeart == false)
                         {
@@ -1731,13 +1733,14 @@ namespace QuameVio.Lannodex
             }
             else //Resumed
             {
-                if (didDeductLife == true)
+                if (didDeductLife == true && m_didDeductLifeOnPause)
                 {
                     if (!heartService.isUnlimitedHeartsActive)
                     {
                         heartService.AddHeart();
                     }
                     didDeductLife = false;
+                    m_didDeductLifeOnPause = false;
 
                     if (isMinimapLevel)
                     {

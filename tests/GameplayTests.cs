@@ -274,6 +274,10 @@ namespace Lannodex.Tests
             Run("wait 1");
             Assert.Equal(before - 1, hearts.heartsRemaining);
             Assert.Contains("LosePopup(Clone)", Run("screen"));
+            // the app paused and resumed after the loss: the heart stays lost
+            Host.Pause(true);
+            Host.Pause(false);
+            Assert.Equal(before - 1, hearts.heartsRemaining);
         }
 
         [Fact]
