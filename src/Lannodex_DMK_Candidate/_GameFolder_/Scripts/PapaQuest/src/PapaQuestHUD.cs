@@ -175,6 +175,7 @@ namespace QuameVio.Lannodex
           if (m_isLastQuestPaidToWin)
           {
             PopQuestPopupIfReady(doneCallback);
+            return;
           }
         }
         DispatchInitCompleteEvent();
