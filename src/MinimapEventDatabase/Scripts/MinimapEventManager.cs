@@ -525,7 +525,7 @@ namespace QuameVio.MinimapEvent
 		private IEnumerator LoadFromCdnRoutine()
 		{
 			float retryWaitTime = 1;
-			while (m_minimapEventDatabase == null)
+			while (true)
 			{
 				// ** NONLOCAL **
 				var request = new CdnRequest(JSON_FILENAME, Priority.Normal);
