@@ -573,6 +573,12 @@ namespace Lannodex.Tests
             Run("wait 3");
             Assert.Contains("PlacematNpc-LilyMivilin", Screen());
             Assert.Contains("LilyMivilin", Player.unlockedNPCs);
+            // a second character from a reward box gets its own dialogue
+            fsm.FsmVariables.FindFsmString("unlockNPC").Value = "brainy";
+            fsm.FsmVariables.FindFsmString("unlockNPCDialog").Value = "FoundBrainy";
+            fsm.SendEvent("UnlockArbitraryNPC");
+            Run("wait 2");
+            Assert.Contains(m_log, l => l.Contains("Displaying cinematic dialogue line FoundBrainy_0"));
         }
 
         [Fact]

@@ -54,20 +54,21 @@ namespace QuameVio.Lannodex
                 }
 			} else {
 
-                if ( string.IsNullOrEmpty( m_forcedDialogueId ) ) {
-                    m_forcedDialogueId = collectionController.NpcUnlockDialogueFSM.FsmVariables.FindFsmString( "unlockNPCDialog" ).Value;
+                string dialogueId = m_forcedDialogueId;
+                if ( string.IsNullOrEmpty( dialogueId ) ) {
+                    dialogueId = collectionController.NpcUnlockDialogueFSM.FsmVariables.FindFsmString( "unlockNPCDialog" ).Value;
                 }
 
-                if ( string.IsNullOrEmpty( m_forcedDialogueId ) ) {
+                if ( string.IsNullOrEmpty( dialogueId ) ) {
                     LogIt.Error( "DoDialogueAction", "You have selected to force a dialog to happen but the dialog id is either null or empty." );
                     Finish();
                     return;
                 }
 
-                cData = cinematicDatabase.GetCinematicData( m_forcedDialogueId );
+                cData = cinematicDatabase.GetCinematicData( dialogueId );
 
                 if ( cData == null ) {
-                    LogIt.Error( "DoDialogueAction", "null cData for m_forcedDialogueId " + m_forcedDialogueId );
+                    LogIt.Error( "DoDialogueAction", "null cData for m_forcedDialogueId " + dialogueId );
                 }
 			}
 
