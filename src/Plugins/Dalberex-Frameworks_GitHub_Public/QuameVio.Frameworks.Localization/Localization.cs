@@ -561,7 +561,7 @@ namespace QuameVio.Frameworks.Localization
                         {
                             LogIt.Error(CSV_FILENAME_GAME, "Culture name does not have a length of five. It has a length of " + cultureInfo.Name.Length);
                         }
-                        else if (cultureInfo.Name == "es_MX" || cultureInfo.Name.ToLower() == "es_mx")
+                        else if (cultureInfo.Name.ToLower() == "es-mx" || cultureInfo.Name.ToLower() == "es_mx")
                         {
                             newLanguage = Language.LATAM.ToString();
                         }
