@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using UnityEngine;
 using QuameVio.Game;
 using UnityEngine.Networking;
@@ -113,7 +114,7 @@ namespace QuameVio.MinimapEvent
                 if (time == null)
                 {
                     DateTime parsedTime;
-                    if (DateTime.TryParse(startDateTime, out parsedTime))
+                    if (DateTime.TryParse(startDateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedTime))
                     {
                         m_parsedStartTime = parsedTime;
                     }
@@ -131,7 +132,7 @@ namespace QuameVio.MinimapEvent
                 if (time == null)
                 {
                     DateTime parsedTime;
-                    if (DateTime.TryParse(endDateTime, out parsedTime))
+                    if (DateTime.TryParse(endDateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedTime))
                     {
                         m_parsedEndTime = parsedTime;
                     }
@@ -165,7 +166,7 @@ namespace QuameVio.MinimapEvent
             this.startDateTime = toDeepCopy.startDateTime;
             this.endDateTime = toDeepCopy.endDateTime;
 
-            toDeepCopy.levelsFileList.CopyTo(this.levelsFileList, 0);
+            this.levelsFileList = (string[])toDeepCopy.levelsFileList.Clone();
 
             this.hoursBeforeComingSoon = toDeepCopy.hoursBeforeComingSoon;
 
