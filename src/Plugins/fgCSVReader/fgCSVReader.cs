@@ -76,7 +76,7 @@ public class fgCSVReader
 					{
 						// Line end
 						line_reader(line_index++, line);
-						line.Clear();
+						line = new List<string>();
 					}
 				}
 			}
