@@ -5,6 +5,9 @@ namespace UnityEngine
 {
     public static class Debug
     {
+        // This player is a release build.
+        public static bool isDebugBuild { get { return false; } }
+
         public static void Log(object message) { StandIn.Host.WriteLog(Text(message)); }
         public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { StandIn.Host.WriteLog("Warning: " + Text(message)); }

@@ -12,6 +12,17 @@ public class DestroyIfNotCheatBuild : MonoBehaviour
 	#region MonoBehaviour Methods
 	private void Awake()
 	{
+#if UNITY_EDITOR
+		if ( m_dontDestroyInEditor )
+		{
+			return;
+		}
+#else
+		if ( Debug.isDebugBuild )
+		{
+			return;
+		}
+#endif
 		Destroy( gameObject );
 	}
 
