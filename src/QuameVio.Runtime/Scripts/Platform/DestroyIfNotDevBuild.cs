@@ -6,7 +6,8 @@ public class DestroyIfNotDevBuild : MonoBehaviour
 	#region MonoBehaviour Methods
 	private void Awake()
 	{
-		Destroy( gameObject );
+		if ( !Debug.isDebugBuild )
+			Destroy( gameObject );
 	}
 
 	#endregion MonoBehaviour Methods
