@@ -259,6 +259,21 @@ namespace Lannodex.Tests
             Assert.False(Array.Find(Player.placematPositions.npcs, n => n.npcId == "PapaMivilin").HasCoinBag);
         }
 
+        [Fact]
+        public void CoinBagsShowWithMoreBagsThanTheMaximum()
+        {
+            ReachMap(Returning(2, p =>
+            {
+                var npcs = new List<NpcPlacematData>(p.placematPositions.npcs);
+                for (int i = 0; i < npcs.Count; i++) { var n = npcs[i]; n.HasCoinBag = true; n.CoinsInBag = 5; npcs[i] = n; }
+                for (int i = 0; i < 11; i++)
+                    npcs.Add(new NpcPlacematData("hefty-" + i, "hefty", "INVENTORY", new int2(0)) { HasCoinBag = true, CoinsInBag = 5 });
+                p.placematPositions.npcs = npcs.ToArray();
+            }));
+            Click("confirmButton");
+            Assert.Contains("CoinBag(Clone)", Screen());
+        }
+
         static void AddToInventory(LannodexPlayerData p, string npcId)
         {
             var npcs = new List<NpcPlacematData>(p.placematPositions.npcs);

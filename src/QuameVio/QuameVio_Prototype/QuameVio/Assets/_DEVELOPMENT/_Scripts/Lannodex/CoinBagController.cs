@@ -711,7 +711,7 @@ namespace QuameVio.Lannodex
 
             // pick random npcs to display coin bags on
             SwrveHelper.Shuffle(placematData.npcs);
-            if (placematData.npcs != null)
+            if (placematData.npcs != null && coinBagCoinCounts != null)
             {
                 for (int i = 0; i < coinBagCoinCounts.Count; i++)
                 {
