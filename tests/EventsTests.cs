@@ -258,6 +258,22 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void UnseenSeasonalEventThatEndedUnfinishedOnlyFails()
+        {
+            ReachMap(5, Quiet("seasonal", p =>
+            {
+                p.seasonalEventsPlayed.AddRange(new[] { "winter_past", "winter_live" });
+                p.activeSeasonalEventId = "winter_past";
+                p.activeSeasonalEventCohortName = "CONTROL";
+                p.activeSeasonalEventProgress = 1;
+                p.discontinuedBoostersCreditGiven = true;
+            }));
+            Assert.Equal("SeasonalEventFailedPopup", Popup());
+            Dismiss();
+            Assert.True(Until("PapaQuestPopup"));
+        }
+
+        [Fact]
         public void UnlimitedHeartsEventShowsItsPopupOncePerEventAndTheInfiniteHud()
         {
             // the build's CDN has no live unlimited-hearts event (it would make every life free): this test serves one

@@ -241,6 +241,7 @@ namespace QuameVio.Lannodex
                 if (ActiveSeasonalEvent.timeRemaining.Value.TotalSeconds <= 0 && PopupService.activePopup == null)
                 {
                     PopSeasonalEventFailedPopup();
+                    return;
                 }
             }
 
