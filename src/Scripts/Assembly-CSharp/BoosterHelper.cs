@@ -290,8 +290,11 @@ namespace QuameVio.Lannodex
 
             m_currentBuyBoosterPopup.CancelEvent -= HandleCancelBuyBooster;
             m_currentBuyBoosterPopup.ConfirmEvent -= HandleConfirmBuyBooster;
-            rewardedVideoAttachment.onVideoWatched -= HandleConfirmBoosterAwarded;
-            rewardedVideoAttachment.Detach();
+            if (rewardedVideoAttachment != null)
+            {
+                rewardedVideoAttachment.onVideoWatched -= HandleConfirmBoosterAwarded;
+                rewardedVideoAttachment.Detach();
+            }
             popupService.ClosePopup(m_currentBuyBoosterPopup);
         }
 

@@ -534,8 +534,11 @@ namespace QuameVio.Lannodex
             m_currentBuyBoosterPopup.CancelEvent -= HandleCancelBuyBooster;
             m_currentBuyBoosterPopup.ConfirmEvent -= HandleConfirmBuyBooster;
 
-            rewardedVideoAttachment.onVideoWatched -= HandleRewardedVideoWatched;
-            rewardedVideoAttachment.Detach();
+            if (rewardedVideoAttachment != null)
+            {
+                rewardedVideoAttachment.onVideoWatched -= HandleRewardedVideoWatched;
+                rewardedVideoAttachment.Detach();
+            }
 
             popupService.ClosePopup(m_currentBuyBoosterPopup);
         }

@@ -878,8 +878,11 @@ namespace QuameVio.Lannodex
             popup.prettyHeartTimerDelegate = null;
 
             // Detach rewarded video attachment
-            rewardedVideoAttachment.onVideoWatched -= HandleRewardedVideoWatched;
-            rewardedVideoAttachment.Detach();
+            if (rewardedVideoAttachment != null)
+            {
+                rewardedVideoAttachment.onVideoWatched -= HandleRewardedVideoWatched;
+                rewardedVideoAttachment.Detach();
+            }
 
             m_popupService.ClosePopup(popup);
         }
