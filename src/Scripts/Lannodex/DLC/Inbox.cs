@@ -111,6 +111,8 @@ namespace QuameVio.Lannodex
             if (!result.ResultDictionary.TryGetValue("data", out resultsObject))
             {
                 // no requests
+                if (callback != null)
+                    callback();
                 return;
             }
 
@@ -118,6 +120,8 @@ namespace QuameVio.Lannodex
             if (results == null)
             {
                 // invalid type
+                if (callback != null)
+                    callback();
                 return;
             }
 
