@@ -639,7 +639,7 @@ namespace QuameVio.BubbleShooter
 
         static Offset<FlatBuffers.MivilinLevelData> CreateLannodexData(ILevelData level, FlatBufferBuilder builder)
         {
-            if(level == null)
+            if(level == null || level.LannodexData == null)
             {
                 FlatBuffers.MivilinLevelData.StartMivilinLevelData(builder);
                 return FlatBuffers.MivilinLevelData.EndMivilinLevelData(builder);
