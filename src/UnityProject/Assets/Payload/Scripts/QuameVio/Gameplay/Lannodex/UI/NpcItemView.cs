@@ -98,6 +98,9 @@ namespace QuameVio.Lannodex
             {
                 LockItem();
             }
+
+            if (m_npcGraphicController != null)
+                LoadedCallback(m_npcGraphicController);
         }
 
         void UpdateQuantity()
