@@ -312,6 +312,22 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void CharacterAtTheGridEdgeStaysOnTheGrid()
+        {
+            ReachMap(Returning(4, p =>
+            {
+                var npcs = new List<NpcPlacematData>(p.placematPositions.npcs);
+                npcs.Add(new NpcPlacematData("hefty", "hefty", "villageLocation", new int2(39, 27)));
+                p.placematPositions.npcs = npcs.ToArray();
+                p.unlockedNPCs.Add("hefty");
+                p.placematPositions.TileSpacesHaveBeenAssigned = true;
+                QuameVio.BubbleShooter.InputLocker.allowedInputs = QuameVio.BubbleShooter.InputLocker.Inputs.PLAY_LEVEL;   // no walking
+            }));
+            QuameVio.BubbleShooter.InputLocker.Reset();
+            Assert.Equal(new int2(38, 26), Placed("hefty").tilePosition);
+        }
+
+        [Fact]
         public void MissionGoalPopupAndPane()
         {
             ReachMap(Returning(2));

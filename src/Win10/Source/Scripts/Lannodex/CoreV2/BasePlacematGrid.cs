@@ -95,12 +95,12 @@ namespace QuameVio.Lannodex
 			yDif = Mathf.Max(yDif, testPosition.y);
 			var maxDif = Mathf.Max(xDif, yDif);
 
-			var maxIteration = Mathf.Clamp(maxDif * maxDif, 0, int.MaxValue);
+			var maxIteration = Mathf.Clamp((2 * maxDif + 1) * (2 * maxDif + 1), 0, int.MaxValue);
 			for (var index = 0; index < maxIteration; index++)
 			{
 				var positionOnSpiral = testPosition.GetSpiralIndex(index);
 
-				if (positionOnSpiral.x < 0 || positionOnSpiral.x >= gridSize.x || positionOnSpiral.y < 0 || positionOnSpiral.y >= gridSize.y)
+				if (positionOnSpiral.x < 0 || positionOnSpiral.x > gridSize.x - tileSize.x || positionOnSpiral.y < 0 || positionOnSpiral.y > gridSize.y - tileSize.y)
 				{
 					continue;
 				}
