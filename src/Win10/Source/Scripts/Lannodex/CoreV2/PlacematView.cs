@@ -215,7 +215,7 @@ namespace QuameVio.Lannodex
 				PlacematNpcView npcView;
 				if (m_placematNpcViews.TryGetValue(npcViewModel, out npcView))
 				{
-					if (npcView == null || !npcView.gameObject.activeInHierarchy)
+					if (npcView == null)
 					{
 						LogIt.Error(this, "RemoveOldNpcViews received a null or destroyed npcView.");
 					}
