@@ -410,6 +410,24 @@ namespace Lannodex.Tests
         }
 
         [Fact]
+        public void DecorationTabUnlockedSinceLastOpenShowsNoLockTip()
+        {
+            ReachMap(Returning(2, p => p.shopFTUEPopupShown = true));
+            Click("confirmButton");
+            Click("m_decorationsTabButton");
+            Click("DecorationTab-forestLocation");
+            GameObject tip = Host.Find("ToolTipService/DecorationTabLockedText(Clone)");
+            Assert.NotNull(tip); // locked: its tool tip
+            tip.SetActive(false);
+            Click("m_lannodexTabButton");
+            Player.highestLevelCompletedIndex = 3;   // forest unlocks
+            Click("m_decorationsTabButton");
+            Click("DecorationTab-forestLocation");
+            Assert.Null(Host.Find("ToolTipService/DecorationTabLockedText(Clone)"));
+            Assert.NotNull(Host.Find("DecorationTab-forestLocation/Active"));
+        }
+
+        [Fact]
         public void TooFewCoinsForDecorationOpensCoinStore()
         {
             ReachMap(Returning(2, p =>

@@ -240,6 +240,7 @@ namespace QuameVio.Lannodex
 				CollectionLocationData? tempLocationData = CollectionLocationDatabase.Instance.GetLocationData(tempLocationDecorationUiObject.locationId);
 				bool tempIsLocationUnlocked = ViewModel.IsLocationUnlocked(tempLocationDecorationUiObject.locationId);
 
+				tempLocationDecorationUiObject.tabButton.onClick.RemoveAllListeners();
 				int tabIndex = n;
 				if (tempIsLocationUnlocked)
 				{
