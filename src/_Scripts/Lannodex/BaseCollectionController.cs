@@ -223,11 +223,13 @@ namespace QuameVio.Lannodex
 			if (npcIds == null || npcIds.Count <= 0)
 			{
 				LogIt.Error(this, "npcids list is empty");
+				return;
 			}
 
 			if (textures == null || textures.Count <= 0)
 			{
 				LogIt.Error(this, "textures list is empty");
+				return;
 			}
 
             string commonTexturePath = string.Empty;
@@ -269,6 +271,7 @@ namespace QuameVio.Lannodex
 			if (commonTexture == null)
 			{
 				LogIt.Error(this, "Could not find common texture at path:" + commonTexturePath);
+				return;
 			}
 
 			//Load atlas file
@@ -280,6 +283,7 @@ namespace QuameVio.Lannodex
 			if (atlasDataTextAsset == null)
 			{
 				LogIt.Error(this, "Could not find atlas data at path:" + atlasFilePath);
+				return;
 			}
 
 			//Load Skeleton file
@@ -291,6 +295,7 @@ namespace QuameVio.Lannodex
 			if (skeletonDataTextAsset == null)
 			{
 				LogIt.Error(this, "Could not find skeleton data at path:" + skeletonJsonPath);
+				return;
 			}
 
 			LannodexSpineBuilder.Instance.CreateSkeletonDataForMultipleNpcs(npcIds, atlasDataTextAsset, skeletonDataTextAsset, textures.ToArray());
