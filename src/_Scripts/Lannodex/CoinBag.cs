@@ -57,6 +57,9 @@ namespace QuameVio.Lannodex
 
 		private void AnimateCoinBagCountText()
 		{
+			if (m_coinBagCountText == null)
+				return;
+
 			m_coinBagCountText.text = "+" + coinCount;
 
 			m_coinBagCountText.rectTransform.DOAnchorPosY(150f, 3f);
