@@ -105,6 +105,8 @@ namespace Lannodex.Start
             Make.Object("LannodexSpineBuilder", services.transform, typeof(LannodexSpineBuilder));
             Make.Object("TransactionalManager", services.transform, typeof(TransactionalManager));
             Make.Object("CoroutineRunner", services.transform, typeof(CoroutineRunner));
+            GameObject video = Make.Object("RewardedVideoAttachment", services.transform, typeof(RewardedVideoAttachment));
+            Make.Set(video.GetComponent<RewardedVideoAttachment>(), "defaultParent", services.transform);
             var toolTips = Make.Object("ToolTipService", services.transform, typeof(RectTransform)).AddComponent<QuameVio.ToolTips.ToolTipService>();
             Make.Set(toolTips, "m_toolTipPrefabs", new System.Collections.Generic.List<QuameVio.ToolTips.ToolTipBase> { Resources.Load<QuameVio.ToolTips.ToolTipText>("Collection/MaxMivilinText"), Resources.Load<QuameVio.ToolTips.ToolTipText>("Collection/DecorationTabLockedText") });
 

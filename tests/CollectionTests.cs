@@ -119,6 +119,8 @@ namespace Lannodex.Tests
             Click("m_playButton");
             Assert.Contains("NoHeartsPopup", Screen());
             Assert.DoesNotContain("[LoadingScreenLoader] Loading levelName LannodexGameplay", m_log);
+            Click("NoHeartsPopup(Clone)/closeButton");
+            Assert.DoesNotContain("NoHeartsPopup", Screen());
         }
 
         [Fact]
