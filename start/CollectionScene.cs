@@ -1,7 +1,7 @@
 // The "Collection" scene (the collection map): what the Editor's scene held. The services and databases, the
 // background and placemat, the HUD, the panes, the coin bags, the collection controller and its two PlayMaker FSMs
 // ("FSM" and "Npc Unlock Dialogue FSM", each with CollectionFsmReferences), graphs built from the game's own
-// collection actions in the order the code implies (jobs-meta.md §3). Its popups: CollectionPopups.
+// collection actions in the order the code implies. Its popups: CollectionPopups.
 using System;
 using HutongGames.PlayMaker;
 using QuameVio.BubbleShooter;
@@ -324,7 +324,7 @@ namespace Lannodex.Start
             return action;
         }
 
-        /// <summary>The main "FSM": start-up steps, one state each, FINISHED (or yes/no) to the next (jobs-meta.md §3).</summary>
+        /// <summary>The main "FSM": start-up steps, one state each, FINISHED (or yes/no) to the next.</summary>
         static void BuildMainGraph(PlayMakerFSM fsm)
         {
             fsm.FsmVariables.Add(new FsmString("unlockNPCDialog"));

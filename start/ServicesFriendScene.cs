@@ -1,4 +1,4 @@
-// The "CollectionFriend" scene (issue 8): a friend's village, read only, reached from the leaderboard's friend info.
+// The "CollectionFriend" scene: a friend's village, read only, reached from the leaderboard's friend info.
 // CollectionFriendController loads the friend's record from the game's server and shows its location's background and
 // its characters on a placemat (as on the map, without picking up or storing); Back returns to the map.
 using QuameVio.Lannodex;

@@ -1,4 +1,4 @@
-// The services' popups (issue 8: lives, coins, store, Facebook, friends, support), as the PopupService prefab held
+// The services' popups (lives, coins, store, Facebook, friends, support), as the PopupService prefab held
 // them: the coin store with its three layouts of six packs, the purchase results, the Facebook reward, the heart
 // refill, the mailbox and send-lives lists, the friends' leaderboard and a friend's info. Registered after the map's own list, so a key here replaces a plain entry.
 using System;

@@ -1,4 +1,4 @@
-// The services' objects in the scenes (issue 8), added by one hook line in each scene's builder: on the collection
+// The services' objects in the scenes, added by one hook line in each scene's builder: on the collection
 // map the free-coins video button (RewardedAdFreeCoins) beside the rewards sequence it pops, the live-ops sale buttons
 // (IamSaleButton, IamLocationSaleButton), the friends' leaderboard button and the help center (ZDKUI); on the title the Facebook button's label and gift
 // (FacebookShareButton).

@@ -1,4 +1,4 @@
-// Lives, coins, store and purchases, ads, deep links, Facebook and support (issue 8): one test a job through the
+// Lives, coins, store and purchases, ads, deep links, Facebook and support: one test a job through the
 // start's commands on the collection map, then the rules they rest on.
 using System;
 using System.Collections.Generic;
@@ -84,8 +84,8 @@ namespace Lannodex.Tests
             Assert.Empty(StandInStore.ConfirmedTransactions);
         }
 
-        /// <summary>A paid purchase the verification refuses gives nothing and stays unconfirmed; the next one still goes through
-        /// (S2): paid and verified, it adds its coins once.</summary>
+        /// <summary>A paid purchase the verification refuses gives nothing and stays unconfirmed; the next one still goes through:
+        /// paid and verified, it adds its coins once.</summary>
         [Fact]
         public void PurchaseRefusedUnverifiedThenNextPurchasePaidAndVerifiedAddsCoinsOnce()
         {
@@ -242,7 +242,7 @@ namespace Lannodex.Tests
         // ---- deep links ----
 
         /// <summary>Each link form: coins, boosters, a rewards bundle, the shop, the settings, the support mail, and an offer bought through the store with the
-        /// registered SKU prefix (S24), its saved reward cleared once delivered (S22); unpaid it gives nothing.</summary>
+        /// registered SKU prefix, its saved reward cleared once delivered; unpaid it gives nothing.</summary>
         [Fact]
         public void DeepLinkForms()
         {
@@ -546,7 +546,7 @@ namespace Lannodex.Tests
         }
 
         /// <summary>Once per friend per day: a friend just sent a life is not offered again, and a second life from a friend
-        /// whose life was accepted today stays out of the mailbox (S21: kept and checked by the friend's id).</summary>
+        /// whose life was accepted today stays out of the mailbox (kept and checked by the friend's id).</summary>
         [Fact]
         public void LivesOncePerFriendPerDay()
         {

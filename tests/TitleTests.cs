@@ -1,4 +1,4 @@
-// The title's jobs from the start's boot (issue 3): the title and its Play button after a cloud sync, the age gate, the
+// The title's jobs from the start's boot: the title and its Play button after a cloud sync, the age gate, the
 // local save and the cloud record across a restart, Play's scene for new and returning players, the title without a
 // server, the refused signature, the merge rules, remote constants, CDN localization, the exit popup.
 using System;
