@@ -45,10 +45,9 @@ namespace Lannodex.Start
             });
             foreach (string toolTip in new[] { "MaxMivilinText", "DecorationTabLockedText", "Text" })   // "Text": the minimap's locked level
             {
-                string name = toolTip;
-                StandIn.Host.RegisterPrefab("Collection/" + name, () =>
+                StandIn.Host.RegisterPrefab("Collection/" + toolTip, () =>
                 {
-                    GameObject go = Make.Object(name, null, typeof(RectTransform), typeof(QuameVio.ToolTips.ToolTipText));
+                    GameObject go = Make.Object(toolTip, null, typeof(RectTransform), typeof(QuameVio.ToolTips.ToolTipText));
                     go.GetComponent<QuameVio.ToolTips.ToolTipText>().toolTipText = Make.Object("Text", go.transform, typeof(RectTransform), typeof(Text), typeof(QuameVio.Frameworks.Localization.TextWithFieldLocalizer)).GetComponent<QuameVio.Frameworks.Localization.TextWithFieldLocalizer>();
                     return go;
                 });

@@ -20,10 +20,9 @@ namespace Lannodex.Start
             Host.RegisterPrefab(ShooterPath, BuildShooter);
             foreach (string boss in new[] { "Gargamel", "Azrael", "Monty" })
             {
-                string name = boss;
-                Host.RegisterPrefab("BossAnims/" + name, () =>
+                Host.RegisterPrefab("BossAnims/" + boss, () =>
                 {
-                    GameObject go = Make.Object(name, null, typeof(MeshRenderer));
+                    GameObject go = Make.Object(boss, null, typeof(MeshRenderer));
                     BossAnimationController anim = go.AddComponent<BossAnimationController>();
                     Make.Set(anim, "m_bossAnimator", Make.Object("BossAnimator", go.transform, typeof(Animator)).GetComponent<Animator>());
                     Make.Set(anim, "m_renderer", go.GetComponent<MeshRenderer>());

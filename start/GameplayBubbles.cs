@@ -77,8 +77,7 @@ namespace Lannodex.Start
             GameplayBoss.Register();
             foreach (var (type, bubble) in Types)
             {
-                Type b = bubble;
-                Host.RegisterPrefab(Prefabs + b.Name, () => Build(b));
+                Host.RegisterPrefab(Prefabs + bubble.Name, () => Build(bubble));
             }
         }
 

@@ -118,7 +118,7 @@ namespace Lannodex.Start
             GameObject go = BuildBubble(name, type);
             GameObject art = Make.Object(name + "Art", null, typeof(SpriteRenderer), typeof(BasePoolable));
             art.GetComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("BubbleArt/" + name);
-            Make.Set((BaseBubble)go.GetComponent<BaseBubble>(), "m_bubbleArtPrefab", art);
+            Make.Set(go.GetComponent<BaseBubble>(), "m_bubbleArtPrefab", art);
             return go;
         }
 

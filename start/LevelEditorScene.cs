@@ -41,8 +41,7 @@ namespace Lannodex.Start
         {
             foreach (var (type, bubble) in EditorBubbles)
             {
-                Type bubbleType = bubble;
-                Host.RegisterPrefab(BubblePath(bubbleType), () => Bubble(bubbleType));
+                Host.RegisterPrefab(BubblePath(bubble), () => Bubble(bubble));
             }
             foreach (var (type, bubble) in EditorBubbles)
                 RegisterArt(bubble.Name);

@@ -43,8 +43,7 @@ namespace UnityEngine
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {
-            Transform p = parent;
-            if (p == m_parent)
+            if (parent == m_parent)
             {
                 return;
             }
@@ -52,12 +51,12 @@ namespace UnityEngine
             Quaternion worldRot = rotation;
             Vector3 worldScale = LossyScale;
             bool wasActive = gameObject.activeInHierarchy;
-            AttachRaw(p);
+            AttachRaw(parent);
             if (worldPositionStays)
             {
                 position = worldPos;
                 rotation = worldRot;
-                Vector3 ps = p == null ? Vector3.one : p.LossyScale;
+                Vector3 ps = parent == null ? Vector3.one : parent.LossyScale;
                 m_localScale = new Vector3(Div(worldScale.x, ps.x), Div(worldScale.y, ps.y), Div(worldScale.z, ps.z));
             }
             bool isActive = gameObject.activeInHierarchy;

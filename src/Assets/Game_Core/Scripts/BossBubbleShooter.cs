@@ -62,7 +62,7 @@ namespace QuameVio.Lannodex
             m_counterAttacksLeft = new int[m_counterAttacks.Length];
             for (int i = 0; i < m_counterAttacks.Length; i++)
             {
-                m_counterAttacksLeft[i] = m_counterAttacks[i].enabled ? Mathf.Max(1, (int)m_counterAttacks[i].numberOfAttacks) : 0;
+                m_counterAttacksLeft[i] = m_counterAttacks[i].enabled ? Mathf.Max(1, m_counterAttacks[i].numberOfAttacks) : 0;
             }
         }
 
