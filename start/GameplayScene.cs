@@ -160,7 +160,7 @@ namespace Lannodex.Start
             database.name = "BubbleDatabase";
             Make.Set(database, "m_bubbles", new[]
             {
-                new BubbleDatabase.BubbleTypePrefabPair { bubbleType = 1, prefab = Resources.Load<GameObject>(Prefabs + "ColoredBubble") },
+                new BubbleDatabase.BubbleTypePrefabPair { bubbleType = BubbleTypes.Regular, prefab = Resources.Load<GameObject>(Prefabs + "ColoredBubble") },
                 new BubbleDatabase.BubbleTypePrefabPair { bubbleType = 2, prefab = Resources.Load<GameObject>(Prefabs + "ItemBubble") },
                 new BubbleDatabase.BubbleTypePrefabPair { bubbleType = 33, prefab = Resources.Load<GameObject>(Prefabs + "NpcBubble") },
             }.Concat(GameplayBubbles.Entries()).ToArray());
@@ -297,7 +297,7 @@ namespace Lannodex.Start
             GameObject go = Make.Object("LannodexActualGame");
             LannodexActualGame game = go.AddComponent<LannodexActualGame>();
             Make.Set(game, "bubbleShooterPrefab", Resources.Load<GameObject>(Prefabs + "LannodexBubbleShooter").GetComponent<LannodexBubbleShooter>());
-            Make.Set(game, "m_collectionSceneName", "Collection");
+            Make.Set(game, "m_collectionSceneName", CollectionScene.Name);
             Make.Set(game, "m_boosterDatabase", Database<BoosterDatabase>());
             Make.Set(game, "m_iconDatabase", Database<IconDatabase>());
             GameplayBoss.Wire(game);

@@ -20,7 +20,7 @@ namespace Lannodex.Start
                 LannodexTestGame game = go.AddComponent<LannodexTestGame>();
                 Make.Set(game, "bubbleShooterPrefab", Resources.Load<GameObject>("Prefabs/Gameplay/LannodexBubbleShooter").GetComponent<LannodexBubbleShooter>());
                 Make.Set(game, "m_segmentedBubbleShooterPrefab", Resources.Load<GameObject>(GameplayBoss.ShooterPath).GetComponent<BossBubbleShooter>());
-                Make.Set(game, "worldMapSceneName", "LannodexLevelEditor");
+                Make.Set(game, "worldMapSceneName", LevelEditorScene.SceneName);
                 return go;
             });
             Popups.Register("WinProgressPopup", () =>

@@ -21,7 +21,6 @@ namespace Lannodex.Start
     public static class LevelEditorScene
     {
         public const string SceneName = "LannodexLevelEditor";
-        public const string GameplaySceneName = "LannodexGameplay";
 
         /// <summary>Bubble type id → the bubble class of its prefab (Resources "LevelEditor/Bubbles/&lt;class&gt;").</summary>
         public static readonly (int type, Type bubble)[] EditorBubbles = new (int type, Type bubble)[]
@@ -145,11 +144,11 @@ namespace Lannodex.Start
             GameObject obstacles = Make.Object("ObstaclesPanel", canvas.transform, typeof(RectTransform));
             foreach (BubbleColorMask color in Colors)
             {
-                ColoredBubblePaintable colored = Paintable<ColoredBubblePaintable>(obstacles, color + "Paint", 1, color.ToString().ToLower(), false);
+                ColoredBubblePaintable colored = Paintable<ColoredBubblePaintable>(obstacles, color + "Paint", BubbleTypes.Regular, color.ToString().ToLower(), false);
                 colored.color = color;
             }
             Paintable<RemoveBubblePaintable>(obstacles, "RemoveBubblePaint", -1, "remove", false);
-            Paintable<RemoveBubbleLayerPaintable>(obstacles, "RemoveLayerPaint", 1, "removeLayer", false);
+            Paintable<RemoveBubbleLayerPaintable>(obstacles, "RemoveLayerPaint", BubbleTypes.Regular, "removeLayer", false);
             Paintable<BubblePaintable>(obstacles, "ItemPaint", 2, "item", true);
             Paintable<RetractableSpikeBubblePaintable>(obstacles, "RetractableSpikePaint", 95, "retractableSpike", true);
             Paintable<VanishingBubblePaintable>(obstacles, "VanishingPaint", 97, "vanishing", true);
@@ -173,11 +172,11 @@ namespace Lannodex.Start
             GameObject complements = Make.Object("RandomComplements", randoms.transform);
             for (int i = 1; i <= 15; i++)
             {
-                RandomBubblePaintable random = Paintable<RandomBubblePaintable>(randomSlots, "Random" + i, 1, "random", false);
+                RandomBubblePaintable random = Paintable<RandomBubblePaintable>(randomSlots, "Random" + i, BubbleTypes.Regular, "random", false);
                 random.randomMethodButtonText = Make.Object("Text", random.randomMethodButton != null ? random.randomMethodButton.transform : random.transform, typeof(Text)).GetComponent<Text>();
-                random.randomComplementOnce = Paintable<RandomComplementBubblePaintable>(complements, "Random" + i + "ComplementOnce", 1, "randomComplementOnce", false);
+                random.randomComplementOnce = Paintable<RandomComplementBubblePaintable>(complements, "Random" + i + "ComplementOnce", BubbleTypes.Regular, "randomComplementOnce", false);
                 random.randomComplementOnce.randomComplementMethod = RandomComplementMethod.Once;
-                random.randomComplementEach = Paintable<RandomComplementBubblePaintable>(complements, "Random" + i + "ComplementEach", 1, "randomComplementEach", false);
+                random.randomComplementEach = Paintable<RandomComplementBubblePaintable>(complements, "Random" + i + "ComplementEach", BubbleTypes.Regular, "randomComplementEach", false);
                 random.randomComplementEach.randomComplementMethod = RandomComplementMethod.Each;
             }
 
@@ -249,7 +248,7 @@ namespace Lannodex.Start
             root.AddComponent<SetMaxiumDebugLevel>();
             editor.m_bubbleDatabase = bubbles;
             editor.iconDatabase = IconDatabase();
-            editor.gameplaySceneName = GameplaySceneName;
+            editor.gameplaySceneName = GameplayScene.SceneName;
             Make.Set(editor, "boardPrefab", Resources.Load<Board>("LevelEditor/Board"));
             Make.Set(editor, "boardPlacement", boardPlacement.transform);
             Make.Set(editor, "boardGridDrawerPrefab", Resources.Load<BoardGridDrawer>("LevelEditor/BoardGridDrawer"));

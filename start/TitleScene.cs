@@ -17,7 +17,7 @@ namespace Lannodex.Start
     {
         public static void Register()
         {
-            Host.RegisterScene("LannodexTitle", BuildTitle);
+            Host.RegisterScene(Program.FirstScene, BuildTitle);
             Host.RegisterScene("EmptyScene", () => { });
             Host.RegisterPrefab("LannodexSaveService", () =>
             {

@@ -61,13 +61,13 @@ namespace Lannodex.Tests
                         var data = new Dictionary<string, object> { { "col", col }, { "row", row } };
                         string[] parts = cell.Split(':');
                         bool basic = char.IsLetter(parts[0][0]);
-                        int type = basic ? 1 : int.Parse(parts[0]);
+                        int type = basic ? BubbleTypes.Regular : int.Parse(parts[0]);
                         string color = basic ? parts[0] : parts.Length > 1 ? parts[1] : null;
                         if (color != null)
                             data["colorMask"] = (int)Color(color);
                         if (type == 2)
                             data["item"] = "Acorn";
-                        else if (type != 1)
+                        else if (type != BubbleTypes.Regular)
                             foreach (var key in Specials)
                                 data[key.Key] = key.Value;
                         for (int i = 2; i < parts.Length; i++)
@@ -144,7 +144,7 @@ namespace Lannodex.Tests
         static int Count(BubbleShooter shooter, int row)
         {
             int n = 0;
-            for (int col = 0; col < 11; col++)
+            for (int col = 0; col < shooter.Board.colCount; col++)
                 if (shooter.Board.GetCell(col, row, 0) != null)
                     n++;
             return n;

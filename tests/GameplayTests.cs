@@ -351,7 +351,7 @@ namespace Lannodex.Tests
                 for (int col = 0; col < cells.Length; col++)
                 {
                     var data = new System.Collections.Generic.Dictionary<string, object> { { "col", col }, { "row", row } };
-                    int type = 1;
+                    int type = BubbleTypes.Regular;
                     switch (cells[col])
                     {
                         case ".": continue;
