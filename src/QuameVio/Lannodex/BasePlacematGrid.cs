@@ -63,7 +63,7 @@ namespace QuameVio.Lannodex
 			localPosition.x = Mathf.Clamp(localPosition.x, border.x, -border.x);
 			localPosition.y = Mathf.Clamp(localPosition.y, border.y, -border.y);
 
-			var userInd0 = new Vector2
+			var fractionalIndex = new Vector2
 			{
 				x = (localPosition.x - border.x) / m_gridUnitSize.x,
 				y = (localPosition.y - border.y) / m_gridUnitSize.y,
@@ -71,8 +71,8 @@ namespace QuameVio.Lannodex
 
 			int2 indexPosition;
 			
-			indexPosition.x = Mathf.FloorToInt(userInd0.x);
-			indexPosition.y = Mathf.FloorToInt(userInd0.y);
+			indexPosition.x = Mathf.FloorToInt(fractionalIndex.x);
+			indexPosition.y = Mathf.FloorToInt(fractionalIndex.y);
 			
 			if (indexPosition.x > GridSize.x - tileSize.x)
 			{

@@ -296,7 +296,7 @@ namespace QuameVio.BubbleShooter {
             float bigCellRadius = board.cellRadius;
             float smallCellRadius = bigCellRadius*smallBubbleRadiusFactor;
 
-            int klk = 0;
+            int raycastCount = 0;
 
             const int raycastLayer = 10;
             const int wallLayer = 8;
@@ -361,7 +361,7 @@ namespace QuameVio.BubbleShooter {
                 tempPoint = trajectoryData.WayPoints[trajectoryData.WayPoints.Count - 1];
 
 
-                if (++klk == loopLimit) {
+                if (++raycastCount == loopLimit) {
                     Debug.LogWarning("Going On Infinite Loop. Breaking the loop.");
                     return false;
                 }
@@ -369,7 +369,7 @@ namespace QuameVio.BubbleShooter {
 
             if (trajectoryData.WayPoints.Count < 2) {
                 LogIt.Error("BubbleLauncher",
-                    "Cannot have a trajectory with " + trajectoryData.WayPoints.Count + " points. Went through " + klk + " raycasts.");
+                    "Cannot have a trajectory with " + trajectoryData.WayPoints.Count + " points. Went through " + raycastCount + " raycasts.");
 
                 trajectoryData.WayPoints.Clear();
 

@@ -33,14 +33,14 @@ namespace QuameVio.Lannodex
         public void SetNPC(string npcId, bool isDecoration = false)
         {
             ArtData data = null;
-            MivilinData autData;
-            if (m_mivilinDatabase.TryGetData(npcId, out autData))
+            MivilinData mivilinData;
+            if (m_mivilinDatabase.TryGetData(npcId, out mivilinData))
             {
-                if (autData.npcType == NpcType.DECORATION)
+                if (mivilinData.npcType == NpcType.DECORATION)
                 {
                     npcId = "TrappedDecoration";
                 }
-                if (autData.npcType == NpcType.GOLDENGIFTBOX)
+                if (mivilinData.npcType == NpcType.GOLDENGIFTBOX)
                 {
                     npcId = "TrappedGoldenGift";
                 }

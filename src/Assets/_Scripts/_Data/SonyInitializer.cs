@@ -9,7 +9,7 @@ namespace Sony
     {
         static SonyInitializer instance;
 
-        static Action cyn;
+        static Action resourcesUpdatedCallback;
 
         void Awake()
         {
@@ -86,10 +86,10 @@ namespace Sony
                         
             Action prevCallback = swrveComp.SDK.ResourcesUpdatedCallback;
 
-            if (cyn == null)
-                cyn = GameConstants.OnSwrveResourcesUpdated;
+            if (resourcesUpdatedCallback == null)
+                resourcesUpdatedCallback = GameConstants.OnSwrveResourcesUpdated;
 
-            swrveComp.SDK.ResourcesUpdatedCallback = prevCallback + cyn;           
+            swrveComp.SDK.ResourcesUpdatedCallback = prevCallback + resourcesUpdatedCallback;           
 
 
 

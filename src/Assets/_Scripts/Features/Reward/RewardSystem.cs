@@ -49,12 +49,12 @@ public static class RewardSystem
 		}
 		if (heartService.isUnlimitedHeartsEventActive)
 		{
-			RewardData rewardData2 = RemoveHeartBooster(rewardData);
-			if (rewardData2 == null || rewardData2.boosters == null || rewardData2.boosters.Count == 0)
+			RewardData rewardWithoutHearts = RemoveHeartBooster(rewardData);
+			if (rewardWithoutHearts == null || rewardWithoutHearts.boosters == null || rewardWithoutHearts.boosters.Count == 0)
 			{
 				return GetWeightedRandomRewardFromPoolHelper(highestLevel, pools, retries - 1);
 			}
-			return rewardData2;
+			return rewardWithoutHearts;
 		}
 		return rewardData;
 	}
@@ -65,15 +65,15 @@ public static class RewardSystem
 		{
 			return rewardData;
 		}
-		RewardData rewardData2 = new RewardData(rewardData);
-		for (int num = rewardData2.boosters.Count - 1; num >= 0; num--)
+		RewardData rewardWithoutHearts = new RewardData(rewardData);
+		for (int boosterIndex = rewardWithoutHearts.boosters.Count - 1; boosterIndex >= 0; boosterIndex--)
 		{
-			if (rewardData2.boosters[num].booster == BoosterType.UnlimitedHearts)
+			if (rewardWithoutHearts.boosters[boosterIndex].booster == BoosterType.UnlimitedHearts)
 			{
-				rewardData2.boosters.RemoveAt(num);
+				rewardWithoutHearts.boosters.RemoveAt(boosterIndex);
 			}
 		}
-		return rewardData2;
+		return rewardWithoutHearts;
 	}
 
 	public static PrizeBoxType GetBoxTypeForDay(int streakDay)
@@ -234,54 +234,54 @@ public static class RewardSystem
 
 	private static void RemoveRewardsOutsidePools(int[] pools)
 	{
-		bool flag = true;
-		for (int num = options.Count - 1; num >= 0; num--)
+		bool isOutsidePools = true;
+		for (int optionIndex = options.Count - 1; optionIndex >= 0; optionIndex--)
 		{
-			flag = true;
+			isOutsidePools = true;
 			for (int i = 0; i < pools.Length; i++)
 			{
-				if (options[num].pool == pools[i])
+				if (options[optionIndex].pool == pools[i])
 				{
-					flag = false;
+					isOutsidePools = false;
 				}
 			}
-			if (flag)
+			if (isOutsidePools)
 			{
-				options.RemoveAt(num);
+				options.RemoveAt(optionIndex);
 			}
 		}
 	}
 
 	private static void RemoveRewardsAboveLevel(int level)
 	{
-		for (int num = options.Count - 1; num >= 0; num--)
+		for (int optionIndex = options.Count - 1; optionIndex >= 0; optionIndex--)
 		{
-			if (options[num].requiredLevel > level)
+			if (options[optionIndex].requiredLevel > level)
 			{
-				options.RemoveAt(num);
+				options.RemoveAt(optionIndex);
 			}
 		}
 	}
 
 	private static void RemoveEarnedOneshotRewards()
 	{
-		for (int num = options.Count - 1; num >= 0; num--)
+		for (int optionIndex = options.Count - 1; optionIndex >= 0; optionIndex--)
 		{
-			if (!options[num].oneshot)
+			if (!options[optionIndex].oneshot)
 			{
 				continue;
 			}
-			bool flag = false;
+			bool isCollected = false;
 			for (int i = 0; i < saveService.playerData.oneTimeRewardsCollected.Count; i++)
 			{
-				if (saveService.playerData.oneTimeRewardsCollected[i].Equals(options[num].id))
+				if (saveService.playerData.oneTimeRewardsCollected[i].Equals(options[optionIndex].id))
 				{
-					flag = true;
+					isCollected = true;
 				}
 			}
-			if (flag)
+			if (isCollected)
 			{
-				options.RemoveAt(num);
+				options.RemoveAt(optionIndex);
 			}
 		}
 	}
@@ -289,12 +289,12 @@ public static class RewardSystem
 	private static void PrioritizeGuaranteedRewards()
 	{
 		RewardData rewardData = null;
-		int num = -1;
+		int lowestWeight = -1;
 		for (int i = 0; i < options.Count; i++)
 		{
-			if (options[i].guaranteed && (num < 0 || num > options[i].weight))
+			if (options[i].guaranteed && (lowestWeight < 0 || lowestWeight > options[i].weight))
 			{
-				num = options[i].weight;
+				lowestWeight = options[i].weight;
 				rewardData = options[i];
 			}
 		}

@@ -57,7 +57,7 @@ namespace QuameVio.Lannodex
 
         public static void SyncLevelsFromServer()
         {
-            StringBuilder bob = new StringBuilder();
+            StringBuilder levelFileKeyString = new StringBuilder();
             StringBuilder localLevelPathString = new StringBuilder();
 
             int maxLevelNumber = MaxPlayableLevel.MaxLevelNumber;
@@ -96,8 +96,8 @@ namespace QuameVio.Lannodex
             for (int levelNumber = 1; levelNumber <= maxLevelNumber; levelNumber++)
             {
                 // check for version specific file
-                bob = new StringBuilder();
-                String levelFileKey = bob.Append("level_")
+                levelFileKeyString = new StringBuilder();
+                String levelFileKey = levelFileKeyString.Append("level_")
                     .Append(levelNumber)
                     .Append(structureGroup).ToString();
 

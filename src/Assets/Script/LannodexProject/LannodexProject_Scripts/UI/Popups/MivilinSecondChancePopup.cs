@@ -112,9 +112,9 @@ namespace QuameVio.Lannodex
                 ShowQuestBlock(false);
                 ShowNonQuestBlock(true);
 
-                PapaQuestService ppaService = PapaQuestService.instance;
+                PapaQuestService papaService = PapaQuestService.instance;
                 ActivePapaQuest savedQuest = null;
-                if (ppaService == null)
+                if (papaService == null)
                 {
                     LogIt.Error(this, "null papaService");
                 }
@@ -126,9 +126,9 @@ namespace QuameVio.Lannodex
                     }
                     else
                     {
-                        papaQuestIcon.sprite = ppaService.GetIcon(ActivePapaQuest.quest.questIcon);
+                        papaQuestIcon.sprite = papaService.GetIcon(ActivePapaQuest.quest.questIcon);
                     }
-                    savedQuest = ppaService.GetCurrentQuestState();
+                    savedQuest = papaService.GetCurrentQuestState();
                 }
 
                 // cannot set text = to be quest.getText() because of the weird way we "save" the quest. Make sure
