@@ -979,7 +979,7 @@ namespace QuameVio.Lannodex
                 {
                     int bubbleCount = Board.GetCellsNonAlloc(ref BubbleShooter.BubbleShooter.PreAllocatedBubbleCache, col, row);
                     if (bubbleCount == 1 &&
-                        BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0].bubbleType == 1)
+                        BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0].bubbleType == BubbleTypes.Regular)
                     {
                         topBasicBubbles.Add(BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0]);
                     }

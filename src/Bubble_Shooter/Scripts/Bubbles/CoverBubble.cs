@@ -88,7 +88,7 @@ namespace QuameVio.BubbleShooter
 
 		public void OnTurnStart()
 		{
-			affectedBubble = board.GetCell(Position, 0);
+			affectedBubble = board.GetCell(Position, defaultLayer);
 		}
 		#endregion
 

@@ -118,7 +118,7 @@ namespace QuameVio.BubbleShooter
 
         public void Init(IBoard board)
         {
-            this.size = 2;
+            this.size = BubbleQueue.defaultQueueSize;
             this.board = board;
             this.bubbleQueue = new List<IBubble>();
             this.collider2d = GetComponent<BoxCollider2D>();
@@ -461,7 +461,7 @@ namespace QuameVio.BubbleShooter
         public IBubble InsertBubbleInQueue(int bubbleType)
         {
             IBubble bubble = GetBubble(bubbleType);
-            bubble.gameObject.layer = 9;
+            bubble.gameObject.layer = (int)LayerMaskConfig.Bubble;
             this.InsertBubbleInQueue(bubble);
             return bubble;
         }
@@ -593,7 +593,7 @@ namespace QuameVio.BubbleShooter
 
             IBubble newBubble = GetBubble(normalBubbleType);
             newBubble.bubbleColorMask = color;
-            newBubble.gameObject.layer = 9;
+            newBubble.gameObject.layer = (int)LayerMaskConfig.Bubble;
 
             bubble = newBubble;
             return true;

@@ -12,11 +12,11 @@ public static class MaxPlayableLevel
 		{
 			int maxLevelFromSwrve = GameConstants.GetMaxLevel();
 			LogIt.Log("MaxPlayableLevel", "maxLevelFromSwrve: " + maxLevelFromSwrve);
-			int maxLevel = Mathf.Min(850, maxLevelFromSwrve);
-			if (maxLevel < 770)
+			int maxLevel = Mathf.Min(MaxLevelNumberIncludedWithClient, maxLevelFromSwrve);
+			if (maxLevel < LevelsUnlockedOnPublish)
 			{
-				LogIt.Warn("MaxPlayableLevel", "maxLevel " + maxLevel + " is expected to be higher than " + 770);
-				maxLevel = 770;
+				LogIt.Warn("MaxPlayableLevel", "maxLevel " + maxLevel + " is expected to be higher than " + LevelsUnlockedOnPublish);
+				maxLevel = LevelsUnlockedOnPublish;
 			}
 			return maxLevel;
 		}
