@@ -452,7 +452,7 @@ namespace QuameVio.BubbleShooter
 
 				// If we don't have that bubble, spawn backup 'random' bubble.
 				if (namedBubble == null) {
-					bubbleType = (int) BubbleTypes.RANDOM_BUBBLE;
+					bubbleType = BubbleTypes.RANDOM_BUBBLE;
 					namedBubble = bubbleDatabase.GetBubblePrefab(bubbleType);
 				}
 
@@ -460,7 +460,7 @@ namespace QuameVio.BubbleShooter
 				var newBubble = newBubbleObject.GetComponent<IBubble>();
 				newBubble.board = this;
 				newBubble.bubbleType = bubbleType;
-				newBubble.Load((Dictionary<string, object>) bubbleTypeBubbleDataPair.bubbleData);
+				newBubble.Load(bubbleTypeBubbleDataPair.bubbleData);
 
 				var asColoredBubble = newBubble as ColoredBubble;
 				if (asColoredBubble != null)

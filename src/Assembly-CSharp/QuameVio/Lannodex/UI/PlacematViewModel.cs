@@ -397,7 +397,7 @@ namespace QuameVio.Lannodex
             if (npcViewModel.IsPickedUp)
             {
                 int2 tileSize = MivilinDatabase.Instance.GetTileSize(npcViewModel.NpcTypeId);
-                int2 tilePosition = GetTilePositionFromLocalPosition((Vector2) npcViewModel.PlacematLocalPosition, tileSize);
+                int2 tilePosition = GetTilePositionFromLocalPosition(npcViewModel.PlacematLocalPosition, tileSize);
                 npcViewModel.BlockedFromDropping = !IsVacant(tilePosition, tileSize, npcViewModel.UniqueNpcId);
             }
         }
@@ -412,7 +412,7 @@ namespace QuameVio.Lannodex
             }
             npcViewModel.BlockedFromDropping = false;
             int2 tileSize = MivilinDatabase.Instance.GetTileSize(npcViewModel.NpcTypeId);
-            int2 tilePosition = GetTilePositionFromLocalPosition((Vector2) npcViewModel.PlacematLocalPosition, tileSize);
+            int2 tilePosition = GetTilePositionFromLocalPosition(npcViewModel.PlacematLocalPosition, tileSize);
             LogIt.Garth(this, "Calculated tilePosition " + tilePosition + " from PlacematPosition " + npcViewModel.PlacematLocalPosition);
 
             if (IsVacant(tilePosition, tileSize, npcViewModel.UniqueNpcId))

@@ -121,7 +121,7 @@ namespace QuameVio.BubbleShooter {
 
             m_isWinCheatActivated = false;
 
-            this.BubbleLauncher = (BubbleLauncher) Instantiate(m_bubbleLauncherPrefab);
+            this.BubbleLauncher = Instantiate(m_bubbleLauncherPrefab);
             this.BubbleQueue = this.BubbleLauncher.GetComponent<BubbleQueue>();
             this.FireworkLauncher = this.BubbleLauncher.GetComponent<BubbleFireworkLauncher>();
 

@@ -127,10 +127,8 @@ namespace QuameVio.Lannodex
 		{
 			string text = string.Empty;
 			text = text + "seasonalEventId '" + seasonalEventId + "'";
-			string text2 = text;
-			text = text2 + ", progress '" + progress + "'";
-			text2 = text;
-			text = text2 + ", playerHasSeen '" + playerHasSeen + "'";
+			text = text + ", progress '" + progress + "'";
+			text = text + ", playerHasSeen '" + playerHasSeen + "'";
 			text = text + ", seasonCohort '" + seasonCohort + "'";
 			return text;
 		}
@@ -149,7 +147,7 @@ namespace QuameVio.Lannodex
 				LogIt.Error(this, "GetProgressRatio divide by zero");
 				goalAmount = ((progress != 0f) ? ((float)progress) : 1f);
 			}
-			return (float)((float)progress / goalAmount);
+			return (float)progress / goalAmount;
 		}
 		public string TimeRemainingText()
 		{

@@ -180,8 +180,7 @@ namespace QuameVio.Lannodex
 			{
 				return npcData.npcAnimationData;
 			}
-			CollectionNpcAnimationData? theAnimData = null;
-			return theAnimData;
+			return null;
 		}
 
 		/// <summary>

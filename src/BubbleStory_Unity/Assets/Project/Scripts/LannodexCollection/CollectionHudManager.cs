@@ -1051,7 +1051,7 @@ namespace QuameVio.Lannodex
             {
                 return ((TimeSpan)m_heartService.timeUntilNextHeart).ToPrettyString();
             }
-            return (String)"MAX";
+            return "MAX";
         }
 
         private void OnHeartCounterPlusClicked()

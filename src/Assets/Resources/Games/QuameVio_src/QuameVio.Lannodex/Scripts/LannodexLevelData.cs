@@ -272,12 +272,12 @@ namespace QuameVio.Lannodex
                 // item bubble
                 if(lData.bubbles[i].bubbleType == 2)
                 {
-                    itemId = ItemBubble.GetItemId((Dictionary<string, object>)lData.bubbles[i].bubbleData);
+                    itemId = ItemBubble.GetItemId(lData.bubbles[i].bubbleData);
                 }
                 // npc bubble
                 else if(lData.bubbles[i].bubbleType == 33)
                 {
-                    itemId = NpcBubble.GetNpcId((Dictionary<string, object>)lData.bubbles[i].bubbleData);
+                    itemId = NpcBubble.GetNpcId(lData.bubbles[i].bubbleData);
                     itemIdCountMap[itemId] = 1;
                     break;
                 }

@@ -228,7 +228,7 @@ namespace QuameVio.BubbleShooter
                     continue;
                 }
 
-                var offset = ConvertSingleBubbleData((Dictionary<string, object>) bubblePair.bubbleData, bubbleType, builder);
+                var offset = ConvertSingleBubbleData(bubblePair.bubbleData, bubbleType, builder);
                 bubbleData.Add(offset);
             }
 
