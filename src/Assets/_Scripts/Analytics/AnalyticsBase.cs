@@ -317,7 +317,7 @@ namespace Sony
             Transaction t = new Transaction(productId,
                                             "PURCHASE",
                                             new Product().AddVirtualCurrency(rewardName, "PREMIUM", rewardAmount),
-                                            new Product().SetRealCurrency(isoCurrencyCode, Convert.ToInt32(priceAsInt)));
+                                            new Product().SetRealCurrency(isoCurrencyCode, priceAsInt));
 
             t.SetProductId(productId);
             t.SetServer("GOOGLE");
