@@ -72,7 +72,7 @@ namespace Lannodex.GameServer
                 }
                 else if (path == "/push")
                 {
-                    // the push service (Swrve's push API, which reaches friends' phones): each push is kept in a file
+                    // the push service (the server sends it on with Swrve's push key to friends' phones): each push is kept in a file
                     string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
                     lock (m_lock)
                     {

@@ -16,9 +16,9 @@ namespace Sony
         public static string SWRVE_GCM_SENDER_ID { get { return Setting("LANNODEX_SWRVE_GCM_SENDER_ID", ""); } }
         public static string SWRVE_GCM_PUSH_TITLE { get { return Setting("LANNODEX_SWRVE_GCM_PUSH_TITLE", "Lannodex"); } }
         public static string SWRVE_ANDROID_NOTIF_CHANNEL { get { return Setting("LANNODEX_SWRVE_ANDROID_NOTIF_CHANNEL", "lannodex_default"); } }
-        // Swrve's push API, through which one player's game sends a push to a friend (TransactionalNotification).
+        // The game's server's push endpoint, which holds Swrve's push key and through which one player's game sends a push
+        // to a friend (TransactionalNotification).
         public static string SWRVE_PUSH_URL { get { return Setting("LANNODEX_SWRVE_PUSH_URL", LAMBDA_INVOC_URL.TrimEnd('/') + "/push"); } }
-        public static string SWRVE_PUSH_KEY { get { return Setting("LANNODEX_SWRVE_PUSH_KEY", ""); } }
 
         // DeltaDNA analytics.
         public static string DDNA_ENV_KEY { get { return Setting("LANNODEX_DDNA_ENV_KEY", ""); } }

@@ -1,5 +1,5 @@
-// Sends one push notification to one friend (by their Swrve user id) through Swrve's push API, in the friend's language,
-// then removes its own GameObject. TransactionalManager makes one for each push.
+// Sends one push notification to one friend (by their Swrve user id) through the game's server, which holds Swrve's push
+// key, in the friend's language, then removes its own GameObject. TransactionalManager makes one for each push.
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
@@ -51,8 +51,7 @@ public class TransactionalNotification : MonoBehaviour
 
     private IEnumerator SendRoutine(string swrveId, string message)
     {
-        string body = "push_key=" + WWW.EscapeURL(Keys.SWRVE_PUSH_KEY) +
-                      "&user=" + WWW.EscapeURL(swrveId) +
+        string body = "user=" + WWW.EscapeURL(swrveId) +
                       "&message=" + WWW.EscapeURL(message);
         var headers = new Dictionary<string, string>
         {
