@@ -160,10 +160,9 @@ namespace QuameVio.Lannodex
                 mailItem.friendName = message.senderName;
                 mailItem.isRead = message.isRead;
 
-                m_heartGiftfriendIds.Add(message.senderId);
-
                 if (mailItem.mailMessageType == Inbox.MessageType.heart)
                 {
+                    m_heartGiftfriendIds.Add(message.senderId);
                     HeartsInMailbox++;
                 }
             }
