@@ -19,11 +19,11 @@ public static class BackgroundTextureDatabase
             if (!string.IsNullOrEmpty(path))
             {
                 bgTextureAssetBundle = AssetBundle.LoadFromFile(path);
-                if (bgTextureAssetBundle != null && TryGetFromBundle(bgTextureAssetBundle, locationId, out bgTexture))
-                {
-                    return CreateSpriteWithTexture(bgTexture);
-                }
             }
+        }
+        if (bgTextureAssetBundle != null && TryGetFromBundle(bgTextureAssetBundle, locationId, out bgTexture))
+        {
+            return CreateSpriteWithTexture(bgTexture);
         }
 
         if (TryGetFromResources(locationId, out bgTexture))
