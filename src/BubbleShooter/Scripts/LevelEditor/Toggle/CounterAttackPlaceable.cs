@@ -114,7 +114,6 @@ public class CounterAttackPlaceable : MonoBehaviour
 
     internal void Display(CounterAttackSetting counterAttackSetting)
     {
-        m_enabledToggle.isOn = counterAttackSetting.enabled;
         m_blueWeightInputField.text = counterAttackSetting.blueWeight.ToString();
         m_chompyWeightInputField.text = counterAttackSetting.chompyWeight.ToString();
         m_coverPercentInputField.text = counterAttackSetting.coverPercent.ToString();
@@ -127,5 +126,6 @@ public class CounterAttackPlaceable : MonoBehaviour
         m_tealWeightInputField.text = counterAttackSetting.tealWeight.ToString();
         m_yellowWeightInputField.text = counterAttackSetting.yellowWeight.ToString();
         m_numberOfAttacksInputField.text = counterAttackSetting.numberOfAttacks.ToString();
+        m_enabledToggle.isOn = counterAttackSetting.enabled;
     }
 }
