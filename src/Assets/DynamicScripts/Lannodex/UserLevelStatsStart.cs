@@ -169,9 +169,6 @@ public class UserLevelStats : MonoBehaviour
 
         Sony.Analytics.Custom_Event("levelComplete", eventParams);
 
-        isHeftyLevel = false;
-        isMinimapLevel = false;
-
         //* Persist the retries on the level *//
         if (levelOutcome != LevelOutcome.WON && !isHeftyLevel && !isMinimapLevel)
         {
@@ -182,6 +179,9 @@ public class UserLevelStats : MonoBehaviour
         {
             TransactionalManager.instance.SendNotifications(TransactionalManager.NotificationType.PassedFriend, null, null);
         }
+
+        isHeftyLevel = false;
+        isMinimapLevel = false;
     }
 
     void OnApplicationQuit()
