@@ -12,13 +12,15 @@ namespace Lannodex.Start
     {
         public static readonly List<PopupConfig> Configs = new List<PopupConfig>();
 
-        /// <summary>The PopupService prefab (Resources "PopupService"): the list, the dim popup, the loading indicator.</summary>
+        /// <summary>The PopupService prefab (Resources "PopupService"): the list, the dim popup, the loading indicator, and the
+        /// handler that opens the no-internet popup.</summary>
         public static void RegisterService()
         {
             Host.RegisterPrefab("PopupService", () =>
             {
                 GameObject go = Make.Object("PopupService");
                 NewPopupService service = go.AddComponent<NewPopupService>();
+                go.AddComponent<QuameVio.Lannodex.NetworkServiceErrorHandler>();
                 Make.Set(service, "m_popupConfigs", new List<PopupConfig>(Configs));
                 Make.Set(service, "m_dimPopupPrefab", Make.Object("DimPopup", null, typeof(CanvasGroup), typeof(Animator), typeof(DimPopup)));
                 Make.Set(service, "m_loadingIndicatorObject", Make.Object("LoadingIndicator", null, typeof(Animator)));

@@ -1,6 +1,6 @@
 // The services' popups (lives, coins, store, Facebook, friends, support), as the PopupService prefab held
 // them: the coin store with its three layouts of six packs, the purchase results, the Facebook reward, the heart
-// refill, the mailbox and send-lives lists, the friends' leaderboard and a friend's info. Registered after the map's own list, so a key here replaces a plain entry.
+// refill, the mailbox and send-lives lists, the friends' leaderboard and a friend's info, the no-internet notice. Registered after the map's own list, so a key here replaces a plain entry.
 using System;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex;
@@ -32,6 +32,7 @@ namespace Lannodex.Start
                 return popup.gameObject;
             }, cache: false);
             Popups.Register("MailboxPopup", BuildMailbox, cache: false);
+            Popups.Register("FbNoInternetPopup", () => Make.Popup<ClosePopup>("FbNoInternetPopup").gameObject);
             Popups.Register("SendLivesPopup", BuildSendLives, cache: false);
             Host.RegisterPrefab("Services/MailItem", () =>
             {
