@@ -46,7 +46,7 @@ public class FacebookShareButton : MonoBehaviour
 
     protected void OnDisable()
     {
-        if(CoppaCompliance.ageSet == false || CoppaCompliance.underThirteen == true || FbService.instance.IsLoggedIn == true)
+        if(CoppaCompliance.ageSet == false || CoppaCompliance.underThirteen == true)
         {
             return;
         }
