@@ -21,9 +21,9 @@ namespace QuameVio.Lannodex
         {
             base.OnIntroStart();
              if (ActiveChallengeData.challengeData != null) {
+                m_loadingScreen.SetActive(true);
                 LannodexDynamoDB.Instance.GetChallengeRankForPlayer(ActiveChallengeData.challengeData.ID, m_playerId, HandleRankReceived);
              }
-             m_loadingScreen.SetActive(true);
         }
         
         void HandleRankReceived(bool success, LeaderboardData leaderboardData)
