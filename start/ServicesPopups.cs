@@ -32,7 +32,12 @@ namespace Lannodex.Start
                 return popup.gameObject;
             }, cache: false);
             Popups.Register("MailboxPopup", BuildMailbox, cache: false);
-            Popups.Register("FbNoInternetPopup", () => Make.Popup<ClosePopup>("FbNoInternetPopup").gameObject);
+            Popups.Register("FbNoInternetPopup", () =>
+            {
+                ClosePopup popup = Make.Popup<ClosePopup>("FbNoInternetPopup");
+                Make.Set(popup, "closeButton", Make.Button("closeButton", popup.transform));
+                return popup.gameObject;
+            });
             Popups.Register("SendLivesPopup", BuildSendLives, cache: false);
             Host.RegisterPrefab("Services/MailItem", () =>
             {
