@@ -427,6 +427,19 @@ namespace Lannodex.Tests
             }
         }
 
+        /// <summary>No internet, as the game's screens report it: the popup service's handler opens the no-internet popup, and
+        /// closing it hands on to the caller.</summary>
+        [Fact]
+        public void NoInternetOpensItsPopupAndClosingItHandsOn()
+        {
+            ReachMap();
+            bool closed = false;
+            NetworkServiceErrorHandler.CallGenericNoInternetEvent(() => closed = true);
+            Run("wait 2");
+            Click("FbNoInternetPopup(Clone)/closeButton");
+            Assert.True(closed);
+        }
+
         // ---- friends and lives ----
 
         /// <summary>Logged in with the test account (from the map's settings; the map reloads).</summary>
@@ -463,14 +476,14 @@ namespace Lannodex.Tests
             }
         }
 
-        /// <summary>Friends named by the settings, as the start has them: a friend's run left a life and a request for lives in
-        /// the shared requests file; the mailbox collects the one and answers the other, and asking for lives reaches the friend.</summary>
+        /// <summary>Friends named by the settings, as the start has them: a friend's run left a request for lives and a life in
+        /// the shared requests file; the mailbox answers the one and collects the other, and asking for lives reaches the friend.</summary>
         [Fact]
         public void LivesWithTheSettingsFriends()
         {
             string requests = Path.Combine(DataFolder, "fb-requests.json");
             var friend = new Dictionary<string, object> { { "id", "2002" }, { "name", "Friend Two" } };
-            File.WriteAllText(requests, Newtonsoft.Json.JsonConvert.SerializeObject(new[] { "SentLife", "RequestLife" }.Select((data, i) => new Dictionary<string, object>
+            File.WriteAllText(requests, Newtonsoft.Json.JsonConvert.SerializeObject(new[] { "RequestLife", "SentLife" }.Select((data, i) => new Dictionary<string, object>
                 { { "id", "friend-request-" + i }, { "from", friend }, { "to", new[] { "1001" } }, { "message", data }, { "data", data } })));
             using (new Env(("LANNODEX_FB_USER_ID", "1001"), ("LANNODEX_FB_USER_NAME", "Test Player"), ("LANNODEX_FB_FRIENDS", "2002:Friend Two"), ("LANNODEX_FB_REQUESTS", requests)))
             {
@@ -491,7 +504,7 @@ namespace Lannodex.Tests
         }
 
         /// <summary>A friend's push: a life sent from the mailbox reaches the push service for the friend's phone, whose Swrve id
-        /// the friend's own sync kept in its record (merged with the server's, not dropped).</summary>
+        /// the friend's own sync kept in its record (merged with the server's, not dropped); the game sends no push key.</summary>
         [Fact]
         public void LifeSentPushesToTheFriend()
         {
@@ -509,7 +522,9 @@ namespace Lannodex.Tests
                 Click("FriendToggle");
                 Click("SendLivesButton");
                 Run("wait 2");
-                Assert.Contains("user=" + Uri.EscapeDataString(swrveId), File.ReadAllText(Path.Combine(DataFolder, "server", "pushes.txt")));
+                string pushes = File.ReadAllText(Path.Combine(DataFolder, "server", "pushes.txt"));
+                Assert.Contains("user=" + Uri.EscapeDataString(swrveId), pushes);
+                Assert.DoesNotContain("push_key", pushes);
             }
         }
 
