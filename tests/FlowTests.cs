@@ -122,6 +122,7 @@ namespace Lannodex.Tests
             Assert.Contains("\"isMinimapLevel\":true,\"minimapId\":\"minimap_live\",\"miniMapLevelNumber\":1", m_log.ToString());
             Assert.Contains("\"minimapEffector\":\"SENT_BACK\"", m_log.ToString()); // the default cohort is rogue-like
             Assert.Equal(0, Player.activeMinimapEventProgress);
+            Assert.Equal(0, UnityEngine.PlayerPrefs.GetInt("currentLevelAttempts", 0)); // a minimap loss is no attempt at the player's level
         }
 
         [Fact]
