@@ -142,6 +142,13 @@ namespace Lannodex.Tests
             Assert.Equal("Azrael's Lair", data.LannodexData.Location);
             Run("type CounterAttackTwo/m_numberOfAttacksInputField 5");
             Assert.Equal(5, data.LannodexData.BossCounterAttacks[2].numberOfAttacks);
+
+            // a level loaded while the counter attacks show keeps its own, not the fields shown before
+            editor.Load(LevelLoader.Instance.DataPath + "GymLevels/gym_specials_boss");
+            CounterAttackSetting loaded = editor.levelData.LannodexData.BossCounterAttacks[0];
+            Assert.True(loaded.enabled);
+            Assert.Equal(100, loaded.healthPercent);
+            Assert.Equal(1, loaded.numberOfAttacks);
         }
 
         [Fact]
