@@ -86,6 +86,27 @@ namespace Lannodex.Tests
             Assert.Contains("MissionTallyPopup(Clone)", Run("screen"));
             Assert.NotNull(Host.Find("MissionTallyPopup(Clone)/m_alertBadgeObject"));
         }
+
+        static Texture2D Background() { return Host.Find("Background").GetComponent<SpriteRenderer>().sprite.texture; }
+
+        [Fact]
+        public void EachLevelsBackgroundComesFromTheDownloadedBundle()
+        {
+            string downloads = Path.Combine(DataFolder, "Downloads");
+            Directory.CreateDirectory(downloads);
+            string level = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "LevelData", "level_901.json"));
+            File.WriteAllText(Path.Combine(downloads, "level_98CONTROL.txt"), level.Replace("\"Location\": \"\"", "\"Location\": \"Mivilin Village\""));
+            File.WriteAllText(Path.Combine(downloads, "level_99CONTROL.txt"), level.Replace("\"Location\": \"\"", "\"Location\": \"Gargamel's Castle\""));
+            File.WriteAllText(Path.Combine(downloads, "bgtextures.Android.sd"), "");
+            PlayerPrefs.SetString("CdnFileTimestamps", "{\"level_98CONTROL.txt\":1,\"level_99CONTROL.txt\":1,\"bgtextures.Android.sd\":1}");
+
+            Play(97);
+            Assert.NotSame(Resources.Load<Texture2D>("Backgrounds/MivilinVillage"), Background());
+            BaseGameInitializer.SetLevelConfiguration("levelIndex", 98);
+            Run("scene " + GameplayScene.SceneName);
+            Assert.Equal("GargamelsCastle", Background().name);
+            Assert.NotSame(Resources.Load<Texture2D>("Backgrounds/GargamelsCastle"), Background());
+        }
     
         /// <summary>A level from the map: its level info popup, then Play.</summary>
         LannodexBubbleShooter PlayFromTheMap(int levelIndex)
